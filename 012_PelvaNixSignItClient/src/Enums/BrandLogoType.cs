@@ -1,0 +1,11 @@
+namespace PelvaNix.SignIt.Client.Enums
+{
+    /// <summary>
+    /// The builder only ever uses Primary.
+    /// </summary>
+    public enum BrandLogoType
+    {
+        Primary,
+        Email,
+    }
+}

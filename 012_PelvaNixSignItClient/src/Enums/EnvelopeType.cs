@@ -1,0 +1,11 @@
+namespace PelvaNix.SignIt.Client.Enums
+{
+    /// <summary>
+    /// Envelope presentation style.
+    /// </summary>
+    public enum EnvelopeType
+    {
+        Standard,
+        SeeAndSign
+    }
+}

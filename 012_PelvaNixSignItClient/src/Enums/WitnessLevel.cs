@@ -1,0 +1,11 @@
+namespace PelvaNix.SignIt.Client.Enums
+{
+    /// <summary>
+    /// Whether witnessing applies to a whole party group or to each party.
+    /// </summary>
+    public enum WitnessLevel
+    {
+        PartyGroupLevel,
+        PartyLevel
+    }
+}

@@ -1,0 +1,12 @@
+namespace PelvaNix.SignIt.Client.Enums
+{
+    /// <summary>
+    /// Who may act as witness.
+    /// </summary>
+    public enum WitnessingMode
+    {
+        DocuSignAsWitness,
+        AnyAsWitness,
+        KnownWitness
+    }
+}

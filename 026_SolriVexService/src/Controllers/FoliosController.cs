@@ -1,0 +1,70 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Description;
+using SolriVex.Models;
+using SolriVex.Service.Filters;
+using System.Collections.Generic;
+using SolriVex.Service.Models;
+using SolriVex.Service.Models.Repositories;
+using SolriVex.Web.Helpers;
+using System.Linq;
+
+namespace SolriVex.Service.Controllers
+{
+    [RoutePrefix("api/folios")]
+    public class FoliosController : ApiController
+    {
+        private readonly FolioRepository _folioRepo = new FolioRepository();
+
+        [Route("{folioNo:int}", Name = "FolioGet")]
+        [HttpGet, HttpHead]
+        [AllowNullParameters]
+        public Folio Get(int folioNo, string filterUser = null, string filterUserCwa = null)
+        {
+            List<Folio> folios;
+            try
+            {
+                folios = _folioRepo.Get(folioNo, null, null, null, 0, filterUser, filterUserCwa);
+            }
+            catch (Exception e)
+            {
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, e.Message));
+            }
+
+            if (folios.Count==0)
+            {
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} not found", folioNo)));
+            }
+            return folios.First();
+        }
+
+        [Route("{folioNo:int}/signedurl", Name = "SignedURL")]
+        [HttpGet]
+        public string GetFolioSignedURL(int folioNo)
+        {
+            try
+            {
+            var userName = User.Identity.Name;
+            if (null == _folioRepo.Get(folioNo, userName, Constants.UrlAuthorizeTime))
+            {
+                return Request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} not found", folioNo)).ToString();
+            }
+            return _folioRepo.GetFolioSignedURL(Request.RequestUri.AbsoluteUri, folioNo, userName);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} not found", folioNo)).ToString();
+            }
+        }
+
+        [Route("")]
+        [AllowNullParameters]
+        public List<Folio> GetBySearch(int? folioNo = null, string fileInd = null, int? fileNo = null, string author = null, int maxRecords = 0, string filterUser = null, string filterUserCwa = null)
+        {
+            return _folioRepo.Get(folioNo, fileInd, fileNo, author, maxRecords, filterUser, filterUserCwa);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenvaTra
+{
+    public partial class _default
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
