@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.Common;
 using Dapper;
-using SolriVex.PracticeManagement.DataSets.CabinetsDataSetTableAdapters;
 using SolriVex.PracticeManagement.DataSets;
 using static SolriVex.PracticeManagement.DataSets.CabinetsDataSet;
 using SolriVex.Sql;
