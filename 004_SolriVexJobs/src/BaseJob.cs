@@ -159,6 +159,23 @@ namespace SolriVex.Jobs
             }
         }
 
+        /// <summary>
+        /// Kinds of log entry, each kept at the JobSeverity of the same weight.
+        /// </summary>
+        public enum ErrorLogType
+        {
+            Info = JobSeverity.Low,
+            Notice = JobSeverity.LowModerate,
+            Warning = JobSeverity.Moderate,
+            Error = JobSeverity.ModerateSevere,
+            Critical = JobSeverity.Severe
+        }
+
+        protected void Log(string message, ErrorLogType type, Exception exception)
+        {
+            Log(message, (int)type, exception);
+        }
+
         protected void SetResult(string result)
         {
             lock (_logLock)

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Xunit;
+
+namespace SolriVex.Jobs.Tests
+{
+    public class JobScheduleTests
+    {
+        static readonly DateTime Now = new DateTime(2024, 5, 15, 12, 0, 0); // a Wednesday
+
+        [Fact]
+        public void IntervalCountsFromLastRun()
+        {
+            var js = new JobSchedule(1, "X", Now.AddHours(-1), 10, true, interval: 90);
+            Assert.Equal(Now.AddHours(-1), js.GetNextRunTime(Now));
+            js.LastRun = Now;
+            Assert.Equal(Now.AddSeconds(90), js.GetNextRunTime(Now));
+            var ended = new JobSchedule(1, "X", Now.AddHours(-1), 10, true, end: Now.AddSeconds(30), interval: 90) { LastRun = Now };
+            Assert.Null(ended.GetNextRunTime(Now));
+        }
+
+        [Fact]
+        public void DaysOfWeekTakesNextFlaggedDayAndWraps()
+        {
+            var at = new DateTime(1901, 1, 1, 9, 30, 0);
+            // Monday and Friday: from Wednesday noon the next is Friday 09:30.
+            var js = new JobSchedule(2, "X", Now.AddDays(-7), 10, true, daysOfWeek: "YNNNYNN", timeOfDay: at);
+            Assert.Equal(new DateTime(2024, 5, 17, 9, 30, 0), js.GetNextRunTime(Now));
+            // Wednesday only, time already passed today: a week later.
+            js = new JobSchedule(2, "X", Now.AddDays(-7), 10, true, daysOfWeek: "NNYNNNN", timeOfDay: at);
+            Assert.Equal(new DateTime(2024, 5, 22, 9, 30, 0), js.GetNextRunTime(Now));
+        }
+
+        [Fact]
+        public void RunOnceRunsOnlyUntilQueued()
+        {
+            var js = new JobSchedule(3, "X", Now.AddMinutes(-5), 10, true);
+            Assert.Equal(Now.AddMinutes(-5), js.GetNextRunTime(Now));
+            Assert.True(js.RunOnStart(Now));
+            js.LastRun = Now;
+            Assert.Null(js.GetNextRunTime(Now));
+        }
+    }
+
+    public class CountingJob : BaseJob
+    {
+        public static int Runs;
+        protected override void InnerRun()
+        {
+            Interlocked.Increment(ref Runs);
+            Log("ran", ErrorLogType.Info, null);
+        }
+    }
+
+    public class JobSchedulerTests : IJobDataService, IErrorReporting
+    {
+        readonly List<JobLog> _logs = new List<JobLog>();
+        List<JobSchedule> IJobDataService.GetJobSchedules(string source, string userId) =>
+            new List<JobSchedule> { new JobSchedule(7, typeof(CountingJob).AssemblyQualifiedName, DateTime.Now.AddMinutes(-1), 5, true) };
+        int IJobDataService.AddJobLog(JobLog log) { lock (_logs) _logs.Add(log); return 1; }
+        void IJobDataService.UpdateJobLog(JobLog log) { }
+        void IJobDataService.DeleteExcessLogs(int jobId, string userId) { }
+        void IErrorReporting.Report(string message, Exception ex) => throw new Exception(message, ex);
+
+        [Fact]
+        public void RunsDueJobOnStartAndLogsIt()
+        {
+            var done = new ManualResetEventSlim();
+            JobScheduler.Instance.JobFinished += (s, e) => done.Set();
+            JobScheduler.Instance.Initialise(this, "test", "ADM", this);
+
+            Assert.True(done.Wait(10000));
+            Assert.Equal(1, CountingJob.Runs);
+            var log = Assert.Single(_logs);
+            Assert.Equal(7, log.JobId);
+            Assert.Equal(JobStatus.Complete, log.Status);
+            Assert.Contains("<Message>ran</Message>", log.Details);
+        }
+    }
+}
