@@ -12,14 +12,19 @@ namespace SolriVex.DocumentManagement.Models
     public class ETagHelper
     {
         /// <summary>
-        /// TimeOnly leaves size null, so the tag changes only when the last write time does.
+        /// TimeOnly and CreationTime leave size null, so the tag changes only when the last write
+        /// time does. The client's cached copies carry the server's Last-Modified as their write
+        /// time, so a copy's tag equals the one the server built from its own file: Contents and
+        /// Attachment (the copy of a served file) match FileName (the server's file), and
+        /// CreationTime (a cached email, whose creation time the client resets on each use) matches
+        /// the server's time-only email tag.
         /// </summary>
         public static string CreateETag(string filePath, EtagBasis basis)
         {
             var info = new FileInfo(filePath);
             // Milliseconds are never included here, so two writes within the same second with
             // equal size give the same tag.
-            return CreateETag(info.LastWriteTimeUtc, false, basis == EtagBasis.TimeOnly ? (long?)null : info.Length);
+            return CreateETag(info.LastWriteTimeUtc, false, basis == EtagBasis.TimeOnly || basis == EtagBasis.CreationTime ? (long?)null : info.Length);
         }
 
         public static string CreateETag(DateTime date, bool includeMiliseconds = false, long? size = null)
@@ -45,6 +50,10 @@ namespace SolriVex.DocumentManagement.Models
     public enum EtagBasis
     {
        TimeAndSize,
-       TimeOnly
+       TimeOnly,
+       Contents,
+       CreationTime,
+       FileName,
+       Attachment
     }
 }
