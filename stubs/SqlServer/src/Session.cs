@@ -83,7 +83,7 @@ namespace SqlServerStandIn
           r.SkipAllHeaders();
           ushort request = r.UShort();
           if (request == 5) r.Byte(); // isolation level
-          _runner.TransactionRequest(request, r.AtEnd ? "" : r.Unicode(r.Byte()));
+          _runner.TransactionRequest(request, r.AtEnd ? "" : r.Unicode(r.Byte() / 2)); // name length in bytes
           break;
         }
         case 0x06: // attention: everything asked was already answered
