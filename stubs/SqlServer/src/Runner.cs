@@ -75,9 +75,9 @@ namespace SqlServerStandIn
         throw new SqlError(2812, $"Could not find stored procedure '{name}'.", 62);
       }
 
-      var vars = Bind(routine, args);
       try
       {
+        var vars = Bind(routine, args);
         if (routine.IsFunction)
         {
           var rows = Query(Expand(routine.Body), vars, out var columns);
