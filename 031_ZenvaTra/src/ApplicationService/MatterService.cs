@@ -12,7 +12,6 @@ using SolriVex.DocumentManagement.Models.Proxy;
 using SolriVex.PracticeManagement.ApplicationService.Matter;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
 using SolriVex.PracticeManagement.ApplicationService.Bringup;
-using SolriVex.PracticeManagement.DataSets.MatterSearchDataSetTableAdapters;
 using PracMan.Utilities;
 using SolriVex.PracticeManagement.ApplicationService.TemplateViews;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
