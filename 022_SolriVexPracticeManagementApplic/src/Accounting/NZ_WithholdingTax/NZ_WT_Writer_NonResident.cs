@@ -85,7 +85,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting.NZ_Withholdi
                     textBuilder.Append("IR67T");
                     // Every row takes its form version from the single original header row;
                     // Single() throws if there are none or several.
-                    textBuilder.Append(_utils.PadInt(Int32.Parse(data.Header_Information_Original.Single().Form_Version), 3, NZ_WT_Utils.IncludeSign.None, nameof(NRWT_Certificate_Details_OriginalRow.Form_Version)));
+                    textBuilder.Append(_utils.PadInt(Int32.Parse(data.Header_Information_Original.Single().Form_Version), 3, NZ_WT_Utils.IncludeSign.None, nameof(Header_Information_OriginalRow.Form_Version)));
                     textBuilder.Append(_utils.PadOrTruncateText(certificateRow.Clt_IRD_Nbr, 9));
                     textBuilder.Append(_utils.PadOrTruncateText(certificateRow.Payee_Surname, 30));
                     textBuilder.Append(_utils.PadOrTruncateText(certificateRow.Payee_Given_Names, 30));

@@ -71,7 +71,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting.NZ_Withholdi
                 {
                     var textBuilder = new StringBuilder();
                     textBuilder.Append("IR15T");
-                    textBuilder.Append(_utils.PadInt(Int32.Parse(data.Header_Information_Original.Single().Form_Version), 3, NZ_WT_Utils.IncludeSign.None, nameof(RWT_Certificate_Details_OriginalRow.Form_Version)));
+                    textBuilder.Append(_utils.PadInt(Int32.Parse(data.Header_Information_Original.Single().Form_Version), 3, NZ_WT_Utils.IncludeSign.None, nameof(Header_Information_OriginalRow.Form_Version)));
                     textBuilder.Append(_utils.PadOrTruncateText(certificateRow.Clt_IRD_Nbr, 9));
                     // Commas in the name become spaces before the name is padded to 74 places.
                     textBuilder.Append(_utils.PadOrTruncateText(certificateRow.Payee_Name.Replace(',',' '), 74));
