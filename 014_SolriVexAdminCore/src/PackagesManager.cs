@@ -185,6 +185,9 @@ namespace SolriVex.Admin.Core
         {
             // Uses the 32-bit program files folder on every platform.
             string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+            // Where the platform knows no such folder (Mono on Linux gives ""), it comes from the environment.
+            if (string.IsNullOrEmpty(programFiles))
+                programFiles = Environment.GetEnvironmentVariable("ProgramFiles(x86)") ?? "";
 
             return Path.Combine(programFiles, @"SolriVex\WebApplications");
         }
