@@ -5,6 +5,7 @@ namespace PelvaNix.SignIt.Client.Apis
     using System.IO;
     using System.Threading.Tasks;
     using Client.Helper;
+    using Constants;
     using Extensions;
     using Requests;
     using Responses;

@@ -4,6 +4,7 @@ using JsonConvert = Newtonsoft.Json.JsonConvert;
 
 namespace PelvaNix.SignIt.Client.Apis
 {
+    using Constants;
     using Enums;
     using Extensions;
     using Newtonsoft.Json;

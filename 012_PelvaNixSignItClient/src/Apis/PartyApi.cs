@@ -4,6 +4,7 @@ using PelvaNix.SignIt.Client.Models.Apis.Requests;
 
 namespace PelvaNix.SignIt.Client.Apis
 {
+    using Constants;
     using Extensions;
     using Newtonsoft.Json;
     using Responses;

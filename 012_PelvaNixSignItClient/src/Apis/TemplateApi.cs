@@ -2,6 +2,7 @@ namespace PelvaNix.SignIt.Client.Apis
 {
     using System;
     using System.Threading.Tasks;
+    using Constants;
     using Extensions;
     using Contracts.Template;
     using System.Net.Http;

@@ -13,6 +13,7 @@ namespace PelvaNix.SignIt.Client.Enums
         Bcc,       
         Neutral = 3,
         Approver,
-        Witness
+        Witness,
+        NotSet
     }
 }

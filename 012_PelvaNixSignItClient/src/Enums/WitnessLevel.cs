@@ -6,6 +6,10 @@ namespace PelvaNix.SignIt.Client.Enums
     public enum WitnessLevel
     {
         PartyGroupLevel,
-        PartyLevel
+        PartyLevel,
+        /// <summary>
+        /// The witness kept on the party group (KnownWitnessDetails): the same level as PartyGroupLevel.
+        /// </summary>
+        DocumentLevel = PartyGroupLevel
     }
 }

@@ -7,6 +7,9 @@ namespace PelvaNix.SignIt.Client.Enums
     {
         DocuSignAsWitness,
         AnyAsWitness,
-        KnownWitness
+        KnownWitness,
+        PickUp,
+        BookingIn,
+        PresetWitnessParty
     }
 }

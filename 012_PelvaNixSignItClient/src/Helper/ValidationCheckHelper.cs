@@ -20,7 +20,7 @@ namespace PelvaNix.SignIt.Client.Helper
             return Regex.IsMatch(emailAddress, EmailRegularExpression);
         }
 
-        public static bool IsColorCodeValid(string colorCode)
+        public static bool IsColorCodeValid(this string colorCode)
         {
             return Regex.IsMatch(colorCode, HexColorCodeRegularExpression);
         }

@@ -43,7 +43,7 @@ namespace PelvaNix.SignIt.Client.Requests
             if (!string.IsNullOrWhiteSpace(signOnBehalf))
                 CustomizedTagRequestValidation.ValidateSignOnBehalf(_baseRequest.Request.Document.PartyGroups.FirstOrDefault(partyGroup => partyGroup.PartiesType == partyGroupName), signOnBehalf, signOrder);
             
-            _baseRequest.AddParty(partyGroupName, name, email, PartyRole.Signer, PartyType.GenericParty, signOrder, signTagAnchors: signTagAnchors, signOnBehalf: signOnBehalf, 
+            _baseRequest.AddParty(partyGroupName, name, email, PartyRole.Signer, PartyType.GenericParty, signOrder, signTagAnchors: signTagAnchors, signOnBehalfOf: signOnBehalf, 
                 signingEmailTemplateId: signingEmailTemplateId, completedEmailTemplateId: completedEmailTemplateId, phone: phone, preventCompletedEmailToSigner: preventCompletedEmailToSigner);
 
             return this;

@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using PelvaNix.SignIt.Client.Models;
+using PelvaNix.SignIt.Client.Responses;
 using Newtonsoft.Json;
 
 namespace PelvaNix.SignIt.Client.Requests

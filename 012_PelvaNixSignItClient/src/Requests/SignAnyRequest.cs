@@ -69,7 +69,7 @@ namespace PelvaNix.SignIt.Client.Requests
 
         public SignAnyRequest AddParty(string partyGroupName, string name, string email, string phoneNumber, PartyRole role, int signOrder = 0)
         {
-            _baseRequest.AddParty(partyGroupName, name, email, role, PartyType.GenericParty, signOrder, phoneNumber: phoneNumber);
+            _baseRequest.AddParty(partyGroupName, name, email, role, PartyType.GenericParty, signOrder, phone: phoneNumber);
             return this;
         }
 

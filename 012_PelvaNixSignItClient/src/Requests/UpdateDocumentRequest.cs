@@ -63,7 +63,7 @@ namespace PelvaNix.SignIt.Client.Requests
         {
             CustomizedTagRequestValidation.ValidateCustomizeAnchor(signTagAnchors);
 
-            _baseRequest.AddRepresentative(partyGroupName, name, email, role, PartyType.GenericParty, signOrder, taggingOptions: signTagAnchors);
+            _baseRequest.AddRepresentative(partyGroupName, name, email, role, PartyType.GenericParty, signOrder, signTagAnchors: signTagAnchors);
             return this;
         }
         public UpdateDocumentRequest AddWitnessForPartyGroup(string partyGroupName, List<SignTagAnchor> signTagAnchors, string witnessName = null, string witnessEmail = null)
