@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using iText.Kernel.Font;
 using iText.Kernel.Geom;
 using iText.Kernel.Pdf.Annot;
 using iText.Kernel.Pdf.Navigation;
@@ -38,14 +39,24 @@ namespace iText.Kernel.Pdf
         private readonly Dictionary<Sharp.PdfPage, XGraphics> _graphics = new Dictionary<Sharp.PdfPage, XGraphics>();
         private bool _closed;
 
-        public PdfDocument(PdfWriter writer) { _writer = writer; Doc = new Sharp.PdfDocument(); }
+        public PdfDocument(PdfWriter writer)
+        {
+            FontFiles.Register();
+            _writer = writer;
+            Doc = new Sharp.PdfDocument();
+        }
 
         /// <summary>Read only: its pages can be copied into other documents.</summary>
-        public PdfDocument(PdfReader reader) { Doc = PdfSharp.Pdf.IO.PdfReader.Open(reader.FileName, PdfDocumentOpenMode.Import); }
+        public PdfDocument(PdfReader reader)
+        {
+            FontFiles.Register();
+            Doc = PdfSharp.Pdf.IO.PdfReader.Open(reader.FileName, PdfDocumentOpenMode.Import);
+        }
 
         /// <summary>Changed in place and written to the writer's file on Close.</summary>
         public PdfDocument(PdfReader reader, PdfWriter writer)
         {
+            FontFiles.Register();
             _writer = writer;
             Doc = PdfSharp.Pdf.IO.PdfReader.Open(reader.FileName, PdfDocumentOpenMode.Modify);
         }

@@ -84,12 +84,17 @@ namespace iText.Kernel.Font
             { "Times-Roman", new[] { "times.ttf", "LiberationSerif-Regular.ttf", "DejaVuSerif.ttf" } },
         };
 
-        static FontFiles()
+        /// <summary>Done before PDFsharp opens or makes a document, as form fields can ask it for fonts.</summary>
+        internal static void Register()
         {
             if (GlobalFontSettings.FontResolver == null) GlobalFontSettings.FontResolver = new FontFiles();
         }
 
-        internal static XFont Font(string file, float size) => new XFont(file, size);
+        internal static XFont Font(string file, float size)
+        {
+            Register();
+            return new XFont(file, size);
+        }
 
         private static readonly Dictionary<string, string> Found = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -115,7 +120,9 @@ namespace iText.Kernel.Font
             throw new IOException("No installed font file stands in for " + name);
         }
 
-        public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic) => new FontResolverInfo(familyName);
+        /// <summary>A family that is no font file (say a form field's default font) is drawn with the Helvetica stand-in.</summary>
+        public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic)
+            => new FontResolverInfo(File.Exists(familyName) ? familyName : Standard("Helvetica"));
         public byte[] GetFont(string faceName) => File.ReadAllBytes(faceName);
     }
 }
