@@ -25,9 +25,9 @@ namespace iText.Kernel.Pdf
     public class PdfReader : IDisposable
     {
         internal readonly string FileName;
-        internal bool Unethical;
         public PdfReader(string filename) { FileName = filename; }
-        public PdfReader SetUnethicalReading(bool unethicalReading) { Unethical = unethicalReading; return this; }
+        /// <summary>No effect: PDFsharp has no such switch; it opens what its reader can open.</summary>
+        public PdfReader SetUnethicalReading(bool unethicalReading) => this;
         public void Dispose() { }
     }
 
@@ -144,7 +144,6 @@ namespace iText.Kernel.Pdf
     {
         internal readonly PdfDocument Document;
         internal readonly Sharp.PdfPage Page;
-        internal bool IgnoreRotation;
 
         internal PdfPage(PdfDocument document, Sharp.PdfPage page) { Document = document; Page = page; }
 
@@ -156,7 +155,8 @@ namespace iText.Kernel.Pdf
             return new Rectangle((float)box.X1, (float)box.Y1, (float)(turned ? box.Height : box.Width), (float)(turned ? box.Width : box.Height));
         }
 
-        public PdfPage SetIgnorePageRotationForContent(bool ignorePageRotationForContent) { IgnoreRotation = ignorePageRotationForContent; return this; }
+        /// <summary>Not applied: the stand-in draws in the page's unrotated coordinates.</summary>
+        public PdfPage SetIgnorePageRotationForContent(bool ignorePageRotationForContent) => this;
 
         public IList<PdfAnnotation> GetAnnotations()
         {

@@ -54,24 +54,23 @@ namespace iText.Kernel.Colors
 
 namespace iText.Kernel.Font
 {
-    /// <summary>A TrueType font file; PDFsharp embeds it where text is drawn with it.</summary>
+    /// <summary>A TrueType font file; PDFsharp embeds it (with Unicode, so any encoding asked for is covered) where text is drawn with it.</summary>
     public class PdfFont
     {
         internal readonly string FontFile;
-        internal readonly string Encoding;
-        internal PdfFont(string fontFile, string encoding) { FontFile = fontFile; Encoding = encoding; }
+        internal PdfFont(string fontFile) { FontFile = fontFile; }
         internal XFont ToXFont(float size) => FontFiles.Font(FontFile, size);
     }
 
     public static class PdfFontFactory
     {
         /// <summary>A standard font by name, drawn with an installed font file of the same kind.</summary>
-        public static PdfFont CreateFont(string fontProgram) => new PdfFont(FontFiles.Standard(fontProgram), null);
+        public static PdfFont CreateFont(string fontProgram) => new PdfFont(FontFiles.Standard(fontProgram));
 
         public static PdfFont CreateFont(string fontProgram, string encoding)
         {
             if (!File.Exists(fontProgram)) throw new IOException("Font file " + fontProgram + " not found.");
-            return new PdfFont(fontProgram, encoding);
+            return new PdfFont(fontProgram);
         }
     }
 
