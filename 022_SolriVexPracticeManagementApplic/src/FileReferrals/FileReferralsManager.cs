@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.PracticeManagement.DataAccess;
 using SolriVex.PracticeManagement.DataSets;
-using SolriVex.PracticeManagement.DataSets.FileReferralsDataSetTableAdapters;
 using SolriVex.Sql;
 using SolriVex.Sql.Statements;
 using SolriVex.Sql.Tokens;

@@ -3,7 +3,6 @@ using SolriVex.DocumentManagement.Client.Http;
 using SolriVex.PracticeManagement.ApplicationService.DMS;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
 using SolriVex.PracticeManagement.DataSets;
-using SolriVex.PracticeManagement.DataSets.FoliosDataSetTableAdapters;
 using System;
 using System.IO;
 

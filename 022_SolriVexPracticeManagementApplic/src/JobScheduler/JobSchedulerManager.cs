@@ -1,7 +1,6 @@
 using SolriVex.Common;
 using SolriVex.Jobs;
 using SolriVex.PracticeManagement.DataSets;
-using SolriVex.PracticeManagement.DataSets.JobDataSetTableAdapters;
 using System;
 using System.Collections.Generic;
 using System.Linq;
