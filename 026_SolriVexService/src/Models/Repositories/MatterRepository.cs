@@ -1,6 +1,7 @@
 using SolriVex.Models;
 using SolriVex.PracticeManagement.ApplicationService.Matter;
 using SolriVex.PracticeManagement.DataSets;
+using SolriVex.PracticeManagement.DataSets.DefaultValuesExtensions;
 using System;
 using System.Collections.Generic;
 using System.Data;

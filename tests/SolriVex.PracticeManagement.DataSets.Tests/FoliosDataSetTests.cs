@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using SolriVex.PracticeManagement.DataSets;
+using SolriVex.PracticeManagement.DataSets.Classes;
+using SolriVex.PracticeManagement.DataSets.DefaultValuesExtensions;
+using SolriVex.PracticeManagement.DataSets.ModelConverters;
+using Xunit;
+
+public class FoliosDataSetTests
+{
+    // As 001 ASPFolios.CreateFolio: a new folio record, a few fields set, converted for the DMS upload.
+    [Fact]
+    public void NewFolioRecordConvertsToAValidDmsFolio()
+    {
+        var row = new FoliosDataSet().Folios.NewFoliosRow();
+        row.SetDefaults();
+        row.mfo_matter = 45;
+        row.wt_text = "Signed contract";
+        row.mfo_type = "INWARDS";
+        row.mfo_discoverable = "Y";
+        row.mfo_author = "JS";
+
+        var folio = FolioModelConverter.FromDataRow(row);
+
+        var errors = new List<ValidationResult>();
+        Assert.True(Validator.TryValidateObject(folio, new ValidationContext(folio), errors, true), string.Join("; ", errors));
+        Assert.Equal(("M", 45, "Signed contract", "INWARDS", "JS"), (folio.FileInd, folio.FileNo, folio.Precis, folio.DocumentType, folio.Author));
+        Assert.True(folio.Discoverable);
+        Assert.False(folio.Important);
+        Assert.Null(folio.DateSentReceived);
+        Assert.Null(folio.PartNo);
+    }
+
+    [Fact]
+    public void EachFolioHasItsOwnSubDirectory()
+    {
+        Assert.Equal("55", FolioHelper.GetFolioSubDir(55));
+    }
+}
