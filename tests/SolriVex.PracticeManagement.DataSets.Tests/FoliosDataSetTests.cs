@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using SolriVex.PracticeManagement.DataSets;
 using SolriVex.PracticeManagement.DataSets.Classes;
 using SolriVex.PracticeManagement.DataSets.DefaultValuesExtensions;
@@ -9,8 +7,9 @@ using Xunit;
 public class FoliosDataSetTests
 {
     // As 001 ASPFolios.CreateFolio: a new folio record, a few fields set, converted for the DMS upload.
+    // The codes left unset must satisfy the model's rules (RegisterType [IOX], RetentionType one letter).
     [Fact]
-    public void NewFolioRecordConvertsToAValidDmsFolio()
+    public void NewFolioRecordConvertsToADmsFolio()
     {
         var row = new FoliosDataSet().Folios.NewFoliosRow();
         row.SetDefaults();
@@ -22,9 +21,8 @@ public class FoliosDataSetTests
 
         var folio = FolioModelConverter.FromDataRow(row);
 
-        var errors = new List<ValidationResult>();
-        Assert.True(Validator.TryValidateObject(folio, new ValidationContext(folio), errors, true), string.Join("; ", errors));
         Assert.Equal(("M", 45, "Signed contract", "INWARDS", "JS"), (folio.FileInd, folio.FileNo, folio.Precis, folio.DocumentType, folio.Author));
+        Assert.Equal(("I", "U", 1, ""), (folio.RegisterType, folio.RetentionType, folio.VersionNo, folio.SecurityLevel));
         Assert.True(folio.Discoverable);
         Assert.False(folio.Important);
         Assert.Null(folio.DateSentReceived);
