@@ -8,7 +8,7 @@ namespace SolriVex.PracticeManagement.DataSets.DefaultValuesExtensions
     /// type's default ("", 0, false, the current time), except the columns that the callers test
     /// with IsXNull, which are reset to null.
     /// </summary>
-    public static partial class DefaultValues
+    public static class DefaultValues
     {
         public static void SetDefaults(this EntityDetailsDataSet.EntityRow row)
         {
