@@ -356,7 +356,7 @@ namespace SolriVex.DocumentManagement.Client.Http
                 return AddFolioContinuation(response);
         }
 
-        public async Task<int> UploadNewFolioWithAttachment(Folio newFolio, Stream inputStream, string postedFileName, CancellationToken cancellationToken)
+        public async Task<int> UploadNewFolioWithAttachment(Folio newFolio, Stream inputStream, string postedFileName, CancellationToken cancellationToken = default)
         {
             // GetLastWriteTimeUtc does not throw for a missing file; it returns the file-time base
             // value instead. The value is sent only in the chunked path.
@@ -467,7 +467,7 @@ namespace SolriVex.DocumentManagement.Client.Http
 
         }
 
-        public async Task<int> UploadNewFolioWithAttachment(Folio newFolio, string fileName, CancellationToken cancellationToken)
+        public async Task<int> UploadNewFolioWithAttachment(Folio newFolio, string fileName, CancellationToken cancellationToken = default)
         {
             using (FileStream strmFile = File.OpenRead(fileName))
                 return await UploadNewFolioWithAttachment(newFolio, strmFile, fileName, cancellationToken);

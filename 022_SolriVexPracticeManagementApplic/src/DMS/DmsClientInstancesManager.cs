@@ -57,7 +57,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.DMS
 
 			if (dmsServiceSettings != null)
 			{
-				dmsClient = new DmsClient(dmsServiceSettings.ServiceUrl, dmsServiceSettings.Mnemonic, opFlags1SupportEnabled: true);
+				dmsClient = new DmsClient(dmsServiceSettings.ServiceUrl, dmsServiceSettings.Mnemonic);
 
 				RegisterClient(serverMnemonic, dmsClient);
 			}
