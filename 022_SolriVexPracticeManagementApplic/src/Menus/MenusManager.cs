@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using SolriVex.PracticeManagement.DataSets;
-using Sql = SolriVex.Sql.SqlManager;
 using SolriVex.Sql.Statements;
 using SolriVex.Sql.Tokens;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
@@ -10,6 +9,7 @@ using SolriVex.PracticeManagement.ApplicationService.General;
 
 namespace SolriVex.PracticeManagement.ApplicationService.Menus
 {
+	using Sql = SolriVex.Sql.SqlManager;
 	/// <summary>
 	/// Menus
 	/// </summary>

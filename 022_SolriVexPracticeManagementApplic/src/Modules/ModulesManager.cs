@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using SolriVex.PracticeManagement.DataSets;
-using Sql = SolriVex.Sql.SqlManager;
 using SolriVex.Sql.Statements;
 using SolriVex.Sql.Tokens;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
@@ -11,6 +10,7 @@ using SolriVex.PracticeManagement.ApplicationService.Parameters;
 
 namespace SolriVex.PracticeManagement.ApplicationService.Modules
 {
+	using Sql = SolriVex.Sql.SqlManager;
 	/// <summary>
 	/// Modules
 	/// </summary>

@@ -1,12 +1,9 @@
 using SolriVex.Common;
 using SolriVex.Common.GlobalParameters;
-using SolriVex.PracticeManagement.ApplicationService.DataMigration;
-using SolriVex.PracticeManagement.ApplicationService.DundasCube;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.PracticeManagement.ApplicationService.General;
 using SolriVex.PracticeManagement.DataSets;
 using SolriVex.PracticeManagement.DataSets.DefaultValuesExtensions;
-using SolriVex.PracticeManagement.DataSets.Reports;
 using SolriVex.Sql;
 using SolriVex.Sql.Statements;
 using SolriVex.Sql.Tokens;

@@ -5,7 +5,6 @@ using SolriVex.Protect;
 using SolriVex.SqlLibrary.SqlClient;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
 using SolriVex.PracticeManagement.DataSets;
-using SolriVex.PracticeManagement.SqlLibrary;
 using TwoFactorAuthNet;
 
 namespace SolriVex.PracticeManagement.ApplicationService.Resources

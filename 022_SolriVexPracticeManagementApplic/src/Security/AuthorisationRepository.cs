@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using SolriVex.Common.Enums;
-using SolriVex.Common.Security;
 
 namespace SolriVex.PracticeManagement.ApplicationService.Security
 {

@@ -3,6 +3,8 @@ using System.Runtime.Serialization;
 
 namespace SolriVex.PracticeManagement.ApplicationService.Security
 {
+    using Exception = System.Exception;
+
     [Serializable]
     public class SingleSignOnException : Exception
     {

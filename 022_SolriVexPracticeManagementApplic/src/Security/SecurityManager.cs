@@ -13,7 +13,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Claims;
 using System.Security.Cryptography.X509Certificates;
-using HttpBearerTools;
 using SolriVex.Common.ExtensionMethods;
 using SolriVex.LogProvider;
 using SolriVex.PracticeManagement.ApplicationService.Exception;

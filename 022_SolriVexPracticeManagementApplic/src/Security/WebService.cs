@@ -1,8 +1,6 @@
 using SolriVex.Common;
 using SolriVex.PracticeManagement.ApplicationService.Helpers;
 using SolriVex.PracticeManagement.ApplicationService.Helpers.Events.Interfaces;
-using SolriVex.PracticeManagement.ApplicationService.KeyManager;
-using SolriVex.PracticeManagement.DBAccess.DALSqlController;
 
 namespace SolriVex.PracticeManagement.ApplicationService.Security
 {

@@ -329,7 +329,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Systems
 
         public void InsertSystemLogMessage(string application, string dataType, int id, string action, string details, char flag, DateTime date, string userId)
         {
-            IDbConnection lyrConn = SqlManager.CreateConnection(commitOnClose: true);
+            IDbConnection lyrConn = SqlManager.CreateConnection(true);
             IDbTransaction trans = null;
 
             try
