@@ -39,7 +39,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Security
                     certificates.AddRange(securityKeys.Select(token => new X509Certificate2(token.GetX509RawData())));
                 }
                 else
-                    throw new Exception("Invalid Federation Metadata document");
+                    throw new System.Exception("Invalid Federation Metadata document");
             }
 
             return certificates;
