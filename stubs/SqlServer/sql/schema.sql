@@ -27,3 +27,21 @@ CREATE TABLE IF NOT EXISTS Parameters (
   par_act_usr varchar,
   UNIQUE (Par_Type, Par_Code)
 );
+
+-- Resources (staff and users), as ResourcesDataSet.Resources names them; re_2fa_secret holds the encrypted
+-- two-factor secret (TwoFactorManager).
+CREATE TABLE IF NOT EXISTS Resources (
+  re_id integer PRIMARY KEY AUTOINCREMENT,
+  re_res_no varchar NOT NULL UNIQUE,
+  re_descript varchar,
+  re_sdescript varchar,
+  re_type varchar,
+  re_office varchar,
+  re_email_address varchar,
+  re_password varchar,
+  re_system_access varchar,
+  re_search_logins varchar,
+  re_2fa_secret varchar,
+  re_act_date datetime,
+  re_act_usr varchar
+);
