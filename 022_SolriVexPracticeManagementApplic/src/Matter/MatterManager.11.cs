@@ -5,8 +5,6 @@ using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.PracticeManagement.DataSets;
 using SolriVex.Sinks;
 using SolriVex.Sql;
-using SolriVex.Sql.Conditions;
-using SolriVex.Sql.Expressions;
 using SolriVex.Sql.Statements;
 using SolriVex.Sql.Tokens;
 using Microsoft.SqlServer.Server;

@@ -1,8 +1,6 @@
 using System ;
 using System.Data ;
 using System.Data.Common ;
-using SolriVex.Maintenance ;
-using SolriVex.Transaction ;
 using SolriVex.Sql ;
 using SolriVex.Sql.Statements ;
 using SolriVex.Sql.Tokens ;

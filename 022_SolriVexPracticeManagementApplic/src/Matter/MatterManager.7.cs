@@ -6,9 +6,7 @@ using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.Sql;
 using SolriVex.Sql.Statements;
 using SolriVex.Sql.Tokens;
-using SolriVex.Sql.Utilities;
 using System.Data.Common;
-using SolriVex.PracticeManagement.ApplicationService.Common;
 using System.Data.OleDb;
 using SolriVex.PracticeManagement.ApplicationService.Entity;
 

@@ -8,9 +8,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Matter
     using SolriVex.Sql.Clauses;
     using SolriVex.Sql.Tokens;
     using SolriVex.Common;
-    using SolriVex.PracticeManagement.ApplicationService.TransactionManager;
     using SolriVex.PracticeManagement.DataSets;
-    using SolriVex.PracticeManagement.DataSets.Base;
     using SolriVex.PracticeManagement.ApplicationService.Exception;
     using SolriVex.LogProvider;
 

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using SolriVex.Common;
 using SolriVex.Sql;
 using SolriVex.Sql.Tokens;
-using SolriVex.Sql.Right;
 using SolriVex.Sql.Statements;
 using SolriVex.PracticeManagement.ApplicationService;
 using SolriVex.PracticeManagement.ApplicationService.General;

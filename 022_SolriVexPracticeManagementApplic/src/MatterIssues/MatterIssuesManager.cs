@@ -1,6 +1,5 @@
 #region Using Directives
 
-using SolriVex.Common.Exceptions;
 using SolriVex.PracticeManagement.ApplicationService.MatterIssues;
 using SolriVex.PracticeManagement.DataSets;
 using SolriVex.Sql;

@@ -8,8 +8,6 @@ using SolriVex.Sinks;
 using SolriVex.Sql;
 using SolriVex.Sql.Statements;
 using SolriVex.Sql.Tokens;
-using SolriVex.Sql.Expressions;
-using SolriVex.Sql.Conditions;
 
 namespace SolriVex.PracticeManagement.ApplicationService.MatterParty
 {
