@@ -14,7 +14,6 @@ using SolriVex.PracticeManagement.ApplicationService.Helpers.Events.Interfaces;
 using SolriVex.PracticeManagement.ApplicationService.Helpers.Events.Notifications;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
 using SolriVex.PracticeManagement.DataSets;
-using SolriVex.PracticeManagement.DataSets.Extensions;
 using SolriVex.Sql;
 using SolriVex.Sql.Statements;
 using SolriVex.Sql.Tokens;

@@ -1,6 +1,5 @@
 using Dataset = SolriVex.PracticeManagement.DataSets;
 using SolriVex.Common;
-using SolriVex.PracticeManagement.ApplicationService.Practice;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,9 +9,7 @@ using System.Text;
 using SqlToken = SolriVex.Sql.Tokens;
 using SqlStatement = SolriVex.Sql.Statements;
 using SqlManager = SolriVex.Sql.SqlManager;
-using SolriVex.Exception;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
-using SolriVex.Data;
 using SolriVex.PracticeManagement.DataSets;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
 using SolriVex.PracticeManagement.ApplicationService.Assets;
@@ -191,7 +188,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.GeneralLedger
                 newRow.glf_type = row.TransactionType;
                 // Taxable lines are posted net of tax; the tax portion goes to its own row on the
                 // tax account below, so the two rows together carry the full amount.
-                newRow.glf_amount = row.GSTStatusIsTaxable ? GlobalParameters.Gst.GetAmountExcltGst(row.Amount, gstRate) : row.Amount;
+                newRow.glf_amount = row.GSTStatusIsTaxable ? SolriVex.Common.GlobalParameters.Gst.GetAmountExcltGst(row.Amount, gstRate) : row.Amount;
                 newRow.glf_gst_status = row.GSTStatusCode;
                 newRow.glf_nar = row.Description;
                 newRow.glf_acct_no = row.Account;

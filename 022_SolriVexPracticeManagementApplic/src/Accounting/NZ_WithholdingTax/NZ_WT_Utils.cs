@@ -94,7 +94,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting.NZ_Withholdi
             var numberPart = Math.Abs(input).ToString();
 
             if (signChar.Length + numberPart.Length > length)
-                throw new Exception("Invalid data for file export, " + fieldName + " is too big");
+                throw new System.Exception("Invalid data for file export, " + fieldName + " is too big");
 
             return signChar + new string('0', length - signChar.Length - numberPart.Length) + numberPart;
         }

@@ -1,4 +1,3 @@
-using CsvHelper.Configuration.Attributes;
 using SolriVex.Common.Enums;
 using SolriVex.PracticeManagement.ApplicationService.Helpers.CsvParser;
 

@@ -69,7 +69,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.GeneralLedger.CsvImport
             // rate; GST-free lines carry zero GST.
             GstAmount = csvRecord.GstStatus.IsGstFree()
                 ? decimal.Zero
-                : GlobalParameters.Gst.GetGstFromAmountInclGst(Amount, gst);
+                : SolriVex.Common.GlobalParameters.Gst.GetGstFromAmountInclGst(Amount, gst);
 
             _isNzl = isNzl;
             GstStatus = csvRecord.GstStatus;
