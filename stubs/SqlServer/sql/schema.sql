@@ -45,3 +45,13 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_act_date datetime,
   re_act_usr varchar
 );
+
+-- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
+-- and accrual basis (AccountingManager.GetBankDetails).
+CREATE TABLE IF NOT EXISTS Bank (
+  bk_bank varchar PRIMARY KEY,
+  bk_name varchar,
+  bk_type int NOT NULL DEFAULT 0,
+  bk_cash_balance decimal(15,2) NOT NULL DEFAULT 0,
+  bk_accrual_balance decimal(15,2) NOT NULL DEFAULT 0
+);
