@@ -5,8 +5,8 @@ using SolriVex.PracticeManagement.ApplicationService.Parameters;
 using Xunit;
 
 /// <summary>Accounting: the bank details TrustManager checks for overdrawn trust banks, the trust transfer narrative.</summary>
-[Collection("SqlServer")]
-public class AccountingTests : IClassFixture<SqlServerFixture>
+[Collection("database")]
+public class AccountingTests
 {
     private readonly SqlServerFixture _server;
 
