@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
-using SolriVex.PracticeManagement.DataAccess;
 using SolriVex.PracticeManagement.DataSets;
 using SolriVex.Sql;
 using SolriVex.Sql.Statements;

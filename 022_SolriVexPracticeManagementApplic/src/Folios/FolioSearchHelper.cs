@@ -138,7 +138,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Folios
                             // task.
                             tasks.RemoveAt(index);
                         }
-                        catch (Exception ex)
+                        catch (System.Exception ex)
                         {
                             errors.Add(ex.Message);
                         }
