@@ -9,8 +9,6 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
-using obvovan.data;
-using SolriVex.PracticeManagement.DataAccess;
 using SolriVex.PracticeManagement.DataSets;
 
 namespace SolriVex.PracticeManagement.ApplicationService.Payroll
