@@ -6,9 +6,7 @@ using SolriVex.Sql.Tokens;
 using SolriVex.Sql.Statements;
 using SolriVex.PracticeManagement.DataSets;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
-using SolriVex.PracticeManagement.ApplicationService.Utilities;
 using SolriVex.PracticeManagement.ApplicationService.General;
-using SolriVex.Utilities;
 
 namespace SolriVex.PracticeManagement.ApplicationService.Attributes
 {

@@ -12,7 +12,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Entity
     using Exception;
     using Parameters;
     using System.Collections.Generic;
-    using Common.Util.Extension;
+    using System.Data.Common;
     using Matter;
     using General;
     using System.Linq;
@@ -201,7 +201,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Entity
             sp.Parameters.Add(new Parameter("w_datet", to));
             // The procedure takes a one-letter code: "V" ranks by value, and any other
             // TopClientType sends "N".
-            sp.Parameters.Add(new Parameter("w_valnum", type == TopClientType.ValueClients ? "V" : "N"));
+            sp.Parameters.Add(new Parameter("w_valnum", type == TopClientType.Value ? "V" : "N"));
             sp.Parameters.Add(new Parameter("w_max_records", maxRecords));
             // The flag goes to the procedure as "Y"/"N" rather than as a bool.
             sp.Parameters.Add(new Parameter("w_use_credit_control_relation", useCreditControlRelation ? "Y" : "N"));
