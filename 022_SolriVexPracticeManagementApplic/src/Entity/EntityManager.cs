@@ -9,6 +9,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Entity
     using Sql.Tokens;
     using PracticeManagement.DataSets;
     using DataSets;
+    using DataSets.DefaultValuesExtensions;
     using Exception;
     using Parameters;
     using System.Collections.Generic;
