@@ -27,3 +27,167 @@ CREATE TABLE IF NOT EXISTS Parameters (
   par_act_usr varchar,
   UNIQUE (Par_Type, Par_Code)
 );
+
+-- Litigation (part 009): one table per typed DataSet table that its gsp_ls_* procedures save; x_act_date is
+-- the action date a save compares (optimistic concurrency) and renews.
+CREATE TABLE IF NOT EXISTS ls_Parties (
+  pa_id integer PRIMARY KEY AUTOINCREMENT,
+  pa_matter_no int,
+  pa_party_name varchar(60),
+  pa_party_type varchar(30),
+  pa_act_date datetime,
+  pa_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_Boxes (
+  bx_id integer PRIMARY KEY AUTOINCREMENT,
+  bx_box_no varchar(20),
+  bx_location varchar(30),
+  bx_matter_no int,
+  bx_recd_date datetime,
+  bx_recd_from varchar(50),
+  bx_remarks varchar(50),
+  bx_ret_date datetime,
+  bx_act_date datetime,
+  bx_act_user varchar(8),
+  UNIQUE (bx_matter_no, bx_box_no)
+);
+CREATE TABLE IF NOT EXISTS ls_MatterCases (
+  lcma_matter int PRIMARY KEY,
+  lcma_desc varchar(50),
+  lcma_doc_directory varchar(128),
+  lcma_last_updated datetime,
+  lcma_sec_level varchar(2),
+  lcma_act_date datetime,
+  lcma_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_CaseAttributes (
+  lcaf_id integer PRIMARY KEY AUTOINCREMENT,
+  lcaf_data_type varchar(2),
+  lcaf_desc varchar(30),
+  lcaf_disp_seq int,
+  lcaf_field_id varchar(2),
+  lcaf_help_text varchar(50),
+  lcaf_mandatory varchar(1),
+  lcaf_matter int,
+  lcaf_remarks7 varchar(1024),
+  lcaf_act_date datetime,
+  lcaf_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_DataTypes (
+  dt_id integer PRIMARY KEY AUTOINCREMENT,
+  dt_data_type varchar(2),
+  dt_desc varchar(30),
+  dt_matter int,
+  dt_no_values varchar(1),
+  dt_remark varchar(40),
+  dt_act_date datetime,
+  dt_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_DataValues (
+  dtv_id integer PRIMARY KEY AUTOINCREMENT,
+  dtv_data_type varchar(2),
+  dtv_matter int,
+  dtv_value varchar(128),
+  dtv_name varchar(40),
+  dtv_organisation varchar(40),
+  dtv_position varchar(40),
+  dtv_act_date datetime,
+  dtv_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_Notations (
+  no_id integer PRIMARY KEY AUTOINCREMENT,
+  folio_no int,
+  no_date datetime,
+  no_info7 varchar(4096),
+  no_matter int,
+  no_page_no int,
+  officer_id varchar(8),
+  no_act_date datetime,
+  no_act_usr varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_RelatedData (
+  rdv_id integer PRIMARY KEY AUTOINCREMENT,
+  rdv_child int,
+  rdv_data_type varchar(2),
+  rdv_matter int,
+  rdv_parent int,
+  rdv_reason varchar(40),
+  rdv_reason_oth varchar(40),
+  rdv_act_date datetime,
+  rdv_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_RelatedFolios (
+  for_id integer PRIMARY KEY AUTOINCREMENT,
+  for_comments varchar(256),
+  for_folio_no int,
+  for_matter_no int,
+  for_reason varchar(1),
+  for_rel_fno int,
+  for_act_date datetime,
+  for_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_TheirDiscovery (
+  td_id integer PRIMARY KEY AUTOINCREMENT,
+  td_discovery_no varchar(14),
+  td_folio_no int,
+  td_matter_no int,
+  td_party_id int,
+  td_act_date datetime,
+  td_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_Folios (
+  folio_no int PRIMARY KEY,
+  lfo_date_crt datetime,
+  lfo_date_end datetime,
+  lfo_date_flag varchar(3),
+  lfo_date_recd datetime,
+  lfo_description varchar(50),
+  lfo_discoverable varchar(1),
+  lfo_document_no varchar(16),
+  lfo_exhibit_comments varchar(256),
+  lfo_exhibit_no varchar(20),
+  lfo_host_document_no varchar(16),
+  lfo_ins_user varchar(8),
+  lfo_location varchar(30),
+  lfo_matter int,
+  lfo_no_pages int,
+  lfo_non_paper varchar(1),
+  lfo_orig_fol varchar(1),
+  lfo_our_disc varchar(14),
+  lfo_page int,
+  lfo_priv_basis varchar(50),
+  lfo_privileged varchar(1),
+  lfo_register char(1),
+  lfo_in_discovery_list varchar(50),
+  lfo_review_date datetime,
+  lfo_reviewed_by varchar(8),
+  lfo_sec_level varchar(2),
+  lfo_source int,
+  lfo_text_word7 varchar(2048),
+  lfo_transcript varchar(256),
+  lfo_volume varchar(10),
+  lfo_act_date datetime,
+  lfo_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_AttributeIndexes (
+  dai_id integer PRIMARY KEY AUTOINCREMENT,
+  dai_matter int,
+  dai_folio_no int,
+  dai_field_id varchar(2),
+  dai_data_type varchar(2),
+  dai_dv_id int,
+  dai_act_date datetime,
+  dai_act_user varchar(8)
+);
+CREATE TABLE IF NOT EXISTS ls_DocumentNumbers (
+  vd_id integer PRIMARY KEY AUTOINCREMENT,
+  vd_matter int NOT NULL,
+  vd_no varchar(16) NOT NULL,
+  UNIQUE (vd_matter, vd_no)
+);
+
+-- Numbering sequences of srvsys_nextnoc: the last number given per application code ('FO' folios, ...).
+CREATE TABLE IF NOT EXISTS sys_NextNumbers (
+  nn_application varchar PRIMARY KEY,
+  nn_last int NOT NULL
+);

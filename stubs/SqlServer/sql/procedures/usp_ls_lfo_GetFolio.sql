@@ -1,0 +1,3 @@
+-- One folio.
+-- @p_Folio_No int
+SELECT * FROM ls_Folios WHERE folio_no = @p_Folio_No;

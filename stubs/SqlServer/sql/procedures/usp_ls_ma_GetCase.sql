@@ -1,0 +1,3 @@
+-- One case (litigation matter).
+-- @p_cma_matter int
+SELECT * FROM ls_MatterCases WHERE lcma_matter = @p_cma_matter;
