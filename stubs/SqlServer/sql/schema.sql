@@ -28,6 +28,34 @@ CREATE TABLE IF NOT EXISTS Parameters (
   UNIQUE (Par_Type, Par_Code)
 );
 
+-- Resources (staff and users), as ResourcesDataSet.Resources names them; re_2fa_secret holds the encrypted
+-- two-factor secret (TwoFactorManager).
+CREATE TABLE IF NOT EXISTS Resources (
+  re_id integer PRIMARY KEY AUTOINCREMENT,
+  re_res_no varchar NOT NULL UNIQUE,
+  re_descript varchar,
+  re_sdescript varchar,
+  re_type varchar,
+  re_office varchar,
+  re_email_address varchar,
+  re_password varchar,
+  re_system_access varchar,
+  re_search_logins varchar,
+  re_2fa_secret varchar,
+  re_act_date datetime,
+  re_act_usr varchar
+);
+
+-- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
+-- and accrual basis (AccountingManager.GetBankDetails).
+CREATE TABLE IF NOT EXISTS Bank (
+  bk_bank varchar PRIMARY KEY,
+  bk_name varchar,
+  bk_type int NOT NULL DEFAULT 0,
+  bk_cash_balance decimal(15,2) NOT NULL DEFAULT 0,
+  bk_accrual_balance decimal(15,2) NOT NULL DEFAULT 0
+);
+
 -- Litigation (part 009): one table per typed DataSet table that its gsp_ls_* procedures save; x_act_date is
 -- the action date a save compares (optimistic concurrency) and renews.
 CREATE TABLE IF NOT EXISTS ls_Parties (
