@@ -29,7 +29,9 @@ CREATE TABLE IF NOT EXISTS Parameters (
 );
 
 -- Resources (staff and users), as ResourcesDataSet.Resources names them; re_2fa_secret holds the encrypted
--- two-factor secret (TwoFactorManager).
+-- two-factor secret (TwoFactorManager); re_p_method 1 marks an old-style password hash (LoginHelper converts
+-- it at the next login); re_login_attempt(_time) count failed logins (FailedLoginsTracker); the login
+-- reports an expired password once re_password_expiry has passed.
 CREATE TABLE IF NOT EXISTS Resources (
   re_id integer PRIMARY KEY AUTOINCREMENT,
   re_res_no varchar NOT NULL UNIQUE,
@@ -39,6 +41,10 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_office varchar,
   re_email_address varchar,
   re_password varchar,
+  re_p_method int,
+  re_password_expiry datetime,
+  re_login_attempt int,
+  re_login_attempt_time datetime,
   re_system_access varchar,
   re_search_logins varchar,
   re_2fa_secret varchar,
@@ -54,4 +60,26 @@ CREATE TABLE IF NOT EXISTS Bank (
   bk_type int NOT NULL DEFAULT 0,
   bk_cash_balance decimal(15,2) NOT NULL DEFAULT 0,
   bk_accrual_balance decimal(15,2) NOT NULL DEFAULT 0
+);
+
+-- Successful logins: who, from which computer, user and domain, with which version and login system, when
+-- (SecurityManager.UpdateLoginHistory).
+CREATE TABLE IF NOT EXISTS LoginHistory (
+  lh_id integer PRIMARY KEY AUTOINCREMENT,
+  lh_userid varchar NOT NULL,
+  lh_computer_name varchar,
+  lh_win_user_name varchar,
+  lh_domain varchar,
+  lh_version varchar,
+  lh_login_system varchar,
+  lh_date datetime
+);
+
+-- The versions that the database requires of the application service and the clients, and its own schema
+-- version (SystemManager.CheckVersions).
+CREATE TABLE IF NOT EXISTS ZVersion (
+  ver_id integer PRIMARY KEY AUTOINCREMENT,
+  ver_bus_layer varchar,
+  ver_client varchar,
+  ver_database varchar
 );
