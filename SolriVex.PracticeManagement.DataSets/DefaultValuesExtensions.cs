@@ -4,12 +4,66 @@ using System.Data;
 namespace SolriVex.PracticeManagement.DataSets.DefaultValuesExtensions
 {
     /// <summary>
-    /// Defaults of the typed rows that the managers create new: every column is reset to its
-    /// type's default ("", 0, false, the current time), except the columns that the callers test
-    /// with IsXNull, which are reset to null.
+    /// Defaults of the typed rows that the managers create new. Entity, folio and matter rows: every
+    /// column is reset to its type's default ("", 0, false, the current time), except the columns that
+    /// the callers test with IsXNull, which are reset to null.
     /// </summary>
     public static class DefaultValues
     {
+        /// <summary>
+        /// Default values of a new bring-up row. Every column that BringUpsManager.UpdateBringUps
+        /// reads through a typed property gets a value, so a caller may set only the fields it knows.
+        /// The original limit date and the reminder time stay null: the update sends DBNull for them.
+        /// </summary>
+        public static void SetDefaults(this BringUpsDataSet.To_Do_ListRow row)
+        {
+            row.tdl_act_date = DateTime.Now;
+            row.tdl_act_user = "";
+            row.tdl_client_web_access = "N";
+            row.tdl_details = "";
+            row.tdl_est_time = 0;
+            row.tdl_limit_date = DateTime.Today;
+            row.tdl_nxt_act = "";
+            row.tdl_nxt_task = "";
+            row.tdl_officer = "";
+            row.tdl_ol_ref = "";
+            row.tdl_orig_officer = "";
+            row.tdl_override_template = "";
+            row.tdl_owner = "";
+            row.tdl_priority = 0;
+            row.tdl_ref_ind = "";
+            row.tdl_ref_no = "";
+            row.tdl_reminder_flag = "N";
+        }
+
+        /// <summary>
+        /// Default values of a new parameter row. Every column that ParametersManager.UpdateParameters
+        /// reads through a typed property gets a value, so a caller may set only the fields it knows.
+        /// Par_Date stays null: the update sends DBNull for it.
+        /// </summary>
+        public static void SetDefaults(this ParametersDataSet.ParametersRow row)
+        {
+            row.Par_Acct1 = "";
+            row.par_act_date = DateTime.Now;
+            row.par_act_usr = "";
+            row.Par_Code = "";
+            row.Par_Descript = "";
+            row.par_details_1 = "";
+            row.par_details_2 = "";
+            row.par_details_3 = "";
+            row.par_details_4 = "";
+            row.par_details7 = "";
+            row.Par_Flag = "";
+            row.Par_ID = 0;
+            row.Par_Num1 = 0;
+            row.Par_Num2 = 0;
+            row.Par_Num3 = 0;
+            row.Par_parent = "";
+            row.Par_Type = "";
+            row.par_visible = "";
+            row.par_tree_parent = "";
+        }
+
         public static void SetDefaults(this EntityDetailsDataSet.EntityRow row)
         {
             var t = (EntityDetailsDataSet.EntityDataTable)row.Table;
