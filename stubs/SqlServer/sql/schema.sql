@@ -55,3 +55,25 @@ CREATE TABLE IF NOT EXISTS Bank (
   bk_cash_balance decimal(15,2) NOT NULL DEFAULT 0,
   bk_accrual_balance decimal(15,2) NOT NULL DEFAULT 0
 );
+
+-- Field properties (labels, help texts, Y/N settings), as ZlmPropertiesDataSet.ZLM_Properties names them.
+-- No DataSet names the last three: the table a field belongs to (usp_lm_SearchByFields' p_table) and, for
+-- the web service's data access (027 ZlmPropertiesMapper), the name it shows the column under and whether
+-- the column holds a Y/N flag.
+CREATE TABLE IF NOT EXISTS ZLM_Properties (
+  lm_id integer PRIMARY KEY AUTOINCREMENT,
+  lm_type int,
+  lm_name varchar NOT NULL,
+  lm_description varchar,
+  lm_label varchar,
+  lm_generate varchar,
+  lm_audit varchar,
+  lm_func_group varchar,
+  lm_allow_delete varchar,
+  lm_date_only varchar,
+  lm_merge varchar,
+  lm_par_type varchar,
+  lm_table varchar,
+  lm_service_field_name varchar,
+  lm_flag_field varchar
+);
