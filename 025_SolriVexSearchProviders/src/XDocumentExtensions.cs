@@ -250,9 +250,8 @@ namespace SolriVex.SearchProviders
                                                         new XAttribute(XNamespace.Xmlns + LegalSearchProviderResource.XMLSchemaMSSerializationArraysNamespacePrefix, mssa.NamespaceName),
                                                         new XAttribute(XNamespace.Xmlns + LegalSearchProviderResource.SOAPXMLSchemaInstanceNamespacePrefix, xsi));
 
-                                // Post-increment passes the current depth to the child, then
-                                // raises it for the next sibling.
-                                parent.Add(ConvertInputToSoapRequestElement(ary, child, processItem, recursionDepth++, ref processedItems, uri, options));
+                                // Each item is walked under its full indexed path, one level deeper.
+                                parent.Add(ConvertInputToSoapRequestElement(ary, itm, processItem, recursionDepth + 1, ref processedItems, uri, options));
                             }
                             processItem = input.Where((i) => processArrayItems.Any((a) => i.Key.StartsWith(a))).ToDictionary((i) => i.Key, (i) => i.Value);
                             // The remaining segments were handled inside the recursive calls, so
@@ -266,14 +265,15 @@ namespace SolriVex.SearchProviders
                             if (elements.ToList().IndexOf(child) != (elements.Count() - 1))
                             {
                                 processItem = input.Where(i => i.Key.Contains(parentElem.ToString())).ToDictionary(i => i.Key, i => i.Value);
-                                parent.Add(ConvertInputToSoapRequestElement(new XElement(parent.Name.Namespace + child), child, processItem, recursionDepth++, ref processedItems, uri, options));
+                                parent.Add(ConvertInputToSoapRequestElement(new XElement(parent.Name.Namespace + child), parentElem.ToString(), processItem, recursionDepth + 1, ref processedItems, uri, options));
                                 break;
                             }
                             else
                             {
                                 // Leaf values normally take the parent's namespace.
                                 XNamespace node = parent.Name.Namespace;
-                                if (parentName.Contains('[') || parentName.Contains(']'))
+                                // Under an array item, whose path ends in its index.
+                                if (parentName.EndsWith("]"))
                                 {
                                     if ((options & CreateXElementOptions.SerializationArrayNamespaceForArrays) == CreateXElementOptions.SerializationArrayNamespaceForArrays)
                                         node = parent.Attributes().First((a) => a.IsNamespaceDeclaration && a.Value == mssa.NamespaceName).Value;
