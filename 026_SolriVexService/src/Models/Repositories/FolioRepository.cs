@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Security.Cryptography;
+using SolriVex.Models.Folio;
+using SolriVex.PracticeManagement.ApplicationService.Folios;
+using SolriVex.Web.Helpers;
+
+namespace SolriVex.Service.Models.Repositories
+{
+    /// <summary>
+    /// Reads folios (file documents) through the practice system's folio search, and hands out
+    /// signed URLs for them.
+    /// </summary>
+    public class FolioRepository
+    {
+        public List<Folio> Get(int? folioNo, string fileInd, int? fileNo, string author, int maxRecords, string filterUser, string filterUserCwa)
+        {
+            return new FoliosManager().SearchByVarious(folioNo, fileInd, fileNo, author, maxRecords, filterUser, filterUserCwa)
+                .AsEnumerable().Select(ToModel).ToList();
+        }
+
+        /// <summary>
+        /// The folio when the user may see it, else null. The authorisation time is not used.
+        /// </summary>
+        public Folio Get(int folioNo, string user, TimeSpan authorizeTime)
+        {
+            return Get(folioNo, null, null, null, 0, user, null).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The request URL with a random signature added, recorded against the folio and the user.
+        /// </summary>
+        public string GetFolioSignedURL(string requestUri, int folioNo, string user)
+        {
+            var signature = new byte[32];
+            using (var rng = RandomNumberGenerator.Create())
+                rng.GetBytes(signature);
+            string signedUrl = new Uri(requestUri).AddQueryParam("signature", Convert.ToBase64String(signature)).AbsoluteUri;
+            int expiryHours = (int)Math.Ceiling(Constants.UrlAuthorizeTime.TotalHours);
+            new FoliosManager().CreateSignedURL(folioNo, signedUrl, expiryHours, user);
+            return signedUrl;
+        }
+
+        /// <summary>
+        /// The matter's folios that the user may see through client web access; Url is set only for
+        /// folios with an attachment.
+        /// </summary>
+        public IEnumerable<FolioDTO> GetMatterFolios(int matterNo, string user)
+        {
+            return new FoliosManager().SearchByVarious(null, "M", matterNo, null, 0, null, user).AsEnumerable()
+                .Select(r => new FolioDTO(r.Field<int>("Folio_No"), r.Field<string>("wt_summary"), r.Field<DateTime>("mfo_date_crt"),
+                    System.IO.Path.GetExtension(r.Field<string>("fs_file_name") ?? ""), r.Field<string>("mfo_author"),
+                    string.IsNullOrEmpty(r.Field<string>("fs_file_name")) ? null : r.Field<int>("Folio_No").ToString()));
+        }
+
+        /// <summary>
+        /// A relative URL under which the user may add folios to the container until it expires.
+        /// </summary>
+        public Uri GetUploadUrl(FolioContainerType containerType, int containerId, string user, TimeSpan authorizeTime)
+        {
+            string expires = Uri.EscapeDataString(DateTime.UtcNow.Add(authorizeTime).ToString("o"));
+            return new Uri($"api/V4/{containerType.ToString().ToLowerInvariant()}s/{containerId}/folios?user={Uri.EscapeDataString(user ?? "")}&expires={expires}", UriKind.Relative);
+        }
+
+        private static Folio ToModel(DataRow r)
+        {
+            string fileName = r.Field<string>("fs_file_name");
+            return new Folio
+            {
+                FolioNo = r.Field<int>("Folio_No"),
+                ChangeUser = r.Field<string>("mfo_act_user"),
+                ChangeDate = r.Field<DateTime>("mfo_act_date"),
+                FileInd = r.Field<string>("mfo_file_ind"),
+                FileNo = r.Field<int>("mfo_matter"),
+                DateOfWriting = r.Field<DateTime>("mfo_date_crt"),
+                Precis = r.Field<string>("wt_summary") ?? "",
+                ClientWebAccessFlag = r.Field<string>("mfo_client_web_access") == "Y",
+                Author = r.Field<string>("mfo_author"),
+                DocumentTemplate = r.Field<string>("mfo_type"),
+                DerivedValues = new FolioDerivedValues
+                {
+                    VersionNo = r.Field<int?>("mfo_ver_no") ?? 0,
+                    OriginalVersionNo = r.Field<int?>("mfo_orig_fol_no") ?? 0,
+                    HasAttachment = !string.IsNullOrEmpty(fileName),
+                    AttachmentFileExtension = System.IO.Path.GetExtension(fileName ?? ""),
+                    AttachmentServer = r.Field<string>("fs_server")
+                }
+            };
+        }
+    }
+}
