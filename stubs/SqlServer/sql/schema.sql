@@ -269,3 +269,15 @@ CREATE TABLE IF NOT EXISTS ZLM_Properties (
   lm_service_field_name varchar,
   lm_flag_field varchar
 );
+
+-- The web service's generic data access (026 LMServiceConfig): one row per service path, with the procedures
+-- that get, get by id, add, update and delete its records. The table's name is not in the code.
+CREATE TABLE IF NOT EXISTS Service_Config (
+  service_path varchar NOT NULL PRIMARY KEY,
+  table_for_meta varchar NOT NULL,
+  get_proc varchar NOT NULL,
+  get_by_id_proc varchar NOT NULL,
+  update_proc varchar NOT NULL,
+  add_proc varchar NOT NULL,
+  delete_proc varchar NOT NULL
+);

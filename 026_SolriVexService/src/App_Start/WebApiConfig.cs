@@ -1,0 +1,74 @@
+using System.Linq;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Controllers;
+using System.Web.Http.Dispatcher;
+using Newtonsoft.Json.Linq;
+using SolriVex.Service.Config;
+using SolriVex.Service.Controllers;
+using SolriVex.Service.DataAccess;
+
+namespace SolriVex.Service
+{
+    public static class WebApiConfig
+    {
+        public static void Register(HttpConfiguration config)
+        {
+            config.MapHttpAttributeRoutes();
+            config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
+
+            // Every action needs a signed-in user unless it allows anonymous callers.
+            config.Filters.Add(new AuthorizeAttribute());
+
+            config.Services.Replace(typeof(IHttpControllerSelector), new DataAccessControllerSelector(config));
+        }
+    }
+
+    /// <summary>
+    /// Gives "api/{servicePath}" of each LMServiceConfig.DataAccessConfigs row to the generic
+    /// DataAccessController over a Dynamics object running that row's procedures; other
+    /// requests are selected as usual.
+    /// </summary>
+    public class DataAccessControllerSelector : DefaultHttpControllerSelector
+    {
+        private readonly HttpConfiguration _configuration;
+
+        public DataAccessControllerSelector(HttpConfiguration configuration) : base(configuration)
+        {
+            _configuration = configuration;
+        }
+
+        public override HttpControllerDescriptor SelectController(HttpRequestMessage request)
+        {
+            string controllerName = GetControllerName(request);
+            var config = controllerName == null ? null
+                : LMServiceConfig.DataAccessConfigs.FirstOrDefault(c => string.Equals(c.ServicePath, controllerName, System.StringComparison.OrdinalIgnoreCase));
+            return config == null ? base.SelectController(request) : new DataAccessControllerDescriptor(_configuration, config);
+        }
+
+        private class DataAccessControllerDescriptor : HttpControllerDescriptor
+        {
+            private readonly DynamicsConfig _dynamicsConfig;
+
+            public DataAccessControllerDescriptor(HttpConfiguration configuration, ConfigData config)
+                : base(configuration, config.ServicePath, typeof(DataAccessController<string, JObject>))
+            {
+                _dynamicsConfig = new DynamicsConfig
+                {
+                    GetProc = config.GetProc,
+                    GetByIdProc = config.GetByIdProc,
+                    AddProc = config.AddProc,
+                    UpdateProc = config.UpdateProc,
+                    DeleteProc = config.DeleteProc,
+                    TableForMetaMapping = config.TableForMeta
+                };
+            }
+
+            public override IHttpController CreateController(HttpRequestMessage request)
+            {
+                string user = request.GetRequestContext()?.Principal?.Identity?.Name;
+                return new DataAccessController<string, JObject>(new Dynamics(user, _dynamicsConfig));
+            }
+        }
+    }
+}

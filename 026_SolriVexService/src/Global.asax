@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="SolriVex.Service.WebApiApplication" Language="C#" %>
