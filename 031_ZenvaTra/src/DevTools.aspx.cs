@@ -109,11 +109,11 @@ namespace ZenvaTra
                 string userAgent = (Request.UserAgent.Length > 30 ? Request.UserAgent.Substring(0, 30) : Request.UserAgent);
                 string userHostName = (Request.UserHostName.Length > 30 ? Request.UserHostName.Substring(0, 30) : Request.UserHostName);
 
-                sm.Login(userName, hashedPassword, userHostAddress, userAgent, userHostName, applicationVersion, SecurityManager.LoginSystem.Web);
+                sm.Login(userName, hashedPassword, userHostAddress, userAgent, userHostName, applicationVersion, SecurityManager.LoginSystem.iBench);
 
                 strResults += Environment.NewLine + "Logged in!!!";
 
-                sm.UpdateLoginHistory(userName, userHostAddress, userAgent, userHostName, applicationVersion, SecurityManager.LoginSystem.Web);
+                sm.UpdateLoginHistory(userName, userHostAddress, userAgent, userHostName, applicationVersion, SecurityManager.LoginSystem.iBench);
 
                 strResults += Environment.NewLine + "Recorded Login History!!!";
             }

@@ -47,6 +47,22 @@ namespace SolriVex.Web.Config
             get { return GetSetting("IsDevelopmentServer").ToLower() == "true"; }
         }
 
+        /// <summary>
+        /// Setting UseRemoting = "true": the site reaches the application service at RemotingUrl.
+        /// </summary>
+        public static bool UseRemoting
+        {
+            get { return GetSetting("UseRemoting").ToLower() == "true"; }
+        }
+
+        /// <summary>
+        /// Setting ApplicationServiceUrl: the remoting address of the application service.
+        /// </summary>
+        public static string RemotingUrl
+        {
+            get { return GetSetting("ApplicationServiceUrl"); }
+        }
+
         private static string GetSetting(string key)
         {
             if (string.IsNullOrEmpty(HttpRuntime.AppDomainAppId))

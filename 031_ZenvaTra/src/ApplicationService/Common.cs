@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Script.Serialization;
-using SolriVex.PracticeManagement.Common;
 using SolriVex.Web.Config;
 
 

@@ -146,7 +146,7 @@ namespace ZenvaTra.ApplicationService
         internal static EntitySearchDataSet.ClientsDataTable GetUserEntities()
         {
             var rlm = new ResListManager();
-            var entities = rlm.GetResourceContacts(StateHelper.UserId);
+            var entities = rlm.GetResourceContacts(StateHelper.UserId, StateHelper.SessionMaxRecords);
             return entities.Clients;
         }
 

@@ -2,7 +2,6 @@ using Independentsoft.Msg;
 using SolriVex.DocumentManagement.Models;
 using SolriVex.PracticeManagement.ApplicationService.DMS;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
-using SolriVex.PracticeManagement.ApplicationService.Matters;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
 using SolriVex.PracticeManagement.DataSets;
 using SolriVex.PracticeManagement.DataSets.ModelConverters;

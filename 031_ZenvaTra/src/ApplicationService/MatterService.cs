@@ -8,14 +8,10 @@ using System.Web.Services;
 using System.Web.Script.Serialization;
 
 using SolriVex.PracticeManagement.DataSets;
-using SolriVex.DocumentManagement.Models.Proxy;
 using SolriVex.PracticeManagement.ApplicationService.Matter;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
-using SolriVex.PracticeManagement.ApplicationService.Bringup;
-using PracMan.Utilities;
 using SolriVex.PracticeManagement.ApplicationService.TemplateViews;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
-using SolriVex.PracticeManagement.ApplicationService.Calendar;
 
 namespace ZenvaTra.ApplicationService
 {

@@ -26,7 +26,7 @@ namespace ZenvaTra.ApplicationService
 		///</summary>
 		///<param name="val">The string to have whitespace removed</param>
 		///<returns>A string wil no whitespace</returns>
-		internal static string RemoveWhitespace(string val) {
+		internal static string RemoveWhitespace(this string val) {
 			var re = new Regex(@"\s+");	//Remove whitespace
 			return re.Replace(val, "");
 		}
@@ -49,7 +49,7 @@ namespace ZenvaTra.ApplicationService
 		///</summary>
 		///<param name="val">The object to be tested</param>
 		///<returns>true if the value has meaning false if it is null or empty</returns>
-		internal static bool IsValue(object val) {
+		internal static bool IsValue(this object val) {
 			if (val == null || System.Convert.IsDBNull(val)) {
 				return false;
 			}
