@@ -4,10 +4,11 @@
 # (stubs/SqlServer), which it starts (or SOLRIVEX_SQL_CONNECTION, when set) and names in src/bin/ApplicationService.config.
 #   031_ZenvaTra/serve.sh start PORT      (after dotnet build 031_ZenvaTra/ZenvaTra.csproj)
 #   031_ZenvaTra/serve.sh stop
+#   ZENVATRA_SITE and ZENVATRA_RUN, when set, name another site root and state folder.
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
-site="$here/src"
-run="$here/.run"
+site="${ZENVATRA_SITE:-$here/src}"
+run="${ZENVATRA_RUN:-$here/.run}"
 case "${1:-}" in
   start)
     port="$2"; fport=$((port + 1))
