@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Hosting;
-using System.Web.Http.Cors;
 using SolriVex.DocumentManagement.Models;
 using SolriVex.Common.ExtensionMethods;
 using Newtonsoft.Json;

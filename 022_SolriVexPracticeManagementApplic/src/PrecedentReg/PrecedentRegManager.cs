@@ -902,7 +902,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.PrecedentReg
         /// triggers the lookup of the template's own info type. The method never returns null: an
         /// unknown type or a null column value gives an empty string.
         /// </summary>
-        public string GetInfoTypeOrDefault(string mfoType, string infoType)
+        public string GetInfoTypeOrDefault(string mfoType, string infoType = null)
         {
             if (infoType != null)
             {
