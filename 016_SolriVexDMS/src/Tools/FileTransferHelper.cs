@@ -157,7 +157,7 @@ namespace SolriVex.DMS.Tools
             }
             response.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("inline");
             string fileName = sourceFile.Name.StripIllegalCharacters();
-            string nameOverride = transferNameOverride.StripIllegalCharacters();
+            string nameOverride = string.IsNullOrWhiteSpace(transferNameOverride) ? "" : transferNameOverride.StripIllegalCharacters();
             // Quoted file name; a non-blank override wins, otherwise the name of the file actually
             // sent is used, which for chunks is the temp file name.
             response.Content.Headers.ContentDisposition.FileName = string.Format("\"{0}\"", string.IsNullOrWhiteSpace(nameOverride) ? fileName : nameOverride);

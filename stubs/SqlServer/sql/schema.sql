@@ -269,3 +269,13 @@ CREATE TABLE IF NOT EXISTS ZLM_Properties (
   lm_service_field_name varchar,
   lm_flag_field varchar
 );
+
+-- Single touch payroll reports (PayrollManager): one row per pay event report, moving through the
+-- StpReportStatus names in stp_status; stp_status_date is when the status was set.
+CREATE TABLE IF NOT EXISTS pp_stp_reports (
+  stp_id integer PRIMARY KEY AUTOINCREMENT,
+  stp_status varchar NOT NULL,
+  stp_status_date datetime,
+  stp_conversation_id varchar,
+  stp_response text
+);

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Web;
+using System.Web.Http;
+using System.Web.Http.Controllers;
+using SolriVex.DMS.Filters;
+using SolriVex.DMS.HttpModules;
+using SolriVex.DMS.Tools;
+using SolriVex.DocumentManagement.Models;
+using Xunit;
+
+namespace SolriVex.DMS.Tests
+{
+    public class WebApiTests
+    {
+        public class FoliosController : ApiController
+        {
+            public void Put(Folio folio) { }
+        }
+
+        private static HttpActionContext ActionContext(object argument)
+        {
+            var config = new HttpConfiguration();
+            var request = new HttpRequestMessage(HttpMethod.Put, "http://127.0.0.1/api/folios/1");
+            request.Properties[System.Web.Http.Hosting.HttpPropertyKeys.HttpConfigurationKey] = config;
+            var controller = new HttpControllerDescriptor(config, "Folios", typeof(FoliosController));
+            var context = new HttpActionContext(new HttpControllerContext { Request = request, Configuration = config, ControllerDescriptor = controller },
+                new ReflectedHttpActionDescriptor(controller, typeof(FoliosController).GetMethod("Put")));
+            context.ActionArguments["folio"] = argument;
+            return context;
+        }
+
+        [Fact]
+        public void FiltersAnswerBadRequestForNullArgumentsAndInvalidModels()
+        {
+            var nullArgument = ActionContext(null);
+            new DenyNullParametersAttribute().OnActionExecuting(nullArgument);
+            Assert.Equal(HttpStatusCode.BadRequest, nullArgument.Response.StatusCode);
+
+            var withArgument = ActionContext(new Folio());
+            new DenyNullParametersAttribute().OnActionExecuting(withArgument);
+            Assert.Null(withArgument.Response);
+
+            var invalid = ActionContext(new Folio());
+            invalid.ModelState.AddModelError("folio.FileInd", "The FileInd field is required.");
+            new ModelValidationFilter().OnActionExecuting(invalid);
+            Assert.Equal(HttpStatusCode.BadRequest, invalid.Response.StatusCode);
+            Assert.Contains("FileInd", invalid.Response.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void AuthenticationModuleTurnsALoginRedirectInto401ForANonBrowser()
+        {
+            var output = new StringWriter();
+            var request = new HttpRequest("", "http://127.0.0.1/api/folios/1", "");
+            request.Browser = new HttpBrowserCapabilities { Capabilities = new System.Collections.Hashtable { { "browsers", new System.Collections.ArrayList { "default" } } } };
+            HttpContext.Current = new HttpContext(request, new HttpResponse(output));
+            try
+            {
+                HttpContext.Current.Response.StatusCode = 302;
+                HttpContext.Current.Response.RedirectLocation = "/Login?ReturnUrl=%2fapi%2ffolios%2f1";
+
+                typeof(CombinedAuthenticationModule).GetMethod("context_EndRequest", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(new CombinedAuthenticationModule(), new object[] { null, EventArgs.Empty });
+
+                Assert.Equal(401, HttpContext.Current.Response.StatusCode);
+                Assert.Null(HttpContext.Current.Response.RedirectLocation);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void FileTransferResponseCarriesTheFilesETagAndItsName()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "folio text");
+                var response = FileTransferHelper.CreateFileTransferResponse(path, 12, 0, "Letter to client.txt");
+
+                Assert.Equal("\"" + ETagHelper.CreateETag(path, EtagBasis.FileName).Trim('"') + "\"", response.Headers.ETag.Tag);
+                Assert.Equal("\"Letter to client.txt\"", response.Content.Headers.ContentDisposition.FileName);
+                Assert.Equal("True", response.Headers.GetValues("FileChunkLast").Single());
+                Assert.Equal("folio text", response.Content.ReadAsStringAsync().Result);
+
+                var cached = FileTransferHelper.CreateFileTransferResponse(path, 12, 0, "", false, response.Headers.ETag.Tag);
+                Assert.Equal("", cached.Content.ReadAsStringAsync().Result);
+                Assert.Equal("\"" + Path.GetFileName(path) + "\"", cached.Content.Headers.ContentDisposition.FileName);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
