@@ -81,15 +81,32 @@ namespace SolriVex.DMS.Tests
             job.Run();
         }
 
-        [Fact]
-        public void ReportJobFlagsAReportLeftSendingPastTheDelay()
+        private string Response(int id)
         {
-            _db.Execute("INSERT INTO pp_stp_reports (stp_id, stp_status, stp_status_date) VALUES (1, 'Sending', '2020-01-01 00:00:00.000'), (2, 'Sending', strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime'))");
+            using (var conn = new SqlConnection(_db.ConnectionString))
+            using (var cmd = new SqlCommand("SELECT stp_response FROM pp_stp_reports WHERE stp_id = @id", conn))
+            {
+                cmd.Parameters.AddWithValue("@id", id);
+                conn.Open();
+                return cmd.ExecuteScalar() as string;
+            }
+        }
+
+        [Fact]
+        public void ReportJobSendsWaitingReportsAndFlagsOnesLeftSendingPastTheDelay()
+        {
+            _db.Execute("INSERT INTO pp_stp_reports (stp_id, stp_status, stp_status_date) VALUES (1, 'Sending', '2020-01-01 00:00:00.000'), (2, 'Sending', strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime')), (4, 'NotSent', NULL)");
+            _db.Execute("INSERT INTO pp_stp_payevent (stp_id, AustralianBusinessNumberId, DetailsOrganisationalNameT, PostcodeT, CountryC, PayAsYouGoWithholdingTaxWithheldA, TotalGrossPaymentsWithholdingA, IntSignatureD, IntStatementAcceptedI) " +
+                "VALUES (4, '12345678901', 'Firm', '2000', 'au', 300.50, 1000.25, '2020-07-14 00:00:00.000', '1')");
+            _db.Execute("INSERT INTO pp_stp_payevent_emp (stp_id, TaxFileNumberId, EmploymentPayrollNumberId, FamilyNameT, Line1T, PayrollEventFinalI, GrossA, TaxWithheldA) VALUES (4, '123456782', 'E1', 'Smith', '1 High St', 'Y', 1000.25, 300.50)");
+            _db.Execute("INSERT INTO pp_stp_auditno (stp_id, SignatoryId, UpdateEventIndicator) VALUES (4, 'PAYROLL', 0)");
 
             Run(new AtoStpReportJob());
 
             Assert.Equal("SendingDelayed", Status(1));
             Assert.Equal("Sending", Status(2));
+            Assert.True(Status(4) == "WaitingForATOResponse", Response(4));
+            Assert.Contains("/SendMessage_Auth?P=project", _requests);
         }
 
         [Fact]

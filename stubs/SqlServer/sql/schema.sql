@@ -279,3 +279,88 @@ CREATE TABLE IF NOT EXISTS pp_stp_reports (
   stp_conversation_id varchar,
   stp_response text
 );
+
+-- The pay event data of an STP report (srvpp_get_stp_payevent_data, 2018 layout): one table per result set, as
+-- PayrollDataSet names the columns, each row keyed by the report's stp_id.
+CREATE TABLE IF NOT EXISTS pp_stp_payevent (
+  stp_id int NOT NULL,
+  AmendmentI varchar,
+  AustralianBusinessNumberId varchar,
+  CountryC varchar,
+  DetailsOrganisationalNameT varchar,
+  ElectronicMailAddressT varchar,
+  IntSignatureD datetime,
+  IntStatementAcceptedI varchar,
+  InteractionTransactionId varchar,
+  Line1T varchar,
+  Line2T varchar,
+  LocalityNameT varchar,
+  MessageTimestampGenerationDt varchar,
+  OrganisationDetailsOrganisationBranchC varchar,
+  PayAsYouGoWithholdingTaxWithheldA decimal(18,2),
+  PaymentRecordTransactionD varchar,
+  PersonUnstructuredNameFullNameT varchar,
+  PostcodeT varchar,
+  SoftwareInformationBusinessManagementSystemId varchar,
+  StateOrTerritoryC varchar,
+  TelephoneMinimalN varchar,
+  TotalGrossPaymentsWithholdingA decimal(18,2)
+);
+CREATE TABLE IF NOT EXISTS pp_stp_payevent_emp (
+  stp_id int NOT NULL,
+  BirthDm varchar,
+  BirthM varchar,
+  BirthY varchar,
+  CountryC varchar,
+  ElectronicMailAddressT varchar,
+  EmployerContributionsSuperannuationGuaranteeA decimal(18,2),
+  EmployerReportableA decimal(18,2),
+  EmploymentEndD datetime,
+  EmploymentPayrollNumberId varchar,
+  EmploymentStartD datetime,
+  EndD datetime,
+  FBTExemptA decimal(18,2),
+  FBTTaxableA decimal(18,2),
+  FamilyNameT varchar,
+  GivenNameT varchar,
+  GrossA decimal(18,2),
+  Line1T varchar,
+  Line2T varchar,
+  LocalityNameT varchar,
+  OrdinaryTimeEarningsA decimal(18,2),
+  PayrollEventFinalI varchar,
+  PostcodeT varchar,
+  StartD datetime,
+  StateOrTerritoryC varchar,
+  TaxFileNumberId varchar,
+  TaxWithheldA decimal(18,2),
+  TelephoneMinimalN varchar,
+  UnusedAnnualOrLongServiceLeavePaymentLumpSumAA decimal(18,2),
+  UnusedAnnualOrLongServiceLeavePaymentLumpSumAT varchar,
+  UnusedAnnualOrLongServiceLeavePaymentLumpSumBA decimal(18,2),
+  UnusedAnnualOrLongServiceLeavePaymentLumpSumDA decimal(18,2),
+  UnusedAnnualOrLongServiceLeavePaymentLumpSumEA decimal(18,2),
+  WorkplaceFeesA decimal(18,2),
+  WorkplaceGivingA decimal(18,2)
+);
+CREATE TABLE IF NOT EXISTS pp_stp_auditno (
+  stp_id int NOT NULL,
+  SignatoryId varchar,
+  UpdateEventIndicator int
+);
+CREATE TABLE IF NOT EXISTS pp_stp_allowances (
+  stp_id int NOT NULL,
+  EmpNo varchar,
+  IndividualNonBusinessEmploymentAllowancesA decimal(18,2),
+  OtherAllowanceTypeDe varchar,
+  TypeC varchar
+);
+CREATE TABLE IF NOT EXISTS pp_stp_etp (
+  stp_id int NOT NULL,
+  EmpNo varchar,
+  PaymentRecordPaymentEffectiveD datetime,
+  SuperannuationEmploymentTerminationTaxableComponentTotalA decimal(18,2),
+  SuperannuationTaxFreeComponentA decimal(18,2),
+  TaxWithheldA decimal(18,2),
+  TypeC varchar
+);
