@@ -14,7 +14,14 @@ using Xunit;
 
 namespace SolriVex.DMS.Tests
 {
-    public class AtoStpJobTests : IClassFixture<SqlServerFixture>, IDisposable
+    // One SQL Server stand-in for the job tests: SqlManager reads one connection for the whole run.
+    [CollectionDefinition("sql")]
+    public class SqlCollection : ICollectionFixture<SqlServerFixture>
+    {
+    }
+
+    [Collection("sql")]
+    public class AtoStpJobTests : IDisposable
     {
         private readonly SqlServerFixture _db;
         private readonly HttpListener _gateway = new HttpListener();
