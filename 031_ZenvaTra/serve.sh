@@ -2,7 +2,7 @@
 # Serves the iBench site (src/) with fastcgi-mono-server4 behind nginx on https://127.0.0.1:PORT (a self-signed
 # certificate: the site sends plain http to https; FastCGI on PORT+1), over the SQL Server stand-in
 # (stubs/SqlServer), which it starts (or SOLRIVEX_SQL_CONNECTION, when set) and names in src/bin/ApplicationService.config.
-#   031_ZenvaTra/serve.sh start PORT      (after dotnet build 031_ZenvaTra/ZenvaTra.csproj)
+#   031_ZenvaTra/serve.sh start PORT [FASTCGI_PORT]   (after dotnet build 031_ZenvaTra/ZenvaTra.csproj)
 #   031_ZenvaTra/serve.sh stop
 #   ZENVATRA_SITE and ZENVATRA_RUN, when set, name another site root and state folder.
 set -euo pipefail
@@ -11,7 +11,7 @@ site="${ZENVATRA_SITE:-$here/src}"
 run="${ZENVATRA_RUN:-$here/.run}"
 case "${1:-}" in
   start)
-    port="$2"; fport=$((port + 1))
+    port="$2"; fport="${3:-$((port + 1))}"
     mkdir -p "$run" "$site/Temp"
     connection="${SOLRIVEX_SQL_CONNECTION:-}"
     if [ -z "$connection" ]; then
@@ -51,9 +51,11 @@ CONF
     echo "https://127.0.0.1:$port/Login.aspx"
     ;;
   stop)
-    kill "$(cat "$run/nginx.pid.bg")" "$(cat "$run/fastcgi.pid")" || true
+    pids="$(cat "$run/nginx.pid.bg") $(cat "$run/fastcgi.pid")"
+    kill $pids || true
+    for _ in $(seq 100); do kill -0 $pids 2>/dev/null || break; sleep 0.1; done
     [ ! -f "$run/sql" ] || { rm "$run/sql"; "$here/../stubs/SqlServer/sqlserver.sh" stop; }
     ;;
   *)
-    echo "usage: $0 start PORT | stop" >&2; exit 2 ;;
+    echo "usage: $0 start PORT [FASTCGI_PORT] | stop" >&2; exit 2 ;;
 esac

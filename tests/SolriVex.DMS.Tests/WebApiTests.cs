@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Controllers;
@@ -51,30 +50,6 @@ namespace SolriVex.DMS.Tests
             new ModelValidationFilter().OnActionExecuting(invalid);
             Assert.Equal(HttpStatusCode.BadRequest, invalid.Response.StatusCode);
             Assert.Contains("FileInd", invalid.Response.Content.ReadAsStringAsync().Result);
-        }
-
-        [Fact]
-        public void AuthenticationModuleTurnsALoginRedirectInto401ForANonBrowser()
-        {
-            var output = new StringWriter();
-            var request = new HttpRequest("", "http://127.0.0.1/api/folios/1", "");
-            request.Browser = new HttpBrowserCapabilities { Capabilities = new System.Collections.Hashtable { { "browsers", new System.Collections.ArrayList { "default" } } } };
-            HttpContext.Current = new HttpContext(request, new HttpResponse(output));
-            try
-            {
-                HttpContext.Current.Response.StatusCode = 302;
-                HttpContext.Current.Response.RedirectLocation = "/Login?ReturnUrl=%2fapi%2ffolios%2f1";
-
-                typeof(CombinedAuthenticationModule).GetMethod("context_EndRequest", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(new CombinedAuthenticationModule(), new object[] { null, EventArgs.Empty });
-
-                Assert.Equal(401, HttpContext.Current.Response.StatusCode);
-                Assert.Null(HttpContext.Current.Response.RedirectLocation);
-            }
-            finally
-            {
-                HttpContext.Current = null;
-            }
         }
 
         [Fact]

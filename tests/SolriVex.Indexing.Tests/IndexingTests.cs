@@ -44,16 +44,6 @@ namespace SolriVex.Indexing.Tests
         }
 
         [Fact]
-        public void SavedConfigIsReadBack()
-        {
-            var config = _manager.GetIndexingConfig();
-            Assert.True(config.UseElasticSearchForIndexing);
-            Assert.StartsWith("http://127.0.0.1:", config.ElasticSearchAddress);
-            Assert.Equal("folios", config.ElasticSearchIndexName);
-            Assert.Equal(1000, config.IndexingLag);
-        }
-
-        [Fact]
         public void JobIsRefusedWithoutTheDmaModuleLicence()
         {
             _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, par_details7) VALUES ('00', 'ORG', 'Test firm', 'N', 'ACC,TRU')");

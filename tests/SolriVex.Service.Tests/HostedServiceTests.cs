@@ -34,8 +34,8 @@ http {{ access_log off; client_body_temp_path {_work}; fastcgi_temp_path {_work}
   server {{ listen 127.0.0.1:{port}; root {site};
     location / {{ fastcgi_pass 127.0.0.1:{fastCgiPort}; include /etc/nginx/fastcgi_params; fastcgi_index Default.aspx;
       fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name; fastcgi_param PATH_INFO """"; }} }} }}");
-        _fastCgi = Process.Start(new ProcessStartInfo("fastcgi-mono-server4", $"/applications=/:{site} /socket=tcp:127.0.0.1:{fastCgiPort}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-        _nginx = Process.Start(new ProcessStartInfo("nginx", $"-c {conf} -p {_work}") { UseShellExecute = false, RedirectStandardError = true });
+        _fastCgi = Process.Start(new ProcessStartInfo("fastcgi-mono-server4", $"/applications=/:{site} /socket=tcp:127.0.0.1:{fastCgiPort}") { UseShellExecute = false });
+        _nginx = Process.Start(new ProcessStartInfo("nginx", $"-c {conf} -p {_work}") { UseShellExecute = false });
         Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromSeconds(60) };
 
         // The first request starts the application; until then nginx answers 502.
@@ -49,7 +49,9 @@ http {{ access_log off; client_body_temp_path {_work}; fastcgi_temp_path {_work}
             catch (AggregateException) { }
             Thread.Sleep(500);
         }
-        throw new InvalidOperationException("The hosted service did not start: " + File.ReadAllText(Path.Combine(_work, "error.log")));
+        string log = File.ReadAllText(Path.Combine(_work, "error.log"));
+        Dispose();
+        throw new InvalidOperationException("The hosted service did not start: " + log);
     }
 
     private static int FreePort()

@@ -1,5 +1,5 @@
-// Stand-in for the Web API help-page template code (package Microsoft.AspNet.WebApi.HelpPage, not served):
-// only what HelpPageConfig calls. The service's own help pages (controller, views) are not in the repo.
+// Stand-in for the Web API help-page template code (Microsoft.AspNet.WebApi.HelpPage, a source package that a
+// PackageReference does not add): only what HelpPageConfig calls. The service's help pages (controller, views) are not in the repo.
 using System;
 using System.Collections.Generic;
 using System.Linq;
