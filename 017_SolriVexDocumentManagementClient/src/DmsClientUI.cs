@@ -15,6 +15,7 @@ using System.Windows.Forms;
 using SolriVex.Common;
 using SolriVex.Common.ExtensionMethods;
 using SolriVex.DocumentManagement.Client.Http;
+using PathHelpers = SolriVex.DocumentManagement.Client.Http.PathHelpers;
 using SolriVex.DocumentManagement.Client.Http.Errors;
 using SolriVex.DocumentManagement.Models;
 using SolriVex.PracticeManagement.ApplicationService.DMS;

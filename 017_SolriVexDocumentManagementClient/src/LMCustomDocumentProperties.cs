@@ -13,7 +13,7 @@ namespace SolriVex.DocumentManagement.Client {
     using SolriVex.PracticeManagement.ApplicationService.Folios;
     using SolriVex.PracticeManagement.ApplicationService.Parameters;
     using SolriVex.PracticeManagement.DataSets;
-    using SolriVex.PracticeManagement.DataSets.DmsDataSet;
+    using static SolriVex.PracticeManagement.DataSets.DmsDataSet;
     using SolriVex.PracticeManagement.DataSets.ModelConverters;
     using NLog;
     using System;
@@ -903,7 +903,7 @@ namespace SolriVex.DocumentManagement.Client {
         /// </summary>
         private bool ParagraphHasLmFields(IEnumerable<Paragraph> paragraphs, string propertyString) {
             foreach (var paragraph in paragraphs) {
-                var lmFields = paragraph.Descendants<SimpleField>()
+                OpenXmlElement lmFields = paragraph.Descendants<SimpleField>()
                     .FirstOrDefault(r => r.Instruction.InnerText.Contains(propertyString));
                 if (lmFields != null) {
                     return true;

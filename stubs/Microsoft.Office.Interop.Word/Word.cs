@@ -1,0 +1,104 @@
+// Stand-in for the Microsoft Word COM interop assembly (Microsoft.Office.Interop.Word), which no
+// registry serves. Word is a whole host program; this plain stand-in only lets the calling code run:
+// it keeps the host's open documents in memory (one list for every Application object, as Word is a
+// single host) and has no fields or tables of contents to update. Only the members the callers use.
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Microsoft.Office.Interop.Word
+{
+    public enum WdFieldType { wdFieldDocProperty = 85 }
+
+    public enum WdSaveOptions { wdDoNotSaveChanges = 0, wdPromptToSaveChanges = -2, wdSaveChanges = -1 }
+
+    public class Application
+    {
+        private static readonly Documents OpenDocuments = new Documents();
+
+        public bool Visible { get; set; }
+
+        public Documents Documents => OpenDocuments;
+
+        public void Quit()
+        {
+            OpenDocuments.Clear();
+        }
+    }
+
+    public class Documents : IEnumerable
+    {
+        private readonly List<Document> _documents = new List<Document>();
+
+        public int Count { get { lock (_documents) return _documents.Count; } }
+
+        public Document Open(string fileName)
+        {
+            if (!File.Exists(fileName))
+                throw new FileNotFoundException("Word cannot find the document.", fileName);
+            var document = new Document(this, Path.GetFullPath(fileName));
+            lock (_documents) _documents.Add(document);
+            return document;
+        }
+
+        internal void Remove(Document document) { lock (_documents) _documents.Remove(document); }
+
+        internal void Clear() { lock (_documents) _documents.Clear(); }
+
+        public IEnumerator GetEnumerator() { lock (_documents) return _documents.ToArray().GetEnumerator(); }
+    }
+
+    public class Document
+    {
+        private readonly Documents _owner;
+
+        internal Document(Documents owner, string fullName)
+        {
+            _owner = owner;
+            FullName = fullName;
+            Saved = true;
+        }
+
+        public string FullName { get; }
+
+        public bool Saved { get; set; }
+
+        public Fields Fields { get; } = new Fields();
+
+        public TablesOfContents TablesOfContents { get; } = new TablesOfContents();
+
+        // The stand-in holds no edits of its own: the file on disk is the document, so saving
+        // only marks it saved.
+        public void Save() { Saved = true; }
+
+        public void SaveAs() { Saved = true; }
+
+        public void Close(WdSaveOptions saveChanges = WdSaveOptions.wdPromptToSaveChanges) { _owner.Remove(this); }
+    }
+
+    public class Fields
+    {
+        public int Count => 0;
+
+        public Field this[int index] => throw new System.ArgumentOutOfRangeException(nameof(index));
+    }
+
+    public class Field
+    {
+        public WdFieldType Type { get; }
+
+        public void Update() { }
+    }
+
+    public class TablesOfContents
+    {
+        public int Count => 0;
+
+        public TableOfContents this[int index] => throw new System.ArgumentOutOfRangeException(nameof(index));
+    }
+
+    public class TableOfContents
+    {
+        public void Update() { }
+    }
+}
