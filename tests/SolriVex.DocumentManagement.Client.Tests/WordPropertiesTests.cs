@@ -11,7 +11,11 @@ using Xunit;
 /// The folio properties written into a .docx (OpenXML), with the DP/DOP parameter switched on in the
 /// SQL Server stand-in.
 /// </summary>
-public class WordPropertiesTests : IClassFixture<SqlServerFixture>, IDisposable
+[CollectionDefinition("sql")]
+public class SqlCollection : ICollectionFixture<SqlServerFixture> { }
+
+[Collection("sql")]
+public class WordPropertiesTests : IDisposable
 {
     private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".docx");
 
