@@ -63,7 +63,15 @@ namespace SolriVex.DocumentManagement.Client
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            _task = _start(_cancellation.Token) ?? Task.FromResult<object>(null);
+            try
+            {
+                _task = _start(_cancellation.Token) ?? Task.FromResult<object>(null);
+            }
+            catch (Exception ex)
+            {
+                // An action that fails before handing back its task fails like its task would.
+                _task = Task.FromException(ex);
+            }
             _task.ContinueWith(t => BeginInvoke((Action)Close), TaskScheduler.Default);
         }
 
