@@ -20,8 +20,8 @@ namespace BringUpWebBench
             string failureText = string.Empty;
             if (LoginHelper.Login(MainLogin.UserName, MainLogin.Password, 
                                     SolriVex.PracticeManagement.ApplicationService.Security.SecurityManager.LoginSystem.BringUpWebBench,
-                                    ref failureText, 
-                                    ref usrRow) && usrRow != null && string.IsNullOrEmpty(failureText))
+                                    out failureText, 
+                                    out usrRow) && usrRow != null && string.IsNullOrEmpty(failureText))
             {
                 // create auth cookie for legacy auth
                 HttpCookie cookie = new HttpCookie("SolriVexAuth", usrRow.w_forms_auth_ticket);

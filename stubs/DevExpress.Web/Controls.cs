@@ -1,0 +1,55 @@
+// Stand-in for the DevExpress.Web editors and containers (not served): plain System.Web.UI controls rendering basic HTML.
+using System;
+using System.Globalization;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace DevExpress.Web
+{
+    /// <summary>A submit button.</summary>
+    public class ASPxButton : Button { }
+
+    /// <summary>A span of text.</summary>
+    public class ASPxLabel : Label { }
+
+    /// <summary>An image.</summary>
+    public class ASPxImage : Image { }
+
+    /// <summary>A link.</summary>
+    public class ASPxHyperLink : HyperLink { }
+
+    /// <summary>A div holding its content.</summary>
+    public class ASPxRoundPanel : Panel { }
+
+    /// <summary>A div holding its content; hidden, as a popup is until shown.</summary>
+    public class ASPxPopupControl : Panel
+    {
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            base.AddAttributesToRender(writer);
+            writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
+        }
+    }
+
+    /// <summary>A textarea.</summary>
+    public class ASPxMemo : TextBox
+    {
+        public ASPxMemo() { TextMode = TextBoxMode.MultiLine; }
+    }
+
+    /// <summary>An HTML date input (yyyy-MM-dd); Date is DateTime.MinValue while empty or unreadable.</summary>
+    public class ASPxDateEdit : TextBox
+    {
+        public ASPxDateEdit() { TextMode = TextBoxMode.Date; }
+
+        public DateTime Date
+        {
+            get
+            {
+                DateTime date;
+                return DateTime.TryParseExact(Text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date) ? date : DateTime.MinValue;
+            }
+            set { Text = value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture); }
+        }
+    }
+}
