@@ -110,7 +110,9 @@ namespace BringUpWebBench.Tests
         [Fact]
         public void LoginWithTheRightPasswordIsRefusedBehindTheLicenceCheckAndDefaultSendsBackToLogin()
         {
-            // The licence row of a firm whose authorisation key (Par_Acct1) is not set, and a user with the right password.
+            // The versions the site's version check reads (client and service as the site's own), the licence row of a firm whose authorisation key (Par_Acct1) is not set, and a user with the right password.
+            _site.Db.Execute("INSERT INTO ZVersion (ver_bus_layer, ver_client, ver_database) VALUES ('0.0.0.0', @c, '999.999.999')",
+                ("@c", SolriVex.Web.Config.AppConfigHelper.AppVersion));
             _site.Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_Acct1, Par_Num1, Par_Num2, Par_Num3, Par_Date, par_details_1, par_details_3, par_details7) " +
                              "VALUES ('00', 'ORG', '', 5, 0, 1, @d, '0', '', 'CWA')", ("@d", DateTime.Today.AddYears(1)));
             _site.Db.Execute("INSERT INTO Resources (re_res_no, re_password, re_p_method, re_login_attempt, re_login_attempt_time) VALUES ('JS', @p, 1, 0, @t)",
@@ -122,7 +124,7 @@ namespace BringUpWebBench.Tests
             {
                 form += hidden.Groups[1].Value + "=" + Uri.EscapeDataString(hidden.Groups[2].Value) + "&";
             }
-            form += Uri.EscapeDataString(Field + "UserName") + "=js&" + Uri.EscapeDataString(Field + "Password") + "=secret&" +
+            form += Uri.EscapeDataString(Field + "UserName") + "=JS&" + Uri.EscapeDataString(Field + "Password") + "=secret&" +
                     Uri.EscapeDataString(Field + "LoginButton") + "=Log%20In";
 
             Assert.Contains("WARNING:  Product authorisation details require updating", _site.Get("Login.aspx", cookies, form));
