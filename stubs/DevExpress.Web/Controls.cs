@@ -40,8 +40,6 @@ namespace DevExpress.Web
     /// <summary>An HTML date input (yyyy-MM-dd); Date is DateTime.MinValue while empty or unreadable.</summary>
     public class ASPxDateEdit : TextBox
     {
-        public ASPxDateEdit() { TextMode = TextBoxMode.Date; }
-
         public DateTime Date
         {
             get
@@ -50,6 +48,16 @@ namespace DevExpress.Web
                 return DateTime.TryParseExact(Text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date) ? date : DateTime.MinValue;
             }
             set { Text = value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture); }
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.AddAttribute(HtmlTextWriterAttribute.Type, "date");
+            writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
+            writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
+            writer.AddAttribute(HtmlTextWriterAttribute.Value, Text);
+            writer.RenderBeginTag(HtmlTextWriterTag.Input);
+            writer.RenderEndTag();
         }
     }
 }
