@@ -34,11 +34,12 @@ namespace BringUpWebBench.Tests
                 File.Copy(file, copy);
             }
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Serve("start " + port);
+            var listeners = new[] { new TcpListener(IPAddress.Loopback, 0), new TcpListener(IPAddress.Loopback, 0) };
+            foreach (var l in listeners) l.Start();
+            var port = ((IPEndPoint)listeners[0].LocalEndpoint).Port;
+            var fastCgiPort = ((IPEndPoint)listeners[1].LocalEndpoint).Port;
+            foreach (var l in listeners) l.Stop();
+            Serve("start " + port + " " + fastCgiPort);
             Url = "https://127.0.0.1:" + port + "/";
 
             ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
@@ -46,6 +47,7 @@ namespace BringUpWebBench.Tests
             {
                 try { Get("Login.aspx", new CookieContainer()); break; }
                 catch (WebException) when (i < 60) { Thread.Sleep(1000); }
+                catch (WebException) { Dispose(); throw; }
             }
         }
 
