@@ -186,16 +186,16 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Common
             }
             finally
             {
-                if (userPropertyFolio != null)
+                if (userPropertyFolio != null && Marshal.IsComObject(userPropertyFolio))
                 {
                     Marshal.ReleaseComObject(userPropertyFolio);
                 }
 
-                if (userPropertyAppService != null)
+                if (userPropertyAppService != null && Marshal.IsComObject(userPropertyAppService))
                 {
                     Marshal.ReleaseComObject(userPropertyAppService);
                 }
-                if (userProperties != null)
+                if (userProperties != null && Marshal.IsComObject(userProperties))
                 {
                     Marshal.ReleaseComObject(userProperties);
                 }
