@@ -7,18 +7,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Configuration;
 using System.Web.UI.HtmlControls;
-using DocumentManagementWebsite;
 using SolriVex.Common;
-using SolriVex.Common.Exceptions;
 using SolriVex.DocumentManagement;
-using SolriVex.PracticeManagement.ApplicationService.Engine;
 using SolriVex.PracticeManagement.ApplicationService.Systems;
 using SolriVex.PracticeManagement.ApplicationService.Resources;
 using SolriVex.PracticeManagement.ApplicationService.Security;
 using SolriVex.PracticeManagement.DataSets;
-using SolriVex.ProductLicensing;
 using SolriVex.Protect;
-using SolriVex.Security;
 
 namespace ClientWebAccess
 {

@@ -4,7 +4,6 @@ using System.Web.Security;
 using System.Web.UI;
 using System.Linq;
 using System.Xml.Serialization;
-using DocumentManagementWebsite;
 using SolriVex.DocumentManagement;
 
 namespace ClientWebAccess

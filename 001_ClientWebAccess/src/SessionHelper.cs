@@ -1,8 +1,6 @@
 using System;
 using System.Web.SessionState;
 using SolriVex.DocumentManagement;
-using SolriVex.DocumentManagement.DataSets;
-using SolriVex.DocumentManagement.DocumentAutomationService;
 using SolriVex.PracticeManagement.ApplicationService.ClientAccess;
 using SolriVex.PracticeManagement.ApplicationService.TemplateViews;
 

@@ -21,15 +21,32 @@ namespace DevExpress.Web
     /// <summary>A div holding its content.</summary>
     public class ASPxRoundPanel : Panel { }
 
-    /// <summary>A div holding its content; hidden, as a popup is until shown.</summary>
+    /// <summary>A div holding its content; hidden, as a popup is until shown, unless ShowOnPageLoad is set.</summary>
     public class ASPxPopupControl : Panel
     {
+        public bool ShowOnPageLoad { get; set; }
+
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             base.AddAttributesToRender(writer);
-            writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
+            if (!ShowOnPageLoad) writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
         }
     }
+
+    /// <summary>The content of a round panel or popup: a div.</summary>
+    public class PanelContent : Panel { }
+
+    /// <summary>A tab page control: a div holding its pages one after another.</summary>
+    public class ASPxPageControl : Panel { }
+
+    /// <summary>The content of a tab page: a div.</summary>
+    public class ContentControl : Panel { }
+
+    /// <summary>A check box.</summary>
+    public class ASPxCheckBox : CheckBox { }
+
+    /// <summary>A callback endpoint; renders nothing.</summary>
+    public class ASPxCallback : Control { }
 
     /// <summary>A textarea.</summary>
     public class ASPxMemo : TextBox

@@ -20,7 +20,15 @@ namespace DevExpress.Web
         public string Caption { get; set; } = "";
         public string Name { get; set; } = "";
         public int Index { get; internal set; }
+        /// <summary>Instantiated into each data cell of the column, in place of the field's text.</summary>
+        [PersistenceMode(PersistenceMode.InnerProperty), TemplateContainer(typeof(GridViewDataItemTemplateContainer))]
+        public ITemplate DataItemTemplate { get; set; }
     }
+
+    /// <summary>Holds one cell's instance of a column's DataItemTemplate.</summary>
+    public class GridViewDataItemTemplateContainer : Control, INamingContainer { }
+
+    public class ASPxGridViewCustomCallbackEventArgs : EventArgs { }
 
     /// <summary>The declared columns; a string finds a column by Name, else FieldName, else Caption.</summary>
     public class GridViewColumnCollection : Collection<GridViewDataColumn>
@@ -52,10 +60,12 @@ namespace DevExpress.Web
     public class ASPxGridViewTableRowEventArgs : EventArgs
     {
         private readonly object _dataItem;
-        internal ASPxGridViewTableRowEventArgs(GridViewRowType rowType, TableRow row, object dataItem)
+        internal ASPxGridViewTableRowEventArgs(GridViewRowType rowType, TableRow row, object dataItem, int visibleIndex)
         {
-            RowType = rowType; Row = row; _dataItem = dataItem;
+            RowType = rowType; Row = row; _dataItem = dataItem; VisibleIndex = visibleIndex;
         }
+        /// <summary>The data row's index among the bound rows.</summary>
+        public int VisibleIndex { get; }
         public GridViewRowType RowType { get; }
         public TableRow Row { get; }
         public object GetValue(string fieldName) { return DataBinder.GetPropertyValue(_dataItem, fieldName); }
@@ -65,6 +75,7 @@ namespace DevExpress.Web
     public class ASPxGridView : WebControl, INamingContainer
     {
         private readonly Table _table = new Table();
+        private readonly System.Collections.Generic.List<object> _items = new System.Collections.Generic.List<object>();
 
         public ASPxGridView() : base(HtmlTextWriterTag.Div) { }
 
@@ -72,6 +83,38 @@ namespace DevExpress.Web
         public GridViewColumnCollection Columns { get; } = new GridViewColumnCollection();
 
         public object DataSource { get; set; }
+
+        /// <summary>The ID of a data source control (e.g. an ObjectDataSource) to bind from, before rendering unless bound already.</summary>
+        public string DataSourceID { get; set; }
+        private bool _bound;
+
+        /// <summary>The chosen row's index among the bound rows.</summary>
+        public int FocusedRowIndex
+        {
+            get { return (int?)ViewState["FocusedRowIndex"] ?? 0; }
+            set { ViewState["FocusedRowIndex"] = value; }
+        }
+
+        /// <summary>The bound DataRow at visibleIndex, or null when there is none or the row is no DataRow.</summary>
+        public System.Data.DataRow GetDataRow(int visibleIndex)
+        {
+            return visibleIndex >= 0 && visibleIndex < _items.Count ? (_items[visibleIndex] as System.Data.DataRowView)?.Row : null;
+        }
+
+        /// <summary>The value of one field of the bound row at visibleIndex (an array for several fields); null without that row.</summary>
+        public object GetRowValues(int visibleIndex, params string[] fieldNames)
+        {
+            if (visibleIndex < 0 || visibleIndex >= _items.Count) return null;
+            var values = fieldNames.Select(f => DataBinder.GetPropertyValue(_items[visibleIndex], f)).ToArray();
+            return values.Length == 1 ? values[0] : values;
+        }
+
+        /// <summary>The control with the id in the column's template instance of the row at visibleIndex.</summary>
+        public Control FindRowCellTemplateControl(int visibleIndex, GridViewDataColumn column, string id)
+        {
+            var cell = _table.Rows[visibleIndex + 1].Cells[column.Index];
+            return cell.Controls.Count > 0 ? cell.Controls[0].FindControl(id) : null;
+        }
 
         public event EventHandler<ASPxGridViewColumnDisplayTextEventArgs> CustomColumnDisplayText;
         public event EventHandler<ASPxGridViewTableRowEventArgs> HtmlRowPrepared;
@@ -82,13 +125,17 @@ namespace DevExpress.Web
         public override void DataBind()
         {
             OnDataBinding(EventArgs.Empty);
+            _bound = true;
             Controls.Clear();
             _table.Rows.Clear();
+            _items.Clear();
             var header = new TableHeaderRow();
             foreach (var column in Columns)
                 header.Cells.Add(new TableHeaderCell { Text = HttpUtility.HtmlEncode(column.Caption.Length > 0 ? column.Caption : column.FieldName) });
             _table.Rows.Add(header);
 
+            if (DataSource == null && !string.IsNullOrEmpty(DataSourceID))
+                ((IDataSource)NamingContainer.FindControl(DataSourceID)).GetView("").Select(DataSourceSelectArguments.Empty, data => DataSource = data);
             var source = DataSource is IListSource ? ((IListSource)DataSource).GetList() : DataSource as IEnumerable;
             foreach (var item in source ?? new object[0])
             {
@@ -96,7 +143,13 @@ namespace DevExpress.Web
                 foreach (var column in Columns)
                 {
                     var cell = new TableCell();
-                    if (column.FieldName.Length > 0)
+                    if (column.DataItemTemplate != null)
+                    {
+                        var container = new GridViewDataItemTemplateContainer();
+                        column.DataItemTemplate.InstantiateIn(container);
+                        cell.Controls.Add(container);
+                    }
+                    else if (column.FieldName.Length > 0)
                     {
                         var args = new ASPxGridViewColumnDisplayTextEventArgs { Column = column, Value = DataBinder.GetPropertyValue(item, column.FieldName) };
                         args.DisplayText = HttpUtility.HtmlEncode(Convert.ToString(args.Value));
@@ -106,9 +159,17 @@ namespace DevExpress.Web
                     row.Cells.Add(cell);
                 }
                 _table.Rows.Add(row);
-                HtmlRowPrepared?.Invoke(this, new ASPxGridViewTableRowEventArgs(GridViewRowType.Data, row, item));
+                _items.Add(item);
+                HtmlRowPrepared?.Invoke(this, new ASPxGridViewTableRowEventArgs(GridViewRowType.Data, row, item, _items.Count - 1));
             }
             Controls.Add(_table);
+            if (!string.IsNullOrEmpty(DataSourceID)) DataSource = null;
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            if (!_bound && !string.IsNullOrEmpty(DataSourceID)) DataBind();
+            base.OnPreRender(e);
         }
     }
 }
