@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using DevExpress.Web;
-using DevExpress.Web.Rendering;
 
 /// <summary>
 /// Shared layout. It collects this request's info and error messages, shows a summary in the info

@@ -415,9 +415,8 @@ public partial class ViewRequest : Page // System.Web.UI.Page
                         if (!fileUploadError)
                         {
                             RequestFaultManager objRFMgr = new RequestFaultManager();
-                            // Writes the whole dataset for this client. The returned count is not
-                            // checked before the success message.
-                            int rowscnt = objRFMgr.UpdateRequestFaultByRequestNo(_rfDS, _clientID);
+                            // Writes the whole dataset for this client.
+                            objRFMgr.UpdateRequestFaultByRequestNo(_rfDS, _clientID);
                             Master.AddInfoMessage("Request successfully updated.");
                         }
                     }

@@ -48,8 +48,8 @@ namespace DevExpress.Web
     /// <summary>A callback endpoint; renders nothing.</summary>
     public class ASPxCallback : Control { }
 
-    /// <summary>A textarea.</summary>
-    public class ASPxMemo : TextBox
+    /// <summary>A textarea; IsValid false shows ErrorText beside it.</summary>
+    public class ASPxMemo : ASPxTextBox
     {
         public ASPxMemo() { TextMode = TextBoxMode.MultiLine; }
     }

@@ -28,7 +28,16 @@ namespace DevExpress.Web
     /// <summary>Holds one cell's instance of a column's DataItemTemplate.</summary>
     public class GridViewDataItemTemplateContainer : Control, INamingContainer { }
 
-    public class ASPxGridViewCustomCallbackEventArgs : EventArgs { }
+    public class ASPxGridViewCustomCallbackEventArgs : EventArgs
+    {
+        public string Parameters { get; internal set; } = "";
+    }
+
+    /// <summary>Script run in the browser: RowDblClick, a function(s, e), is called on a double click of a data row.</summary>
+    public class GridViewClientSideEvents
+    {
+        public string RowDblClick { get; set; } = "";
+    }
 
     /// <summary>The declared columns; a string finds a column by Name, else FieldName, else Caption.</summary>
     public class GridViewColumnCollection : Collection<GridViewDataColumn>
@@ -83,6 +92,11 @@ namespace DevExpress.Web
         public GridViewColumnCollection Columns { get; } = new GridViewColumnCollection();
 
         public object DataSource { get; set; }
+
+        /// <summary>The field that identifies a row.</summary>
+        public string KeyFieldName { get; set; }
+
+        public GridViewClientSideEvents ClientSideEvents { get; } = new GridViewClientSideEvents();
 
         /// <summary>The ID of a data source control (e.g. an ObjectDataSource) to bind from, before rendering unless bound already.</summary>
         public string DataSourceID { get; set; }
@@ -158,6 +172,7 @@ namespace DevExpress.Web
                     }
                     row.Cells.Add(cell);
                 }
+                if (ClientSideEvents.RowDblClick.Length > 0) row.Attributes["ondblclick"] = "(" + ClientSideEvents.RowDblClick + ")(this, event)";
                 _table.Rows.Add(row);
                 _items.Add(item);
                 HtmlRowPrepared?.Invoke(this, new ASPxGridViewTableRowEventArgs(GridViewRowType.Data, row, item, _items.Count - 1));

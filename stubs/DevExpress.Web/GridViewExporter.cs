@@ -12,6 +12,9 @@ namespace DevExpress.Web
     {
         public string GridViewID { get; set; }
 
+        /// <summary>Writes the grid as GridViewID.xls.</summary>
+        public void WriteXlsToResponse() { WriteXlsToResponse(GridViewID); }
+
         public void WriteXlsToResponse(string fileName)
         {
             var grid = (ASPxGridView)NamingContainer.FindControl(GridViewID);

@@ -1,0 +1,9 @@
+-- A client's web login (SecurityManager.WebLogin): fails unless w_entity_no is a resource whose stored password
+-- (re_password) is w_password.
+-- @w_entity_no varchar
+-- @w_password varchar
+-- @w_computer_name varchar
+-- @w_domain varchar
+-- @w_version varchar
+SELECT 'Internal USERID /password is incorrect' AS "@error"
+WHERE NOT EXISTS (SELECT 1 FROM Resources WHERE re_res_no = @w_entity_no AND re_password = @w_password);
