@@ -1,98 +1,16 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using SolriVex.Protect;
 using Xunit;
 
 namespace ZenvaTra.Tests
 {
-    /// <summary>
-    /// Serves a copy of the built site (031_ZenvaTra/src) with 031_ZenvaTra/serve.sh (fastcgi-mono-server4 behind
-    /// nginx, https on free loopback ports) over the SQL Server stand-in, with IsDebugMode on so that the login page
-    /// shows the code's own message; stops both afterwards.
-    /// </summary>
-    public sealed class SiteFixture : IDisposable
+    /// <summary>The site served by its serve.sh over the SQL Server stand-in, with IsDebugMode on so that the login page shows the code's own message.</summary>
+    public sealed class SiteFixture : SolriVex.Tests.ServedSiteFixture
     {
-        private readonly string _work = Path.Combine(Path.GetTempPath(), "zenvatra-" + Guid.NewGuid().ToString("N"));
-        private readonly string _serve;
-        public SqlServerFixture Db { get; } = new SqlServerFixture();
-        public string Url { get; }
-
-        public SiteFixture()
-        {
-            var bin = Path.GetDirectoryName(new Uri(typeof(SiteFixture).Assembly.CodeBase).LocalPath);
-            var part = Path.GetFullPath(Path.Combine(bin, "../../../../031_ZenvaTra"));
-            _serve = Path.Combine(part, "serve.sh");
-            var src = Path.Combine(part, "src");
-            foreach (var file in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(_work, "site") + file.Substring(src.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-            var config = Path.Combine(_work, "site", "web.config");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("key=\"IsDebugMode\" value=\"false\"", "key=\"IsDebugMode\" value=\"true\""));
-
-            var listeners = new[] { new TcpListener(IPAddress.Loopback, 0), new TcpListener(IPAddress.Loopback, 0) };
-            foreach (var l in listeners) l.Start();
-            var port = ((IPEndPoint)listeners[0].LocalEndpoint).Port;
-            var fastCgiPort = ((IPEndPoint)listeners[1].LocalEndpoint).Port;
-            foreach (var l in listeners) l.Stop();
-            Serve("start " + port + " " + fastCgiPort);
-            Url = "https://127.0.0.1:" + port + "/";
-
-            ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
-            for (var i = 0; ; i++)
-            {
-                try { Get("Login.aspx", new CookieContainer()); break; }
-                catch (WebException) when (i < 60) { Thread.Sleep(1000); }
-                catch (WebException) { Dispose(); throw; }
-            }
-        }
-
-        private void Serve(string args)
-        {
-            var start = new ProcessStartInfo("bash", "\"" + _serve + "\" " + args) { UseShellExecute = false };
-            start.EnvironmentVariables["ZENVATRA_SITE"] = Path.Combine(_work, "site");
-            start.EnvironmentVariables["ZENVATRA_RUN"] = Path.Combine(_work, "run");
-            start.EnvironmentVariables["SOLRIVEX_SQL_CONNECTION"] = Db.ConnectionString;
-            using (var p = Process.Start(start)) { p.WaitForExit(); }
-        }
-
-        public HttpWebResponse Send(string path, CookieContainer cookies, string form = null)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(Url + path);
-            request.AllowAutoRedirect = false;
-            request.CookieContainer = cookies;
-            request.UserAgent = "ZenvaTra.Tests"; // the login reads it, as a browser sends it
-            if (form != null)
-            {
-                request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                using (var w = new StreamWriter(request.GetRequestStream())) { w.Write(form); }
-            }
-            return (HttpWebResponse)request.GetResponse();
-        }
-
-        public string Get(string path, CookieContainer cookies)
-        {
-            using (var response = Send(path, cookies))
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                return reader.ReadToEnd();
-            }
-        }
-
-        public void Dispose()
-        {
-            Serve("stop");
-            Db.Dispose();
-            Directory.Delete(_work, true);
-        }
+        public SiteFixture() : base("031_ZenvaTra", "ZENVATRA", "Login.aspx",
+            site => { var config = Path.Combine(site, "web.config"); File.WriteAllText(config, File.ReadAllText(config).Replace("key=\"IsDebugMode\" value=\"false\"", "key=\"IsDebugMode\" value=\"true\"")); }) { }
     }
 
     public class SiteTests : IClassFixture<SiteFixture>
