@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Text.RegularExpressions;
 using SolriVex.Protect;
 using Xunit;
 
@@ -41,13 +40,7 @@ namespace BringUpWebBench.Tests
                 ("@p", ProtectLibrary.HashPasswordForStoringInConfigFile("JS" + "secret")), ("@t", DateTime.Now));
             var cookies = new CookieContainer();
             var page = _site.Get("Login.aspx", cookies);
-            var form = "";
-            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
-            {
-                form += hidden.Groups[1].Value + "=" + Uri.EscapeDataString(hidden.Groups[2].Value) + "&";
-            }
-            form += Uri.EscapeDataString(Field + "UserName") + "=JS&" + Uri.EscapeDataString(Field + "Password") + "=secret&" +
-                    Uri.EscapeDataString(Field + "LoginButton") + "=Log%20In";
+            var form = SolriVex.Tests.ServedSiteFixture.PostBack(page, (Field + "UserName", "JS"), (Field + "Password", "secret"), (Field + "LoginButton", "Log In"));
 
             Assert.Contains("WARNING:  Product authorisation details require updating", _site.Get("Login.aspx", cookies, form));
 

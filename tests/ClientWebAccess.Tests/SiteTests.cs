@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Text.RegularExpressions;
 using SolriVex.Protect;
 using Xunit;
 
@@ -32,13 +31,7 @@ namespace ClientWebAccess.Tests
             var cookies = new CookieContainer();
             var page = _site.Get("Login.aspx", cookies);
             Assert.Contains("name=\"" + Field + "UserName\"", page);
-            var form = "";
-            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
-            {
-                form += hidden.Groups[1].Value + "=" + Uri.EscapeDataString(hidden.Groups[2].Value) + "&";
-            }
-            form += Uri.EscapeDataString(Field + "UserName") + "=JS&" + Uri.EscapeDataString(Field + "Password") + "=secret&" +
-                    Uri.EscapeDataString(Field + "LoginButton") + "=Log%20In";
+            var form = SolriVex.Tests.ServedSiteFixture.PostBack(page, (Field + "UserName", "JS"), (Field + "Password", "secret"), (Field + "LoginButton", "Log In"));
 
             Assert.Contains("WARNING:  Product authorisation details require updating", _site.Get("Login.aspx", cookies, form));
 

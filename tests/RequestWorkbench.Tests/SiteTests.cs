@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace RequestWorkbench.Tests
@@ -28,13 +27,7 @@ namespace RequestWorkbench.Tests
             var cookies = new CookieContainer();
             var page = _site.Get("default.aspx", cookies);
             Assert.Contains("name=\"" + Field + "UserIDTextBox\"", page);
-            var form = "";
-            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
-            {
-                form += hidden.Groups[1].Value + "=" + Uri.EscapeDataString(hidden.Groups[2].Value) + "&";
-            }
-            form += Uri.EscapeDataString(Field + "UserIDTextBox") + "=JS&" + Uri.EscapeDataString(Field + "PasswordTextBox") + "=wrong&" +
-                    Uri.EscapeDataString(Field + "LoginButton") + "=Log%20in";
+            var form = SolriVex.Tests.ServedSiteFixture.PostBack(page, (Field + "UserIDTextBox", "JS"), (Field + "PasswordTextBox", "wrong"), (Field + "LoginButton", "Log in"));
 
             Assert.Contains("Login Failed: Incorrect user ID and / or password.", _site.Get("default.aspx", cookies, form));
 

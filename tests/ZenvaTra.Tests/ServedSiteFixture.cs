@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -88,6 +89,19 @@ namespace SolriVex.Tests
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// The body of a WebForms postback of the page: its hidden state fields, then the given fields.
+        /// </summary>
+        public static string PostBack(string page, params (string Name, string Value)[] fields)
+        {
+            var form = "";
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
+                form += hidden.Groups[1].Value + "=" + Uri.EscapeDataString(hidden.Groups[2].Value) + "&";
+            foreach (var field in fields)
+                form += Uri.EscapeDataString(field.Name) + "=" + Uri.EscapeDataString(field.Value) + "&";
+            return form.TrimEnd('&');
         }
 
         public void Dispose()
