@@ -57,11 +57,23 @@ namespace SqlServerStandIn
     public readonly string FilePath;
     public readonly string SqlFolder;
 
+    /// <summary>
+    /// The one SQLite connection that every session runs on, one request at a time (lock Gate): SQLite lets one
+    /// connection write at a time, while SQL Server lets independent transactions of several connections run
+    /// side by side. Each session's transaction is a savepoint of one SQLite transaction, which commits when the
+    /// last open session transaction ends (see Runner.TransactionRequest).
+    /// </summary>
+    public readonly object Gate = new object();
+    public readonly List<string> OpenTransactions = new List<string>();
+    private SqliteConnection _shared;
+
     public Database(string filePath, string sqlFolder)
     {
       FilePath = filePath;
       SqlFolder = sqlFolder;
     }
+
+    public SqliteConnection Shared => _shared ?? (_shared = Open());
 
     public SqliteConnection Open()
     {

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Mono.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -33,16 +34,22 @@ namespace SqlServerStandIn
     private readonly Database _db;
     private readonly SqliteConnection _conn;
     private readonly TokenWriter _out;
+    private static int _sessions;
+    private readonly string _savepoint = "t" + Interlocked.Increment(ref _sessions);
     private long _transaction;
 
     public Runner(Database db, TokenWriter output)
     {
       _db = db;
       _out = output;
-      _conn = db.Open();
+      _conn = db.Shared;
     }
 
-    public void Dispose() => _conn.Dispose();
+    /// <summary>A session that goes away rolls back the transaction it left open.</summary>
+    public void Dispose()
+    {
+      lock (_db.Gate) Reset();
+    }
 
     private static KeyValuePair<Regex, string> Pair(string pattern, string replacement) =>
       new KeyValuePair<Regex, string>(new Regex(pattern, I), replacement);
@@ -359,7 +366,11 @@ namespace SqlServerStandIn
       }
     }
 
-    /// <summary>Transaction manager requests (SqlTransaction): begin, commit, rollback, savepoints.</summary>
+    /// <summary>
+    /// Transaction manager requests (SqlTransaction): begin, commit, rollback, savepoints. The session's transaction
+    /// is a savepoint of the shared SQLite transaction, which opens with the first session transaction and commits
+    /// when the last one ends. A rollback undoes what was written after the session began, by any session.
+    /// </summary>
     public void TransactionRequest(ushort type, string name)
     {
       var descriptor = BitConverter.GetBytes(_transaction);
@@ -368,23 +379,25 @@ namespace SqlServerStandIn
         switch (type)
         {
           case 5:
-            Database.Execute(_conn, "BEGIN IMMEDIATE");
+            if (_db.OpenTransactions.Count == 0) Database.Execute(_conn, "BEGIN IMMEDIATE");
+            Database.Execute(_conn, "SAVEPOINT " + _savepoint);
+            _db.OpenTransactions.Add(_savepoint);
             _transaction++;
             _out.EnvChange(8, BitConverter.GetBytes(_transaction), new byte[0]);
             break;
           case 7:
-            Database.Execute(_conn, "COMMIT");
+            End(false);
             _out.EnvChange(9, new byte[0], descriptor);
             break;
           case 8 when name.Length > 0:
-            Database.Execute(_conn, "ROLLBACK TO \"" + name.Replace("\"", "\"\"") + "\"");
+            Database.Execute(_conn, "ROLLBACK TO \"" + _savepoint + "_" + name.Replace("\"", "\"\"") + "\"");
             break;
           case 8:
-            Database.Execute(_conn, "ROLLBACK");
+            End(true);
             _out.EnvChange(10, new byte[0], descriptor);
             break;
           case 9:
-            Database.Execute(_conn, "SAVEPOINT \"" + name.Replace("\"", "\"\"") + "\"");
+            Database.Execute(_conn, "SAVEPOINT \"" + _savepoint + "_" + name.Replace("\"", "\"\"") + "\"");
             break;
           default:
             throw new SqlError(0, $"The stand-in does not take transaction manager request {type}.");
@@ -398,17 +411,32 @@ namespace SqlServerStandIn
       _out.Done(TokenWriter.DONE, 0, 0, 0);
     }
 
-    /// <summary>Rolls back what a pooled connection left open when the client resets it.</summary>
-    public void Reset()
+    /// <summary>Ends the session's transaction; the shared SQLite transaction commits once no session's is open.</summary>
+    private void End(bool rollback)
     {
+      if (!_db.OpenTransactions.Remove(_savepoint))
+      {
+        throw rollback ? new SqlError(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.")
+          : new SqlError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+      }
+
       try
       {
-        Database.Execute(_conn, "ROLLBACK");
+        if (rollback) Database.Execute(_conn, "ROLLBACK TO " + _savepoint);
+        Database.Execute(_conn, "RELEASE " + _savepoint);
       }
       catch (SqliteException)
       {
-        // no transaction was open
+        // an earlier session's savepoint, released or rolled back, took this later one with it
       }
+
+      if (_db.OpenTransactions.Count == 0) Database.Execute(_conn, "COMMIT");
+    }
+
+    /// <summary>Rolls back what a pooled connection left open when the client resets it.</summary>
+    public void Reset()
+    {
+      if (_db.OpenTransactions.Contains(_savepoint)) End(true);
     }
 
     /// <summary>Splits SQL at the semicolons that are outside quotes, brackets and comments.</summary>

@@ -31,8 +31,11 @@ namespace SqlServerStandIn
         {
           try
           {
-            if (reset) _runner?.Reset();
-            Dispatch(type, data);
+            lock (_db.Gate)
+            {
+              if (reset) _runner?.Reset();
+              Dispatch(type, data);
+            }
           }
           catch (Exception e) when (!(e is IOException))
           {
