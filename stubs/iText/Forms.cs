@@ -14,14 +14,17 @@ namespace iText.Forms
         /// <summary>The document's interactive form; null when it has none and none is to be made.</summary>
         public static PdfAcroForm GetAcroForm(PdfDocument document, bool createIfNotExist)
         {
-            if (document.Doc.AcroForm == null && createIfNotExist)
+            // PDFsharp's AcroForm getter throws where the catalog has no /AcroForm entry.
+            var exists = document.Doc.Internals.Catalog.Elements.ContainsKey("/AcroForm");
+            if (!exists && createIfNotExist)
             {
                 var form = new Sharp.PdfDictionary(document.Doc);
                 form.Elements["/Fields"] = new Sharp.PdfArray(document.Doc);
                 document.Doc.Internals.AddObject(form);
                 document.Doc.Internals.Catalog.Elements["/AcroForm"] = form.Reference;
+                exists = true;
             }
-            return document.Doc.AcroForm == null ? null : new PdfAcroForm(document.Doc.AcroForm);
+            return exists ? new PdfAcroForm(document.Doc.AcroForm) : null;
         }
 
         /// <summary>Every field by its fully qualified name.</summary>
