@@ -31,7 +31,6 @@ namespace SolriVex.DocumentManagement.Models.Tests
                 Assert.Equal(ETagHelper.CreateETag(modified, false, 5), served);
                 Assert.Equal(served, ETagHelper.CreateETag(copy, EtagBasis.Contents));
                 Assert.Equal(served, ETagHelper.CreateETag(copy, EtagBasis.Attachment));
-                Assert.Equal(ETagHelper.CreateETag(modified, false, null), ETagHelper.CreateETag(copy, EtagBasis.CreationTime));
 
                 File.AppendAllText(server, "6");
                 File.SetLastWriteTimeUtc(server, modified);

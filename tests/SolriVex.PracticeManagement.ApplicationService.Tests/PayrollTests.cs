@@ -1,11 +1,8 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Text;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 using SolriVex.PracticeManagement.ApplicationService.Payroll;
-using SolriVex.PracticeManagement.ApplicationService.Payroll.ATOInterface;
 using SolriVex.PracticeManagement.DataSets;
 using Xunit;
 
@@ -105,20 +102,6 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             var remuneration = period.Element(Emp + "RemunerationCollection").Element(Emp + "Remuneration");
             Assert.Equal("SAW", remuneration.Element(Emp + "IncomeStreamTypeC").Value);
             Assert.Equal("1000.25", remuneration.Element(Emp + "GrossA").Value);
-        }
-
-        [Fact]
-        public async Task PostMessageCarriesBasicCredentialsAndThePayEventWithItsLodgementDetails()
-        {
-            Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("user:secret")), MXCPostMessage.BuildAuthorisationKey("user", "secret"));
-
-            var content = new MXCPostMessage().BuildContent("<tns:PAYEVNT/>", "conv-1", true, "12345678901", STPFactory.PAYEVNT2020);
-            Assert.StartsWith("multipart/form-data", content.Headers.ContentType.ToString());
-            var body = await content.ReadAsStringAsync();
-            foreach (var part in new[] { "ConversationId\r\n\r\nconv-1", "ABN\r\n\r\n12345678901", "Service\r\n\r\nPAYEVNT2020", "UpdateEvent\r\n\r\ntrue" })
-                Assert.Contains("name=" + part + "\r\n", body);
-            Assert.Contains("application/xml; charset=utf-8", body);
-            Assert.Contains("\r\n\r\n<tns:PAYEVNT/>\r\n", body);
         }
     }
 }

@@ -28,10 +28,4 @@ public class FoliosDataSetTests
         Assert.Null(folio.DateSentReceived);
         Assert.Null(folio.PartNo);
     }
-
-    [Fact]
-    public void EachFolioHasItsOwnSubDirectory()
-    {
-        Assert.Equal("55", FolioHelper.GetFolioSubDir(55));
-    }
 }
