@@ -1,4 +1,4 @@
--- Writes one Parameters row: p_action 'Add' inserts it (a new Par_ID), 'Modify' updates the row of p_par_id.
+-- Stand-in for the database procedure: writes one Parameters row: p_action 'Add' inserts it (a new Par_ID), 'Modify' updates the row of p_par_id.
 -- @p_action varchar
 -- @p_par_acct1 varchar
 -- @p_par_act_date datetime

@@ -1,4 +1,4 @@
--- Deletes the document numbers of a matter from w_docf to w_doct.
+-- Stand-in for the database procedure: deletes the document numbers of a matter from w_docf to w_doct.
 -- @w_matter_no int
 -- @w_docf varchar
 -- @w_doct varchar

@@ -1,4 +1,4 @@
--- The pay event data of one STP report in the 2018 layout: payer, employees, audit (signatory and update flag),
+-- Stand-in for the database procedure: the pay event data of one STP report in the 2018 layout: payer, employees, audit (signatory and update flag),
 -- allowances and ETPs, in that order (PayrollManager maps them to PayEvent, PayEventEmp, AuditNo, Allowances, ETP).
 -- Empty texts come back as '' and empty amounts as 0; dates stay null.
 -- @p_stp_id int

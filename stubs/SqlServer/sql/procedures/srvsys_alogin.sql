@@ -1,4 +1,4 @@
--- The login of w_userid: one row while the resource exists (with w_password_check 'Y' only when w_password is its
+-- Stand-in for the database procedure: the login of w_userid: one row while the resource exists (with w_password_check 'Y' only when w_password is its
 -- stored password): w_error_severity 9 once its password has expired, else 0; w_modules the licensed modules
 -- (par_details7 of parameter 00/ORG). No row for an unknown user.
 -- @w_userid varchar

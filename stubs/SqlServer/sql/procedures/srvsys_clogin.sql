@@ -1,4 +1,4 @@
--- A client's web login (SecurityManager.WebLogin): fails unless w_entity_no is a resource whose stored password
+-- Stand-in for the database procedure: a client's web login (SecurityManager.WebLogin): fails unless w_entity_no is a resource whose stored password
 -- (re_password) is w_password.
 -- @w_entity_no varchar
 -- @w_password varchar

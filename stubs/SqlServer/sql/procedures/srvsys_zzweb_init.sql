@@ -1,4 +1,4 @@
--- The web sites' session data (ClientAccessManager.LoadSessionData): one row. w_client_name is the name
+-- Stand-in for the database procedure: the web sites' session data (ClientAccessManager.LoadSessionData): one row. w_client_name is the name
 -- (re_descript) of resource w_login_user, '' for the site itself (an empty user); the folders and save name come
 -- from parameter 00/DIR (Par_Acct1 user folders, par_details_1 documents, par_details_2 precedents,
 -- par_details_3 save name), '' while it is absent; w_database_name is the stand-in's one database.

@@ -1,4 +1,4 @@
--- Records a successful login in LoginHistory, at the current time.
+-- Stand-in for the database procedure: records a successful login in LoginHistory, at the current time.
 -- @p_userid varchar
 -- @p_computer_name varchar
 -- @p_win_user_name varchar

@@ -1,4 +1,4 @@
--- The document numbers of a matter from p_from to p_to (id, then number).
+-- Stand-in for the database procedure: the document numbers of a matter from p_from to p_to (id, then number).
 -- @p_vd_matter int
 -- @p_from varchar
 -- @p_to varchar

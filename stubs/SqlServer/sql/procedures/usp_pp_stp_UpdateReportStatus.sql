@@ -1,4 +1,4 @@
--- Sets an STP report's status (dated now), its conversation id and the gateway's response.
+-- Stand-in for the database procedure: sets an STP report's status (dated now), its conversation id and the gateway's response.
 -- @p_stp_id int
 -- @p_stp_status varchar
 -- @p_stp_conversation_id varchar

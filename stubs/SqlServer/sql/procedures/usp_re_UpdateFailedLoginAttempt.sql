@@ -1,4 +1,4 @@
--- Sets the failed-login count of resource p_re_res_no and the time of the last failed attempt.
+-- Stand-in for the database procedure: sets the failed-login count of resource p_re_res_no and the time of the last failed attempt.
 -- @p_re_res_no varchar
 -- @p_re_login_attempt int
 -- @p_re_login_attempt_time datetime

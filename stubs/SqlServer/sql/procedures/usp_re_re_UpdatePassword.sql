@@ -1,4 +1,4 @@
--- Stores a new password hash for resource p_re_res_no; every caller passes the salted hash
+-- Stand-in for the database procedure: stores a new password hash for resource p_re_res_no; every caller passes the salted hash
 -- (ProtectLibrary.HashPassword), so the row leaves the old method 1 for method 2.
 -- @p_re_res_no varchar
 -- @p_re_password varchar

@@ -1,4 +1,4 @@
--- Parameters rows of one type, by code (p_order ASC or DESC); p_par_visible 'Y' gives only visible
+-- Stand-in for the database procedure: parameters rows of one type, by code (p_order ASC or DESC); p_par_visible 'Y' gives only visible
 -- rows, '%' all of them.
 -- @p_par_type varchar
 -- @p_order varchar = 'ASC'

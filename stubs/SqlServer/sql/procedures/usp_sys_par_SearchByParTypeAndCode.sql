@@ -1,4 +1,4 @@
--- Parameters rows of one type and code: p_exact 'Y' the code itself, 'N' codes beginning with it.
+-- Stand-in for the database procedure: parameters rows of one type and code: p_exact 'Y' the code itself, 'N' codes beginning with it.
 -- @p_par_type varchar
 -- @p_par_code varchar
 -- @p_exact varchar = 'Y'
