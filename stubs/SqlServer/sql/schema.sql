@@ -297,7 +297,8 @@ CREATE TABLE IF NOT EXISTS Matter_Folios (
   mfo_time int,
   mfo_to_from varchar,
   mfo_type varchar,
-  mfo_ver_no int
+  mfo_ver_no int,
+  mfo_text_word7 varchar
 );
 
 -- Stored files and versions of folios, FoliosStorageDataSet.Folios_Storage.
@@ -314,7 +315,12 @@ CREATE TABLE IF NOT EXISTS Folios_Storage (
   fs_mail_sent_on datetime,
   fs_server varchar,
   fs_status varchar,
-  fs_storage varchar
+  fs_storage varchar,
+  fs_act_user varchar,
+  fes_holder varchar,
+  fes_location varchar,
+  fes_date datetime,
+  fes_type varchar
 );
 
 -- Bring-ups, BringUpsDataSet.To_Do_List.
@@ -721,3 +727,190 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TaxWithheldA decimal(18,2),
   TypeC varchar
 );
+
+-- Folios, bring-ups, diary, scanned documents and cabinets (issue 31). Matter_Folios.mfo_text_word7 holds a
+-- folio's text (FoliosDataSet wt_text); Folios_Storage.fs_act_user is who last changed a stored file, and
+-- fes_holder, fes_location ('[MACHINE]path'), fes_date and fes_type say who has it checked out, where and since
+-- when (DmsDataSet.FolioDocument). To_Do_List_Audit keeps each deleted bring-up with why it went
+-- (tdl_audit_action 'A' actioned, 'D' deleted), when and by whom; actioned ones show in the searches.
+CREATE TABLE IF NOT EXISTS To_Do_List_Audit (
+  tdl_item_no int,
+  tdl_act_date datetime,
+  tdl_act_user varchar,
+  tdl_client_web_access varchar,
+  tdl_details varchar,
+  tdl_est_time decimal(15,2),
+  tdl_limit_date datetime,
+  tdl_nxt_act varchar,
+  tdl_nxt_task varchar,
+  tdl_officer varchar,
+  tdl_ol_ref varchar,
+  tdl_orig_limit_date datetime,
+  tdl_orig_officer varchar,
+  tdl_override_template varchar,
+  tdl_owner varchar,
+  tdl_priority int,
+  tdl_ref_ind varchar,
+  tdl_ref_no varchar,
+  tdl_reminder_datetime datetime,
+  tdl_reminder_flag varchar,
+  tdl_audit_action varchar,
+  tdl_audit_date datetime,
+  tdl_audit_user varchar
+);
+
+-- Recurring bring-ups, RecurringBringupDataSet.Recurring_Bringup: every rbu_freq days (rbu_freq_ind 'D'), weeks
+-- ('W'), months ('M') or years ('Y') from rbu_start_da until rbu_end_da; rbu_last_act is the last one raised.
+CREATE TABLE IF NOT EXISTS Recurring_Bringup (
+  rbu_ID integer PRIMARY KEY AUTOINCREMENT,
+  rbu_act_date datetime,
+  rbu_act_user varchar,
+  rbu_details varchar,
+  rbu_end_da datetime,
+  rbu_est_time decimal(15,2),
+  rbu_file_ind varchar,
+  rbu_file_ref varchar,
+  rbu_freq int,
+  rbu_freq_ind varchar,
+  rbu_last_act datetime,
+  rbu_nxt_act varchar,
+  rbu_nxt_task varchar,
+  rbu_officer varchar,
+  rbu_priority int,
+  rbu_review_da datetime,
+  rbu_start_da datetime
+);
+
+-- Scanned documents of folios, ScanDocDataSet.ScanDocs (sc_read_status 'N' while unread).
+CREATE TABLE IF NOT EXISTS ScanDocs (
+  sc_id integer PRIMARY KEY AUTOINCREMENT,
+  sc_act_date datetime,
+  sc_act_user varchar,
+  sc_author varchar,
+  sc_date_crt datetime,
+  sc_date_read datetime,
+  sc_date_sr datetime,
+  sc_file_action varchar,
+  sc_file_ind varchar,
+  sc_file_no int,
+  sc_folio_no int,
+  sc_from varchar,
+  sc_info_type varchar,
+  sc_instructions varchar,
+  sc_named_url varchar,
+  sc_no_pages int,
+  sc_read_status varchar,
+  sc_ref_no varchar,
+  sc_scan_date datetime,
+  sc_scan_user varchar,
+  sc_server varchar,
+  sc_text_word varchar,
+  sc_type varchar,
+  sc_url varchar,
+  sc_work_unit varchar
+);
+
+-- Virtual cabinets of files and folios, CabinetsDataSet (cabi_file_ind 'F' with the folio number in cabi_file_no).
+CREATE TABLE IF NOT EXISTS Cabinets (
+  cab_id integer PRIMARY KEY AUTOINCREMENT,
+  cab_act_date datetime,
+  cab_act_user varchar,
+  cab_file_ind varchar,
+  cab_file_no varchar,
+  cab_finalised varchar,
+  cab_ins_user varchar,
+  cab_name varchar,
+  cab_notes varchar,
+  cab_sec_level varchar
+);
+CREATE TABLE IF NOT EXISTS Cabinet_Items (
+  cabi_id integer PRIMARY KEY AUTOINCREMENT,
+  cabi_act_date datetime,
+  cabi_act_user varchar,
+  cabi_cab_id int,
+  cabi_file_ind varchar,
+  cabi_file_no varchar,
+  cabi_section varchar,
+  cabi_sort_order int
+);
+
+-- Signed URLs handed out for folios (FoliosManager.CreateSignedURL), valid for mfs_expiry_hours from mfs_act_date.
+CREATE TABLE IF NOT EXISTS Matter_Folios_Signed (
+  mfs_id integer PRIMARY KEY AUTOINCREMENT,
+  mfs_act_date datetime,
+  mfs_act_user varchar,
+  mfs_expiry_hours int,
+  mfs_folio_no int,
+  mfs_signed_url varchar
+);
+
+-- Stored files queued for an archive action (FoliosDataSet.FoliosArch): the DMS moves the file of storage record
+-- fa_fs_id and reports the new locator, fa_status 'Passed' or 'Failed'.
+CREATE TABLE IF NOT EXISTS FoliosArch (
+  fa_id integer PRIMARY KEY AUTOINCREMENT,
+  fa_action varchar,
+  fa_act_date datetime,
+  fa_act_user varchar,
+  fa_fs_id int,
+  fa_locator varchar,
+  fa_new_locator varchar,
+  fa_status varchar
+);
+
+-- The rows of the folio register as FoliosDataSet.Folios reads them: the folio, its first stored file and the
+-- descriptions of its file.
+CREATE VIEW IF NOT EXISTS vw_Folios AS
+SELECT f.Folio_No, ifnull(s.fs_file_name, '') AS fs_file_name, ifnull(s.fs_server, '') AS fs_server,
+  ifnull(s.fs_storage, '') AS fs_storage, f.mfo_act_date, f.mfo_act_user, f.mfo_archive_directory, f.mfo_author,
+  f.mfo_based_on_fol_no, f.mfo_client_web_access, f.mfo_date_crt, f.mfo_date_destroyed, f.mfo_date_disclosed,
+  f.mfo_date_sr, f.mfo_date_trf, f.mfo_destroyed, f.mfo_destroyed_user, f.mfo_disclosed, f.mfo_discoverable,
+  f.mfo_event, f.mfo_event_task, f.mfo_event_type, f.mfo_file_ind, f.mfo_importance, f.mfo_info_type,
+  f.mfo_location, f.mfo_matter, f.mfo_memo_amount, f.mfo_milestone_flag, f.mfo_orig_fol, f.mfo_orig_fol_no,
+  f.mfo_part_no, f.mfo_print, f.mfo_privileged, f.mfo_ref_no, f.mfo_reg_type, f.mfo_ret_date,
+  f.mfo_retention_type, f.mfo_sec_level, f.mfo_signature_status, f.mfo_status, f.mfo_time, f.mfo_to_from,
+  f.mfo_type, f.mfo_ver_no, ifnull(s.fs_id, 0) AS wt_1st_fs_id, CASE WHEN s.fs_id IS NULL THEN 'N' ELSE 'Y' END AS wt_attachments,
+  ifnull(substr(f.mfo_text_word7, 1, 64), '') AS wt_f_desc,
+  CASE f.mfo_file_ind WHEN 'D' THEN 'Deed' WHEN 'P' THEN 'Employee' WHEN 'C' THEN 'Entity' WHEN 'M' THEN 'Matter'
+    WHEN 'R' THEN 'Request' WHEN 'S' THEN 'Subject File' WHEN 'L' THEN 'Technical Library' WHEN 'Q' THEN 'New Client'
+    ELSE 'Unknown File' END AS wt_file_ind_desc,
+  CAST(f.mfo_matter AS text) AS wt_file_no, ifnull(ifnull(m.cma_desc, c.cm_name), '') AS wt_file_no_desc,
+  ifnull(f.mfo_info_type, '') AS wt_info_desc, 0 AS wt_search_score_rank, substr(f.mfo_text_word7, 1, 255) AS wt_summary,
+  ifnull(f.mfo_text_word7, '') AS wt_text, CAST(ifnull(f.mfo_ver_no, 1) AS text) AS wt_ver_no,
+  'V' || ifnull(f.mfo_ver_no, 1) AS wt_version_no
+FROM Matter_Folios f
+LEFT JOIN Folios_Storage s ON s.fs_id = (SELECT min(fs_id) FROM Folios_Storage WHERE fs_folio_no = f.Folio_No)
+LEFT JOIN Matter m ON f.mfo_file_ind = 'M' AND m.cma_matter = f.mfo_matter
+LEFT JOIN Client c ON f.mfo_file_ind = 'C' AND c.cm_file_no = f.mfo_matter;
+
+-- The stored files of folios as DmsDataSet.FolioDocument reads them: the file, its check-out and its folio.
+CREATE VIEW IF NOT EXISTS vw_FolioDocument AS
+SELECT s.fes_date, ifnull(s.fes_holder, '') AS fes_holder, ifnull(s.fes_location, '') AS fes_location, s.fs_act_date,
+  s.fs_act_user, s.fs_checksum, s.fs_client_web_access, s.fs_file_name, s.fs_file_size, s.fs_folio_no, s.fs_id,
+  s.fs_locator, s.fs_mail_attachment_count, s.fs_mail_sent_on, s.fs_server, s.fs_status, s.fs_storage, f.mfo_author,
+  f.mfo_date_crt, f.mfo_file_ind, f.mfo_matter, f.mfo_sec_level, f.mfo_status, f.mfo_text_word7, f.mfo_to_from,
+  CASE WHEN ifnull(s.fes_holder, '') <> '' THEN 'Y' ELSE 'N' END AS wt_checked_out,
+  ifnull(ifnull(m.cma_desc, c.cm_name), '') AS wt_file_desc, '' AS wt_referred_to
+FROM Folios_Storage s
+JOIN Matter_Folios f ON f.Folio_No = s.fs_folio_no
+LEFT JOIN Matter m ON f.mfo_file_ind = 'M' AND m.cma_matter = f.mfo_matter
+LEFT JOIN Client c ON f.mfo_file_ind = 'C' AND c.cm_file_no = f.mfo_matter;
+
+-- Bring-ups as BringUpsSearchDataSet.BringUps reads them: the open ones (wt_actioned 'N') and the actioned ones
+-- kept in To_Do_List_Audit ('Y'), with what they are about (a matter 'M' or an entity 'C').
+CREATE VIEW IF NOT EXISTS vw_BringUps AS
+SELECT b.*, ifnull(m.cma_work_typ, '') AS Work_Type, ifnull(m.cma_desc, '') AS wt_details, '' AS wt_icon,
+  ifnull(m.cma_location, '') AS wt_location, ifnull(ifnull(mc.cm_name, c.cm_name), '') AS wt_reference,
+  CASE b.tdl_ref_ind WHEN 'M' THEN 'Matter' WHEN 'C' THEN 'Entity' WHEN 'D' THEN 'Deed' WHEN 'P' THEN 'Employee'
+    WHEN 'R' THEN 'Request' WHEN 'S' THEN 'Subject File' WHEN 'F' THEN 'Folio' ELSE 'General' END AS wt_type
+FROM (SELECT tdl_item_no, tdl_act_date, tdl_act_user, tdl_client_web_access, tdl_details, tdl_est_time, tdl_limit_date,
+        tdl_nxt_act, tdl_nxt_task, tdl_officer, tdl_ol_ref, tdl_orig_limit_date, tdl_orig_officer, tdl_override_template,
+        tdl_owner, tdl_priority, tdl_ref_ind, tdl_ref_no, tdl_reminder_datetime, tdl_reminder_flag, 'N' AS wt_actioned
+      FROM To_Do_List
+      UNION ALL
+      SELECT tdl_item_no, tdl_act_date, tdl_act_user, tdl_client_web_access, tdl_details, tdl_est_time, tdl_limit_date,
+        tdl_nxt_act, tdl_nxt_task, tdl_officer, tdl_ol_ref, tdl_orig_limit_date, tdl_orig_officer, tdl_override_template,
+        tdl_owner, tdl_priority, tdl_ref_ind, tdl_ref_no, tdl_reminder_datetime, tdl_reminder_flag, 'Y'
+      FROM To_Do_List_Audit WHERE tdl_audit_action = 'A') b
+LEFT JOIN Matter m ON b.tdl_ref_ind = 'M' AND m.cma_matter = b.tdl_ref_no
+LEFT JOIN Client mc ON mc.cm_client_no = m.cma_client
+LEFT JOIN Client c ON b.tdl_ref_ind = 'C' AND c.cm_client_no = b.tdl_ref_no;

@@ -1,0 +1,14 @@
+-- Stand-in for the database procedure: the cabinets that hold folio p_folio_no (an item 'F') (CabinetsDataSet.Cabinets).
+-- Only cabinets the user may see (no security level, a level among p_sec_levels, or '$' ones p_userid made),
+-- finalised ones only when p_include_finalised is 'Y'.
+-- @p_folio_no int
+-- @p_userid varchar
+-- @p_sec_levels varchar
+-- @p_include_finalised varchar
+SELECT c.cab_id, c.cab_act_date, c.cab_file_ind, c.cab_file_no, c.cab_finalised, c.cab_name, c.cab_notes, c.cab_sec_level
+FROM Cabinets c
+WHERE c.cab_id IN (SELECT cabi_cab_id FROM Cabinet_Items WHERE cabi_file_ind = 'F' AND cabi_file_no = CAST(@p_folio_no AS text))
+  AND (ifnull(c.cab_sec_level, '') = '' OR instr(',' || ifnull(@p_sec_levels, '') || ',', ',' || c.cab_sec_level || ',') > 0
+    OR (c.cab_sec_level = '$' AND upper(c.cab_ins_user) = upper(@p_userid)))
+  AND (@p_include_finalised IN ('Y', 1) OR ifnull(c.cab_finalised, 'N') <> 'Y')
+ORDER BY c.cab_name, c.cab_id;

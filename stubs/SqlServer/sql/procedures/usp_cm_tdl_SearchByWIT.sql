@@ -1,0 +1,19 @@
+-- Stand-in for the database procedure: the bring-ups delegated to p_tdl_officer (all officers when it is
+-- empty) whose details contain p_search_text, actioned ones too when p_show_actioned is 'Y'.
+-- Bring-ups of a matter whose security level is not among p_sec_class (comma-separated) are left out, except a
+-- '$' matter whose principal is p_sec_user.
+-- @p_tdl_officer varchar
+-- @p_search_text varchar
+-- @p_show_actioned varchar
+-- @p_user_id varchar
+-- @p_max_records int
+-- @p_sec_class varchar
+-- @p_sec_user varchar
+SELECT b.* FROM vw_BringUps b
+WHERE (ifnull(@p_tdl_officer, '') = '' OR upper(b.tdl_officer) = upper(@p_tdl_officer)) AND instr(upper(b.tdl_details), upper(@p_search_text)) > 0
+  AND (@p_show_actioned = 'Y' OR b.wt_actioned = 'N')
+  AND NOT EXISTS (SELECT 1 FROM Matter m WHERE b.tdl_ref_ind = 'M' AND m.cma_matter = b.tdl_ref_no
+    AND ifnull(m.cma_sec_level, '') <> '' AND instr(',' || ifnull(@p_sec_class, '') || ',', ',' || m.cma_sec_level || ',') = 0
+    AND NOT (m.cma_sec_level = '$' AND upper(m.cma_ppl) = upper(@p_sec_user)))
+ORDER BY b.tdl_limit_date, b.tdl_item_no
+LIMIT CASE WHEN @p_max_records > 0 THEN @p_max_records ELSE -1 END;

@@ -1,0 +1,12 @@
+-- Stand-in for the database procedure: every version of the folio whose original is p_orig_folio_no, the
+-- original included, latest version first (FoliosDataSet.Folios).
+-- Only folios the user may see: no security level, a level among p_sec_levels (comma-separated), or '$' when
+-- p_userid wrote it.
+-- @p_orig_folio_no int
+-- @p_sec_levels varchar
+-- @p_userid varchar
+SELECT f.* FROM vw_Folios f
+WHERE (f.Folio_No = @p_orig_folio_no OR f.mfo_orig_fol_no = @p_orig_folio_no)
+  AND (ifnull(f.mfo_sec_level, '') = '' OR instr(',' || ifnull(@p_sec_levels, '') || ',', ',' || f.mfo_sec_level || ',') > 0
+    OR (f.mfo_sec_level = '$' AND upper(f.mfo_author) = upper(@p_userid)))
+ORDER BY f.mfo_ver_no DESC, f.Folio_No DESC;
