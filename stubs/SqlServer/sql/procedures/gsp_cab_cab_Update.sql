@@ -10,7 +10,9 @@
 -- @p_cab_name varchar
 -- @p_cab_notes varchar
 -- @p_cab_sec_level varchar
-SELECT strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime') AS "@now";
+-- A new action date is now, to the second, and always later than the one it replaces.
+SELECT max(strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime'),
+  ifnull((SELECT strftime('%Y-%m-%d %H:%M:%S.000', cab_act_date, '+1 second') FROM Cabinets WHERE cab_id = @p_cab_id AND @p_action = 'Modify'), '')) AS "@now";
 SELECT 'The cabinet was changed or deleted by another user.' AS "@error"
 WHERE @p_action = 'Modify' AND NOT EXISTS (SELECT 1 FROM Cabinets WHERE cab_id = @p_cab_id AND cab_act_date = @p_cab_act_date);
 INSERT INTO Cabinets (cab_act_date, cab_act_user, cab_file_ind, cab_file_no, cab_finalised, cab_ins_user, cab_name, cab_notes, cab_sec_level)

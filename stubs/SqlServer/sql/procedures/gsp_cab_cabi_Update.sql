@@ -10,7 +10,9 @@
 -- @p_cabi_id int
 -- @p_cabi_sort_order int
 -- @p_cabi_section varchar
-SELECT strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime') AS "@now";
+-- A new action date is now, to the second, and always later than the one it replaces.
+SELECT max(strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime'),
+  ifnull((SELECT strftime('%Y-%m-%d %H:%M:%S.000', cabi_act_date, '+1 second') FROM Cabinet_Items WHERE cabi_id = @p_cabi_id AND @p_action = 'Modify'), '')) AS "@now";
 SELECT 'Cabinet ' || @p_cabi_cab_id || ' was not found.' AS "@error" WHERE NOT EXISTS (SELECT 1 FROM Cabinets WHERE cab_id = @p_cabi_cab_id);
 SELECT 'The cabinet item was changed or deleted by another user.' AS "@error"
 WHERE @p_action = 'Modify' AND NOT EXISTS (SELECT 1 FROM Cabinet_Items WHERE cabi_id = @p_cabi_id AND cabi_act_date = @p_cabi_act_date);

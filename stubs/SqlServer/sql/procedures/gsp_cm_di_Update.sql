@@ -21,7 +21,9 @@
 -- @p_di_time varchar
 -- @p_di_time_to varchar
 -- @p_di_type varchar
-SELECT strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime') AS "@now";
+-- A new action date is now, to the second, and always later than the one it replaces.
+SELECT max(strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime'),
+  ifnull((SELECT strftime('%Y-%m-%d %H:%M:%S.000', di_act_date, '+1 second') FROM Diary WHERE di_ID = @p_di_id AND @p_action = 'Modify'), '')) AS "@now";
 SELECT 'The diary appointment was changed or deleted by another user.' AS "@error"
 WHERE @p_action = 'Modify' AND NOT EXISTS (SELECT 1 FROM Diary WHERE di_ID = @p_di_id AND di_act_date = @p_di_act_date);
 INSERT INTO Diary (di_act_date, di_act_user, di_barrister, di_date, di_date_to, di_details7, di_ins_date, di_ins_usr,

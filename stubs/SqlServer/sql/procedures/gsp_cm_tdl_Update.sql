@@ -22,12 +22,14 @@
 -- @p_tdl_override_template varchar
 -- @p_tdl_reminder_datetime datetime
 -- @p_tdl_reminder_flag varchar
-SELECT strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime') AS "@now";
+-- A new action date is now, to the second, and always later than the one it replaces.
+SELECT max(strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime'),
+  ifnull((SELECT strftime('%Y-%m-%d %H:%M:%S.000', tdl_act_date, '+1 second') FROM To_Do_List WHERE tdl_item_no = @p_tdl_item_no AND @p_action = 'Modify'), '')) AS "@now";
 SELECT 'The bring-up was changed or deleted by another user.' AS "@error"
 WHERE @p_action = 'Modify' AND NOT EXISTS (SELECT 1 FROM To_Do_List WHERE tdl_item_no = @p_tdl_item_no AND tdl_act_date = @p_tdl_act_date);
 INSERT OR IGNORE INTO sys_NextNumbers (nn_application, nn_last) VALUES ('TO', 0);
-SELECT nn_last + 1 AS "@p_tdl_item_no" FROM sys_NextNumbers WHERE nn_application = 'TO' AND @p_action = 'Add' AND @p_tdl_item_no <= 0;
-UPDATE sys_NextNumbers SET nn_last = @p_tdl_item_no WHERE nn_application = 'TO' AND @p_action = 'Add' AND nn_last < @p_tdl_item_no;
+UPDATE sys_NextNumbers SET nn_last = nn_last + 1 WHERE nn_application = 'TO' AND @p_action = 'Add' AND @p_tdl_item_no <= 0;
+SELECT nn_last AS "@p_tdl_item_no" FROM sys_NextNumbers WHERE nn_application = 'TO' AND @p_action = 'Add' AND @p_tdl_item_no <= 0;
 INSERT INTO To_Do_List (tdl_item_no, tdl_act_date, tdl_act_user, tdl_client_web_access, tdl_details, tdl_est_time,
   tdl_limit_date, tdl_nxt_act, tdl_nxt_task, tdl_officer, tdl_ol_ref, tdl_orig_limit_date, tdl_orig_officer,
   tdl_override_template, tdl_owner, tdl_priority, tdl_ref_ind, tdl_ref_no, tdl_reminder_datetime, tdl_reminder_flag)

@@ -46,13 +46,14 @@
 -- @p_mfo_date_destroyed datetime
 -- @p_mfo_location varchar
 -- @p_mfo_Signature_status varchar
-SELECT strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime') AS "@now";
+-- A new action date is now, to the second, and always later than the one it replaces.
+SELECT max(strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime'),
+  ifnull((SELECT strftime('%Y-%m-%d %H:%M:%S.000', mfo_act_date, '+1 second') FROM Matter_Folios WHERE Folio_No = @p_folio_no AND @p_action = 'Modify'), '')) AS "@now";
 SELECT 'The folio was changed or deleted by another user.' AS "@error"
 WHERE @p_action = 'Modify' AND NOT EXISTS (SELECT 1 FROM Matter_Folios WHERE Folio_No = @p_folio_no AND mfo_act_date = @p_mfo_act_date);
 INSERT OR IGNORE INTO sys_NextNumbers (nn_application, nn_last) VALUES ('FO', 0);
-SELECT nn_last + 1 AS "@p_folio_no" FROM sys_NextNumbers WHERE nn_application = 'FO' AND @p_action = 'Add' AND ifnull(@p_folio_no,
-  0) <= 0;
-UPDATE sys_NextNumbers SET nn_last = @p_folio_no WHERE nn_application = 'FO' AND @p_action = 'Add' AND nn_last < @p_folio_no;
+UPDATE sys_NextNumbers SET nn_last = nn_last + 1 WHERE nn_application = 'FO' AND @p_action = 'Add' AND ifnull(@p_folio_no, 0) <= 0;
+SELECT nn_last AS "@p_folio_no" FROM sys_NextNumbers WHERE nn_application = 'FO' AND @p_action = 'Add' AND ifnull(@p_folio_no, 0) <= 0;
 INSERT INTO Matter_Folios (Folio_No, mfo_act_date, mfo_act_user, mfo_archive_directory, mfo_author,
   mfo_client_web_access, mfo_date_crt, mfo_date_sr, mfo_date_trf, mfo_discoverable, mfo_event, mfo_event_task,
   mfo_event_type, mfo_file_ind, mfo_importance, mfo_matter, mfo_memo_amount, mfo_milestone_flag, mfo_orig_fol,

@@ -27,7 +27,9 @@
 -- @p_sc_server varchar
 -- @p_sc_info_type varchar
 -- @p_sc_instructions varchar
-SELECT strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime') AS "@now";
+-- A new action date is now, to the second, and always later than the one it replaces.
+SELECT max(strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime'),
+  ifnull((SELECT strftime('%Y-%m-%d %H:%M:%S.000', sc_act_date, '+1 second') FROM ScanDocs WHERE sc_id = @p_sc_id AND @p_action = 'Modify'), '')) AS "@now";
 SELECT 'The scanned document was changed or deleted by another user.' AS "@error"
 WHERE @p_action = 'Modify' AND NOT EXISTS (SELECT 1 FROM ScanDocs WHERE sc_id = @p_sc_id AND sc_act_date = @p_sc_act_date);
 INSERT INTO ScanDocs (sc_act_date, sc_act_user, sc_author, sc_date_crt, sc_date_read, sc_date_sr, sc_file_action, sc_file_ind,

@@ -10,5 +10,6 @@ UPDATE FoliosArch SET fa_status = @p_attempt_failed, fa_new_locator = @p_new_loc
   fa_act_date = strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime')
 WHERE fa_id = @p_fa_id;
 UPDATE Folios_Storage SET fs_locator = @p_new_locator, fs_act_user = @p_login_user,
-  fs_act_date = strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime')
+  fs_act_date = max(strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime'),
+    ifnull(strftime('%Y-%m-%d %H:%M:%S.000', fs_act_date, '+1 second'), ''))
 WHERE @p_attempt_failed = 'Passed' AND fs_id = (SELECT fa_fs_id FROM FoliosArch WHERE fa_id = @p_fa_id);

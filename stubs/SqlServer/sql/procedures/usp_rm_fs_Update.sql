@@ -16,7 +16,9 @@
 -- @p_fs_file_size bigint
 -- @p_fs_mail_sent_on datetime
 -- @p_fs_mail_attachment_count int
-SELECT strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime') AS "@now";
+-- A new action date is now, to the second, and always later than the one it replaces.
+SELECT max(strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime'),
+  ifnull((SELECT strftime('%Y-%m-%d %H:%M:%S.000', fs_act_date, '+1 second') FROM Folios_Storage WHERE fs_id = @p_fs_id AND @p_action = 'Modify'), '')) AS "@now";
 SELECT 'The folio attachment was changed or deleted by another user.' AS "@error"
 WHERE @p_action = 'Modify' AND NOT EXISTS (SELECT 1 FROM Folios_Storage WHERE fs_id = @p_fs_id AND fs_act_date = @p_fs_act_date);
 INSERT INTO Folios_Storage (fs_act_date, fs_act_user, fs_checksum, fs_client_web_access, fs_file_name, fs_file_size,
