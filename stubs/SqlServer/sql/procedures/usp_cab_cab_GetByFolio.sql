@@ -1,6 +1,6 @@
--- Stand-in for the database procedure: the cabinets that hold folio p_folio_no (an item 'F') (CabinetsDataSet.Cabinets).
--- Only cabinets the user may see (no security level, a level among p_sec_levels, or '$' ones p_userid made),
--- finalised ones only when p_include_finalised is 'Y'.
+-- Stand-in for the database procedure: the cabinets that hold folio p_folio_no (an item 'F')
+-- (CabinetsDataSet.Cabinets). Only cabinets the user may see (no security level, a level among p_sec_levels, or '$'
+-- ones p_userid made), finalised ones only when p_include_finalised is 'Y'.
 -- @p_folio_no int
 -- @p_userid varchar
 -- @p_sec_levels varchar

@@ -1,6 +1,6 @@
--- Stand-in for the database procedure: the cabinets whose name contains p_cab_name; p_max_records 0 gives all (CabinetsDataSet.Cabinets).
--- Only cabinets the user may see (no security level, a level among p_sec_levels, or '$' ones p_userid made),
--- finalised ones only when p_include_finalised is 'Y'.
+-- Stand-in for the database procedure: the cabinets whose name contains p_cab_name; p_max_records 0 gives all
+-- (CabinetsDataSet.Cabinets). Only cabinets the user may see (no security level, a level among p_sec_levels, or '$'
+-- ones p_userid made), finalised ones only when p_include_finalised is 'Y'.
 -- @p_cab_name varchar
 -- @p_max_records int
 -- @p_userid varchar

@@ -1,5 +1,6 @@
--- Stand-in for the database procedure: the items of cabinet p_cab_id in their sort order (CabinetsDataSet.Cabinet_Items), when the user may see its
--- cabinet (no security level, a level among p_sec_levels, or '$' ones p_userid made).
+-- Stand-in for the database procedure: the items of cabinet p_cab_id in their sort order
+-- (CabinetsDataSet.Cabinet_Items), when the user may see its cabinet (no security level, a level among p_sec_levels,
+-- or '$' ones p_userid made).
 -- @p_cab_id int
 -- @p_userid varchar
 -- @p_sec_levels varchar

@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: the diary appointments of the officers of work unit w_workUnit (their office, re_office), from p_di_date on (on that day
--- only when p_day is 'Y'), in time order; p_max_records 0 gives all.
+-- Stand-in for the database procedure: the diary appointments of the officers of work unit w_workUnit (their office,
+-- re_office), from p_di_date on (on that day only when p_day is 'Y'), in time order; p_max_records 0 gives all.
 -- @w_workUnit varchar
 -- @p_di_date datetime
 -- @p_day varchar

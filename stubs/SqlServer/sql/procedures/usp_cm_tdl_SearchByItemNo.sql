@@ -1,6 +1,6 @@
--- Stand-in for the database procedure: the bring-up numbered p_tdl_item_no, open or actioned (BringUpsSearchDataSet.BringUps).
--- Bring-ups of a matter whose security level is not among p_sec_class (comma-separated) are left out, except a
--- '$' matter whose principal is p_sec_user.
+-- Stand-in for the database procedure: the bring-up numbered p_tdl_item_no, open or actioned
+-- (BringUpsSearchDataSet.BringUps). Bring-ups of a matter whose security level is not among p_sec_class
+-- (comma-separated) are left out, except a '$' matter whose principal is p_sec_user.
 -- @p_tdl_item_no int
 -- @p_sec_class varchar
 -- @p_sec_user varchar

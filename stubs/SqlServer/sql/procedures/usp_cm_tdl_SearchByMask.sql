@@ -1,7 +1,7 @@
--- Stand-in for the database procedure: the bring-ups whose file and workflow event, task and template
--- match the masks (SQL LIKE patterns; an empty or null mask matches all), actioned ones too when p_show_actioned is 'Y'.
--- Bring-ups of a matter whose security level is not among p_sec_class (comma-separated) are left out, except a
--- '$' matter whose principal is p_sec_user.
+-- Stand-in for the database procedure: the bring-ups whose file and workflow event, task and template match the masks
+-- (SQL LIKE patterns; an empty or null mask matches all), actioned ones too when p_show_actioned is 'Y'. Bring-ups of
+-- a matter whose security level is not among p_sec_class (comma-separated) are left out, except a '$' matter whose
+-- principal is p_sec_user.
 -- @p_tdl_ref_ind varchar
 -- @p_tdl_ref_no varchar
 -- @p_tdl_nxt_act varchar

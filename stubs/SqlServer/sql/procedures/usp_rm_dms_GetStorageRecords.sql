@@ -1,7 +1,7 @@
--- Stand-in for the database procedure: the stored files numbered in p_list (comma-separated) of folios
--- written between the two dates, of the register types p_mfo_reg_types lists (empty for all); p_max_records 0 gives all (DmsDataSet.FolioDocument).
--- Only files of folios the user may see: no security level, a level among p_sec_levels (comma-separated), or
--- '$' when p_userid wrote the folio.
+-- Stand-in for the database procedure: the stored files numbered in p_list (comma-separated) of folios written
+-- between the two dates, of the register types p_mfo_reg_types lists (empty for all); p_max_records 0 gives all
+-- (DmsDataSet.FolioDocument). Only files of folios the user may see: no security level, a level among p_sec_levels
+-- (comma-separated), or '$' when p_userid wrote the folio.
 -- @p_list varchar
 -- @p_sec_levels varchar
 -- @p_date_from datetime

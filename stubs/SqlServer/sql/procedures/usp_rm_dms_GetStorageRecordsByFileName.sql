@@ -1,8 +1,8 @@
--- Stand-in for the database procedure: the stored files named in p_list (comma-separated) on server
--- p_server (empty for any) of folios of the file given (p_file_ind, p_file_no; empty or 0 for any) written between the
--- dates given, of the register types p_mfo_reg_types lists (empty for all); p_max_records 0 gives all (DmsDataSet.FolioDocument).
--- Only files of folios the user may see: no security level, a level among p_sec_levels (comma-separated), or
--- '$' when p_userid wrote the folio.
+-- Stand-in for the database procedure: the stored files named in p_list (comma-separated) on server p_server (empty
+-- for any) of folios of the file given (p_file_ind, p_file_no; empty or 0 for any) written between the dates given,
+-- of the register types p_mfo_reg_types lists (empty for all); p_max_records 0 gives all (DmsDataSet.FolioDocument).
+-- Only files of folios the user may see: no security level, a level among p_sec_levels (comma-separated), or '$' when
+-- p_userid wrote the folio.
 -- @p_list varchar
 -- @p_sec_levels varchar
 -- @p_date_from datetime

@@ -1,9 +1,8 @@
--- Stand-in for the database procedure: the folios with stored files on server p_server of folios written between the dates given (null for open),
--- of the register types p_mfo_reg_types lists (empty for all), made from template p_precedent_type and of the file
--- given (p_file_ind, p_file_no) when those are given, newest first;
--- p_max_records 0 gives all (FoliosDataSet.FoliosTextSearch).
--- Only files of folios the user may see: no security level, a level among p_sec_levels (comma-separated), or
--- '$' when p_userid wrote the folio.
+-- Stand-in for the database procedure: the folios with stored files on server p_server of folios written between the
+-- dates given (null for open), of the register types p_mfo_reg_types lists (empty for all), made from template
+-- p_precedent_type and of the file given (p_file_ind, p_file_no) when those are given, newest first; p_max_records 0
+-- gives all (FoliosDataSet.FoliosTextSearch). Only files of folios the user may see: no security level, a level among
+-- p_sec_levels (comma-separated), or '$' when p_userid wrote the folio.
 -- @p_server varchar
 -- @p_date_from datetime
 -- @p_date_to datetime

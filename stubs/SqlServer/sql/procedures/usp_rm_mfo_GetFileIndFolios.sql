@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: the folios of one file (w_file_ind, w_file_no), whoever asks (FoliosDataSet.Folios).
+-- Stand-in for the database procedure: the folios of one file (w_file_ind, w_file_no), whoever asks
+-- (FoliosDataSet.Folios).
 -- @w_file_ind varchar
 -- @w_file_no int
 SELECT f.* FROM vw_Folios f

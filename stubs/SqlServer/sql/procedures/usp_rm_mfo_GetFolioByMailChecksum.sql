@@ -1,6 +1,6 @@
--- Stand-in for the database procedure: the folios of a saved e-mail whose stored file has checksum p_checksum (FoliosDataSet.Folios).
--- Only folios the user may see: no security level, a level among p_sec_levels (comma-separated), or '$' when
--- p_userid wrote it.
+-- Stand-in for the database procedure: the folios of a saved e-mail whose stored file has checksum p_checksum
+-- (FoliosDataSet.Folios). Only folios the user may see: no security level, a level among p_sec_levels
+-- (comma-separated), or '$' when p_userid wrote it.
 -- @p_sec_levels varchar
 -- @p_userid varchar
 -- @p_checksum varchar

@@ -1,7 +1,7 @@
--- Stand-in for the database procedure: the folios of author p_mfo_author written between the two dates, of
--- the register types p_mfo_reg_types lists (comma-separated; empty for all), newest first; p_max_records 0 gives all (FoliosDataSet.Folios).
--- Only folios the user may see: no security level, a level among p_sec_levels (comma-separated), or '$' when
--- p_userid wrote it.
+-- Stand-in for the database procedure: the folios of author p_mfo_author written between the two dates, of the
+-- register types p_mfo_reg_types lists (comma-separated; empty for all), newest first; p_max_records 0 gives all
+-- (FoliosDataSet.Folios). Only folios the user may see: no security level, a level among p_sec_levels
+-- (comma-separated), or '$' when p_userid wrote it.
 -- @p_mfo_author varchar
 -- @p_date_from datetime
 -- @p_date_to datetime

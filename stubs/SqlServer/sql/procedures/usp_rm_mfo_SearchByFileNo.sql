@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: the folios of one file (p_file_ind, p_file_no), whoever asks (FoliosDataSet.Folios).
+-- Stand-in for the database procedure: the folios of one file (p_file_ind, p_file_no), whoever asks
+-- (FoliosDataSet.Folios).
 -- @p_file_ind varchar
 -- @p_file_no int
 SELECT f.* FROM vw_Folios f

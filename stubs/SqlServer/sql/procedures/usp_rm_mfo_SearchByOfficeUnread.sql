@@ -1,5 +1,6 @@
--- Stand-in for the database procedure: the folios with a scanned document of work unit p_sc_work_unit still
--- unread (sc_read_status 'N') that was sent or received from p_sc_date_sr on; p_max_records 0 gives all (FoliosDataSet.Folios).
+-- Stand-in for the database procedure: the folios with a scanned document of work unit p_sc_work_unit still unread
+-- (sc_read_status 'N') that was sent or received from p_sc_date_sr on; p_max_records 0 gives all
+-- (FoliosDataSet.Folios).
 -- @p_sc_work_unit varchar
 -- @p_sc_date_sr datetime
 -- @p_max_records int
