@@ -284,6 +284,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             stale.ScanDocs[0].sc_read_status = "N";
             Assert.Throws<ServiceException>(() => manager.UpdateScanDocuments(stale, "I31F5"));
             Assert.Equal(new[] { "Y", "N" }, manager.GetFolioScanDocument(310500).ScanDocs.Select(r => r.sc_read_status));
+
+            var removed = manager.GetFolioScanDocument(310500);
+            removed.ScanDocs[1].Delete();
+            manager.UpdateScanDocuments(removed, "I31F5");
+            Assert.Equal(new[] { 1 }, manager.GetFolioScanDocument(310500).ScanDocs.Select(r => r.sc_no_pages));
         }
 
         [Fact]
