@@ -153,7 +153,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.ChargeRates
 							break;
 
 						case DataRowState.Deleted:
-							dr.AcceptChanges();
+							dr.RejectChanges();
 							// Call delete
 							DeleteChargeRate(GeneralManager.GetDeleteDataSet(dr.mrc_id, dr.mrc_act_date, actUser), trans);
 							continue;									

@@ -210,13 +210,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.TemplateViews
 
             try
             {    
-                // One statement object is shared by all rows. Each pass adds four more parameters
-                // to it, so from the second row on the command carries the earlier rows'
-                // parameters as well.
-                StoredProcStatement statement = new StoredProcStatement("gsp_dm_tv_Delete");
-                    
                 foreach(DeleteDataSet.DeleteRow row in dds.Delete.Rows)
                 {
+                    StoredProcStatement statement = new StoredProcStatement("gsp_dm_tv_Delete");
                     // Each row is deleted by its own call with no transaction, so rows removed
                     // before a failure stay removed.
                     statement.Parameters.Add(new Parameter("p_action","Delete" ));

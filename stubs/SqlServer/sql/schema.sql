@@ -721,3 +721,367 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TaxWithheldA decimal(18,2),
   TypeC varchar
 );
+
+-- Matter work (issue 30): work attributes and their values, checklists, events and tasks, Hotdocs variables,
+-- template views, case plans, matter issues, matter parties and attendances, the matter archive, new-client
+-- enquiries and file alerts, debt history, charge rates, system variables. Each table holds the columns of
+-- the typed DataSet table that mirrors it; x_act_date is the action date a save compares and renews.
+CREATE TABLE IF NOT EXISTS Work_Attribute (
+  caf_ID integer PRIMARY KEY AUTOINCREMENT,
+  caf_act_date datetime,
+  caf_act_user varchar,
+  caf_action varchar,
+  caf_condition varchar,
+  caf_data_type varchar,
+  caf_dec_places int,
+  caf_desc varchar,
+  caf_field_id varchar,
+  caf_help_text varchar,
+  caf_init_amount decimal(15,2),
+  caf_init_date datetime,
+  caf_init_entity varchar,
+  caf_init_value varchar,
+  caf_mandatory varchar,
+  caf_par_code varchar,
+  caf_party varchar,
+  caf_prompt varchar,
+  caf_visible varchar,
+  caf_work_type varchar
+);
+-- Attribute values of a file: ma_file_ind 'M' matter (ma_matter its number), 'Q' enquiry (its enquiry
+-- number), 'C' entity (Client.cm_ID).
+CREATE TABLE IF NOT EXISTS Matter_Att_Values (
+  ma_ID integer PRIMARY KEY AUTOINCREMENT,
+  ma_act_date datetime,
+  ma_act_user varchar,
+  ma_amount decimal(15,2),
+  ma_caf_ID int,
+  ma_date datetime,
+  ma_entity varchar,
+  ma_field_id varchar,
+  ma_file_ind varchar,
+  ma_matter int,
+  ma_value varchar
+);
+CREATE VIEW IF NOT EXISTS VMatter_Att_Values AS
+  SELECT v.*, a.caf_data_type, a.caf_party FROM Matter_Att_Values v LEFT JOIN Work_Attribute a ON a.caf_ID = v.ma_caf_ID;
+CREATE TABLE IF NOT EXISTS Matter_Check_List (
+  mcl_ID integer PRIMARY KEY AUTOINCREMENT,
+  mcl_act_date datetime,
+  mcl_act_user varchar,
+  mcl_client_web_remarks varchar,
+  mcl_disb decimal(15,2),
+  mcl_done varchar,
+  mcl_event varchar,
+  mcl_fees decimal(15,2),
+  mcl_file_ind varchar,
+  mcl_matter int,
+  mcl_remarks varchar,
+  mcl_task varchar,
+  mcl_type varchar
+);
+-- Each save of a checklist item, as it was saved (usp_ma_clh_SearchbyFileNo).
+CREATE TABLE IF NOT EXISTS Matter_Check_List_His (
+  clh_ID integer PRIMARY KEY AUTOINCREMENT,
+  clh_mcl_ID int,
+  clh_file_ind varchar,
+  clh_matter int,
+  clh_type varchar,
+  clh_event varchar,
+  clh_task varchar,
+  clh_done varchar,
+  clh_remarks varchar,
+  clh_act_date datetime,
+  clh_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Events (
+  mpd_ID integer PRIMARY KEY AUTOINCREMENT,
+  mpd_act_date datetime,
+  mpd_act_usr varchar,
+  mpd_auto_flag varchar,
+  mpd_client_web_desc varchar,
+  mpd_condition varchar,
+  mpd_desc varchar,
+  mpd_details7 varchar,
+  mpd_event varchar,
+  mpd_event_flag varchar,
+  mpd_nest_event varchar,
+  mpd_nest_type varchar,
+  mpd_type varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Event_Tasks (
+  met_ID integer PRIMARY KEY AUTOINCREMENT,
+  met_act_date datetime,
+  met_act_usr varchar,
+  met_auto_flag varchar,
+  met_client_web_desc varchar,
+  met_desc varchar,
+  met_event varchar,
+  met_mandatory varchar,
+  met_script varchar,
+  met_task varchar,
+  met_type varchar
+);
+CREATE TABLE IF NOT EXISTS Hotdocs_Variables (
+  hdv_id integer PRIMARY KEY AUTOINCREMENT,
+  hdv_act_date datetime,
+  hdv_act_user varchar,
+  hdv_app_variable varchar,
+  hdv_app_variable_description varchar,
+  hdv_app_variable_options varchar,
+  hdv_app_variable_repeat_field varchar,
+  hdv_app_variable_type varchar,
+  hdv_directive varchar,
+  hdv_import varchar,
+  hdv_template varchar,
+  hdv_variable varchar
+);
+-- System variables of templates: the directive srvsys_getdata evaluates (an attribute field id of the file,
+-- or a column of its matter or client) and the prompt shown when it has no value.
+CREATE TABLE IF NOT EXISTS ZSysVar (
+  zsv_variable varchar PRIMARY KEY,
+  zsv_description varchar,
+  zsv_directive varchar,
+  zsv_warning_prompt varchar
+);
+CREATE TABLE IF NOT EXISTS Template_View (
+  tv_id integer PRIMARY KEY AUTOINCREMENT,
+  tv_act_date datetime,
+  tv_act_user varchar,
+  tv_directive varchar,
+  tv_event varchar,
+  tv_group varchar,
+  tv_hidden varchar,
+  tv_label varchar,
+  tv_resource_types varchar,
+  tv_seq int,
+  tv_system_types varchar,
+  tv_template varchar,
+  tv_template_mtm varchar,
+  tv_variable varchar
+);
+-- Case plans: the framework of a template, and the actions taken on a matter.
+CREATE TABLE IF NOT EXISTS Framework (
+  cf_id integer PRIMARY KEY AUTOINCREMENT,
+  cf_act_date datetime,
+  cf_act_user varchar,
+  cf_action_type varchar,
+  cf_action_value varchar,
+  cf_allow_bup varchar,
+  cf_blue_print_type varchar,
+  cf_bup_days int,
+  cf_bup_details varchar,
+  cf_bup_event varchar,
+  cf_bup_task varchar,
+  cf_bup_template varchar,
+  cf_colour1 varchar,
+  cf_colour2 varchar,
+  cf_desc varchar,
+  cf_details_code varchar,
+  cf_display_dir1 varchar,
+  cf_display_dir2 varchar,
+  cf_display_var1 varchar,
+  cf_display_var2 varchar,
+  cf_document_dir varchar,
+  cf_document_var varchar,
+  cf_expanded varchar,
+  cf_header varchar,
+  cf_header_type varchar,
+  cf_sub_type varchar,
+  cf_template varchar,
+  cf_type varchar,
+  cf_update1 varchar,
+  cf_update2 varchar,
+  cf_update_dir1 varchar,
+  cf_update_dir2 varchar,
+  cf_update_var1 varchar,
+  cf_update_var2 varchar
+);
+CREATE TABLE IF NOT EXISTS Action (
+  cp_id integer PRIMARY KEY AUTOINCREMENT,
+  cp_act_date datetime,
+  cp_act_user varchar,
+  cp_action_value varchar,
+  cp_bup_item_no varchar,
+  cp_details_code varchar,
+  cp_matter_no int,
+  cp_option varchar,
+  cp_other varchar,
+  cp_outcome_comment varchar,
+  cp_sub_type varchar,
+  cp_type varchar,
+  cp_variable varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Issues (
+  mis_issue_no integer PRIMARY KEY AUTOINCREMENT,
+  mis_act_date datetime,
+  mis_act_user varchar,
+  mis_action varchar,
+  mis_date datetime,
+  mis_details varchar,
+  mis_matter_no int,
+  mis_status varchar,
+  mis_status_date datetime,
+  mis_summary varchar,
+  mis_type varchar
+);
+-- Each saved state of a matter issue (mis_ID its own key); a review (srvupd_matter_issues1) adds one too.
+CREATE TABLE IF NOT EXISTS Matter_Issue_His (
+  mis_ID integer PRIMARY KEY AUTOINCREMENT,
+  mis_issue_no int,
+  mis_act_date datetime,
+  mis_act_user varchar,
+  mis_action varchar,
+  mis_date datetime,
+  mis_details varchar,
+  mis_matter_no int,
+  mis_status varchar,
+  mis_status_date datetime,
+  mis_summary varchar,
+  mis_type varchar,
+  mis_review_date datetime
+);
+-- Matter parties, PartyDataSet.VMatterParty1 (cmp_party_ind 'M' a matter's party).
+CREATE TABLE IF NOT EXISTS VMatterParty1 (
+  cmp_ID integer PRIMARY KEY AUTOINCREMENT,
+  cmp_act_date datetime,
+  cmp_act_usr varchar,
+  cmp_matter int,
+  cmp_party_ind varchar,
+  cmp_person varchar,
+  cmp_remarks varchar,
+  cmp_type varchar
+);
+-- People invited to attend to a matter, MatterAttendancesDataSet.Matter_Attendances.
+CREATE TABLE IF NOT EXISTS Matter_Attendances (
+  cmat_id integer PRIMARY KEY AUTOINCREMENT,
+  cmat_act_date datetime,
+  cmat_act_user varchar,
+  cmat_matter int,
+  cmat_person varchar,
+  cmat_remarks varchar,
+  cmat_status varchar,
+  cmat_status_date datetime
+);
+-- Archived (purged) matters, MatterArchiveDataSet.ArchiveMatters; the archive index of live matters is in
+-- Matter (cma_arch_no, cma_location, cma_destroy_date...).
+CREATE TABLE IF NOT EXISTS ArchiveMatters (
+  cmv_matter int PRIMARY KEY,
+  cmv_act_date datetime,
+  cmv_act_usr varchar,
+  cmv_arch_no int,
+  cmv_client varchar,
+  cmv_date_arc datetime,
+  cmv_date_cl datetime,
+  cmv_date_op datetime,
+  cmv_desc varchar,
+  cmv_destroy_date datetime,
+  cmv_destroy_date_actual datetime,
+  cmv_image_ref varchar,
+  cmv_location varchar,
+  cmv_missing varchar,
+  cmv_no_parts int,
+  cmv_office varchar,
+  cmv_review_date datetime
+);
+CREATE TABLE IF NOT EXISTS NewClient (
+  nce_id integer PRIMARY KEY AUTOINCREMENT,
+  nce_act_date datetime,
+  nce_act_user varchar,
+  nce_appointment_calendar varchar,
+  nce_appointment_id varchar,
+  nce_author varchar,
+  nce_client varchar,
+  nce_country varchar,
+  nce_country_code varchar,
+  nce_decline_remarks varchar,
+  nce_details varchar,
+  nce_email varchar,
+  nce_enq_inj_party varchar,
+  nce_enq_no int UNIQUE,
+  nce_est_fees decimal(15,2),
+  nce_first_names varchar,
+  nce_gender varchar,
+  nce_ins_date datetime,
+  nce_ins_user varchar,
+  nce_interview_assigned varchar,
+  nce_interview_date datetime,
+  nce_interview_remarks varchar,
+  nce_matter int,
+  nce_mobile_phone_number varchar,
+  nce_phone_number varchar,
+  nce_post_code varchar,
+  nce_proceed varchar,
+  nce_refer_code varchar,
+  nce_refer_remarks varchar,
+  nce_refer_type varchar,
+  nce_referred_to varchar,
+  nce_state varchar,
+  nce_status varchar,
+  nce_status_date datetime,
+  nce_street_address varchar,
+  nce_street_address_extra_info varchar,
+  nce_suburb varchar,
+  nce_surname varchar,
+  nce_title varchar,
+  nce_type varchar,
+  nce_wit varchar,
+  nce_work_unit varchar
+);
+-- Enquiries with the descriptions of their codes (parameters NT type, NS status, WU work unit, RC referral
+-- code) and of the people they name.
+CREATE VIEW IF NOT EXISTS VNew_Client_Enquiry AS
+  SELECT n.*, c.cm_name AS w_client_name, t.Par_Descript AS Type_Desc, s.Par_Descript AS Status_Desc,
+    w.Par_Descript AS Work_Unit_Desc, w.par_details_1 AS Work_Unit_Mask, n.nce_refer_type AS Referred_By_Type,
+    CASE n.nce_refer_type WHEN 'I' THEN rr.re_descript WHEN 'X' THEN rc.cm_name ELSE rp.Par_Descript END AS Referred_By_Desc,
+    a.re_descript AS Author_Name
+  FROM NewClient n
+  LEFT JOIN Client c ON c.cm_client_no = n.nce_client
+  LEFT JOIN Parameters t ON t.Par_Type = 'NT' AND t.Par_Code = n.nce_type
+  LEFT JOIN Parameters s ON s.Par_Type = 'NS' AND s.Par_Code = n.nce_status
+  LEFT JOIN Parameters w ON w.Par_Type = 'WU' AND w.Par_Code = n.nce_work_unit
+  LEFT JOIN Parameters rp ON rp.Par_Type = 'RC' AND rp.Par_Code = n.nce_refer_code
+  LEFT JOIN Resources rr ON rr.re_res_no = n.nce_refer_code
+  LEFT JOIN Client rc ON rc.cm_client_no = n.nce_refer_code
+  LEFT JOIN Resources a ON a.re_res_no = n.nce_author;
+CREATE TABLE IF NOT EXISTS FileAlerts (
+  al_id integer PRIMARY KEY AUTOINCREMENT,
+  al_act_date datetime,
+  al_act_user varchar,
+  al_details varchar,
+  al_file_ind varchar,
+  al_file_no int
+);
+-- Transactions of a debt collection matter (mdh_type 'D' the debt, 'P' a payment, 'I' interest, 'F' fees).
+CREATE TABLE IF NOT EXISTS DebtHistory (
+  mdh_id integer PRIMARY KEY AUTOINCREMENT,
+  mdh_act_date datetime,
+  mdh_act_user varchar,
+  mdh_amount decimal(15,2),
+  mdh_audit_no int,
+  mdh_collection_fees decimal(15,2),
+  mdh_date datetime,
+  mdh_details varchar,
+  mdh_matter int,
+  mdh_pno int,
+  mdh_ref_no varchar,
+  mdh_type varchar,
+  mdh_ybd datetime
+);
+CREATE TABLE IF NOT EXISTS ChargeRates (
+  mrc_id integer PRIMARY KEY AUTOINCREMENT,
+  mrc_act_code varchar,
+  mrc_act_date datetime,
+  mrc_act_user varchar,
+  mrc_date datetime,
+  mrc_old_rate decimal(15,2),
+  mrc_old_scale_rate decimal(15,2),
+  mrc_old_scale_rate_extra decimal(15,2),
+  mrc_rate decimal(15,2),
+  mrc_remarks varchar,
+  mrc_res_type varchar,
+  mrc_scale varchar,
+  mrc_scale_rate decimal(15,2),
+  mrc_scale_rate_extra decimal(15,2),
+  mrc_unit varchar
+);
