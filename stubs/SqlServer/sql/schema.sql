@@ -49,7 +49,8 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_search_logins varchar,
   re_2fa_secret varchar,
   re_act_date datetime,
-  re_act_usr varchar
+  re_act_usr varchar,
+  re_bc varchar
 );
 
 -- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
@@ -1085,3 +1086,15 @@ CREATE TABLE IF NOT EXISTS ChargeRates (
   mrc_scale_rate_extra decimal(15,2),
   mrc_unit varchar
 );
+-- The archive index (MatterArchiveDataSet.ArchiveIndex): archived live matters (Matter with an archive number)
+-- and purged ones (ArchiveMatters, mai_purged 'Y').
+CREATE VIEW IF NOT EXISTS VMatter_Archive_Index AS
+  SELECT m.cma_matter AS mai_matter, m.cma_desc AS mai_desc, m.cma_client AS mai_client, c.cm_name AS mai_client_name,
+    CAST(m.cma_arch_no AS int) AS mai_arch_no, m.cma_location AS mai_location, m.cma_office AS mai_office, m.cma_date_cl AS mai_date_cl,
+    m.cma_destroy_date AS mai_destroy_date, m.cma_destroy_date_actual AS mai_destroy_date_actual, m.cma_missing AS mai_missing,
+    'N' AS mai_purged
+  FROM Matter m LEFT JOIN Client c ON c.cm_client_no = m.cma_client WHERE ifnull(m.cma_arch_no, '') NOT IN ('', '0')
+  UNION ALL
+  SELECT a.cmv_matter, a.cmv_desc, a.cmv_client, c.cm_name, a.cmv_arch_no, a.cmv_location, a.cmv_office, a.cmv_date_cl,
+    a.cmv_destroy_date, a.cmv_destroy_date_actual, a.cmv_missing, 'Y'
+  FROM ArchiveMatters a LEFT JOIN Client c ON c.cm_client_no = a.cmv_client;
