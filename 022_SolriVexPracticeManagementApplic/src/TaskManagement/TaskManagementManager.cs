@@ -2693,11 +2693,13 @@ WHERE
                 // The procedure's error text is matched exactly. "Identifier not found" means the
                 // variable does not exist and returns false. A duplicate C-type parameter returns
                 // false with a readable message. Any other error is wrapped and rethrown.
-                if ("Identifier not found" == e.Message)
+                // Mono's SqlException.Message repeats the error's text after its own: compare the error's.
+                string message = e is SqlException sqlException && sqlException.Errors.Count > 0 ? sqlException.Errors[0].Message : e.Message;
+                if ("Identifier not found" == message)
                 {
                     return false;
                 }
-                else if ("Multiple C type TM Parameters" == e.Message)
+                else if ("Multiple C type TM Parameters" == message)
                 {
                     validationMessage = "Multiple Entity Template Types found";
                     return false;
