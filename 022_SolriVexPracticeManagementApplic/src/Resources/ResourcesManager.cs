@@ -264,6 +264,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Resources
             resRow.wt_is_default_user = "";
             resRow.re_outlooktasks_override = "";
             resRow.re_sync_emails = "";
+            resRow.re_2fa_secret = "";
 
 
             res.Resources.Rows.Add(resRow);

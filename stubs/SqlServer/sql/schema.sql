@@ -46,10 +46,34 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_login_attempt int,
   re_login_attempt_time datetime,
   re_system_access varchar,
-  re_search_logins varchar,
-  re_2fa_secret varchar,
+  re_search_logins varchar DEFAULT '',
+  re_2fa_secret varchar DEFAULT '',
   re_act_date datetime,
-  re_act_usr varchar
+  re_act_usr varchar,
+  re_act_rate decimal(15,2),
+  re_bc int,
+  re_chg_rate decimal(15,2),
+  re_client_no varchar,
+  re_date_pwc datetime,
+  re_date_terminated datetime,
+  re_eff_date datetime,
+  re_ext_no varchar,
+  re_fte decimal,
+  re_limit int,
+  re_limit_po int,
+  re_location varchar,
+  re_mob_phone varchar,
+  re_old_act_rate decimal(15,2),
+  re_old_chg_rate decimal(15,2),
+  re_old_office varchar,
+  re_old_type varchar,
+  re_outlooktasks_override varchar,
+  re_phone_no varchar,
+  re_position varchar,
+  re_ppl varchar,
+  re_remarks varchar,
+  re_scan_op_no int,
+  re_sync_emails varchar
 );
 
 -- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
@@ -581,7 +605,8 @@ CREATE TABLE IF NOT EXISTS LoginHistory (
   lh_domain varchar,
   lh_version varchar,
   lh_login_system varchar,
-  lh_date datetime
+  lh_date datetime,
+  lh_logout_date datetime
 );
 
 -- The versions that the database requires of the application service and the clients, and its own schema
@@ -720,4 +745,266 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   SuperannuationTaxFreeComponentA decimal(18,2),
   TaxWithheldA decimal(18,2),
   TypeC varchar
+);
+
+-- Resources, security, system and general (issue 33): resource skills, budget days, targets, unavailability,
+-- favourites, contact lists and prior passwords; security records and program runs; ...
+-- Skills (attributes) of resources, ResAttributesDataSet.Resource_Attr.
+CREATE TABLE IF NOT EXISTS Resource_Attr (
+  rea_ID integer PRIMARY KEY AUTOINCREMENT,
+  rea_act_date datetime,
+  rea_act_user varchar,
+  rea_attr varchar,
+  rea_date datetime,
+  rea_remarks varchar,
+  rea_res_no varchar,
+  rea_type varchar
+);
+
+-- The firm's budget working days per period (1 to 13) of a financial year (rd_ybd), ResDaysDataSet.Resource_Days.
+CREATE TABLE IF NOT EXISTS Resource_Days (
+  rd_ID integer PRIMARY KEY AUTOINCREMENT,
+  rd_act_date datetime,
+  rd_act_usr varchar,
+  rd_bfwip_pc decimal,
+  rd_bud varchar,
+  rd_days_1 int,
+  rd_days_10 int,
+  rd_days_11 int,
+  rd_days_12 int,
+  rd_days_13 int,
+  rd_days_2 int,
+  rd_days_3 int,
+  rd_days_4 int,
+  rd_days_5 int,
+  rd_days_6 int,
+  rd_days_7 int,
+  rd_days_8 int,
+  rd_days_9 int,
+  rd_days_debtors decimal,
+  rd_days_wip decimal,
+  rd_default_leave int,
+  rd_default_units decimal,
+  rd_default_wo int,
+  rd_first_day_1 datetime,
+  rd_first_day_10 datetime,
+  rd_first_day_11 datetime,
+  rd_first_day_12 datetime,
+  rd_first_day_13 datetime,
+  rd_first_day_2 datetime,
+  rd_first_day_3 datetime,
+  rd_first_day_4 datetime,
+  rd_first_day_5 datetime,
+  rd_first_day_6 datetime,
+  rd_first_day_7 datetime,
+  rd_first_day_8 datetime,
+  rd_first_day_9 datetime,
+  rd_workdone_pc decimal,
+  rd_ybd datetime
+);
+
+-- Budgets (targets) of a resource for a financial year, ResTargetsDataSet.Resource_Targets.
+CREATE TABLE IF NOT EXISTS Resource_Targets (
+  rt_ID integer PRIMARY KEY AUTOINCREMENT,
+  rt_act_date datetime,
+  rt_act_rate decimal,
+  rt_act_usr varchar,
+  rt_bfwip_pc decimal,
+  rt_billing_template varchar,
+  rt_fixed varchar,
+  rt_gno_days int,
+  rt_gtarget decimal,
+  rt_gtotal_units decimal,
+  rt_no_days_1 int,
+  rt_no_days_10 int,
+  rt_no_days_11 int,
+  rt_no_days_12 int,
+  rt_no_days_13 int,
+  rt_no_days_2 int,
+  rt_no_days_3 int,
+  rt_no_days_4 int,
+  rt_no_days_5 int,
+  rt_no_days_6 int,
+  rt_no_days_7 int,
+  rt_no_days_8 int,
+  rt_no_days_9 int,
+  rt_op_wip decimal,
+  rt_rate decimal,
+  rt_res_no varchar,
+  rt_target_1 decimal,
+  rt_target_10 decimal,
+  rt_target_11 decimal,
+  rt_target_12 decimal,
+  rt_target_13 decimal,
+  rt_target_2 decimal,
+  rt_target_3 decimal,
+  rt_target_4 decimal,
+  rt_target_5 decimal,
+  rt_target_6 decimal,
+  rt_target_7 decimal,
+  rt_target_8 decimal,
+  rt_target_9 decimal,
+  rt_total_units_1 decimal,
+  rt_total_units_10 decimal,
+  rt_total_units_11 decimal,
+  rt_total_units_12 decimal,
+  rt_total_units_13 decimal,
+  rt_total_units_2 decimal,
+  rt_total_units_3 decimal,
+  rt_total_units_4 decimal,
+  rt_total_units_5 decimal,
+  rt_total_units_6 decimal,
+  rt_total_units_7 decimal,
+  rt_total_units_8 decimal,
+  rt_total_units_9 decimal,
+  rt_units_1 decimal,
+  rt_units_10 decimal,
+  rt_units_11 decimal,
+  rt_units_12 decimal,
+  rt_units_13 decimal,
+  rt_units_2 decimal,
+  rt_units_3 decimal,
+  rt_units_4 decimal,
+  rt_units_5 decimal,
+  rt_units_6 decimal,
+  rt_units_7 decimal,
+  rt_units_8 decimal,
+  rt_units_9 decimal,
+  rt_wip_1 decimal,
+  rt_wip_10 decimal,
+  rt_wip_11 decimal,
+  rt_wip_12 decimal,
+  rt_wip_13 decimal,
+  rt_wip_2 decimal,
+  rt_wip_3 decimal,
+  rt_wip_4 decimal,
+  rt_wip_5 decimal,
+  rt_wip_6 decimal,
+  rt_wip_7 decimal,
+  rt_wip_8 decimal,
+  rt_wip_9 decimal,
+  rt_wo_pc_1 decimal,
+  rt_wo_pc_10 decimal,
+  rt_wo_pc_11 decimal,
+  rt_wo_pc_12 decimal,
+  rt_wo_pc_13 decimal,
+  rt_wo_pc_2 decimal,
+  rt_wo_pc_3 decimal,
+  rt_wo_pc_4 decimal,
+  rt_wo_pc_5 decimal,
+  rt_wo_pc_6 decimal,
+  rt_wo_pc_7 decimal,
+  rt_wo_pc_8 decimal,
+  rt_wo_pc_9 decimal,
+  rt_workdone_pc decimal,
+  rt_ybd datetime
+);
+
+-- Days a resource is unavailable (leave) in a period of a financial year, ResUnavailabilityDataSet.Resource_Unavailability.
+CREATE TABLE IF NOT EXISTS Resource_Unavailability (
+  ru_ID integer PRIMARY KEY AUTOINCREMENT,
+  ru_act_date datetime,
+  ru_act_usr varchar,
+  ru_date_from datetime,
+  ru_date_to datetime,
+  ru_days decimal,
+  ru_pno int,
+  ru_remarks varchar,
+  ru_res_no varchar,
+  ru_type varchar,
+  ru_ybd datetime
+);
+
+-- A resource's favourites (files, programs, queries, web sites, saved searches) in their order, FavouritesDataSet.VFavourites.
+CREATE TABLE IF NOT EXISTS Favourites (
+  fav_id integer PRIMARY KEY AUTOINCREMENT,
+  fav_act_date datetime,
+  fav_act_user varchar,
+  fav_auto_open varchar,
+  fav_desc varchar,
+  fav_file_ind varchar,
+  fav_file_no varchar,
+  fav_order int,
+  fav_proc_no varchar,
+  fav_program varchar,
+  fav_res_no varchar,
+  fav_sss_id varchar,
+  fav_type varchar,
+  fav_website varchar
+);
+
+-- The client contacts of (confidential) resources, ResListDataSet.ResList.
+CREATE TABLE IF NOT EXISTS ResList (
+  rel_id integer PRIMARY KEY AUTOINCREMENT,
+  rel_act_date datetime,
+  rel_act_user varchar,
+  rel_client_no varchar,
+  rel_contact_type varchar,
+  rel_res_no varchar
+);
+
+-- The passwords (hashes) a resource had before, with the day they were set (srvre_prior_passwords).
+CREATE TABLE IF NOT EXISTS PriorPasswords (
+  re_res_no varchar NOT NULL,
+  re_password varchar,
+  re_date_pwc datetime
+);
+
+-- Security records of resources (sec_user_id). sec_type '0': the Windows login (sec_program, domain\user or
+-- user@domain); '1': the default user whose records apply too (sec_program); 'N': no login; 'U': the user matter
+-- (sec_program); 'Z': an option (sec_program); 'A': a licensed module seat (sec_label); 'P': a program the user may
+-- run (sec_program, a prg_code; sec_enquiry 'Y' for enquiry only). Searches return the default user in sec_def_user.
+CREATE TABLE IF NOT EXISTS Security (
+  sec_ID integer PRIMARY KEY AUTOINCREMENT,
+  sec_act_date datetime,
+  sec_act_user varchar,
+  sec_def_user varchar,
+  sec_enquiry varchar,
+  sec_label varchar,
+  sec_program varchar,
+  sec_type varchar,
+  sec_user_id varchar
+);
+
+-- Program runs (SecurityManager.AddProgramRunLog), SecurityDataSet.Program_Run_Log.
+CREATE TABLE IF NOT EXISTS Program_Run_Log (
+  prl_act_user varchar,
+  prl_computer_name varchar,
+  prl_desc varchar,
+  prl_domain varchar,
+  prl_end_date datetime,
+  prl_net_user_name varchar,
+  prl_prog_code varchar,
+  prl_sql varchar,
+  prl_start_date datetime,
+  prl_type varchar,
+  prl_version varchar
+);
+
+-- 0 and 1 as bit values: a procedure that answers a yes/no question selects its answer from here, so that it
+-- comes back typed as bit (an expression column would come back as int).
+CREATE TABLE IF NOT EXISTS Bit_Values (bit_value bit PRIMARY KEY);
+INSERT OR IGNORE INTO Bit_Values VALUES (0), (1);
+
+-- Distribution lists: the users (dl_userid) that a type of message (dl_type) goes to, as To, Cc or Bcc (dl_to_ind),
+-- DistributionListDataSet.DistributionList.
+CREATE TABLE IF NOT EXISTS Distribution_List (
+  dl_ID integer PRIMARY KEY AUTOINCREMENT,
+  dl_act_date datetime,
+  dl_to_ind varchar,
+  dl_type varchar,
+  dl_userid varchar
+);
+
+-- The processing options of the srvsys_zzm* procedures (ParametersManager.Get*Options), one row per option: its
+-- group (ACCT, BANK, COMPANY, MARKETING, MATTER, MISC, OFFICE, PAYROLL, WP), the bank, company or office it belongs
+-- to ('' for the firm), its name as the procedure returns it (w_...) and its value.
+CREATE TABLE IF NOT EXISTS Processing_Options (
+  po_group varchar NOT NULL,
+  po_key varchar NOT NULL,
+  po_name varchar NOT NULL,
+  po_value varchar,
+  po_act_user varchar,
+  po_act_date datetime,
+  PRIMARY KEY (po_group, po_key, po_name)
 );
