@@ -748,7 +748,9 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
 );
 
 -- Resources, security, system and general (issue 33): resource skills, budget days, targets, unavailability,
--- favourites, contact lists and prior passwords; security records and program runs; ...
+-- favourites, contacts and prior passwords; security records and program runs; distribution lists and processing
+-- options; menus, modules, programs with their parameters and layouts, user-defined queries; service templates;
+-- test modules, cases and results; the process and system logs, context help and the audit trail.
 -- Skills (attributes) of resources, ResAttributesDataSet.Resource_Attr.
 CREATE TABLE IF NOT EXISTS Resource_Attr (
   rea_ID integer PRIMARY KEY AUTOINCREMENT,
@@ -1007,4 +1009,187 @@ CREATE TABLE IF NOT EXISTS Processing_Options (
   po_act_user varchar,
   po_act_date datetime,
   PRIMARY KEY (po_group, po_key, po_name)
+);
+
+-- Menu entries: program mnu_prg_code in module mnu_module of menu mnu_menu, in order, MenusDataSet.ZMenus.
+CREATE TABLE IF NOT EXISTS ZMenus (
+  mnu_ID integer PRIMARY KEY AUTOINCREMENT,
+  mnu_act_date datetime,
+  mnu_act_user varchar,
+  mnu_hidden varchar,
+  mnu_menu varchar,
+  mnu_module varchar,
+  mnu_order int,
+  mnu_prg_code varchar
+);
+
+-- Modules of a menu (mod_menu), a tree through mod_parent, ModulesDataSet.ZModules.
+CREATE TABLE IF NOT EXISTS ZModules (
+  mod_id integer PRIMARY KEY AUTOINCREMENT,
+  mod_act_date datetime,
+  mod_act_user varchar,
+  mod_application varchar,
+  mod_code varchar,
+  mod_image int,
+  mod_internal varchar,
+  mod_menu varchar,
+  mod_module varchar,
+  mod_order int,
+  mod_parent varchar,
+  mod_prg_code varchar
+);
+
+-- Programs (prg_code) with their titles, user type and options, ProgramsDataSet.Programs.
+CREATE TABLE IF NOT EXISTS Programs (
+  prg_ID integer PRIMARY KEY AUTOINCREMENT,
+  prg_act_date datetime,
+  prg_act_user varchar,
+  prg_code varchar,
+  prg_help varchar,
+  prg_image varchar,
+  prg_internal varchar,
+  prg_options varchar,
+  prg_password varchar,
+  prg_program varchar,
+  prg_select varchar,
+  prg_title varchar,
+  prg_type varchar,
+  prg_user varchar
+);
+
+-- The parameters (prompts) of a program or a user-defined query (pp_prg_code), ProgramsDataSet.ProgramParameters
+-- and QueryDataset.QueryParameters.
+CREATE TABLE IF NOT EXISTS ProgramParameters (
+  pp_ID integer PRIMARY KEY AUTOINCREMENT,
+  pp_act_date datetime,
+  pp_act_user varchar,
+  pp_default varchar,
+  pp_help varchar,
+  pp_label varchar,
+  pp_options varchar,
+  pp_order varchar,
+  pp_prg_code varchar,
+  pp_token varchar,
+  pp_type varchar
+);
+
+-- The saved screen layout of a program, ProgramsDataSet.ProgramLayout.
+CREATE TABLE IF NOT EXISTS ProgramLayout (
+  pl_code varchar PRIMARY KEY,
+  pl_act_date datetime,
+  pl_act_user varchar,
+  pl_layout varchar
+);
+
+-- User-defined queries: SQL with its prompts (ProgramParameters under qp_proc_no), QueryDataset.UserQuery.
+CREATE TABLE IF NOT EXISTS UserQuery (
+  qp_id integer PRIMARY KEY AUTOINCREMENT,
+  qp_act_date datetime,
+  qp_act_user varchar,
+  qp_auto_height varchar,
+  qp_description varchar,
+  qp_format_data varchar,
+  qp_group varchar,
+  qp_menu varchar,
+  qp_menu_header varchar,
+  qp_options varchar,
+  qp_password varchar,
+  qp_powerBi_navigation_view varchar,
+  qp_proc_no varchar,
+  qp_prompt_parameters varchar,
+  qp_sql varchar,
+  qp_title varchar,
+  qp_website_view varchar
+);
+
+-- Service templates: the default units and expense type of a service code, ServiceTemplateDataSet.ServiceTemplates.
+CREATE TABLE IF NOT EXISTS ServiceTemplates (
+  sdt_ID integer PRIMARY KEY AUTOINCREMENT,
+  sdt_act_date datetime,
+  sdt_base varchar,
+  sdt_code varchar,
+  sdt_est_units decimal,
+  sdt_exp_type varchar,
+  sdt_par_type varchar,
+  sdt_remarks varchar
+);
+
+-- Test modules, cases, their parameters and results (TestManager), as TestDataSet names them.
+CREATE TABLE IF NOT EXISTS test_modules (
+  module_id integer PRIMARY KEY AUTOINCREMENT,
+  module_desc varchar,
+  module_name varchar
+);
+
+CREATE TABLE IF NOT EXISTS test_cases (
+  case_id integer PRIMARY KEY AUTOINCREMENT,
+  case_desc varchar,
+  case_manager varchar,
+  case_name varchar,
+  case_order int,
+  case_program varchar,
+  case_type varchar,
+  module_id int
+);
+
+CREATE TABLE IF NOT EXISTS test_parameters (
+  parameter_id integer PRIMARY KEY AUTOINCREMENT,
+  case_id int,
+  parameter_name varchar,
+  parameter_type varchar,
+  parameter_value varchar
+);
+
+CREATE TABLE IF NOT EXISTS test_results (
+  case_id int,
+  result_command varchar,
+  result_end_time datetime,
+  result_error_text varchar,
+  result_return_value varchar,
+  result_start_time datetime,
+  result_success_ind varchar,
+  result_id integer PRIMARY KEY AUTOINCREMENT
+);
+
+-- The process log (SystemManager.InsertLog): lines of text from a user, with the time.
+CREATE TABLE IF NOT EXISTS Process_Log (
+  pl_id integer PRIMARY KEY AUTOINCREMENT,
+  pl_userid varchar,
+  pl_text varchar,
+  pl_date datetime
+);
+
+-- The system log (SystemManager.InsertSystemLogMessage): application, data type, item id, action, message, flag.
+CREATE TABLE IF NOT EXISTS System_Log (
+  sl_id integer PRIMARY KEY AUTOINCREMENT,
+  sl_application varchar,
+  sl_data_type varchar,
+  sl_item_id int,
+  sl_action varchar,
+  sl_details varchar,
+  sl_flag varchar,
+  sl_date datetime,
+  sl_user varchar
+);
+
+-- The help topic of each form of the desktop client, ContextHelpDataSet.ContextHelp.
+CREATE TABLE IF NOT EXISTS ContextHelp (
+  hlp_form varchar PRIMARY KEY,
+  hlp_topic varchar
+);
+
+-- The audit trail (GeneralManager.GetAuditTrail): one row per change of a field of a record of an audited table
+-- (lm_audit 'Y' in ZLM_Properties): the table, the record's id (or key), when, who, the action, the field and its
+-- values before and after.
+CREATE TABLE IF NOT EXISTS AuditTrail (
+  at_audit_id integer PRIMARY KEY AUTOINCREMENT,
+  at_table varchar NOT NULL,
+  at_id int,
+  at_key varchar,
+  at_date datetime,
+  at_user varchar,
+  at_action varchar,
+  at_field varchar,
+  at_old_value varchar,
+  at_new_value varchar
 );

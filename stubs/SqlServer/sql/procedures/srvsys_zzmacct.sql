@@ -1,6 +1,6 @@
 -- Stand-in for the database procedure: the accounting processing options
 -- (ParametersManager.GetAccountingProcessingOptions), kept in Processing_Options (one row per option, group ACCT).
--- w_action 'GET' returns them as one row (NULL for an option never saved), 'UPDATE' stores the values passed.
+-- w_action 'GET' returns them as one row ('' or 0 for an option never saved), 'UPDATE' stores the values passed.
 -- @w_login_user varchar
 -- @w_action varchar
 -- @w_flag_creditors varchar
@@ -29,35 +29,35 @@
 -- @w_tt_method varchar
 -- @w_flag_ccsurchg varchar
 -- @w_trust_journal_overdraw varchar
-SELECT * FROM (SELECT max(CASE WHEN po_name = 'w_flag_creditors' THEN po_value END) AS w_flag_creditors,
-  max(CASE WHEN po_name = 'w_flag_prevent' THEN po_value END) AS w_flag_prevent,
-  max(CASE WHEN po_name = 'w_flag_prompt' THEN po_value END) AS w_flag_prompt,
-  max(CASE WHEN po_name = 'w_flag_verify_rec' THEN po_value END) AS w_flag_verify_rec,
-  max(CASE WHEN po_name = 'w_flag_verify_chq' THEN po_value END) AS w_flag_verify_chq,
-  max(CASE WHEN po_name = 'w_gl_assets' THEN po_value END) AS w_gl_assets,
-  max(CASE WHEN po_name = 'w_gl_cost' THEN po_value END) AS w_gl_cost,
-  max(CASE WHEN po_name = 'w_gl_debtors' THEN po_value END) AS w_gl_debtors,
-  max(CASE WHEN po_name = 'w_gl_investments' THEN po_value END) AS w_gl_investments,
-  max(CASE WHEN po_name = 'w_gl_payroll' THEN po_value END) AS w_gl_payroll,
-  max(CASE WHEN po_name = 'w_gl_wip' THEN po_value END) AS w_gl_wip,
-  max(CASE WHEN po_name = 'w_gl_receipts' THEN po_value END) AS w_gl_receipts,
-  max(CASE WHEN po_name = 'w_gl_accts_payable' THEN po_value END) AS w_gl_accts_payable,
-  max(CASE WHEN po_name = 'w_one_sided_gl' THEN po_value END) AS w_one_sided_gl,
-  max(CASE WHEN po_name = 'w_one_sided_trust' THEN po_value END) AS w_one_sided_trust,
-  max(CASE WHEN po_name = 'w_period' THEN po_value END) AS w_period,
-  max(CASE WHEN po_name = 'w_postings' THEN po_value END) AS w_postings,
-  max(CASE WHEN po_name = 'w_this_period' THEN po_value END) AS w_this_period,
-  max(CASE WHEN po_name = 'w_ybd_date' THEN po_value END) AS w_ybd_date,
-  max(CASE WHEN po_name = 'w_level' THEN po_value END) AS w_level,
-  max(CASE WHEN po_name = 'w_cost_type' THEN po_value END) AS w_cost_type,
-  max(CASE WHEN po_name = 'w_allow_rec_no' THEN po_value END) AS w_allow_rec_no,
-  max(CASE WHEN po_name = 'w_bill_ads_and_creditors' THEN po_value END) AS w_bill_ads_and_creditors,
-  max(CASE WHEN po_name = 'w_tt_method' THEN po_value END) AS w_tt_method,
-  max(CASE WHEN po_name = 'w_flag_ccsurchg' THEN po_value END) AS w_flag_ccsurchg,
-  max(CASE WHEN po_name = 'w_trust_journal_overdraw' THEN po_value END) AS w_trust_journal_overdraw
+SELECT * FROM (SELECT ifnull(max(CASE WHEN po_name = 'w_flag_creditors' THEN po_value END), '') AS w_flag_creditors,
+  ifnull(max(CASE WHEN po_name = 'w_flag_prevent' THEN po_value END), '') AS w_flag_prevent,
+  ifnull(max(CASE WHEN po_name = 'w_flag_prompt' THEN po_value END), '') AS w_flag_prompt,
+  ifnull(max(CASE WHEN po_name = 'w_flag_verify_rec' THEN po_value END), '') AS w_flag_verify_rec,
+  ifnull(max(CASE WHEN po_name = 'w_flag_verify_chq' THEN po_value END), '') AS w_flag_verify_chq,
+  ifnull(max(CASE WHEN po_name = 'w_gl_assets' THEN po_value END), '') AS w_gl_assets,
+  ifnull(max(CASE WHEN po_name = 'w_gl_cost' THEN po_value END), '') AS w_gl_cost,
+  ifnull(max(CASE WHEN po_name = 'w_gl_debtors' THEN po_value END), '') AS w_gl_debtors,
+  ifnull(max(CASE WHEN po_name = 'w_gl_investments' THEN po_value END), '') AS w_gl_investments,
+  ifnull(max(CASE WHEN po_name = 'w_gl_payroll' THEN po_value END), '') AS w_gl_payroll,
+  ifnull(max(CASE WHEN po_name = 'w_gl_wip' THEN po_value END), '') AS w_gl_wip,
+  ifnull(max(CASE WHEN po_name = 'w_gl_receipts' THEN po_value END), '') AS w_gl_receipts,
+  ifnull(max(CASE WHEN po_name = 'w_gl_accts_payable' THEN po_value END), '') AS w_gl_accts_payable,
+  ifnull(max(CASE WHEN po_name = 'w_one_sided_gl' THEN po_value END), '') AS w_one_sided_gl,
+  ifnull(max(CASE WHEN po_name = 'w_one_sided_trust' THEN po_value END), '') AS w_one_sided_trust,
+  ifnull(max(CASE WHEN po_name = 'w_period' THEN po_value END), '') AS w_period,
+  ifnull(max(CASE WHEN po_name = 'w_postings' THEN po_value END), '') AS w_postings,
+  ifnull(max(CASE WHEN po_name = 'w_this_period' THEN po_value END), '') AS w_this_period,
+  ifnull(max(CASE WHEN po_name = 'w_ybd_date' THEN po_value END), '') AS w_ybd_date,
+  ifnull(max(CASE WHEN po_name = 'w_level' THEN po_value END), '') AS w_level,
+  ifnull(max(CASE WHEN po_name = 'w_cost_type' THEN po_value END), '') AS w_cost_type,
+  ifnull(max(CASE WHEN po_name = 'w_allow_rec_no' THEN po_value END), '') AS w_allow_rec_no,
+  ifnull(max(CASE WHEN po_name = 'w_bill_ads_and_creditors' THEN po_value END), '') AS w_bill_ads_and_creditors,
+  ifnull(max(CASE WHEN po_name = 'w_tt_method' THEN po_value END), '') AS w_tt_method,
+  ifnull(max(CASE WHEN po_name = 'w_flag_ccsurchg' THEN po_value END), '') AS w_flag_ccsurchg,
+  ifnull(max(CASE WHEN po_name = 'w_trust_journal_overdraw' THEN po_value END), '') AS w_trust_journal_overdraw
 FROM Processing_Options WHERE po_group = 'ACCT' AND po_key = '') WHERE @w_action = 'GET';
-INSERT OR REPLACE INTO Processing_Options (po_group, po_key, po_name, po_value, po_act_user, po_act_date)
 SELECT strftime('%Y-%m-%d %H:%M:', 'now', 'localtime') || substr(strftime('%f', 'now', 'localtime'), 1, 5) || '0' AS "@now";
+INSERT OR REPLACE INTO Processing_Options (po_group, po_key, po_name, po_value, po_act_user, po_act_date)
 SELECT 'ACCT', '', 'w_flag_creditors', @w_flag_creditors, @w_login_user, @now WHERE @w_action = 'UPDATE'
 UNION ALL SELECT 'ACCT', '', 'w_flag_prevent', @w_flag_prevent, @w_login_user, @now WHERE @w_action = 'UPDATE'
 UNION ALL SELECT 'ACCT', '', 'w_flag_prompt', @w_flag_prompt, @w_login_user, @now WHERE @w_action = 'UPDATE'

@@ -1,6 +1,6 @@
 -- Stand-in for the database procedure: the accounting options of bank w_bank (GetBankAccountingOptions; w_validate
 -- and w_gen_trust are taken, not stored), kept in Processing_Options (one row per option, group BANK, key w_bank).
--- w_action 'GET' returns them as one row (NULL for an option never saved), 'UPDATE' stores the values passed.
+-- w_action 'GET' returns them as one row ('' or 0 for an option never saved), 'UPDATE' stores the values passed.
 -- @w_login_user varchar
 -- @w_action varchar
 -- @w_validate varchar
@@ -32,34 +32,34 @@
 -- @w_EFT_form_prompt varchar
 -- @w_bank_entity varchar
 SELECT * FROM (SELECT @w_bank AS w_bank,
-  max(CASE WHEN po_name = 'w_type' THEN po_value END) AS w_type,
-  max(CASE WHEN po_name = 'w_name' THEN po_value END) AS w_name,
-  max(CASE WHEN po_name = 'w_number' THEN po_value END) AS w_number,
-  max(CASE WHEN po_name = 'w_ls_matter' THEN po_value END) AS w_ls_matter,
-  max(CASE WHEN po_name = 'w_cheque' THEN po_value END) AS w_cheque,
-  max(CASE WHEN po_name = 'w_receipt' THEN po_value END) AS w_receipt,
-  max(CASE WHEN po_name = 'w_balance' THEN po_value END) AS w_balance,
-  max(CASE WHEN po_name = 'w_limit' THEN po_value END) AS w_limit,
-  max(CASE WHEN po_name = 'w_bank_code' THEN po_value END) AS w_bank_code,
-  max(CASE WHEN po_name = 'w_authority' THEN po_value END) AS w_authority,
-  max(CASE WHEN po_name = 'w_authorityd' THEN po_value END) AS w_authorityd,
-  max(CASE WHEN po_name = 'w_rec_bank' THEN po_value END) AS w_rec_bank,
-  max(CASE WHEN po_name = 'w_gl_bank' THEN po_value END) AS w_gl_bank,
-  max(CASE WHEN po_name = 'w_gl_creditor' THEN po_value END) AS w_gl_creditor,
-  max(CASE WHEN po_name = 'w_gl_investment' THEN po_value END) AS w_gl_investment,
-  max(CASE WHEN po_name = 'w_gl_interest' THEN po_value END) AS w_gl_interest,
-  max(CASE WHEN po_name = 'w_gl_receipts' THEN po_value END) AS w_gl_receipts,
-  max(CASE WHEN po_name = 'w_gl_payments' THEN po_value END) AS w_gl_payments,
-  max(CASE WHEN po_name = 'w_gl_law_society' THEN po_value END) AS w_gl_law_society,
-  max(CASE WHEN po_name = 'w_gl_po' THEN po_value END) AS w_gl_po,
-  max(CASE WHEN po_name = 'w_gl_receipts_accrual' THEN po_value END) AS w_gl_receipts_accrual,
-  max(CASE WHEN po_name = 'w_bkff' THEN po_value END) AS w_bkff,
-  max(CASE WHEN po_name = 'w_eft_ref' THEN po_value END) AS w_eft_ref,
-  max(CASE WHEN po_name = 'w_eft_form_prompt' THEN po_value END) AS w_eft_form_prompt,
-  max(CASE WHEN po_name = 'w_bank_entity' THEN po_value END) AS w_bank_entity
+  ifnull(max(CASE WHEN po_name = 'w_type' THEN po_value END), '') AS w_type,
+  ifnull(max(CASE WHEN po_name = 'w_name' THEN po_value END), '') AS w_name,
+  ifnull(max(CASE WHEN po_name = 'w_number' THEN po_value END), '') AS w_number,
+  ifnull(max(CASE WHEN po_name = 'w_ls_matter' THEN po_value END), 0) AS w_ls_matter,
+  ifnull(max(CASE WHEN po_name = 'w_cheque' THEN po_value END), 0) AS w_cheque,
+  ifnull(max(CASE WHEN po_name = 'w_receipt' THEN po_value END), 0) AS w_receipt,
+  ifnull(max(CASE WHEN po_name = 'w_balance' THEN po_value END), 0) AS w_balance,
+  ifnull(max(CASE WHEN po_name = 'w_limit' THEN po_value END), 0) AS w_limit,
+  ifnull(max(CASE WHEN po_name = 'w_bank_code' THEN po_value END), '') AS w_bank_code,
+  ifnull(max(CASE WHEN po_name = 'w_authority' THEN po_value END), 0) AS w_authority,
+  ifnull(max(CASE WHEN po_name = 'w_authorityd' THEN po_value END), 0) AS w_authorityd,
+  ifnull(max(CASE WHEN po_name = 'w_rec_bank' THEN po_value END), '') AS w_rec_bank,
+  ifnull(max(CASE WHEN po_name = 'w_gl_bank' THEN po_value END), '') AS w_gl_bank,
+  ifnull(max(CASE WHEN po_name = 'w_gl_creditor' THEN po_value END), '') AS w_gl_creditor,
+  ifnull(max(CASE WHEN po_name = 'w_gl_investment' THEN po_value END), '') AS w_gl_investment,
+  ifnull(max(CASE WHEN po_name = 'w_gl_interest' THEN po_value END), '') AS w_gl_interest,
+  ifnull(max(CASE WHEN po_name = 'w_gl_receipts' THEN po_value END), '') AS w_gl_receipts,
+  ifnull(max(CASE WHEN po_name = 'w_gl_payments' THEN po_value END), '') AS w_gl_payments,
+  ifnull(max(CASE WHEN po_name = 'w_gl_law_society' THEN po_value END), '') AS w_gl_law_society,
+  ifnull(max(CASE WHEN po_name = 'w_gl_po' THEN po_value END), '') AS w_gl_po,
+  ifnull(max(CASE WHEN po_name = 'w_gl_receipts_accrual' THEN po_value END), '') AS w_gl_receipts_accrual,
+  ifnull(max(CASE WHEN po_name = 'w_bkff' THEN po_value END), '') AS w_bkff,
+  ifnull(max(CASE WHEN po_name = 'w_eft_ref' THEN po_value END), 0) AS w_eft_ref,
+  ifnull(max(CASE WHEN po_name = 'w_eft_form_prompt' THEN po_value END), 0) AS w_eft_form_prompt,
+  ifnull(max(CASE WHEN po_name = 'w_bank_entity' THEN po_value END), '') AS w_bank_entity
 FROM Processing_Options WHERE po_group = 'BANK' AND po_key = @w_bank) WHERE @w_action = 'GET';
-INSERT OR REPLACE INTO Processing_Options (po_group, po_key, po_name, po_value, po_act_user, po_act_date)
 SELECT strftime('%Y-%m-%d %H:%M:', 'now', 'localtime') || substr(strftime('%f', 'now', 'localtime'), 1, 5) || '0' AS "@now";
+INSERT OR REPLACE INTO Processing_Options (po_group, po_key, po_name, po_value, po_act_user, po_act_date)
 SELECT 'BANK', @w_bank, 'w_type', @w_type, @w_login_user, @now WHERE @w_action = 'UPDATE'
 UNION ALL SELECT 'BANK', @w_bank, 'w_name', @w_name, @w_login_user, @now WHERE @w_action = 'UPDATE'
 UNION ALL SELECT 'BANK', @w_bank, 'w_number', @w_number, @w_login_user, @now WHERE @w_action = 'UPDATE'

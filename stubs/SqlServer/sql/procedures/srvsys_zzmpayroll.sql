@@ -1,5 +1,5 @@
 -- Stand-in for the database procedure: the payroll processing options (GetPayrollParameters), kept in
--- Processing_Options (one row per option, group PAYROLL). w_action 'GET' returns them as one row (NULL for an
+-- Processing_Options (one row per option, group PAYROLL). w_action 'GET' returns them as one row ('' or 0 for an
 -- option never saved), 'UPDATE' stores the values passed.
 -- @w_login_user varchar
 -- @w_action varchar
@@ -13,19 +13,19 @@
 -- @w_accrue_leave varchar
 -- @w_payroll_session_sliding_timeout varchar
 -- @w_payroll_session_absolute_timeout varchar
-SELECT * FROM (SELECT max(CASE WHEN po_name = 'w_minu' THEN po_value END) AS w_minu,
-  max(CASE WHEN po_name = 'w_maxu' THEN po_value END) AS w_maxu,
-  max(CASE WHEN po_name = 'w_pay_level' THEN po_value END) AS w_pay_level,
-  max(CASE WHEN po_name = 'w_ybd_date_pp' THEN po_value END) AS w_ybd_date_pp,
-  max(CASE WHEN po_name = 'w_authorised_by' THEN po_value END) AS w_authorised_by,
-  max(CASE WHEN po_name = 'w_contact_name' THEN po_value END) AS w_contact_name,
-  max(CASE WHEN po_name = 'w_ampd' THEN po_value END) AS w_ampd,
-  max(CASE WHEN po_name = 'w_accrue_leave' THEN po_value END) AS w_accrue_leave,
-  max(CASE WHEN po_name = 'w_payroll_session_sliding_timeout' THEN po_value END) AS w_payroll_session_sliding_timeout,
-  max(CASE WHEN po_name = 'w_payroll_session_absolute_timeout' THEN po_value END) AS w_payroll_session_absolute_timeout
+SELECT * FROM (SELECT ifnull(max(CASE WHEN po_name = 'w_minu' THEN po_value END), '') AS w_minu,
+  ifnull(max(CASE WHEN po_name = 'w_maxu' THEN po_value END), '') AS w_maxu,
+  ifnull(max(CASE WHEN po_name = 'w_pay_level' THEN po_value END), '') AS w_pay_level,
+  ifnull(max(CASE WHEN po_name = 'w_ybd_date_pp' THEN po_value END), '') AS w_ybd_date_pp,
+  ifnull(max(CASE WHEN po_name = 'w_authorised_by' THEN po_value END), '') AS w_authorised_by,
+  ifnull(max(CASE WHEN po_name = 'w_contact_name' THEN po_value END), '') AS w_contact_name,
+  ifnull(max(CASE WHEN po_name = 'w_ampd' THEN po_value END), '') AS w_ampd,
+  ifnull(max(CASE WHEN po_name = 'w_accrue_leave' THEN po_value END), '') AS w_accrue_leave,
+  ifnull(max(CASE WHEN po_name = 'w_payroll_session_sliding_timeout' THEN po_value END), '') AS w_payroll_session_sliding_timeout,
+  ifnull(max(CASE WHEN po_name = 'w_payroll_session_absolute_timeout' THEN po_value END), '') AS w_payroll_session_absolute_timeout
 FROM Processing_Options WHERE po_group = 'PAYROLL' AND po_key = '') WHERE @w_action = 'GET';
-INSERT OR REPLACE INTO Processing_Options (po_group, po_key, po_name, po_value, po_act_user, po_act_date)
 SELECT strftime('%Y-%m-%d %H:%M:', 'now', 'localtime') || substr(strftime('%f', 'now', 'localtime'), 1, 5) || '0' AS "@now";
+INSERT OR REPLACE INTO Processing_Options (po_group, po_key, po_name, po_value, po_act_user, po_act_date)
 SELECT 'PAYROLL', '', 'w_minu', @w_minu, @w_login_user, @now WHERE @w_action = 'UPDATE'
 UNION ALL SELECT 'PAYROLL', '', 'w_maxu', @w_maxu, @w_login_user, @now WHERE @w_action = 'UPDATE'
 UNION ALL SELECT 'PAYROLL', '', 'w_pay_level', @w_pay_level, @w_login_user, @now WHERE @w_action = 'UPDATE'

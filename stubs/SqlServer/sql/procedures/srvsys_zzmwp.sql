@@ -1,5 +1,5 @@
 -- Stand-in for the database procedure: the word processing and document options (GetWPProcessingOptions), kept in
--- Processing_Options (one row per option, group WP). w_action 'GET' returns them as one row (NULL for an option
+-- Processing_Options (one row per option, group WP). w_action 'GET' returns them as one row ('' or 0 for an option
 -- never saved), 'UPDATE' stores the values passed.
 -- @w_login_user varchar
 -- @w_action varchar
@@ -16,22 +16,22 @@
 -- @w_hotdocs_templates varchar
 -- @w_hotdocs_answer_files varchar
 -- @w_job_scheduler varchar
-SELECT * FROM (SELECT max(CASE WHEN po_name = 'w_precd' THEN po_value END) AS w_precd,
-  max(CASE WHEN po_name = 'w_userd' THEN po_value END) AS w_userd,
-  max(CASE WHEN po_name = 'w_macro' THEN po_value END) AS w_macro,
-  max(CASE WHEN po_name = 'w_open_macro' THEN po_value END) AS w_open_macro,
-  max(CASE WHEN po_name = 'w_help' THEN po_value END) AS w_help,
-  max(CASE WHEN po_name = 'w_save_name' THEN po_value END) AS w_save_name,
-  max(CASE WHEN po_name = 'w_archive' THEN po_value END) AS w_archive,
-  max(CASE WHEN po_name = 'w_document_store' THEN po_value END) AS w_document_store,
-  max(CASE WHEN po_name = 'w_default_dms' THEN po_value END) AS w_default_dms,
-  max(CASE WHEN po_name = 'w_hotdocs_program' THEN po_value END) AS w_hotdocs_program,
-  max(CASE WHEN po_name = 'w_hotdocs_templates' THEN po_value END) AS w_hotdocs_templates,
-  max(CASE WHEN po_name = 'w_hotdocs_answer_files' THEN po_value END) AS w_hotdocs_answer_files,
-  max(CASE WHEN po_name = 'w_job_scheduler' THEN po_value END) AS w_job_scheduler
+SELECT * FROM (SELECT ifnull(max(CASE WHEN po_name = 'w_precd' THEN po_value END), '') AS w_precd,
+  ifnull(max(CASE WHEN po_name = 'w_userd' THEN po_value END), '') AS w_userd,
+  ifnull(max(CASE WHEN po_name = 'w_macro' THEN po_value END), '') AS w_macro,
+  ifnull(max(CASE WHEN po_name = 'w_open_macro' THEN po_value END), '') AS w_open_macro,
+  ifnull(max(CASE WHEN po_name = 'w_help' THEN po_value END), '') AS w_help,
+  ifnull(max(CASE WHEN po_name = 'w_save_name' THEN po_value END), '') AS w_save_name,
+  ifnull(max(CASE WHEN po_name = 'w_archive' THEN po_value END), '') AS w_archive,
+  ifnull(max(CASE WHEN po_name = 'w_document_store' THEN po_value END), '') AS w_document_store,
+  ifnull(max(CASE WHEN po_name = 'w_default_dms' THEN po_value END), '') AS w_default_dms,
+  ifnull(max(CASE WHEN po_name = 'w_hotdocs_program' THEN po_value END), '') AS w_hotdocs_program,
+  ifnull(max(CASE WHEN po_name = 'w_hotdocs_templates' THEN po_value END), '') AS w_hotdocs_templates,
+  ifnull(max(CASE WHEN po_name = 'w_hotdocs_answer_files' THEN po_value END), '') AS w_hotdocs_answer_files,
+  ifnull(max(CASE WHEN po_name = 'w_job_scheduler' THEN po_value END), '') AS w_job_scheduler
 FROM Processing_Options WHERE po_group = 'WP' AND po_key = '') WHERE @w_action = 'GET';
-INSERT OR REPLACE INTO Processing_Options (po_group, po_key, po_name, po_value, po_act_user, po_act_date)
 SELECT strftime('%Y-%m-%d %H:%M:', 'now', 'localtime') || substr(strftime('%f', 'now', 'localtime'), 1, 5) || '0' AS "@now";
+INSERT OR REPLACE INTO Processing_Options (po_group, po_key, po_name, po_value, po_act_user, po_act_date)
 SELECT 'WP', '', 'w_precd', @w_precd, @w_login_user, @now WHERE @w_action = 'UPDATE'
 UNION ALL SELECT 'WP', '', 'w_userd', @w_userd, @w_login_user, @now WHERE @w_action = 'UPDATE'
 UNION ALL SELECT 'WP', '', 'w_macro', @w_macro, @w_login_user, @now WHERE @w_action = 'UPDATE'

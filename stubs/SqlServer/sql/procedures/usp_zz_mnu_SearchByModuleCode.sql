@@ -1,0 +1,9 @@
+-- Stand-in for the database procedure: the entries of module p_mod_code in menu p_mnu_menu with their module and
+-- program title, in order (MenuModulesSearchDataSet.VZMenuModules).
+-- @p_mnu_menu varchar
+-- @p_mod_code varchar
+SELECT m.*, d.mod_id, d.mod_module, d.mod_parent, d.mod_order, d.mod_image, p.prg_title
+FROM ZMenus m
+LEFT JOIN ZModules d ON d.mod_menu = m.mnu_menu AND d.mod_code = m.mnu_module
+LEFT JOIN Programs p ON p.prg_code = m.mnu_prg_code
+WHERE m.mnu_menu = @p_mnu_menu AND m.mnu_module = @p_mod_code ORDER BY m.mnu_order, m.mnu_ID;
