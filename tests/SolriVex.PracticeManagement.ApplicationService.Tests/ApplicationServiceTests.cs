@@ -54,8 +54,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
         public void VerifiesTheCurrentCodeOfTheResourcesSecret()
         {
             var secret = Base32Encoding.ToString(KeyGeneration.GenerateRandomKey(20));
-            _db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, par_details_1, par_details7) VALUES ('00', 'ORG', 'Test firm', 'N', '', '')");
-            _db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, par_details_1, par_details7) VALUES ('00', '2FA', '', 'Y', '', '')");
+            _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, par_details_1, par_details7) VALUES ('00', 'ORG', 'Test firm', 'N', '', '')");
+            _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, par_details_1, par_details7) VALUES ('00', '2FA', '', 'Y', '', '')");
             _db.Execute("INSERT INTO Resources (re_res_no, re_2fa_secret) VALUES ('JS', @s)",
                 ("@s", new ProtectLibrary(ProtectLibrary.Store.SolriVex).Encrypt(secret)));
 

@@ -902,7 +902,8 @@ CREATE TABLE IF NOT EXISTS Resource_Targets (
   rt_ybd datetime
 );
 
--- Days a resource is unavailable (leave) in a period of a financial year, ResUnavailabilityDataSet.Resource_Unavailability.
+-- Days a resource is unavailable (leave) in a period of a financial year,
+-- ResUnavailabilityDataSet.Resource_Unavailability.
 CREATE TABLE IF NOT EXISTS Resource_Unavailability (
   ru_ID integer PRIMARY KEY AUTOINCREMENT,
   ru_act_date datetime,
@@ -917,7 +918,8 @@ CREATE TABLE IF NOT EXISTS Resource_Unavailability (
   ru_ybd datetime
 );
 
--- A resource's favourites (files, programs, queries, web sites, saved searches) in their order, FavouritesDataSet.VFavourites.
+-- A resource's favourites (files, programs, queries, web sites, saved searches) in their order,
+-- FavouritesDataSet.VFavourites.
 CREATE TABLE IF NOT EXISTS Favourites (
   fav_id integer PRIMARY KEY AUTOINCREMENT,
   fav_act_date datetime,
