@@ -75,6 +75,23 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
         }
 
         [Fact]
+        public void MobileLoginAndSessionDataCarryTheUsersSecurityClass()
+        {
+            AddSecurity("I33W", "S", "B");
+            AddSecurity("I33W", "S", "A");
+            _manager.MobileWebLogin("I33W", "pw", "PC", "DOM", "1.0", out var securityClass, out var journal);
+            _manager.MobileWebLogin("I33W", "pw", "PC", "DOM", "1.0", out securityClass, out var nextJournal);
+            Assert.Equal("A,B", securityClass);
+            Assert.NotEqual(journal, nextJournal);
+            Assert.Throws<ServiceException>(() => _manager.MobileWebLogin("I33W", "wrong", "PC", "DOM", "1.0", out securityClass, out journal));
+
+            var session = _manager.LoadSessionData("I33W").LoginInfo.Single();
+            Assert.Equal("A,B", session.w_sec_class);
+            _manager.LoadBaseSettings("I33W");
+            Assert.Throws<ServiceException>(() => _manager.LoadSessionData("I33NONE"));
+        }
+
+        [Fact]
         public void LoginsAreCountedAgainstTheLicensedUsers()
         {
             _db.Execute("UPDATE LoginHistory SET lh_logout_date = '2033-01-01 00:00:00.000' WHERE lh_logout_date IS NULL");

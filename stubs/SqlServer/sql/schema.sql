@@ -957,7 +957,8 @@ CREATE TABLE IF NOT EXISTS PriorPasswords (
 -- Security records of resources (sec_user_id). sec_type '0': the Windows login (sec_program, domain\user or
 -- user@domain); '1': the default user whose records apply too (sec_program); 'N': no login; 'U': the user matter
 -- (sec_program); 'Z': an option (sec_program); 'A': a licensed module seat (sec_label); 'P': a program the user may
--- run (sec_program, a prg_code; sec_enquiry 'Y' for enquiry only). Searches return the default user in sec_def_user.
+-- run (sec_program, a prg_code; sec_enquiry 'Y' for enquiry only); 'S': a matter security level the user may see
+-- (sec_program, a cma_sec_level; fn_GetSecurityClass). Searches return the default user in sec_def_user.
 CREATE TABLE IF NOT EXISTS Security (
   sec_ID integer PRIMARY KEY AUTOINCREMENT,
   sec_act_date datetime,
