@@ -84,6 +84,18 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Assert.Equal(new object[] { "i33 first", "i33 second" },
                 Rows(query.RunQuery("SELECT pl_text FROM Process_Log WHERE pl_userid = 'I33' ORDER BY pl_id")).Select(r => r[0]));
             Assert.Equal("Y", Rows(query.RunQuery("SELECT sl_flag FROM System_Log WHERE sl_application = 'I33APP'")).Single()[0]);
+
+            // Without a configured log file the service's log is ApplicationService.log in the log folder.
+            var log = System.IO.Path.Combine(SolriVex.Remoting.Log.GetLogPath(), "ApplicationService.log");
+            System.IO.File.WriteAllText(log, "i33 logged");
+            try
+            {
+                Assert.Equal("i33 logged", _system.GetBusinessLayerLog());
+            }
+            finally
+            {
+                System.IO.File.Delete(log);
+            }
         }
 
         [Fact]
