@@ -211,7 +211,7 @@ public class MatterWorkTests
     public void Enquiries_are_saved_searched_and_opened_as_matters()
     {
         _db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_Descript, par_details_1) VALUES ('NT', 'I30T', 'Conveyancing', ''), ('WU', 'I30WU', 'Property', 'P*')");
-        _db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_bc) VALUES ('I30R1', 'Ann Author', 'I30WU')");
+        _db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_office) VALUES ('I30R1', 'Ann Author', 'I30WU')");
         Entity("I30C2", "Green Family Trust");
         var manager = new NewClientManager();
         var enquiries = new[] { ("Greenleaf", "I30C2"), ("Greenway", "") }.Select(e =>

@@ -46,11 +46,34 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_login_attempt int,
   re_login_attempt_time datetime,
   re_system_access varchar,
-  re_search_logins varchar,
-  re_2fa_secret varchar,
+  re_search_logins varchar DEFAULT '',
+  re_2fa_secret varchar DEFAULT '',
   re_act_date datetime,
   re_act_usr varchar,
-  re_bc varchar
+  re_act_rate decimal(15,2),
+  re_bc int,
+  re_chg_rate decimal(15,2),
+  re_client_no varchar,
+  re_date_pwc datetime,
+  re_date_terminated datetime,
+  re_eff_date datetime,
+  re_ext_no varchar,
+  re_fte decimal,
+  re_limit int,
+  re_limit_po int,
+  re_location varchar,
+  re_mob_phone varchar,
+  re_old_act_rate decimal(15,2),
+  re_old_chg_rate decimal(15,2),
+  re_old_office varchar,
+  re_old_type varchar,
+  re_outlooktasks_override varchar,
+  re_phone_no varchar,
+  re_position varchar,
+  re_ppl varchar,
+  re_remarks varchar,
+  re_scan_op_no int,
+  re_sync_emails varchar
 );
 
 -- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
@@ -588,7 +611,8 @@ CREATE TABLE IF NOT EXISTS LoginHistory (
   lh_domain varchar,
   lh_version varchar,
   lh_login_system varchar,
-  lh_date datetime
+  lh_date datetime,
+  lh_logout_date datetime
 );
 
 -- The versions that the database requires of the application service and the clients, and its own schema
@@ -1290,3 +1314,452 @@ CREATE VIEW IF NOT EXISTS VMatter_Archive_Index AS
   SELECT a.cmv_matter, a.cmv_desc, a.cmv_client, c.cm_name, a.cmv_arch_no, a.cmv_location, a.cmv_office, a.cmv_date_cl,
     a.cmv_destroy_date, a.cmv_destroy_date_actual, a.cmv_missing, 'Y'
   FROM ArchiveMatters a LEFT JOIN Client c ON c.cm_client_no = a.cmv_client;
+-- Resources, security, system and general (issue 33): resource skills, budget days, targets, unavailability,
+-- favourites, contacts and prior passwords; security records and program runs; distribution lists and processing
+-- options; menus, modules, programs with their parameters and layouts, user-defined queries; service templates;
+-- test modules, cases and results; the process and system logs, context help and the audit trail.
+-- Skills (attributes) of resources, ResAttributesDataSet.Resource_Attr.
+CREATE TABLE IF NOT EXISTS Resource_Attr (
+  rea_ID integer PRIMARY KEY AUTOINCREMENT,
+  rea_act_date datetime,
+  rea_act_user varchar,
+  rea_attr varchar,
+  rea_date datetime,
+  rea_remarks varchar,
+  rea_res_no varchar,
+  rea_type varchar
+);
+
+-- The firm's budget working days per period (1 to 13) of a financial year (rd_ybd), ResDaysDataSet.Resource_Days.
+CREATE TABLE IF NOT EXISTS Resource_Days (
+  rd_ID integer PRIMARY KEY AUTOINCREMENT,
+  rd_act_date datetime,
+  rd_act_usr varchar,
+  rd_bfwip_pc decimal,
+  rd_bud varchar,
+  rd_days_1 int,
+  rd_days_10 int,
+  rd_days_11 int,
+  rd_days_12 int,
+  rd_days_13 int,
+  rd_days_2 int,
+  rd_days_3 int,
+  rd_days_4 int,
+  rd_days_5 int,
+  rd_days_6 int,
+  rd_days_7 int,
+  rd_days_8 int,
+  rd_days_9 int,
+  rd_days_debtors decimal,
+  rd_days_wip decimal,
+  rd_default_leave int,
+  rd_default_units decimal,
+  rd_default_wo int,
+  rd_first_day_1 datetime,
+  rd_first_day_10 datetime,
+  rd_first_day_11 datetime,
+  rd_first_day_12 datetime,
+  rd_first_day_13 datetime,
+  rd_first_day_2 datetime,
+  rd_first_day_3 datetime,
+  rd_first_day_4 datetime,
+  rd_first_day_5 datetime,
+  rd_first_day_6 datetime,
+  rd_first_day_7 datetime,
+  rd_first_day_8 datetime,
+  rd_first_day_9 datetime,
+  rd_workdone_pc decimal,
+  rd_ybd datetime
+);
+
+-- Budgets (targets) of a resource for a financial year, ResTargetsDataSet.Resource_Targets.
+CREATE TABLE IF NOT EXISTS Resource_Targets (
+  rt_ID integer PRIMARY KEY AUTOINCREMENT,
+  rt_act_date datetime,
+  rt_act_rate decimal,
+  rt_act_usr varchar,
+  rt_bfwip_pc decimal,
+  rt_billing_template varchar,
+  rt_fixed varchar,
+  rt_gno_days int,
+  rt_gtarget decimal,
+  rt_gtotal_units decimal,
+  rt_no_days_1 int,
+  rt_no_days_10 int,
+  rt_no_days_11 int,
+  rt_no_days_12 int,
+  rt_no_days_13 int,
+  rt_no_days_2 int,
+  rt_no_days_3 int,
+  rt_no_days_4 int,
+  rt_no_days_5 int,
+  rt_no_days_6 int,
+  rt_no_days_7 int,
+  rt_no_days_8 int,
+  rt_no_days_9 int,
+  rt_op_wip decimal,
+  rt_rate decimal,
+  rt_res_no varchar,
+  rt_target_1 decimal,
+  rt_target_10 decimal,
+  rt_target_11 decimal,
+  rt_target_12 decimal,
+  rt_target_13 decimal,
+  rt_target_2 decimal,
+  rt_target_3 decimal,
+  rt_target_4 decimal,
+  rt_target_5 decimal,
+  rt_target_6 decimal,
+  rt_target_7 decimal,
+  rt_target_8 decimal,
+  rt_target_9 decimal,
+  rt_total_units_1 decimal,
+  rt_total_units_10 decimal,
+  rt_total_units_11 decimal,
+  rt_total_units_12 decimal,
+  rt_total_units_13 decimal,
+  rt_total_units_2 decimal,
+  rt_total_units_3 decimal,
+  rt_total_units_4 decimal,
+  rt_total_units_5 decimal,
+  rt_total_units_6 decimal,
+  rt_total_units_7 decimal,
+  rt_total_units_8 decimal,
+  rt_total_units_9 decimal,
+  rt_units_1 decimal,
+  rt_units_10 decimal,
+  rt_units_11 decimal,
+  rt_units_12 decimal,
+  rt_units_13 decimal,
+  rt_units_2 decimal,
+  rt_units_3 decimal,
+  rt_units_4 decimal,
+  rt_units_5 decimal,
+  rt_units_6 decimal,
+  rt_units_7 decimal,
+  rt_units_8 decimal,
+  rt_units_9 decimal,
+  rt_wip_1 decimal,
+  rt_wip_10 decimal,
+  rt_wip_11 decimal,
+  rt_wip_12 decimal,
+  rt_wip_13 decimal,
+  rt_wip_2 decimal,
+  rt_wip_3 decimal,
+  rt_wip_4 decimal,
+  rt_wip_5 decimal,
+  rt_wip_6 decimal,
+  rt_wip_7 decimal,
+  rt_wip_8 decimal,
+  rt_wip_9 decimal,
+  rt_wo_pc_1 decimal,
+  rt_wo_pc_10 decimal,
+  rt_wo_pc_11 decimal,
+  rt_wo_pc_12 decimal,
+  rt_wo_pc_13 decimal,
+  rt_wo_pc_2 decimal,
+  rt_wo_pc_3 decimal,
+  rt_wo_pc_4 decimal,
+  rt_wo_pc_5 decimal,
+  rt_wo_pc_6 decimal,
+  rt_wo_pc_7 decimal,
+  rt_wo_pc_8 decimal,
+  rt_wo_pc_9 decimal,
+  rt_workdone_pc decimal,
+  rt_ybd datetime
+);
+
+-- Days a resource is unavailable (leave) in a period of a financial year,
+-- ResUnavailabilityDataSet.Resource_Unavailability.
+CREATE TABLE IF NOT EXISTS Resource_Unavailability (
+  ru_ID integer PRIMARY KEY AUTOINCREMENT,
+  ru_act_date datetime,
+  ru_act_usr varchar,
+  ru_date_from datetime,
+  ru_date_to datetime,
+  ru_days decimal,
+  ru_pno int,
+  ru_remarks varchar,
+  ru_res_no varchar,
+  ru_type varchar,
+  ru_ybd datetime
+);
+
+-- A resource's favourites (files, programs, queries, web sites, saved searches) in their order,
+-- FavouritesDataSet.VFavourites.
+CREATE TABLE IF NOT EXISTS Favourites (
+  fav_id integer PRIMARY KEY AUTOINCREMENT,
+  fav_act_date datetime,
+  fav_act_user varchar,
+  fav_auto_open varchar,
+  fav_desc varchar,
+  fav_file_ind varchar,
+  fav_file_no varchar,
+  fav_order int,
+  fav_proc_no varchar,
+  fav_program varchar,
+  fav_res_no varchar,
+  fav_sss_id varchar,
+  fav_type varchar,
+  fav_website varchar
+);
+
+-- The client contacts of (confidential) resources, ResListDataSet.ResList.
+CREATE TABLE IF NOT EXISTS ResList (
+  rel_id integer PRIMARY KEY AUTOINCREMENT,
+  rel_act_date datetime,
+  rel_act_user varchar,
+  rel_client_no varchar,
+  rel_contact_type varchar,
+  rel_res_no varchar
+);
+
+-- The passwords (hashes) a resource had before, with the day they were set (srvre_prior_passwords).
+CREATE TABLE IF NOT EXISTS PriorPasswords (
+  re_res_no varchar NOT NULL,
+  re_password varchar,
+  re_date_pwc datetime
+);
+
+-- Security records of resources (sec_user_id). sec_type '0': the Windows login (sec_program, domain\user or
+-- user@domain); '1': the default user whose records apply too (sec_program); 'N': no login; 'U': the user matter
+-- (sec_program); 'Z': an option (sec_program); 'A': a licensed module seat (sec_label); 'P': a program the user may
+-- run (sec_program, a prg_code; sec_enquiry 'Y' for enquiry only); 'S': a matter security level the user may see
+-- (sec_program, a cma_sec_level; fn_GetSecurityClass). Searches return the default user in sec_def_user.
+CREATE TABLE IF NOT EXISTS Security (
+  sec_ID integer PRIMARY KEY AUTOINCREMENT,
+  sec_act_date datetime,
+  sec_act_user varchar,
+  sec_def_user varchar,
+  sec_enquiry varchar,
+  sec_label varchar,
+  sec_program varchar,
+  sec_type varchar,
+  sec_user_id varchar
+);
+
+-- Program runs (SecurityManager.AddProgramRunLog), SecurityDataSet.Program_Run_Log.
+CREATE TABLE IF NOT EXISTS Program_Run_Log (
+  prl_act_user varchar,
+  prl_computer_name varchar,
+  prl_desc varchar,
+  prl_domain varchar,
+  prl_end_date datetime,
+  prl_net_user_name varchar,
+  prl_prog_code varchar,
+  prl_sql varchar,
+  prl_start_date datetime,
+  prl_type varchar,
+  prl_version varchar
+);
+
+-- 0 and 1 as bit values: a procedure that answers a yes/no question selects its answer from here, so that it
+-- comes back typed as bit (an expression column would come back as int).
+CREATE TABLE IF NOT EXISTS Bit_Values (bit_value bit PRIMARY KEY);
+INSERT OR IGNORE INTO Bit_Values VALUES (0), (1);
+
+-- Distribution lists: the users (dl_userid) that a type of message (dl_type) goes to, as To, Cc or Bcc (dl_to_ind),
+-- DistributionListDataSet.DistributionList.
+CREATE TABLE IF NOT EXISTS Distribution_List (
+  dl_ID integer PRIMARY KEY AUTOINCREMENT,
+  dl_act_date datetime,
+  dl_to_ind varchar,
+  dl_type varchar,
+  dl_userid varchar
+);
+
+-- The processing options of the srvsys_zzm* procedures (ParametersManager.Get*Options), one row per option: its
+-- group (ACCT, BANK, COMPANY, MARKETING, MATTER, MISC, OFFICE, PAYROLL, WP), the bank, company or office it belongs
+-- to ('' for the firm), its name as the procedure returns it (w_...) and its value.
+CREATE TABLE IF NOT EXISTS Processing_Options (
+  po_group varchar NOT NULL,
+  po_key varchar NOT NULL,
+  po_name varchar NOT NULL,
+  po_value varchar,
+  po_act_user varchar,
+  po_act_date datetime,
+  PRIMARY KEY (po_group, po_key, po_name)
+);
+
+-- Menu entries: program mnu_prg_code in module mnu_module of menu mnu_menu, in order, MenusDataSet.ZMenus.
+CREATE TABLE IF NOT EXISTS ZMenus (
+  mnu_ID integer PRIMARY KEY AUTOINCREMENT,
+  mnu_act_date datetime,
+  mnu_act_user varchar,
+  mnu_hidden varchar,
+  mnu_menu varchar,
+  mnu_module varchar,
+  mnu_order int,
+  mnu_prg_code varchar
+);
+
+-- Modules of a menu (mod_menu), a tree through mod_parent, ModulesDataSet.ZModules.
+CREATE TABLE IF NOT EXISTS ZModules (
+  mod_id integer PRIMARY KEY AUTOINCREMENT,
+  mod_act_date datetime,
+  mod_act_user varchar,
+  mod_application varchar,
+  mod_code varchar,
+  mod_image int,
+  mod_internal varchar,
+  mod_menu varchar,
+  mod_module varchar,
+  mod_order int,
+  mod_parent varchar,
+  mod_prg_code varchar
+);
+
+-- Programs (prg_code) with their titles, user type and options, ProgramsDataSet.Programs.
+CREATE TABLE IF NOT EXISTS Programs (
+  prg_ID integer PRIMARY KEY AUTOINCREMENT,
+  prg_act_date datetime,
+  prg_act_user varchar,
+  prg_code varchar,
+  prg_help varchar,
+  prg_image varchar,
+  prg_internal varchar,
+  prg_options varchar,
+  prg_password varchar,
+  prg_program varchar,
+  prg_select varchar,
+  prg_title varchar,
+  prg_type varchar,
+  prg_user varchar
+);
+
+-- The parameters (prompts) of a program or a user-defined query (pp_prg_code), ProgramsDataSet.ProgramParameters
+-- and QueryDataset.QueryParameters.
+CREATE TABLE IF NOT EXISTS ProgramParameters (
+  pp_ID integer PRIMARY KEY AUTOINCREMENT,
+  pp_act_date datetime,
+  pp_act_user varchar,
+  pp_default varchar,
+  pp_help varchar,
+  pp_label varchar,
+  pp_options varchar,
+  pp_order varchar,
+  pp_prg_code varchar,
+  pp_token varchar,
+  pp_type varchar
+);
+
+-- The saved screen layout of a program, ProgramsDataSet.ProgramLayout.
+CREATE TABLE IF NOT EXISTS ProgramLayout (
+  pl_code varchar PRIMARY KEY,
+  pl_act_date datetime,
+  pl_act_user varchar,
+  pl_layout varchar
+);
+
+-- User-defined queries: SQL with its prompts (ProgramParameters under qp_proc_no), QueryDataset.UserQuery.
+CREATE TABLE IF NOT EXISTS UserQuery (
+  qp_id integer PRIMARY KEY AUTOINCREMENT,
+  qp_act_date datetime,
+  qp_act_user varchar,
+  qp_auto_height varchar,
+  qp_description varchar,
+  qp_format_data varchar,
+  qp_group varchar,
+  qp_menu varchar,
+  qp_menu_header varchar,
+  qp_options varchar,
+  qp_password varchar,
+  qp_powerBi_navigation_view varchar,
+  qp_proc_no varchar,
+  qp_prompt_parameters varchar,
+  qp_sql varchar,
+  qp_title varchar,
+  qp_website_view varchar
+);
+
+-- Service templates: the default units and expense type of a service code, ServiceTemplateDataSet.ServiceTemplates.
+CREATE TABLE IF NOT EXISTS ServiceTemplates (
+  sdt_ID integer PRIMARY KEY AUTOINCREMENT,
+  sdt_act_date datetime,
+  sdt_base varchar,
+  sdt_code varchar,
+  sdt_est_units decimal,
+  sdt_exp_type varchar,
+  sdt_par_type varchar,
+  sdt_remarks varchar
+);
+
+-- Test modules, cases, their parameters and results (TestManager), as TestDataSet names them.
+CREATE TABLE IF NOT EXISTS test_modules (
+  module_id integer PRIMARY KEY AUTOINCREMENT,
+  module_desc varchar,
+  module_name varchar
+);
+
+CREATE TABLE IF NOT EXISTS test_cases (
+  case_id integer PRIMARY KEY AUTOINCREMENT,
+  case_desc varchar,
+  case_manager varchar,
+  case_name varchar,
+  case_order int,
+  case_program varchar,
+  case_type varchar,
+  module_id int
+);
+
+CREATE TABLE IF NOT EXISTS test_parameters (
+  parameter_id integer PRIMARY KEY AUTOINCREMENT,
+  case_id int,
+  parameter_name varchar,
+  parameter_type varchar,
+  parameter_value varchar
+);
+
+CREATE TABLE IF NOT EXISTS test_results (
+  case_id int,
+  result_command varchar,
+  result_end_time datetime,
+  result_error_text varchar,
+  result_return_value varchar,
+  result_start_time datetime,
+  result_success_ind varchar,
+  result_id integer PRIMARY KEY AUTOINCREMENT
+);
+
+-- The process log (SystemManager.InsertLog): lines of text from a user, with the time.
+CREATE TABLE IF NOT EXISTS Process_Log (
+  pl_id integer PRIMARY KEY AUTOINCREMENT,
+  pl_userid varchar,
+  pl_text varchar,
+  pl_date datetime
+);
+
+-- The system log (SystemManager.InsertSystemLogMessage): application, data type, item id, action, message, flag.
+CREATE TABLE IF NOT EXISTS System_Log (
+  sl_id integer PRIMARY KEY AUTOINCREMENT,
+  sl_application varchar,
+  sl_data_type varchar,
+  sl_item_id int,
+  sl_action varchar,
+  sl_details varchar,
+  sl_flag varchar,
+  sl_date datetime,
+  sl_user varchar
+);
+
+-- The help topic of each form of the desktop client, ContextHelpDataSet.ContextHelp.
+CREATE TABLE IF NOT EXISTS ContextHelp (
+  hlp_form varchar PRIMARY KEY,
+  hlp_topic varchar
+);
+
+-- The audit trail (GeneralManager.GetAuditTrail): one row per change of a field of a record of an audited table
+-- (lm_audit 'Y' in ZLM_Properties): the table, the record's id (or key), when, who, the action, the field and its
+-- values before and after.
+CREATE TABLE IF NOT EXISTS AuditTrail (
+  at_audit_id integer PRIMARY KEY AUTOINCREMENT,
+  at_table varchar NOT NULL,
+  at_id int,
+  at_key varchar,
+  at_date datetime,
+  at_user varchar,
+  at_action varchar,
+  at_field varchar,
+  at_old_value varchar,
+  at_new_value varchar
+);
