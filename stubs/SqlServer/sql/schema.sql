@@ -721,3 +721,77 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TaxWithheldA decimal(18,2),
   TypeC varchar
 );
+
+-- Accounting and assets (issue 27): the fixed-asset register (AssetsDataSet: Assets, Purchase, Sale, and Depreciation
+-- as JournalManager's SQL names it, Asset_dep); x_act_date is the action date a save compares and renews.
+CREATE TABLE IF NOT EXISTS Assets (
+  as_ID integer PRIMARY KEY AUTOINCREMENT,
+  as_act_date datetime,
+  as_act_usr varchar,
+  as_as_gl_acct varchar,
+  as_asset_no varchar NOT NULL UNIQUE,
+  as_bc_no varchar,
+  as_co varchar,
+  as_date_warranty datetime,
+  as_dep_gl_acct varchar,
+  as_dep_meth varchar,
+  as_dep_rate decimal(15,4),
+  as_desc varchar,
+  as_dlv varchar,
+  as_fault_contact varchar,
+  as_ins_policy varchar,
+  as_insure_date datetime,
+  as_insurer varchar,
+  as_location varchar,
+  as_min_dep_v decimal(15,2),
+  as_model_no varchar,
+  as_parent varchar,
+  as_part_no varchar,
+  as_policy_details varchar,
+  as_reg_no varchar,
+  as_replacement_date datetime,
+  as_sdesc varchar,
+  as_serial_no varchar,
+  as_type varchar,
+  as_warranty varchar
+);
+
+CREATE TABLE IF NOT EXISTS Asset_Purchase (
+  asp_id integer PRIMARY KEY AUTOINCREMENT,
+  asp_act_date datetime,
+  asp_act_usr varchar,
+  asp_asset_no varchar,
+  asp_purch_da datetime,
+  asp_purch_fr varchar,
+  asp_purch_pr decimal(15,2)
+);
+
+CREATE TABLE IF NOT EXISTS Asset_Sale (
+  ass_id integer PRIMARY KEY AUTOINCREMENT,
+  ass_acct_dep decimal(15,2),
+  ass_act_date datetime,
+  ass_act_usr varchar,
+  ass_asset_no varchar,
+  ass_cost_pr decimal(15,2),
+  ass_rec_dep decimal(15,2),
+  ass_sale_pol decimal(15,2),
+  ass_sold_da datetime,
+  ass_sold_pr decimal(15,2),
+  ass_sold_to varchar
+);
+
+CREATE TABLE IF NOT EXISTS Asset_dep (
+  asd_ID integer PRIMARY KEY AUTOINCREMENT,
+  asd_act_date datetime,
+  asd_act_usr varchar,
+  asd_asset_no varchar,
+  asd_audit_no int,
+  asd_date datetime,
+  asd_date_fr datetime,
+  asd_dep decimal(15,2),
+  asd_jrnl_no varchar,
+  asd_nar varchar,
+  asd_pno int,
+  asd_reversal_asd_id int,
+  asd_ybd datetime
+);
