@@ -1,7 +1,10 @@
+using System;
 using System.Linq;
 using SolriVex.Models.Accounting;
 using SolriVex.PracticeManagement.ApplicationService.Accounting;
+using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
+using SolriVex.PracticeManagement.DataSets;
 using Xunit;
 
 /// <summary>Accounting: the bank details TrustManager checks for overdrawn trust banks, the trust transfer narrative.</summary>
@@ -38,5 +41,45 @@ public class AccountingTests
 
         _server.Execute("insert into Parameters (Par_Type, Par_Code, Par_Descript) values ('00', 'TRUST_TFR', 'Fees paid from trust')");
         Assert.Equal("Fees paid from trust", ExtensibleParameter.FromDatabase<TrustTransferNarrative>("ADMIN").Narrative);
+    }
+
+    [Fact]
+    public void A_standing_journal_is_saved_with_its_lines_found_for_review_and_deleted()
+    {
+        var manager = new StandingJournalManager();
+        var ds = new StandingJournalDataSet();
+        var header = ds.Journal.NewJournalRow();
+        header.glsh_ID = 0; header.glsh_act_date = DateTime.Now; header.glsh_amountc = 100; header.glsh_amountd = 100; header.glsh_basis = "A";
+        header.glsh_date_re = new DateTime(2025, 1, 31); header.glsh_date_st = new DateTime(2024, 7, 1); header.glsh_freq = 1;
+        header.glsh_freq_ind = "M"; header.glsh_jrnl_no = "I27SJ1"; header.glsh_nar = "Rent"; header.glsh_ref_no = "R"; header.glsh_remarks = "";
+        ds.Journal.AddJournalRow(header);
+        ds.Transactions.AddTransactionsRow(0, "6100", DateTime.Now, "I27", 100, "I27SJ1", "D");
+        ds.Transactions.AddTransactionsRow(0, "2100", DateTime.Now, "I27", -100, "I27SJ1", "C");
+        manager.UpdateJournal(ds, "I27");
+
+        Assert.True(manager.ValidateJournalNo("I27SJ1"));
+        Assert.False(manager.ValidateJournalNo("I27SJ9"));
+        Assert.Contains("I27SJ1", manager.GetStandardJournal(new DateTime(2025, 2, 1), 10).Journal.Select(j => j.glsh_jrnl_no));
+        Assert.DoesNotContain("I27SJ1", manager.GetStandardJournal(new DateTime(2025, 1, 1), 10).Journal.Select(j => j.glsh_jrnl_no));
+        var lines = manager.GetTransactions("I27SJ1").Transactions;
+        Assert.Equal(new[] { 100m, -100m }, lines.Select(l => l.glsjt_amount));
+
+        var delete = new DeleteDataSet();
+        delete.Delete.AddDeleteRow(lines[0].glsjt_ID, lines[0].glsjt_act_date.AddMinutes(-1), "I27");
+        Assert.Throws<ServiceException>(() => manager.DeleteStandardTransaction(delete));
+        delete.Delete[0].act_date = lines[0].glsjt_act_date;
+        manager.DeleteStandardTransaction(delete);
+        Assert.Single(manager.GetTransactions("I27SJ1").Transactions);
+
+        var orphan = new StandingJournalDataSet();
+        orphan.Transactions.AddTransactionsRow(0, "6100", DateTime.Now, "I27", 5, "I27SJ9", "D");
+        Assert.Throws<ServiceException>(() => manager.UpdateJournal(orphan, "I27"));
+
+        var saved = manager.GetStandardJournal("I27SJ1", 1).Journal[0];
+        delete = new DeleteDataSet();
+        delete.Delete.AddDeleteRow(saved.glsh_ID, saved.glsh_act_date, "I27");
+        manager.DeleteStandardJournal(delete);
+        Assert.Empty(manager.GetTransactions("I27SJ1").Transactions);
+        Assert.Empty(manager.GetAllStandardJournals(100).Journal.Where(j => j.glsh_jrnl_no == "I27SJ1"));
     }
 }

@@ -795,3 +795,33 @@ CREATE TABLE IF NOT EXISTS Asset_dep (
   asd_reversal_asd_id int,
   asd_ybd datetime
 );
+
+-- Standing GL journals, StandingJournalDataSet.Journal (headers, glsh_*) and .Transactions (their lines, glsjt_*).
+CREATE TABLE IF NOT EXISTS Standing_Journal (
+  glsh_ID integer PRIMARY KEY AUTOINCREMENT,
+  glsh_act_date datetime,
+  glsh_act_user varchar,
+  glsh_amountc decimal(15,2),
+  glsh_amountd decimal(15,2),
+  glsh_basis varchar,
+  glsh_date_fi datetime,
+  glsh_date_lc datetime,
+  glsh_date_re datetime,
+  glsh_date_st datetime,
+  glsh_freq int,
+  glsh_freq_ind varchar,
+  glsh_jrnl_no varchar NOT NULL UNIQUE,
+  glsh_nar varchar,
+  glsh_ref_no varchar,
+  glsh_remarks varchar
+);
+
+CREATE TABLE IF NOT EXISTS Standing_Journal_Trans (
+  glsjt_ID integer PRIMARY KEY AUTOINCREMENT,
+  glsjt_acct_no varchar,
+  glsjt_act_date datetime,
+  glsjt_act_user varchar,
+  glsjt_amount decimal(15,2),
+  glsjt_jrnl_no varchar,
+  glsjt_mv_code varchar
+);
