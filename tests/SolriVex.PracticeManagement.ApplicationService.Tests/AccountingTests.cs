@@ -82,4 +82,36 @@ public class AccountingTests
         Assert.Empty(manager.GetTransactions("I27SJ1").Transactions);
         Assert.Empty(manager.GetAllStandardJournals(100).Journal.Where(j => j.glsh_jrnl_no == "I27SJ1"));
     }
+
+    [Fact]
+    public void An_anticipated_disbursement_is_found_paid_by_a_new_voucher_and_reduced()
+    {
+        AccountingData.Setup(_server);
+        _server.Execute("insert into Cost_History (mc_matter, mc_tr_type, mc_amount, mc_person_no, mc_nar, mc_exp_type, mc_date, mc_act_date) values " +
+            "(27001, 'AD', 100, 'I27CR1', 'Title search', 'SR', '2024-09-01', '2024-09-01 10:00:00.000'), (27002, 'AD', 70, 'I27CR1', 'Search', 'SR', '2024-09-03', '2024-09-01 10:00:00.000')");
+        var manager = new AnticipatedDisbursementsManager();
+        var found = manager.SearchBySupplier("I27CR1").Anticipated_DisbursementSearch;
+        Assert.Equal(new[] { 27001, 27002 }, found.Rows.Cast<System.Data.DataRow>().Select(r => (int)r["mc_matter"]));
+        var ad = manager.SearchByMatter(27001).Anticipated_DisbursementSearch.Rows[0];
+        var id = (int)ad["mc_ID"];
+        var actDate = (DateTime)ad["mc_act_date"];
+
+        // More than is outstanding: only a warning, and nothing is paid.
+        Assert.Null(manager.PayAnticipatedDisbursement("I27", actDate, id, "I27G", "", DateTime.Today, "I27CR1", "Searches Pty", "INV7", "Title search",
+            120, 109.09m, 10.91m, 27300, "C", DateTime.Today, 0, "", out var warning));
+        Assert.Contains("more than the 100 outstanding", warning);
+        var paid = manager.PayAnticipatedDisbursement("I27", actDate, id, "I27G", "", DateTime.Today, "I27CR1", "Searches Pty", "INV7", "Title search",
+            100, 90.91m, 9.09m, 27300, "C", DateTime.Today, 0, "", out warning);
+        Assert.Equal(27300, paid.FormData.Rows[0]["cheque_no"]);
+        Assert.Empty(manager.SearchByMatter(27001).Anticipated_DisbursementSearch);
+        var voucher = new AccountsPayableManager().SearchVouchersByChequeNo("I27G", 27300, true, 1).Voucher.Single();
+        Assert.Equal(id, new AccountsPayableManager().GetVoucher(voucher.csp_id).Allocations[0].payd_reduce_mc_id);
+        Assert.Throws<ServiceException>(() => manager.PayAnticipatedDisbursement("I27", actDate, id, "I27G", "", DateTime.Today, "I27CR1", "Searches Pty",
+            "INV7", "Title search", 100, 90.91m, 9.09m, 27301, "C", DateTime.Today, 0, "", out warning));
+
+        var other = (int)manager.SearchByMatter(27002).Anticipated_DisbursementSearch.Rows[0]["mc_ID"];
+        new CostManager().ReduceADAmount(DateTime.Today, 3, other, 20, "I27");
+        Assert.Equal(50m, Convert.ToDecimal(manager.SearchById(other).Anticipated_DisbursementSearch.Rows[0]["mc_outstanding"]));
+        Assert.Throws<ServiceException>(() => new CostManager().ReduceADAmount(DateTime.Today, 3, other, 60, "I27"));
+    }
 }

@@ -246,14 +246,14 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
             var data = GetVoucher(voucherId);
             // More than one matching voucher row throws, and no row gives null before any
             // allocation mapping is done.
-            var dto = data.Voucher.FromDataTable<PaymentVoucher>().SingleOrDefault();
+            var dto = data.Voucher.FromDataTable<PaymentVoucher>(true).SingleOrDefault();
 
             if (dto == null)
             {
                 return null;
             }
 
-            dto.Allocations = data.Allocations.FromDataTable<VoucherAllocation>();
+            dto.Allocations = data.Allocations.FromDataTable<VoucherAllocation>(true);
             return dto;
         }
 
@@ -439,11 +439,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
 
                 foreach (AccountsPayableDataSet.VoucherRow voucher in vouchers.Rows)
                 {
-					// The nine-argument overload is called here, which opens its own connection
-					// and transaction for each voucher. The returned form rows from every voucher
-					// are merged into one DataSet.
+					// Every voucher is paid on this transaction, so one failure pays none. The
+					// returned form rows from every voucher are merged into one DataSet.
 					ds.Merge(PayThisItem(voucher.csp_id, 0, voucher.csp_amount, voucher.csp_details, voucher.csp_act_date,
-						method, "", userID, dueDate));
+						method, userID, "", dueDate, trans));
                 }
 
 				trans.Commit();
@@ -1028,12 +1027,12 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
             // The DTO is filled from the row's current values. The voucher id is then replaced
             // with the number actually used for the save, which for a new row may come from the
             // sequence.
-            PaymentVoucher dto = voucherRow.FromDataTableRow<PaymentVoucher>();
+            PaymentVoucher dto = voucherRow.FromDataTableRow<PaymentVoucher>(true);
 
             if (dto != null)
             {
                 dto.VoucherId = voucherId;
-                dto.Allocations = allocationRows.FromDataTableRows<VoucherAllocation>();
+                dto.Allocations = allocationRows.FromDataTableRows<VoucherAllocation>(true);
             }
 
             switch (voucherRow.RowState)
@@ -1078,7 +1077,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
 
         private IEnumerable<Task> RaiseVoucherPaidNotifications(AccountsPayableDataSet.VoucherDataTable voucherTable)
         {
-            var vouchers = voucherTable.FromDataTable<PaymentVoucher>();
+            var vouchers = voucherTable.FromDataTable<PaymentVoucher>(true);
 
             // Vouchers without an id are skipped, so no event is raised for them. Allocations are
             // fetched from the database only when the converted voucher has none attached.
@@ -1091,7 +1090,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                         // Allocation data is not present: fetch it from the database
                         var data = GetVoucherAllocations(voucher.Bank, voucher.VoucherId.Value);
                         var allocationTable = data.Allocations;
-                        voucher.Allocations = allocationTable?.FromDataTable<VoucherAllocation>();
+                        voucher.Allocations = allocationTable?.FromDataTable<VoucherAllocation>(true);
                     }
 
                     var notification = new VouchersPaidNotification(voucher);

@@ -547,7 +547,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
         {
             // int.MaxValue removes the row cap. Only the first row returned is used, and the
             // result is null when there is no match.
-            var receipt = SearchCashReceiptsByTranNo(bank, transNo, int.MaxValue).Receipt.FromDataTable<Receipt>().FirstOrDefault();
+            var receipt = SearchCashReceiptsByTranNo(bank, transNo, int.MaxValue).Receipt.FromDataTable<Receipt>(true).FirstOrDefault();
 
             if (receipt != null)
             {
@@ -555,7 +555,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                 // receipt, not with the arguments.
                 receipt.Allocations =
                     SearchCashAllocationsByTranaction(receipt.BankNo, receipt.ReceiptTransNo).Allocations.FromDataTable
-                        <ReceiptAllocation>();
+                        <ReceiptAllocation>(true);
             }
 
             return receipt;

@@ -96,12 +96,12 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                         //copy 2nd table(formdata) from DS. so it can be use for Forms generation
                         if (ds.Tables.Count > 1)
                         {
+                            // FormData takes the columns of the second result set, in its order.
+                            foreach (DataColumn column in ds.Tables[1].Columns) dataSet.FormData.Columns.Add(column.ColumnName, column.DataType);
                             foreach (DataRow row in ds.Tables[1].Rows)
                             {
                                 var dsRow = dataSet.FormData.NewFormDataRow();
-                                // Copies values by position. The column order and count of the
-                                // second result set must match the FormData table, or assigning
-                                // ItemArray throws.
+                                // Copies values by position.
                                 dsRow.ItemArray = row.ItemArray;
                                 dataSet.FormData.AddFormDataRow(dsRow);
                             }

@@ -825,3 +825,155 @@ CREATE TABLE IF NOT EXISTS Standing_Journal_Trans (
   glsjt_jrnl_no varchar,
   glsjt_mv_code varchar
 );
+
+-- Creditor vouchers, AccountsPayableDataSet.Voucher: csp_id is the voucher number (sequence VN), which the callers use
+-- as the voucher's id; csp_chq_no is the cheque (or direct deposit run) that paid it, 0 while unpaid; csp_hold 'Y'
+-- holds it from payment runs.
+CREATE TABLE IF NOT EXISTS Voucher (
+  csp_id integer PRIMARY KEY,
+  csp_abn varchar,
+  csp_act_date datetime,
+  csp_act_usr varchar,
+  csp_amount decimal(15,2),
+  csp_analysis varchar,
+  csp_bank_no varchar,
+  csp_chq_no int NOT NULL DEFAULT 0,
+  csp_client varchar,
+  csp_date datetime,
+  csp_details varchar,
+  csp_due_dat datetime,
+  csp_gst_paid decimal(15,2),
+  csp_manual varchar,
+  csp_particulars varchar,
+  csp_payee varchar,
+  csp_ref_no varchar,
+  csp_reference varchar,
+  csp_tax_file_no varchar,
+  csp_voucher int,
+  csp_office varchar,
+  csp_hold varchar NOT NULL DEFAULT 'N',
+  csp_paid_date datetime,
+  csp_paid_amount decimal(15,2),
+  csp_db_run int
+);
+
+-- The allocations of a voucher, AccountsPayableDataSet.Allocations (to a matter, a matter's trust fund or a GL account).
+CREATE TABLE IF NOT EXISTS Voucher_Allocations (
+  payd_ID integer PRIMARY KEY AUTOINCREMENT,
+  payd_act_dat datetime,
+  payd_act_usr varchar,
+  payd_amount decimal(15,2),
+  payd_audit_no int,
+  payd_bank_no varchar,
+  payd_date datetime,
+  payd_details varchar,
+  payd_exp_typ varchar,
+  payd_fund_no varchar,
+  payd_gl_acct varchar,
+  payd_gst_paid decimal(15,2),
+  payd_matter int,
+  payd_min int,
+  payd_od_ind varchar,
+  payd_pno int,
+  payd_po_id int,
+  payd_reduce_amt decimal(15,2),
+  payd_reduce_mc_id int,
+  payd_ref_no varchar,
+  payd_tr_type varchar,
+  payd_voucher int,
+  payd_ybd datetime
+);
+
+-- Matter trust ledger, MatterTrustFundsDataSet.History: receipts are credits (negative mt_amount), payments debits
+-- (positive), so a matter's balance is negative while it holds money and positive when overdrawn; mt_cl_date is when
+-- a receipt's funds clear.
+CREATE TABLE IF NOT EXISTS Trust_History (
+  mt_ID integer PRIMARY KEY AUTOINCREMENT,
+  mt_act_date datetime,
+  mt_act_user varchar,
+  mt_amount decimal(15,2),
+  mt_audit_no int,
+  mt_bnk_bal decimal(15,2),
+  mt_bnk_no varchar,
+  mt_cl_date datetime,
+  mt_date datetime,
+  mt_db_acct varchar,
+  mt_db_bank varchar,
+  mt_db_br varchar,
+  mt_db_name varchar,
+  mt_flag varchar,
+  mt_fund_no varchar,
+  mt_gst decimal(15,2),
+  mt_jrnl_no varchar,
+  mt_matter int,
+  mt_mrn varchar,
+  mt_name varchar,
+  mt_nar varchar,
+  mt_person_no varchar,
+  mt_pno int,
+  mt_ref_no varchar,
+  mt_source_no int,
+  mt_sys varchar,
+  mt_tr_type varchar,
+  mt_trt_bal decimal(15,2),
+  mt_voucher int,
+  mt_ybd datetime
+);
+
+-- Controlled (uncleared) trust funds per matter and fund: the amount not yet cleared and the date it clears
+-- (TrustManager.FundClearance).
+CREATE TABLE IF NOT EXISTS Trust_Control (
+  mtc_matter int NOT NULL,
+  mtc_fund_no varchar NOT NULL,
+  mtc_amount decimal(15,2) NOT NULL DEFAULT 0,
+  mtc_cl_date datetime,
+  PRIMARY KEY (mtc_matter, mtc_fund_no)
+);
+
+-- Trust requisitions, RequisitionDataSet.Requisition (keyed by the voucher number they reserve); a requisition
+-- is paid once tr_pay_date is set. tr_folio_no links it to its folio (usp_ma_trf_Update).
+CREATE TABLE IF NOT EXISTS Requisition (
+  tr_voucher_no integer PRIMARY KEY,
+  tr_abn_no varchar,
+  tr_act_date datetime,
+  tr_act_user varchar,
+  tr_amount decimal(15,2),
+  tr_bank_no varchar,
+  tr_date_required datetime,
+  tr_db_analysis varchar,
+  tr_db_particulars varchar,
+  tr_db_reference varchar,
+  tr_details varchar,
+  tr_disb_code varchar,
+  tr_fund_no varchar,
+  tr_gst decimal(15,2),
+  tr_ins_date datetime,
+  tr_ins_usr varchar,
+  tr_instructions varchar,
+  tr_matter_no int,
+  tr_media varchar,
+  tr_min int,
+  tr_pay_date datetime,
+  tr_pay_usr varchar,
+  tr_payee varchar,
+  tr_person_id varchar,
+  tr_reduce_mc_id int,
+  tr_reduce_to decimal(15,2),
+  tr_ref_no varchar,
+  tr_tax_file_no varchar,
+  tr_type varchar,
+  tr_folio_no int
+);
+
+-- The system log (SystemManager.InsertSystemLogMessage): application, data type, item id, action, message, flag.
+CREATE TABLE IF NOT EXISTS System_Log (
+  sl_id integer PRIMARY KEY AUTOINCREMENT,
+  sl_application varchar,
+  sl_data_type varchar,
+  sl_item_id int,
+  sl_action varchar,
+  sl_details varchar,
+  sl_flag varchar,
+  sl_date datetime,
+  sl_user varchar
+);
