@@ -124,19 +124,9 @@ public class AccountsPayableTests
     }
 
     private decimal TrustBalance(int matter) =>
-        Convert.ToDecimal(Scalar($"select sum(mt_amount) from Trust_History where mt_matter = {matter}"));
+        Convert.ToDecimal(AccountingData.Scalar(_server, $"select sum(mt_amount) from Trust_History where mt_matter = {matter}"));
 
-    private int Count(string sql) => Convert.ToInt32(Scalar(sql));
-
-    private object Scalar(string sql)
-    {
-        using (var conn = new SqlConnection(_server.ConnectionString))
-        using (var cmd = new SqlCommand(sql, conn))
-        {
-            conn.Open();
-            return cmd.ExecuteScalar();
-        }
-    }
+    private int Count(string sql) => Convert.ToInt32(AccountingData.Scalar(_server, sql));
 }
 
 /// <summary>The parameters, banks, entities and matters that the accounting tests share (27000-27999, I27*).</summary>
@@ -147,10 +137,20 @@ internal static class AccountingData
         server.Execute("insert or replace into Parameters (Par_Type, Par_Code, Par_Date, Par_Num2, Par_Num3) values ('00', 'YBD', '2024-07-01', 3, 12)");
         server.Execute("insert or replace into Parameters (Par_Type, Par_Code, Par_Date, Par_Num3) values ('00', 'GST', '2000-07-01', 10)");
         server.Execute("insert or replace into Parameters (Par_Type, Par_Code, par_details_1) values ('00', 'COUNTRY', 'AUS')");
-        server.Execute("insert or ignore into Bank values ('I27G', 'General', 0, 10000, 10000), ('I27T', 'Trust', 1, 10000, 10000), ('I27D', 'EFT', 0, 10000, 10000)");
+        server.Execute("insert or ignore into Bank values ('I27G', 'General', 0, 10000, 10000), ('I27T', 'Trust', 1, 10000, 10000), ('I27D', 'EFT', 0, 10000, 10000), ('Z7', 'Direct debits', 0, 0, 0)");
         server.Execute("insert or ignore into Client (cm_client_no, cm_name, cm_def_gl_acct, cm_db_name, cm_db_bank, cm_db_br, cm_db_acct) values " +
-            "('I27CR1', 'Searches Pty', '6100', 'Searches', 'WBC', '032000', '123456'), ('I27CL1', 'Jane Client', '', '', '', '', '')");
+            "('I27CR1', 'Searches Pty', '6100', 'Searches', 'WBC', '032000', '123456'), ('I27CL1', 'Jane Client', '', 'Jane', 'ANZ', '012000', '999')");
         server.Execute("insert or ignore into Matter (cma_matter, cma_desc, cma_client, cma_ppl) values " +
             "(27001, 'Purchase', 'I27CL1', 'I27'), (27002, 'Sale', 'I27CL1', 'I27'), (27003, 'Lease', 'I27CL1', 'I27')");
+    }
+
+    public static object Scalar(SqlServerFixture server, string sql)
+    {
+        using (var conn = new SqlConnection(server.ConnectionString))
+        using (var cmd = new SqlCommand(sql, conn))
+        {
+            conn.Open();
+            return cmd.ExecuteScalar();
+        }
     }
 }

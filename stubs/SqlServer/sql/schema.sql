@@ -977,3 +977,196 @@ CREATE TABLE IF NOT EXISTS System_Log (
   sl_date datetime,
   sl_user varchar
 );
+
+-- Cash receipts, AccountsReceivableDataSet.Receipt: csr_rec_no is the receipt's transaction number (sequence CS),
+-- csr_prec_no the printed receipt's number; csr_bdl_id the bank deposit listing that banked it, csr_db_run the
+-- direct debit run that collects it (media 'D'), csr_reversed 'Y' once reversed.
+CREATE TABLE IF NOT EXISTS Receipt (
+  csr_id integer PRIMARY KEY AUTOINCREMENT,
+  csr_act_date datetime,
+  csr_act_usr varchar,
+  csr_amount decimal(15,2),
+  csr_bank_no varchar,
+  csr_chq_bank varchar,
+  csr_chq_loc varchar,
+  csr_cl_date datetime,
+  csr_client varchar,
+  csr_date datetime,
+  csr_drawer varchar,
+  csr_media varchar,
+  csr_office varchar,
+  csr_prec_no int,
+  csr_proc varchar,
+  csr_rec_no int,
+  csr_recd_fr varchar,
+  csr_rpf varchar,
+  csr_audit_no int,
+  csr_bdl_id int,
+  csr_db_run int,
+  csr_reversed varchar NOT NULL DEFAULT 'N'
+);
+
+-- The allocations of a receipt, AccountsReceivableDataSet.Allocations (to a matter's trust fund, a bill, a GL account
+-- or an investment), with the receipt's bank and transaction number.
+CREATE TABLE IF NOT EXISTS Receipt_Allocations (
+  cstd_ID integer PRIMARY KEY AUTOINCREMENT,
+  cstd_act_dat datetime,
+  cstd_act_usr varchar,
+  cstd_amount decimal(15,2),
+  cstd_apply_inv varchar,
+  cstd_audit_no int,
+  cstd_bank_no varchar,
+  cstd_date datetime,
+  cstd_details varchar,
+  cstd_gl_acct varchar,
+  cstd_matter int,
+  cstd_min int,
+  cstd_od_ind varchar,
+  cstd_pno int,
+  cstd_rec_no int,
+  cstd_tr_type varchar,
+  cstd_trust_fund varchar,
+  cstd_ybd datetime
+);
+
+-- Bank deposit listings (BankDepositListingDataSet.Bank_Deposit_Listings): one deposit of receipts into a bank; the
+-- receipts point at it (csr_bdl_id); bdl_folio_no is the folio that keeps its printed listing.
+CREATE TABLE IF NOT EXISTS Bank_Deposit_Listings (
+  bdl_id integer PRIMARY KEY AUTOINCREMENT,
+  bdl_bank_no varchar,
+  bdl_date datetime,
+  bdl_folio_no int,
+  bdl_act_user varchar,
+  bdl_act_date datetime
+);
+
+-- Matter trust investments, InvestmentRegisterDataSet.Investments (cmic_amount, the invested amount, is the sum of the
+-- investment's history), and their transactions, InvestmentRegisterDataSet.History.
+CREATE TABLE IF NOT EXISTS Investments (
+  cmi_id integer PRIMARY KEY AUTOINCREMENT,
+  cmi_acct_nam varchar,
+  cmi_acct_no varchar,
+  cmi_act_date datetime,
+  cmi_act_usr varchar,
+  cmi_bank varchar,
+  cmi_date_inv datetime,
+  cmi_details varchar,
+  cmi_int_rate decimal(15,4),
+  cmi_mat_date datetime,
+  cmi_matter int,
+  cmi_min int,
+  cmi_other_investor varchar,
+  cmi_pay_acc_nam varchar,
+  cmi_pay_acc_no varchar,
+  cmi_pay_type varchar,
+  cmi_person varchar,
+  cmi_tax_no varchar,
+  cmi_tax_no2 varchar,
+  cmi_type varchar,
+  cmic_amount decimal(15,2),
+  UNIQUE (cmi_matter, cmi_min)
+);
+
+CREATE TABLE IF NOT EXISTS Investment_History (
+  cmih_ID integer PRIMARY KEY AUTOINCREMENT,
+  cmih_act_dat datetime,
+  cmih_act_usr varchar,
+  cmih_amount decimal(15,2),
+  cmih_audit_no int,
+  cmih_authorised_by varchar,
+  cmih_bal decimal(15,2),
+  cmih_credited varchar,
+  cmih_date datetime,
+  cmih_db_acct varchar,
+  cmih_db_name varchar,
+  cmih_details varchar,
+  cmih_jrnl_no varchar,
+  cmih_matter int,
+  cmih_min int,
+  cmih_pno int,
+  cmih_print varchar,
+  cmih_ref_no varchar,
+  cmih_tr_type varchar,
+  cmih_ybd datetime,
+  cmih_flag varchar
+);
+
+-- Bills (open items) of matters, MatterInvoicesDataSet.OpenItem: moi_ref_no the bill number, moi_balance what is
+-- still owed (debits less credits), moi_billing_entity the debtor.
+CREATE TABLE IF NOT EXISTS OpenItem (
+  moi_id integer PRIMARY KEY AUTOINCREMENT,
+  moi_act_date datetime,
+  moi_act_user varchar,
+  moi_amounts_1 decimal(15,2),
+  moi_amounts_2 decimal(15,2),
+  moi_amounts_3 decimal(15,2),
+  moi_balance decimal(15,2),
+  moi_billing_entity varchar,
+  moi_cr_date datetime,
+  moi_credits_1 decimal(15,2),
+  moi_credits_2 decimal(15,2),
+  moi_credits_3 decimal(15,2),
+  moi_date datetime,
+  moi_deb_ac varchar,
+  moi_gst_amount decimal(15,2),
+  moi_gst_credit decimal(15,2),
+  moi_int_date datetime,
+  moi_matter int,
+  moi_notice_amount decimal(15,2),
+  moi_notice_date datetime,
+  moi_notice_no int,
+  moi_payment_remarks varchar,
+  moi_ref_no varchar,
+  moi_status varchar,
+  moi_status_date datetime,
+  moi_total_credits decimal(15,2),
+  moi_total_debits decimal(15,2),
+  moi_trf_matter int
+);
+
+-- Instalment arrangements for paying bills, MatterInvoicesDataSet.Installment (one per matter and bill).
+CREATE TABLE IF NOT EXISTS Installment (
+  ins_ID integer PRIMARY KEY AUTOINCREMENT,
+  ins_act_date datetime,
+  ins_act_user varchar,
+  ins_dd_reference varchar,
+  ins_first_installment decimal(15,2),
+  ins_ins_bf decimal(15,2),
+  ins_installment decimal(15,2),
+  ins_last_pay_date datetime,
+  ins_matter int,
+  ins_ref_no varchar,
+  ins_remarks varchar,
+  ins_repayments int,
+  ins_start_date datetime
+);
+
+-- The debtors ledger of matters, BillHistoryDataSet.BillHistory: bills, adjustments (debtors journals), reversals and
+-- transfers, each against a bill (mb_apply_inv); mb_flag 'X' leaves a transaction off statements.
+CREATE TABLE IF NOT EXISTS Bill_History (
+  mb_ID integer PRIMARY KEY AUTOINCREMENT,
+  mb_act_date datetime,
+  mb_act_user varchar,
+  mb_amount decimal(15,2),
+  mb_apply_inv varchar,
+  mb_audit_no int,
+  mb_bank_no varchar,
+  mb_bill_seq int,
+  mb_billing_entity varchar,
+  mb_date datetime,
+  mb_deb_ac varchar,
+  mb_flag varchar,
+  mb_gl_acct varchar,
+  mb_jrnl_no varchar,
+  mb_matter int,
+  mb_nar varchar,
+  mb_person_no varchar,
+  mb_pno int,
+  mb_prec_no int,
+  mb_ref_no varchar,
+  mb_sys varchar,
+  mb_tr_type varchar,
+  mb_trf_matter int,
+  mb_voucher int,
+  mb_ybd datetime
+);

@@ -1,0 +1,10 @@
+-- Stand-in for the database procedure: the bills of a matter (p_by 'MATTER'; 'MATTER-RECEIPT' only those
+-- @p_by varchar
+-- @p_moi_matter int
+-- @p_moi_billing_entity varchar
+-- not paid off, for receipting) or of a debtor (p_by 'DEBTOR', the billing entity), oldest first, at most p_max_records.
+-- @p_max_records int
+SELECT o.*, m.cma_desc, c.cm_name AS billing_entity_name FROM OpenItem o LEFT JOIN Matter m ON m.cma_matter = o.moi_matter
+LEFT JOIN Client c ON c.cm_client_no = o.moi_billing_entity
+WHERE ((@p_by LIKE 'MATTER%' AND o.moi_matter = @p_moi_matter) OR (@p_by = 'DEBTOR' AND o.moi_billing_entity = @p_moi_billing_entity)) AND (@p_by <> 'MATTER-RECEIPT' OR o.moi_balance <> 0)
+ORDER BY o.moi_date, o.moi_id LIMIT @p_max_records;
