@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using SolriVex.Models.Accounting;
 using SolriVex.PracticeManagement.ApplicationService.Accounting;
@@ -113,5 +114,64 @@ public class AccountingTests
         new CostManager().ReduceADAmount(DateTime.Today, 3, other, 20, "I27");
         Assert.Equal(50m, Convert.ToDecimal(manager.SearchById(other).Anticipated_DisbursementSearch.Rows[0]["mc_outstanding"]));
         Assert.Throws<ServiceException>(() => new CostManager().ReduceADAmount(DateTime.Today, 3, other, 60, "I27"));
+    }
+
+    private static int NewCost(CostManager manager, int matter, decimal amount)
+    {
+        var ds = manager.NewCostHistoryRecord();
+        var cost = ds.Cost_History[0];
+        cost.mc_matter = matter; cost.mc_amount = amount; cost.mc_act_cost = amount; cost.mc_units = 6; cost.mc_tr_type = "T";
+        cost.mc_exp_type = "AT"; cost.mc_person_no = "I27"; cost.mc_nar = "Attendance"; cost.mc_act_user = "I27";
+        return manager.UpdateCostJournal(ds);
+    }
+
+    [Fact]
+    public void Costs_are_entered_and_listed_on_the_statement_unless_hidden()
+    {
+        AccountingData.Setup(_server);
+        _server.Execute("insert or ignore into Matter (cma_matter, cma_desc, cma_client) values (27401, 'Costs', 'I27CL1')");
+        var manager = new CostManager();
+        manager.AddDisbursement("I27", "I27", 27401, "CJ1", "SR", "Title search", 1, 33.50m, "I27CR1", "");
+        Assert.Throws<ServiceException>(() => manager.AddDisbursement("I27", "I27", 27999, "CJ1", "SR", "Search", 1, 10, "I27CR1", ""));
+        var id = NewCost(manager, 27401, 300);
+        Assert.Equal(300m, manager.GetCostHistory(id).Cost_History.Single().mc_amount);
+
+        manager.HideCosts(id, "I27");
+        var statement = manager.GetCostTransactionsStatementData("27401", new DateTime(2000, 1, 1), DateTime.Today.AddDays(1), false, false, false).FormData;
+        Assert.Equal(new[] { 33.50m }, statement.Rows.Cast<System.Data.DataRow>().Select(r => (decimal)r["amount"]));
+        manager.ShowCosts(id, "I27");
+        manager.ExcludeCosts(id, "I27");
+        Assert.Single(manager.GetCostTransactionsStatementData("27401", new DateTime(2000, 1, 1), DateTime.Today.AddDays(1), false, true, false).FormData.Rows);
+        manager.IncludeCosts(id, "I27");
+        var byActivity = manager.GetCostTransactionsStatementData("27401", new DateTime(2000, 1, 1), DateTime.Today.AddDays(1), false, true, true).FormData;
+        Assert.Equal(new[] { "AT", "SR" }, byActivity.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["activity"]));
+    }
+
+    [Fact]
+    public void Costs_are_moved_reversed_recosted_and_split()
+    {
+        AccountingData.Setup(_server);
+        _server.Execute("insert or ignore into Client (cm_client_no, cm_name) values ('I27SPLIT', 'Split')");
+        _server.Execute("insert or ignore into Matter (cma_matter, cma_desc, cma_client) values (27402, 'From', 'I27CL1'), (27403, 'To', 'I27SPLIT'), (27404, 'Also', 'I27SPLIT')");
+        var manager = new CostManager();
+        var id = NewCost(manager, 27402, 300);
+        var actDate = manager.GetCostHistory(id).Cost_History[0].mc_act_date;
+        Assert.Throws<ServiceException>(() => manager.TransferCostToMatter(new List<Tuple<int, DateTime>> { Tuple.Create(id, actDate.AddMinutes(-1)) }, "27403", "I27", false));
+        manager.TransferCostToMatter(new List<Tuple<int, DateTime>> { Tuple.Create(id, actDate) }, "27403", "I27", false);
+        var cost = manager.GetCostHistory(id).Cost_History[0];
+        Assert.Equal(27403, cost.mc_matter);
+        Assert.Equal(27402, cost.mc_trf_matter);
+        manager.TransferCostToAuthor(new List<Tuple<int, DateTime>> { Tuple.Create(id, cost.mc_act_date) }, "I27B", "I27");
+
+        var modified = manager.GetCostHistory(id);
+        modified.Cost_History[0].mc_amount = 250;
+        manager.ReverseAndRecost(modified);
+        Assert.Equal(250m, Convert.ToDecimal(AccountingData.Scalar(_server, "select sum(mc_amount) from Cost_History where mc_matter = 27403")));
+        Assert.Throws<ServiceException>(() => manager.ReverseAndRecost(modified));
+
+        var other = NewCost(manager, 27403, 100);
+        manager.SplitCosts(other, "I27SPLIT", "I27");
+        Assert.Equal(300m, Convert.ToDecimal(AccountingData.Scalar(_server, "select sum(mc_amount) from Cost_History where mc_matter = 27403")));
+        Assert.Equal(50m, Convert.ToDecimal(AccountingData.Scalar(_server, "select sum(mc_amount) from Cost_History where mc_matter = 27404")));
     }
 }
