@@ -722,8 +722,12 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TypeC varchar
 );
 
--- Accounting and assets (issue 27): the fixed-asset register (AssetsDataSet: Assets, Purchase, Sale, and Depreciation
--- as JournalManager's SQL names it, Asset_dep); x_act_date is the action date a save compares and renews.
+-- Accounting and assets (issue 27), from here to the end: the asset register, standing journals, creditor vouchers,
+-- the matter trust ledger and its controlled funds, requisitions, the system log, receipts, bank deposit listings,
+-- investments, bills, instalments and the debtors ledger. x_act_date is the action date a save compares and renews.
+
+-- The fixed-asset register (AssetsDataSet: Assets, Purchase, Sale, and Depreciation as JournalManager's SQL names it,
+-- Asset_dep).
 CREATE TABLE IF NOT EXISTS Assets (
   as_ID integer PRIMARY KEY AUTOINCREMENT,
   as_act_date datetime,

@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: deletes one asset sale if its action date is still the one read (error 50000 if not).
+-- Stand-in for the database procedure: deletes one asset sale if its action date is still the one read (error 50000
+-- if not).
 -- @p_action varchar
 -- @p_ass_act_date datetime
 -- @p_ass_act_usr varchar

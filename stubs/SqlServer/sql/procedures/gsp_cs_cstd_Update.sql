@@ -1,5 +1,6 @@
 -- Stand-in for the database procedure: saves one allocation of a receipt (p_cstd_rec_no of bank p_cstd_bank_no, which
--- must exist). 'Add' inserts it and posts it: to a matter of a trust bank, a trust receipt (not applied to a bill: a credit in the matter's
+-- must exist). 'Add' inserts it and posts it: to a matter of a trust bank, a trust receipt (not applied to a bill:
+-- a credit in the matter's
 -- trust ledger, clearing on the receipt's clearance date, and controlled funds until then); applied to a bill
 -- (p_cstd_apply_inv), a payment off the bill's balance. 'Modify' updates the allocation of p_cstd_id if its action
 -- date is still the one read (error 50000 if not).

@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: the debtor statement lines of the debtors (billing entities) from w_nof to w_not:
+-- Stand-in for the database procedure: the debtor statement lines of the debtors (billing entities) from w_nof to
+-- w_not:
 -- their bills dated from w_dateFrom to w_mc_date that owe more than w_value (w_option 'A' takes paid bills too), of
 -- matters whose method of payment lies from w_mopf to w_mopt, by debtor and date.
 -- @w_nof varchar

@@ -1,6 +1,7 @@
 -- Stand-in for the database procedure: puts the listed receipts (their ids, comma separated) that are collected by
 -- direct debit (media 'D'), not reversed and not yet in a run, into a new direct debit run of their bank (w_bank_no,
--- or the bank of the first of them when empty): the bank's next run number (sequence 'DB' and the bank) in w_run_number,
+-- or the bank of the first of them when empty): the bank's next run number (sequence 'DB' and the bank) in
+-- w_run_number,
 -- the count in w_records_processed. Error 50000 when none of them can go in a run.
 -- @w_receipt_list varchar
 -- @w_bank_no varchar OUTPUT

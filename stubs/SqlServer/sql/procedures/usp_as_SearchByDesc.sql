@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: the assets whose the description matches (a LIKE pattern), by asset number, at most p_max_records.
+-- Stand-in for the database procedure: the assets whose the description matches (a LIKE pattern), by asset number,
+-- at most p_max_records.
 -- @p_as_desc varchar
 -- @p_max_records int
 SELECT * FROM Assets WHERE as_desc LIKE @p_as_desc ORDER BY as_asset_no LIMIT @p_max_records;

@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: marks an unpaid voucher released from payment runs, if its action date is still the
+-- Stand-in for the database procedure: marks an unpaid voucher released from payment runs, if its action date is
+-- still the
 -- one read (error 50000 if not).
 -- @p_csp_id int
 -- @p_csp_act_date datetime

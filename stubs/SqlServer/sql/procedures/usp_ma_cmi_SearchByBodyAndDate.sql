@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: the trust investments with a body (the entity invested with) made on or after a date, with the amount invested, at most p_max_records.
+-- Stand-in for the database procedure: the trust investments with a body (the entity invested with) made on or
+-- after a date, with the amount invested, at most p_max_records.
 -- @p_cmi_person varchar
 -- @p_cmi_date_inv datetime
 -- @p_max_records int

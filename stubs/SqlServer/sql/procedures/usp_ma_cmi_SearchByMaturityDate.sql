@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: the trust investments that mature on or after a date, with the amount invested, at most p_max_records.
+-- Stand-in for the database procedure: the trust investments that mature on or after a date, with the amount
+-- invested, at most p_max_records.
 -- @p_cmi_mat_date datetime
 -- @p_max_records int
 SELECT i.cmi_acct_nam, i.cmi_acct_no, i.cmi_act_date, i.cmi_act_usr, i.cmi_bank, i.cmi_date_inv, i.cmi_details, i.cmi_id, i.cmi_int_rate,

@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: the trust investments of another investor whose name starts with p_cmi_other_investor, with the amount invested, at most p_max_records.
+-- Stand-in for the database procedure: the trust investments of another investor whose name starts with
+-- p_cmi_other_investor, with the amount invested, at most p_max_records.
 -- @p_cmi_other_investor varchar
 -- @p_max_records int
 SELECT i.cmi_acct_nam, i.cmi_acct_no, i.cmi_act_date, i.cmi_act_usr, i.cmi_bank, i.cmi_date_inv, i.cmi_details, i.cmi_id, i.cmi_int_rate,

@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: every outstanding anticipated disbursement (a matter cost of type 'AD' not yet reduced to
+-- Stand-in for the database procedure: every outstanding anticipated disbursement (a matter cost of type 'AD' not
+-- yet reduced to
 -- nothing by payments), with its matter, supplier and the amount outstanding.
 SELECT mc.mc_ID, mc.mc_matter, m.cma_desc, mc.mc_date, mc.mc_person_no, c.cm_name, mc.mc_exp_type, mc.mc_nar, mc.mc_ref_no,
   mc.mc_amount, ifnull(mc.mc_reduce_amt, 0) AS mc_reduce_amt, mc.mc_amount - ifnull(mc.mc_reduce_amt, 0) AS mc_outstanding,

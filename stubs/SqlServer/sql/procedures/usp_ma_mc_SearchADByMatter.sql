@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: the outstanding anticipated disbursements of a matter (a matter cost of type 'AD' not yet reduced to
+-- Stand-in for the database procedure: the outstanding anticipated disbursements of a matter (a matter cost of type
+-- 'AD' not yet reduced to
 -- nothing by payments), with its matter, supplier and the amount outstanding.
 -- @p_mc_matter int
 SELECT mc.mc_ID, mc.mc_matter, m.cma_desc, mc.mc_date, mc.mc_person_no, c.cm_name, mc.mc_exp_type, mc.mc_nar, mc.mc_ref_no,

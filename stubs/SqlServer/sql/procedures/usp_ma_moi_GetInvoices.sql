@@ -2,7 +2,8 @@
 -- @p_by varchar
 -- @p_moi_matter int
 -- @p_moi_billing_entity varchar
--- not paid off, for receipting) or of a debtor (p_by 'DEBTOR', the billing entity), oldest first, at most p_max_records.
+-- not paid off, for receipting) or of a debtor (p_by 'DEBTOR', the billing entity), oldest first, at most
+-- p_max_records.
 -- @p_max_records int
 SELECT o.*, m.cma_desc, c.cm_name AS billing_entity_name FROM OpenItem o LEFT JOIN Matter m ON m.cma_matter = o.moi_matter
 LEFT JOIN Client c ON c.cm_client_no = o.moi_billing_entity
