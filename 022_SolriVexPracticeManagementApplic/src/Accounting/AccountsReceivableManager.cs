@@ -547,7 +547,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
         {
             // int.MaxValue removes the row cap. Only the first row returned is used, and the
             // result is null when there is no match.
-            var receipt = SearchCashReceiptsByTranNo(bank, transNo, int.MaxValue).Receipt.FromDataTable<Receipt>().FirstOrDefault();
+            var receipt = SearchCashReceiptsByTranNo(bank, transNo, int.MaxValue).Receipt.FromDataTable<Receipt>(true).FirstOrDefault();
 
             if (receipt != null)
             {
@@ -555,7 +555,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                 // receipt, not with the arguments.
                 receipt.Allocations =
                     SearchCashAllocationsByTranaction(receipt.BankNo, receipt.ReceiptTransNo).Allocations.FromDataTable
-                        <ReceiptAllocation>();
+                        <ReceiptAllocation>(true);
             }
 
             return receipt;
@@ -823,13 +823,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
             {
                 conn = SqlManager.CreateConnection(true);
                 StoredProcStatement statement = new StoredProcStatement("srvcs_csrec");
-                // The names here carry trailing spaces, unlike the same procedure's parameters in
-                // PrintReceiptCopy.
-                statement.Parameters.Add(new Parameter("w_bank_no ", BankNo));
-                statement.Parameters.Add(new Parameter("w_ref_no ", ReceiptNo));
-                statement.Parameters.Add(new Parameter("w_copy ", Copy));
-                statement.Parameters.Add(new Parameter("w_login_user ", LoginUser));
-                statement.Parameters.Add(new Parameter("w_action ", Action));
+                statement.Parameters.Add(new Parameter("w_bank_no", BankNo));
+                statement.Parameters.Add(new Parameter("w_ref_no", ReceiptNo));
+                statement.Parameters.Add(new Parameter("w_copy", Copy));
+                statement.Parameters.Add(new Parameter("w_login_user", LoginUser));
+                statement.Parameters.Add(new Parameter("w_action", Action));
 
                 IDbCommand cmd = statement.Command;
                 cmd.Connection = conn;
@@ -914,7 +912,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                 statement.Parameters.Add(new Parameter("w_receipt_list", ids));
                 statement.Parameters.Add(new Parameter("w_first_receipt_no", receiptNo));
                 statement.Parameters.Add(new Parameter("w_office", office));
-                statement.Parameters.Add(new Parameter("w_login_user ", loginUser));
+                statement.Parameters.Add(new Parameter("w_login_user", loginUser));
 
                 IDbCommand cmd = statement.Command;
                 cmd.Connection = conn;
