@@ -368,7 +368,9 @@ namespace SqlServerStandIn
         switch (type)
         {
           case 5:
-            Database.Execute(_conn, "BEGIN IMMEDIATE");
+            // Deferred, as SQL Server takes no lock before the first write: a transaction may wait
+            // on a number that another connection allocates and commits meanwhile (JournalManager).
+            Database.Execute(_conn, "BEGIN");
             _transaction++;
             _out.EnvChange(8, BitConverter.GetBytes(_transaction), new byte[0]);
             break;
