@@ -721,3 +721,189 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TaxWithheldA decimal(18,2),
   TypeC varchar
 );
+
+-- General ledger, purchasing, percentage revenue (issue 28): the chart (GeneralLedgerDataset.Chart), its budgets
+-- (ChartControl, glc_cyb_N the budget of period N), budget notes and revisions, the report codes
+-- (GLReportCodes.ReportCodes), the GL transactions (gl_history, ChartHistory's columns; glf_audit_no the audit
+-- that posted them), the audits (AuditHistory), purchase orders with their lines and receipts, and the
+-- percentage-revenue matters and revenue records of clients.
+CREATE TABLE IF NOT EXISTS Chart (
+  gl_ID integer PRIMARY KEY AUTOINCREMENT,
+  gl_acct_code varchar,
+  gl_acct_no varchar NOT NULL UNIQUE,
+  gl_act_date varchar,
+  gl_act_user varchar,
+  gl_bank varchar,
+  gl_co varchar,
+  gl_control varchar,
+  gl_descript varchar,
+  gl_section varchar,
+  gl_stat_code varchar,
+  gl_sub_acct_no varchar,
+  gl_tax_flag varchar,
+  gl_work_unit varchar
+);
+CREATE TABLE IF NOT EXISTS ChartControl (
+  glc_acct_no varchar PRIMARY KEY,
+  glc_cy_budt decimal(15,2), glc_cyb_1 decimal(15,2), glc_cyb_2 decimal(15,2), glc_cyb_3 decimal(15,2),
+  glc_cyb_4 decimal(15,2), glc_cyb_5 decimal(15,2), glc_cyb_6 decimal(15,2), glc_cyb_7 decimal(15,2),
+  glc_cyb_8 decimal(15,2), glc_cyb_9 decimal(15,2), glc_cyb_10 decimal(15,2), glc_cyb_11 decimal(15,2),
+  glc_cyb_12 decimal(15,2), glc_cyb_13 decimal(15,2),
+  glc_py_budt decimal(15,2), glc_pyb_1 decimal(15,2), glc_pyb_2 decimal(15,2), glc_pyb_3 decimal(15,2),
+  glc_pyb_4 decimal(15,2), glc_pyb_5 decimal(15,2), glc_pyb_6 decimal(15,2), glc_pyb_7 decimal(15,2),
+  glc_pyb_8 decimal(15,2), glc_pyb_9 decimal(15,2), glc_pyb_10 decimal(15,2), glc_pyb_11 decimal(15,2),
+  glc_pyb_12 decimal(15,2), glc_pyb_13 decimal(15,2),
+  glc_ny_budt decimal(15,2), glc_nyb_1 decimal(15,2), glc_nyb_2 decimal(15,2), glc_nyb_3 decimal(15,2),
+  glc_nyb_4 decimal(15,2), glc_nyb_5 decimal(15,2), glc_nyb_6 decimal(15,2), glc_nyb_7 decimal(15,2),
+  glc_nyb_8 decimal(15,2), glc_nyb_9 decimal(15,2), glc_nyb_10 decimal(15,2), glc_nyb_11 decimal(15,2),
+  glc_nyb_12 decimal(15,2), glc_nyb_13 decimal(15,2),
+  glc_act_date datetime,
+  glc_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS BudgetNotes (
+  pn_id integer PRIMARY KEY AUTOINCREMENT,
+  pn_act_date varchar,
+  pn_act_user varchar,
+  pn_code varchar,
+  pn_notes varchar,
+  pn_pno varchar,
+  pn_type varchar,
+  pn_ybd varchar
+);
+CREATE TABLE IF NOT EXISTS BudgetRevisions (
+  glbr_id integer PRIMARY KEY AUTOINCREMENT,
+  glbr_acct_no varchar,
+  glbr_budget decimal(15,2),
+  glbr_ins_user varchar,
+  glbr_pno varchar,
+  glbr_remarks varchar,
+  glbr_ybd datetime,
+  glbr_ins_date datetime
+);
+CREATE TABLE IF NOT EXISTS ReportCodes (
+  glr_id integer PRIMARY KEY AUTOINCREMENT,
+  glr_act_date varchar,
+  glr_act_user varchar,
+  glr_code varchar NOT NULL UNIQUE,
+  glr_descr varchar,
+  glr_flip_sign varchar,
+  glr_header varchar,
+  glr_markup_pc varchar,
+  glr_section varchar
+);
+CREATE TABLE IF NOT EXISTS gl_history (
+  glf_ID integer PRIMARY KEY AUTOINCREMENT,
+  glf_acct_no varchar NOT NULL,
+  glf_act_date datetime,
+  glf_act_user varchar,
+  glf_amount decimal(15,2) NOT NULL DEFAULT 0,
+  glf_audit_no int NOT NULL DEFAULT 0,
+  glf_bank_no varchar,
+  glf_br_trans_no int,
+  glf_date datetime,
+  glf_gst_status varchar,
+  glf_jrnl_no varchar,
+  glf_nar varchar,
+  glf_parentId int,
+  glf_pno int,
+  glf_ref varchar,
+  glf_source_no int,
+  glf_type varchar,
+  glf_ybd datetime,
+  glf_year_ind varchar
+);
+CREATE TABLE IF NOT EXISTS AuditHistory (
+  au_audit_no integer PRIMARY KEY AUTOINCREMENT,
+  au_type varchar NOT NULL,
+  au_status varchar NOT NULL,
+  au_date datetime,
+  au_user varchar
+);
+CREATE TABLE IF NOT EXISTS Purchase_Orders (
+  po_id int PRIMARY KEY,
+  po_act_date varchar,
+  po_act_user varchar,
+  po_approved_userid varchar,
+  po_assigned_userid varchar,
+  po_contact varchar,
+  po_date varchar,
+  po_date_required varchar,
+  po_delivery_address varchar,
+  po_delivery_instructions varchar,
+  po_escalated varchar,
+  po_escalated_date varchar,
+  po_exp_type varchar,
+  po_gl_acct_no varchar,
+  po_invoice_amount varchar,
+  po_invoice_date varchar,
+  po_invoice_gst varchar,
+  po_invoice_no varchar,
+  po_invoiced varchar,
+  po_invoicing_entity varchar,
+  po_issue_type varchar,
+  po_matter varchar,
+  po_notes varchar,
+  po_ordered_userid varchar,
+  po_provider varchar,
+  po_ref_no varchar,
+  po_status varchar,
+  po_unread varchar,
+  po_work_unit varchar
+);
+CREATE TABLE IF NOT EXISTS Purchase_Order_Lines (
+  pol_id integer PRIMARY KEY AUTOINCREMENT,
+  pol_act_date varchar,
+  pol_act_user varchar,
+  pol_class varchar,
+  pol_details varchar,
+  pol_exp_type varchar,
+  pol_gl_acct_no varchar,
+  pol_matter varchar,
+  pol_po_id int NOT NULL,
+  pol_qty_ordered decimal(15,2),
+  pol_total_cost decimal(15,2),
+  pol_total_gst decimal(15,2),
+  pol_unit_cost decimal(15,2),
+  pol_unit_gst decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS Purchase_Order_Receipts (
+  por_id integer PRIMARY KEY AUTOINCREMENT,
+  por_act_date varchar,
+  por_act_user varchar,
+  por_date varchar,
+  por_notes varchar,
+  por_po_id int NOT NULL,
+  por_pol_id varchar,
+  por_qty_received decimal(15,2),
+  por_received_as_ordered varchar
+);
+CREATE TABLE IF NOT EXISTS Client_Matters_PC (
+  clp_id integer PRIMARY KEY AUTOINCREMENT,
+  clp_act_date varchar,
+  clp_act_user varchar,
+  clp_client_no varchar NOT NULL,
+  clp_comments varchar,
+  clp_default_revenue decimal(15,2),
+  clp_end_date varchar,
+  clp_flat_fee decimal(15,2),
+  clp_matter_no int,
+  clp_pc decimal(15,4),
+  clp_start_date varchar
+);
+CREATE TABLE IF NOT EXISTS Client_Revenue (
+  cr_id integer PRIMARY KEY AUTOINCREMENT,
+  cr_act_date varchar,
+  cr_act_user varchar,
+  cr_adj_rev decimal(15,2),
+  cr_bill_amount decimal(15,2),
+  cr_bill_date varchar,
+  cr_bill_gst decimal(15,2),
+  cr_bill_printed varchar,
+  cr_client_no varchar NOT NULL,
+  cr_comments varchar,
+  cr_pno int,
+  cr_rev_ind varchar,
+  cr_revenue decimal(15,2),
+  cr_ybd varchar,
+  cr_year_ind varchar
+);
