@@ -907,3 +907,35 @@ CREATE TABLE IF NOT EXISTS Client_Revenue (
   cr_ybd varchar,
   cr_year_ind varchar
 );
+-- The open items (invoices) of matters, MatterInvoicesDataSet.OpenItem: moi_balance is what is still owed,
+-- moi_int_date the date interest was last charged to (srvcm_interest).
+CREATE TABLE IF NOT EXISTS OpenItem (
+  moi_id integer PRIMARY KEY AUTOINCREMENT,
+  moi_act_date varchar,
+  moi_act_user varchar,
+  moi_amounts_1 decimal(15,2),
+  moi_amounts_2 decimal(15,2),
+  moi_amounts_3 decimal(15,2),
+  moi_balance decimal(15,2),
+  moi_billing_entity varchar,
+  moi_cr_date datetime,
+  moi_credits_1 decimal(15,2),
+  moi_credits_2 decimal(15,2),
+  moi_credits_3 decimal(15,2),
+  moi_date datetime,
+  moi_deb_ac varchar,
+  moi_gst_amount decimal(15,2),
+  moi_gst_credit decimal(15,2),
+  moi_int_date datetime,
+  moi_matter int,
+  moi_notice_amount decimal(15,2),
+  moi_notice_date datetime,
+  moi_notice_no varchar,
+  moi_payment_remarks varchar,
+  moi_ref_no varchar,
+  moi_status varchar,
+  moi_status_date datetime,
+  moi_total_credits decimal(15,2),
+  moi_total_debits decimal(15,2),
+  moi_trf_matter int
+);
