@@ -939,3 +939,57 @@ CREATE TABLE IF NOT EXISTS OpenItem (
   moi_total_debits decimal(15,2),
   moi_trf_matter int
 );
+-- Bank reconciliation (issue 28): imported bank statements (GLBankRecDataSet.GL_Bank_Statement_Head and _Item), the
+-- cash book's bank items (gl_bank_rec, as GLManager.GetSysAuditTable names it; glb_glf_id the GL transaction it came
+-- from) and the reconciliation adjustments. Items reconciled together share a reconciliation number (glb_rec_no,
+-- bsit_rec_no).
+CREATE TABLE IF NOT EXISTS GL_Bank_Statement_Head (
+  bshd_id integer PRIMARY KEY AUTOINCREMENT,
+  bshd_act_date datetime,
+  bshd_act_user varchar,
+  bshd_bank_no varchar NOT NULL,
+  bshd_comment varchar,
+  bshd_filename varchar,
+  bshd_import_date datetime,
+  bshd_statement_date datetime
+);
+CREATE TABLE IF NOT EXISTS GL_Bank_Statement_Item (
+  bsit_id integer PRIMARY KEY AUTOINCREMENT,
+  bsit_act_date varchar,
+  bsit_act_user varchar,
+  bsit_amount decimal(15,2),
+  bsit_description varchar,
+  bsit_flag varchar,
+  bsit_head_id int NOT NULL,
+  bsit_rec_by varchar,
+  bsit_rec_date varchar,
+  bsit_transaction_date varchar,
+  bsit_rec_no int
+);
+CREATE TABLE IF NOT EXISTS gl_bank_rec (
+  glb_id integer PRIMARY KEY AUTOINCREMENT,
+  glb_bk_code varchar NOT NULL,
+  glb_date datetime,
+  glb_ref varchar,
+  glb_nar varchar,
+  glb_amount decimal(15,2) NOT NULL DEFAULT 0,
+  glb_type varchar,
+  glb_rec_flag varchar NOT NULL DEFAULT 'N',
+  glb_rec_ref varchar,
+  glb_rec_date datetime,
+  glb_rec_user varchar,
+  glb_rec_no int,
+  glb_glf_id int,
+  glb_adjustment varchar,
+  glb_act_date datetime,
+  glb_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Bank_Rec_Adjustments (
+  bra_id integer PRIMARY KEY AUTOINCREMENT,
+  bra_act_date varchar,
+  bra_act_user varchar,
+  bra_amount decimal(15,2),
+  bra_bank_no varchar NOT NULL,
+  bra_date varchar,
+  bra_detail varchar
+);
