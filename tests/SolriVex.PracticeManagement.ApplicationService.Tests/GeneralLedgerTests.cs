@@ -27,6 +27,19 @@ internal static class I28
     /// <summary>The firm's year began five months before this month, so that period 6 is this month.</summary>
     public static DateTime Ybd => new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-5);
 
+    /// <summary>Rows that a check reads beside the managers.</summary>
+    public static DataRow[] Query(SqlServerFixture db, string sql, params (string Name, object Value)[] parameters)
+    {
+        var table = new DataTable();
+        using (var conn = new System.Data.SqlClient.SqlConnection(db.ConnectionString))
+        using (var adapter = new System.Data.SqlClient.SqlDataAdapter(sql, conn))
+        {
+            foreach (var p in parameters) adapter.SelectCommand.Parameters.AddWithValue(p.Name, p.Value);
+            adapter.Fill(table);
+        }
+        return table.Rows.Cast<DataRow>().ToArray();
+    }
+
     public static void Globals(SqlServerFixture db)
     {
         db.Execute("insert or replace into Parameters (Par_Type, Par_Code, Par_Descript, Par_Date, Par_Num2, Par_Num3, Par_Flag) values ('00', 'YBD', 'Year beginning', @d, 6, 12, 'Y')", ("@d", Ybd));
@@ -259,11 +272,31 @@ public class GeneralLedgerTests
         journals.ApplyAccruedInterest(28010, new List<string> { "I28-2" }, new DateTime(2026, 12, 30), "I28", I28.Ybd, 1);
 
         // 10% a year: 3650 for 90 days, 730 for 60 days, then 742 for 30 more days.
-        var charged = new DataTable();
-        using (var conn = new System.Data.SqlClient.SqlConnection(_db.ConnectionString))
+        var charged = I28.Query(_db, "select mc_amount from Cost_History where mc_matter = 28010 and mc_tr_type = 'INT' order by mc_ID");
+        Assert.Equal(new[] { 90m, 12m, 6.10m }, charged.Select(r => Convert.ToDecimal(r["mc_amount"])));
+    }
+
+    [Fact]
+    public void An_asset_depreciation_journal_is_saved_and_reversed_once()
+    {
+        var ds = new AssetsDataSet();
+        foreach (var asset in new[] { "I28-AS1", "I28-AS2" })
         {
-            new System.Data.SqlClient.SqlDataAdapter("select mc_amount, mc_ref_no from Cost_History where mc_matter = 28010 and mc_tr_type = 'INT' order by mc_ID", conn).Fill(charged);
+            var row = I28.Blank(ds.Depreciation.NewDepreciationRow());
+            row.asd_ID = 0; row.asd_act_date = DateTime.Now; row.asd_asset_no = asset; row.asd_audit_no = 0; row.asd_date = I28.Ybd.AddDays(20);
+            row.asd_dep = 120m; row.asd_pno = 1; row.asd_reversal_asd_id = 0; row.asd_ybd = I28.Ybd;
+            ds.Depreciation.AddDepreciationRow(row);
         }
-        Assert.Equal(new[] { 90m, 12m, 6.10m }, charged.Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["mc_amount"])));
+        var journals = new JournalManager();
+        var journal = journals.SaveAssetDepreciationJournal(ds);
+
+        var original = Convert.ToInt32(I28.Query(_db, "select asd_ID from Asset_dep where asd_jrnl_no = @j and asd_asset_no = 'I28-AS1'", ("@j", journal)).Single()[0]);
+        var reversal = journals.ReverseAssetDepreciation(original, "I28");
+
+        // Posted in a month before this one, it is reversed into the prior period (period 5 of parameter 00/YBD's 6).
+        var reversed = I28.Query(_db, "select asd_dep, asd_pno, asd_reversal_asd_id from Asset_dep where asd_jrnl_no = @j", ("@j", reversal)).Single();
+        Assert.NotEqual(journal, reversal);
+        Assert.Equal(new object[] { -120m, 5, original }, reversed.ItemArray);
+        Assert.Contains("already been reversed", Assert.Throws<ServiceException>(() => journals.ReverseAssetDepreciation(original, "I28")).InnerException.Message);
     }
 }

@@ -993,3 +993,20 @@ CREATE TABLE IF NOT EXISTS Bank_Rec_Adjustments (
   bra_date varchar,
   bra_detail varchar
 );
+-- Asset depreciation journals (issue 28), AssetsDataSet.Depreciation as JournalManager's own SQL names it (Asset_dep);
+-- asd_reversal_asd_id is the entry a reversal cancels.
+CREATE TABLE IF NOT EXISTS Asset_dep (
+  asd_ID integer PRIMARY KEY AUTOINCREMENT,
+  asd_act_date datetime,
+  asd_act_usr varchar,
+  asd_asset_no varchar,
+  asd_audit_no int,
+  asd_date datetime,
+  asd_date_fr varchar,
+  asd_dep decimal(15,2),
+  asd_jrnl_no varchar,
+  asd_nar varchar,
+  asd_pno int,
+  asd_reversal_asd_id int,
+  asd_ybd datetime
+);
