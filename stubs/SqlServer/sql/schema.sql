@@ -49,7 +49,8 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_search_logins varchar,
   re_2fa_secret varchar,
   re_act_date datetime,
-  re_act_usr varchar
+  re_act_usr varchar,
+  re_client_no varchar
 );
 
 -- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
@@ -720,4 +721,386 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   SuperannuationTaxFreeComponentA decimal(18,2),
   TaxWithheldA decimal(18,2),
   TypeC varchar
+);
+
+-- Precedents, forms, brands, outside searches, client access and info, requests and faults, job scheduler
+-- (issue 34): one table per typed DataSet table that the managers' procedures read and save; x_act_date is
+-- the action date a save compares (optimistic concurrency) and renews. Where the DataSet table names no
+-- columns (brands, forms, client info, saved search settings), the columns are the procedures' parameters.
+-- Resources.re_client_no is the entity a client web user acts for (the request workbench's requests).
+CREATE TABLE IF NOT EXISTS Brands (
+  br_id integer PRIMARY KEY AUTOINCREMENT,
+  br_brand_code varchar NOT NULL UNIQUE,
+  br_description varchar,
+  br_ins_date datetime,
+  br_ins_user varchar,
+  br_act_date datetime,
+  br_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Brands_Mapping (
+  brm_id integer PRIMARY KEY AUTOINCREMENT,
+  brm_work_unit varchar NOT NULL UNIQUE,
+  brm_brand_code varchar NOT NULL,
+  brm_ins_date datetime,
+  brm_ins_user varchar,
+  brm_act_date datetime,
+  brm_act_user varchar
+);
+-- Forms (wp_form_no the form's number, wp_visible Y/N), their branded variants (wpb_form_no the form, their
+-- brand parent; one per form and brand) and the fields each form defines.
+CREATE TABLE IF NOT EXISTS Forms (
+  wp_id integer PRIMARY KEY AUTOINCREMENT,
+  wp_form_no varchar NOT NULL UNIQUE,
+  wp_description varchar,
+  wp_template varchar,
+  wp_visible varchar,
+  wp_ins_date datetime,
+  wp_ins_user varchar,
+  wp_act_date datetime,
+  wp_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Forms_Brand (
+  wpb_id integer PRIMARY KEY AUTOINCREMENT,
+  wpb_form_no varchar NOT NULL,
+  wpb_brand varchar NOT NULL,
+  wpb_template varchar,
+  wpb_ins_date datetime,
+  wpb_ins_user varchar,
+  wpb_act_date datetime,
+  wpb_act_user varchar,
+  UNIQUE (wpb_form_no, wpb_brand)
+);
+CREATE TABLE IF NOT EXISTS FormDefinition (
+  fd_id integer PRIMARY KEY AUTOINCREMENT,
+  fd_form_no varchar,
+  fd_field_name varchar,
+  fd_field_type varchar,
+  fd_description varchar,
+  fd_order int
+);
+-- A client's connections (remote access) and credentials, which credentials a connection uses, and who used
+-- them when.
+CREATE TABLE IF NOT EXISTS ClientInfo_Connections (
+  con_id integer PRIMARY KEY AUTOINCREMENT,
+  con_client_no varchar NOT NULL,
+  con_description varchar,
+  con_type varchar,
+  con_address varchar,
+  con_notes varchar,
+  con_act_date datetime,
+  con_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS ClientInfo_Credentials (
+  crd_id integer PRIMARY KEY AUTOINCREMENT,
+  crd_client_no varchar NOT NULL,
+  crd_description varchar,
+  crd_user_name varchar,
+  crd_password varchar,
+  crd_notes varchar,
+  crd_act_date datetime,
+  crd_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS ClientInfo_Credentials_Mapping (
+  map_id integer PRIMARY KEY AUTOINCREMENT,
+  map_con_id int NOT NULL,
+  map_crd_id int NOT NULL,
+  map_act_date datetime,
+  map_act_user varchar,
+  UNIQUE (map_con_id, map_crd_id)
+);
+CREATE TABLE IF NOT EXISTS ClientInfo_Connections_Usage (
+  conu_id integer PRIMARY KEY AUTOINCREMENT,
+  conu_con_id int NOT NULL,
+  conu_res_no varchar,
+  conu_time datetime,
+  conu_machine_name varchar,
+  conu_windows_name varchar,
+  conu_network_address varchar
+);
+CREATE TABLE IF NOT EXISTS ClientInfo_Credentials_Usage (
+  crdu_id integer PRIMARY KEY AUTOINCREMENT,
+  crdu_crd_id int NOT NULL,
+  crdu_res_no varchar,
+  crdu_time datetime,
+  crdu_machine_name varchar,
+  crdu_windows_name varchar,
+  crdu_network_address varchar
+);
+-- The scheduler's jobs (part 004's JobSchedule; j_class_name a type name, j_source the scheduler that runs
+-- it, j_res_no the one user it runs for, empty for any) and the log of each run (jl_status a JobStatus code).
+CREATE TABLE IF NOT EXISTS Jobs (
+  j_id integer PRIMARY KEY AUTOINCREMENT,
+  j_class_name varchar NOT NULL,
+  j_days_of_week varchar,
+  j_details varchar,
+  j_end datetime,
+  j_interval_seconds int,
+  j_log_limit int NOT NULL DEFAULT 10,
+  j_run_on_startup varchar,
+  j_start datetime NOT NULL,
+  j_time_of_day datetime,
+  j_source varchar,
+  j_active varchar NOT NULL DEFAULT 'Y',
+  j_res_no varchar,
+  j_act_date datetime,
+  j_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Job_Logs (
+  jl_id integer PRIMARY KEY AUTOINCREMENT,
+  jl_job_id int NOT NULL,
+  jl_start datetime,
+  jl_end datetime,
+  jl_status varchar,
+  jl_details varchar,
+  jl_res_no varchar,
+  jl_act_date datetime,
+  jl_act_user varchar
+);
+-- The precedent (document template) register, its attributes (merge fields), its clients (the parties it is
+-- merged for; pra_prc_id ties an attribute to one) and its branded variants.
+CREATE TABLE IF NOT EXISTS Precedent_Reg (
+  pre_ID integer PRIMARY KEY AUTOINCREMENT,
+  pre_type varchar NOT NULL UNIQUE,
+  pre_Wp_Override varchar,
+  pre_act_date datetime,
+  pre_act_user varchar,
+  pre_active varchar,
+  pre_desc varchar,
+  pre_discoverable varchar,
+  pre_doc_full_name varchar,
+  pre_doc_list varchar,
+  pre_doc_type varchar,
+  pre_field_list varchar,
+  pre_group varchar,
+  pre_import_author varchar,
+  pre_import_subject varchar,
+  pre_import_title varchar,
+  pre_info_type varchar,
+  pre_primary_merge varchar,
+  pre_prompt_list varchar,
+  pre_reg_date datetime,
+  pre_reg_user varchar,
+  pre_register varchar,
+  pre_ret_period int,
+  pre_save_name varchar,
+  pre_to_var varchar,
+  pre_var_tmp varchar
+);
+CREATE TABLE IF NOT EXISTS Precedent_Reg_Attributes (
+  pra_id integer PRIMARY KEY AUTOINCREMENT,
+  pra_pre_id int NOT NULL,
+  pra_field_id varchar,
+  pra_form_fields varchar,
+  pra_import varchar,
+  pra_export varchar,
+  pra_prc_id int,
+  pra_act_date datetime,
+  pra_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Precedent_Reg_Client (
+  prc_id integer PRIMARY KEY AUTOINCREMENT,
+  prc_pre_id int NOT NULL,
+  prc_description varchar,
+  prc_type varchar,
+  prc_party_type varchar,
+  prc_number varchar,
+  prc_act_date datetime,
+  prc_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Precedent_Reg_Brand (
+  prb_id integer PRIMARY KEY AUTOINCREMENT,
+  prb_pre_id int NOT NULL,
+  prb_brand varchar NOT NULL,
+  prb_desc varchar,
+  prb_doc_full_name varchar,
+  prb_act_date datetime,
+  prb_act_user varchar,
+  UNIQUE (prb_pre_id, prb_brand)
+);
+-- Client web access: which matters an entity's web users see (ca_filter_type CL the entity's own matters, EN
+-- those of the entity ca_filter_entity_no; ca_work_type_list the work types shown, comma separated, empty for
+-- all), the matters mapped to one web resource, and the deeds held for entities (DeedsDataSet.Deeds).
+CREATE TABLE IF NOT EXISTS Client_Access (
+  ca_id integer PRIMARY KEY AUTOINCREMENT,
+  ca_entity_no varchar NOT NULL,
+  ca_filter_type varchar,
+  ca_filter_entity_no varchar,
+  ca_work_type_list varchar,
+  ca_remarks varchar,
+  ca_act_date datetime,
+  ca_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Resource_CWA_Matters (
+  cwam_id integer PRIMARY KEY AUTOINCREMENT,
+  cwam_res_no varchar NOT NULL,
+  cwam_matter int NOT NULL,
+  cwam_act_date datetime,
+  cwam_act_user varchar,
+  UNIQUE (cwam_res_no, cwam_matter)
+);
+CREATE TABLE IF NOT EXISTS Deeds (
+  dr_RSN integer PRIMARY KEY AUTOINCREMENT,
+  dr_act_date datetime,
+  dr_act_user varchar,
+  dr_action varchar,
+  dr_client varchar,
+  dr_date_rec datetime,
+  dr_date_rel datetime,
+  dr_date_ret datetime,
+  dr_details varchar,
+  dr_doc_date datetime,
+  dr_doc_type varchar,
+  dr_exp_date datetime,
+  dr_matter int,
+  dr_packet_no varchar,
+  dr_prev_rel varchar,
+  dr_reason varchar,
+  dr_reference varchar,
+  dr_rel_entity_id varchar,
+  dr_rel_rec_no int,
+  dr_rel_status varchar,
+  dr_rel_to varchar,
+  dr_sname varchar,
+  dr_status varchar,
+  dr_storage varchar
+);
+-- Requests and faults (RequestFaultDataSet.RequestFaultSearchByNo without its wt_ lookups): rf_status a
+-- number (parameter type R2; 80 and over complete), rf_type R1, rf_system R3 (module; its Par_parent the
+-- product), rf_priority R4, rf_chargeable R5, rf_version and rf_release_as RF (releases); rf_read_flag 'U'
+-- unread by the firm, rf_client_read_flag 'U' unread by the client, rf_user_read_flag 'U' unread by
+-- rf_assigned_to.
+CREATE TABLE IF NOT EXISTS Request_Fault (
+  rf_request_no int PRIMARY KEY,
+  rf_act_date datetime,
+  rf_act_user varchar,
+  rf_action varchar,
+  rf_admin_notes varchar,
+  rf_assigned_to varchar,
+  rf_billed_date datetime,
+  rf_chargeable varchar,
+  rf_client varchar,
+  rf_client_read_flag varchar,
+  rf_contact varchar,
+  rf_cost decimal(15,2),
+  rf_date datetime,
+  rf_date_ta_approved datetime,
+  rf_details varchar,
+  rf_dev_estimate decimal(15,2),
+  rf_dev_high_risk varchar,
+  rf_dev_status varchar,
+  rf_developer_notes varchar,
+  rf_documented varchar,
+  rf_email_address varchar,
+  rf_est_date datetime,
+  rf_est_dis decimal(15,2),
+  rf_include_in_release_notes varchar,
+  rf_matter int,
+  rf_phone_no varchar,
+  rf_priority varchar,
+  rf_private varchar,
+  rf_read_flag varchar,
+  rf_release_as varchar,
+  rf_remarks varchar,
+  rf_req_by datetime,
+  rf_status int,
+  rf_status_date datetime,
+  rf_system varchar,
+  rf_taken_by varchar,
+  rf_type varchar,
+  rf_user_read_flag varchar,
+  rf_version varchar
+);
+-- Outside searches: their methods and parameters (a package's methods share zsm_code), each search's result,
+-- the folios made from results, a user's saved search settings; search provider mappings (a template
+-- variable to a provider's field) and provider variables.
+CREATE TABLE IF NOT EXISTS ZSearch_Methods (
+  zsm_ID integer PRIMARY KEY AUTOINCREMENT,
+  zsm_act_date datetime,
+  zsm_act_user varchar,
+  zsm_code varchar,
+  zsm_dependant_inputs varchar,
+  zsm_dependant_zsm_ids varchar,
+  zsm_description varchar,
+  zsm_ins_date datetime,
+  zsm_ins_user varchar,
+  zsm_name varchar,
+  zsm_visible varchar
+);
+CREATE TABLE IF NOT EXISTS ZSearch_Parameters (
+  zsp_ID integer PRIMARY KEY AUTOINCREMENT,
+  zsp_name varchar,
+  zsp_label varchar,
+  zsp_description varchar,
+  zsp_type varchar,
+  zsp_length int,
+  zsp_mandatory varchar,
+  zsp_display_control_type varchar,
+  zsp_display_order int,
+  zsp_selection_list varchar,
+  zsp_direction varchar,
+  zsp_zsm_ID int,
+  zsp_ins_date datetime,
+  zsp_ins_user varchar,
+  zsp_act_date datetime,
+  zsp_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Search_Results (
+  sr_id integer PRIMARY KEY AUTOINCREMENT,
+  sr_act_date datetime,
+  sr_act_user varchar,
+  sr_client_reference varchar,
+  sr_cost_id int,
+  sr_folio_no int,
+  sr_input_parameters varchar,
+  sr_ins_date datetime,
+  sr_ins_user varchar,
+  sr_matter_id int,
+  sr_method_name varchar,
+  sr_online_url varchar,
+  sr_output varchar,
+  sr_provider varchar,
+  sr_provider_reference varchar,
+  sr_search_date datetime,
+  sr_search_user varchar,
+  sr_status varchar,
+  sr_status_details varchar,
+  sr_zsm_id int
+);
+CREATE TABLE IF NOT EXISTS Search_Result_Folios (
+  srf_id integer PRIMARY KEY AUTOINCREMENT,
+  srf_act_date datetime,
+  srf_act_user varchar,
+  srf_folio_no int,
+  srf_guid varchar,
+  srf_ins_date datetime,
+  srf_ins_user varchar,
+  srf_matter int,
+  srf_provider varchar
+);
+CREATE TABLE IF NOT EXISTS Saved_Search_Settings (
+  sss_id integer PRIMARY KEY AUTOINCREMENT,
+  sss_user varchar NOT NULL,
+  sss_name varchar,
+  sss_settings varchar,
+  sss_ins_date datetime,
+  sss_ins_user varchar,
+  sss_act_date datetime,
+  sss_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS SearchProviderMappings (
+  spm_id integer PRIMARY KEY AUTOINCREMENT,
+  spm_act_date datetime,
+  spm_act_user varchar,
+  spm_pro_variable varchar,
+  spm_provider varchar,
+  spm_template varchar,
+  spm_variable varchar
+);
+CREATE TABLE IF NOT EXISTS SearchProviderVariables (
+  spv_id integer PRIMARY KEY AUTOINCREMENT,
+  spv_act_date datetime,
+  spv_act_user varchar,
+  spv_description varchar,
+  spv_provider varchar,
+  spv_variable varchar
 );
