@@ -1104,3 +1104,14 @@ CREATE TABLE IF NOT EXISTS SearchProviderVariables (
   spv_provider varchar,
   spv_variable varchar
 );
+-- The register as its searches return it (PrecedentRegSearchDataSet.Precedent_Reg): each template, and each
+-- branded variant as a row of its template with the variant's id, brand, description, file and action date;
+-- w_prec_dms_id names the file in the document store (the id, 'B-' and the id for a variant).
+CREATE VIEW IF NOT EXISTS Precedent_Reg_Search AS
+SELECT pre.*, NULL AS prb_id, NULL AS prb_brand, 0 AS w_isbranded, CAST(pre_ID AS varchar) AS w_prec_dms_id FROM Precedent_Reg pre
+UNION ALL
+SELECT pre_ID, pre_type, pre_Wp_Override, prb_act_date, prb_act_user, pre_active, COALESCE(prb_desc, pre_desc), pre_discoverable,
+  COALESCE(prb_doc_full_name, pre_doc_full_name), pre_doc_list, pre_doc_type, pre_field_list, pre_group, pre_import_author, pre_import_subject,
+  pre_import_title, pre_info_type, pre_primary_merge, pre_prompt_list, pre_reg_date, pre_reg_user, pre_register, pre_ret_period, pre_save_name,
+  pre_to_var, pre_var_tmp, prb_id, prb_brand, 1, 'B-' || prb_id
+FROM Precedent_Reg JOIN Precedent_Reg_Brand ON prb_pre_id = pre_ID;

@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: deletes one client connection, with its mappings and usage log, if its action date is still the one
--- read (error 50000 if not).
+-- Stand-in for the database procedure: deletes one client connection, with its mappings and usage log, if its
+-- action date is still the one read (error 50000 if not).
 -- @p_action varchar
 -- @p_con_act_date datetime
 -- @p_con_act_user varchar

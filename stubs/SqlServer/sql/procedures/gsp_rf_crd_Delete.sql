@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: deletes one client credential, with its mappings and usage log, if its action date is still the one
--- read (error 50000 if not).
+-- Stand-in for the database procedure: deletes one client credential, with its mappings and usage log, if its
+-- action date is still the one read (error 50000 if not).
 -- @p_action varchar
 -- @p_crd_act_date datetime
 -- @p_crd_act_user varchar
