@@ -1115,3 +1115,12 @@ SELECT pre_ID, pre_type, pre_Wp_Override, prb_act_date, prb_act_user, pre_active
   pre_import_title, pre_info_type, pre_primary_merge, pre_prompt_list, pre_reg_date, pre_reg_user, pre_register, pre_ret_period, pre_save_name,
   pre_to_var, pre_var_tmp, prb_id, prb_brand, 1, 'B-' || prb_id
 FROM Precedent_Reg JOIN Precedent_Reg_Brand ON prb_pre_id = pre_ID;
+-- The matters each client web resource sees: those mapped to it, and those its entity's client access grants
+-- (ca_filter_type EN the matters of ca_filter_entity_no, else the entity's own; of the listed work types).
+CREATE VIEW IF NOT EXISTS CWA_Resource_Matters AS
+SELECT cwam_res_no AS cw_res_no, cwam_matter AS cw_matter FROM Resource_CWA_Matters
+UNION
+SELECT re_res_no, cma_matter FROM Resources
+JOIN Client_Access ON ca_entity_no = re_client_no
+JOIN Matter ON cma_client = CASE WHEN ca_filter_type = 'EN' THEN ca_filter_entity_no ELSE ca_entity_no END
+  AND (COALESCE(ca_work_type_list, '') = '' OR instr(',' || replace(ca_work_type_list, ' ', '') || ',', ',' || cma_work_typ || ',') > 0);
