@@ -1124,3 +1124,19 @@ SELECT re_res_no, cma_matter FROM Resources
 JOIN Client_Access ON ca_entity_no = re_client_no
 JOIN Matter ON cma_client = CASE WHEN ca_filter_type = 'EN' THEN ca_filter_entity_no ELSE ca_entity_no END
   AND (COALESCE(ca_work_type_list, '') = '' OR instr(',' || replace(ca_work_type_list, ' ', '') || ',', ',' || cma_work_typ || ',') > 0);
+-- Requests with their lookups as RequestFaultDataSet.RequestFaultSearchByNo names them: the client entity's
+-- name, short name, type, credit status, e-mail and alert flag, and the descriptions of status, type, module,
+-- version and release from their parameter types.
+CREATE VIEW IF NOT EXISTS Request_Fault_Search AS
+SELECT rf.*, COALESCE(cm_name, '') AS wt_client_name, COALESCE(cm_sname, '') AS wt_short_name, COALESCE(cm_type, '') AS wt_client_type,
+  COALESCE(cm_credit_status, '') AS wt_credit_status, COALESCE(cm_email_address, '') AS wt_email_address, COALESCE(cm_alert_flag, '') AS wt_alert_flag,
+  COALESCE(st.Par_Descript, CAST(rf_status AS varchar)) AS wt_status, COALESCE(ty.Par_Descript, rf_type) AS wt_reqtype, sy.Par_Descript AS wt_system,
+  COALESCE(ve.Par_Descript, rf_version) AS wt_version, COALESCE(ra.Par_Descript, rf_release_as) AS wt_release_as, sy.Par_parent AS w_product,
+  cm_client_manager AS w_client_manager
+FROM Request_Fault rf
+LEFT JOIN Client ON upper(cm_client_no) = upper(rf_client)
+LEFT JOIN Parameters st ON st.Par_Type = 'R2' AND st.Par_Code = CAST(rf_status AS varchar)
+LEFT JOIN Parameters ty ON ty.Par_Type = 'R1' AND ty.Par_Code = rf_type
+LEFT JOIN Parameters sy ON sy.Par_Type = 'R3' AND sy.Par_Code = rf_system
+LEFT JOIN Parameters ve ON ve.Par_Type = 'RF' AND ve.Par_Code = rf_version
+LEFT JOIN Parameters ra ON ra.Par_Type = 'RF' AND ra.Par_Code = rf_release_as;
