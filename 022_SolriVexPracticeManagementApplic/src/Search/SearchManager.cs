@@ -948,7 +948,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Search
                     {
                         if (_attachmentType.Equals(attachmentType.pdf.ToString()))
                         {
-                            bStream.Position = pdfPos - 6;
+                            bStream.Position = pdfPos - 5;
                         }
                         else if (_attachmentType.Equals(attachmentType.tiff.ToString()))
                         {
