@@ -119,7 +119,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             record.Parameters[0].Par_Descript = "Changed";
             _manager.UpdateParameters(record);
             Assert.Throws<ServiceException>(() => _manager.UpdateParameters(record));
-            Assert.Equal(new[] { "A", "B" }, _manager.DumpParCodes("I3", "A", "Z").Parameters.Select(p => p.Par_Code));
+            Assert.Equal(new[] { "A", "B" }, _manager.DumpParCodes("I3", "A", "C").Parameters.Select(p => p.Par_Code));
             Assert.Throws<ServiceException>(() => _manager.GetParameterRecord(-33));
         }
     }
