@@ -251,7 +251,8 @@ CREATE TABLE IF NOT EXISTS Matter (
   cma_trt_bank varchar,
   cma_upfront_payment varchar,
   cma_wip_limit decimal(15,2),
-  cma_work_typ varchar
+  cma_work_typ varchar,
+  cma_trust_stmt_date datetime -- the date of the last trust statement (MatterManager.SetTrustStatementLastDate)
 );
 
 -- The folio register, FoliosDataSet.Folios (Folio_No from sequence FO); its file lies in Folios_Storage.
@@ -720,4 +721,336 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   SuperannuationTaxFreeComponentA decimal(18,2),
   TaxWithheldA decimal(18,2),
   TypeC varchar
+);
+
+-- Matters (issue 29, MatterManager): per-matter control counters, draft bills, bills and open invoices,
+-- references, attendances, services and their components, investments and their history, the transit
+-- register, recurring charges with their allocations, benchmarks, estimated disbursements, status history,
+-- trust transactions, and the folios filed with a bill. Each holds the columns of the typed DataSet table it
+-- is named after (x_act_date is the action date a save compares and renews); Investment_History and
+-- Trust_History mirror the two DataSet tables that are both named History (InvestmentRegisterDataSet,
+-- MatterTrustFundsDataSet), named as Cost_History is.
+CREATE TABLE IF NOT EXISTS MatterControl (
+  cmac_matter int PRIMARY KEY,
+  cmac_no_inx int NOT NULL DEFAULT 0,
+  cmac_trt_tot decimal(15,2) NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS DraftBill (
+  mdb_matter_no int PRIMARY KEY,
+  mdb_act_date datetime,
+  mdb_act_user varchar,
+  mdb_bill_basis varchar,
+  mdb_bill_entity varchar,
+  mdb_bill_opt varchar,
+  mdb_date datetime,
+  mdb_date_disb datetime,
+  mdb_date_on_bill datetime,
+  mdb_disbursement decimal(15,2),
+  mdb_fee decimal(15,2),
+  mdb_fee_nar7 varchar,
+  mdb_fee_nar_rtf varbinary,
+  mdb_final varchar,
+  mdb_gst decimal(15,2),
+  mdb_instructions varchar,
+  mdb_print varchar,
+  mdb_print_trust varchar,
+  mdb_prop_disbursement decimal(15,2),
+  mdb_prop_fee decimal(15,2),
+  mdb_prop_inc_gst varchar,
+  mdb_raise_refund varchar,
+  mdb_raise_transfer varchar,
+  mdb_ref_no varchar,
+  mdb_trust_cr decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS BillHistory (
+  mb_ID integer PRIMARY KEY AUTOINCREMENT,
+  mb_act_date datetime,
+  mb_act_user varchar,
+  mb_amount decimal(15,2),
+  mb_apply_inv varchar,
+  mb_audit_no int,
+  mb_bank_no varchar,
+  mb_bill_seq int,
+  mb_billing_entity varchar,
+  mb_date datetime,
+  mb_deb_ac varchar,
+  mb_flag varchar,
+  mb_gl_acct varchar,
+  mb_jrnl_no varchar,
+  mb_matter int,
+  mb_nar varchar,
+  mb_person_no varchar,
+  mb_pno int,
+  mb_prec_no varchar,
+  mb_ref_no varchar,
+  mb_sys varchar,
+  mb_tr_type varchar,
+  mb_trf_matter int,
+  mb_voucher int,
+  mb_ybd datetime
+);
+CREATE TABLE IF NOT EXISTS OpenItem (
+  moi_id integer PRIMARY KEY AUTOINCREMENT,
+  moi_act_date datetime,
+  moi_act_user varchar,
+  moi_amounts_1 decimal(15,2),
+  moi_amounts_2 decimal(15,2),
+  moi_amounts_3 decimal(15,2),
+  moi_balance decimal(15,2),
+  moi_billing_entity varchar,
+  moi_cr_date datetime,
+  moi_credits_1 decimal(15,2),
+  moi_credits_2 decimal(15,2),
+  moi_credits_3 decimal(15,2),
+  moi_date datetime,
+  moi_deb_ac varchar,
+  moi_gst_amount decimal(15,2),
+  moi_gst_credit decimal(15,2),
+  moi_int_date datetime,
+  moi_matter int,
+  moi_notice_amount decimal(15,2),
+  moi_notice_date datetime,
+  moi_notice_no int,
+  moi_payment_remarks varchar,
+  moi_ref_no varchar,
+  moi_status varchar,
+  moi_status_date datetime,
+  moi_total_credits decimal(15,2),
+  moi_total_debits decimal(15,2),
+  moi_trf_matter int
+);
+CREATE TABLE IF NOT EXISTS bill_folio (
+  mbf_ref_no varchar NOT NULL,
+  mbf_folio_no int NOT NULL,
+  mbf_act_date datetime,
+  mbf_act_user varchar,
+  PRIMARY KEY (mbf_ref_no, mbf_folio_no)
+);
+CREATE TABLE IF NOT EXISTS MatterReferences (
+  cmrf_id integer PRIMARY KEY AUTOINCREMENT,
+  cmrf_act_date datetime,
+  cmrf_act_usr varchar,
+  cmrf_details7 varchar,
+  cmrf_matter int,
+  cmrf_ref varchar,
+  cmrf_remarks varchar,
+  cmrf_type varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Attendances (
+  cmat_id integer PRIMARY KEY AUTOINCREMENT,
+  cmat_act_date datetime,
+  cmat_act_user varchar,
+  cmat_matter int,
+  cmat_person varchar,
+  cmat_remarks varchar,
+  cmat_status varchar,
+  cmat_status_date datetime
+);
+CREATE TABLE IF NOT EXISTS MatterServices (
+  ms_id integer PRIMARY KEY AUTOINCREMENT,
+  ms_act_date datetime,
+  ms_act_user varchar,
+  ms_code varchar,
+  ms_completed datetime,
+  ms_cst_dis decimal(15,2),
+  ms_cst_fee decimal(15,2),
+  ms_date datetime,
+  ms_details varchar,
+  ms_est_completed datetime,
+  ms_est_dis decimal(15,2),
+  ms_est_fee decimal(15,2),
+  ms_grant_bal decimal(15,2),
+  ms_lawyer varchar,
+  ms_matter int,
+  ms_service_no int,
+  UNIQUE (ms_matter, ms_service_no)
+);
+CREATE TABLE IF NOT EXISTS MatterComponents (
+  mcc_id integer PRIMARY KEY AUTOINCREMENT,
+  mcc_act_date datetime,
+  mcc_act_user varchar,
+  mcc_base varchar,
+  mcc_est_amount decimal(15,2),
+  mcc_est_units decimal(15,2),
+  mcc_exp_type varchar,
+  mcc_gst decimal(15,2),
+  mcc_matter int,
+  mcc_par_type varchar,
+  mcc_rate decimal(15,2),
+  mcc_remarks varchar,
+  mcc_service_no int
+);
+-- cmic_amount, the amount still invested, is read as the sum of the investment's history.
+CREATE TABLE IF NOT EXISTS Investments (
+  cmi_id integer PRIMARY KEY AUTOINCREMENT,
+  cmi_acct_nam varchar,
+  cmi_acct_no varchar,
+  cmi_act_date datetime,
+  cmi_act_usr varchar,
+  cmi_bank varchar,
+  cmi_date_inv datetime,
+  cmi_details varchar,
+  cmi_int_rate decimal(15,4),
+  cmi_mat_date datetime,
+  cmi_matter int,
+  cmi_min int,
+  cmi_other_investor varchar,
+  cmi_pay_acc_nam varchar,
+  cmi_pay_acc_no varchar,
+  cmi_pay_type varchar,
+  cmi_person varchar,
+  cmi_tax_no varchar,
+  cmi_tax_no2 varchar,
+  cmi_type varchar,
+  UNIQUE (cmi_matter, cmi_min)
+);
+CREATE TABLE IF NOT EXISTS Investment_History (
+  cmih_ID integer PRIMARY KEY AUTOINCREMENT,
+  cmih_act_dat datetime,
+  cmih_act_usr varchar,
+  cmih_amount decimal(15,2),
+  cmih_audit_no int,
+  cmih_authorised_by varchar,
+  cmih_bal decimal(15,2),
+  cmih_credited varchar,
+  cmih_date datetime,
+  cmih_db_acct varchar,
+  cmih_db_name varchar,
+  cmih_details varchar,
+  cmih_jrnl_no varchar,
+  cmih_matter int,
+  cmih_min int,
+  cmih_pno int,
+  cmih_print varchar,
+  cmih_ref_no varchar,
+  cmih_tr_type varchar,
+  cmih_ybd datetime
+);
+CREATE TABLE IF NOT EXISTS Transit_Reg (
+  cmt_id integer PRIMARY KEY AUTOINCREMENT,
+  cmt_act_date datetime,
+  cmt_act_usr varchar,
+  cmt_action varchar,
+  cmt_amount decimal(15,2),
+  cmt_audit_no int,
+  cmt_date_pd datetime,
+  cmt_date_rec datetime,
+  cmt_details varchar,
+  cmt_drawer varchar,
+  cmt_from varchar,
+  cmt_matter int,
+  cmt_media varchar,
+  cmt_min_f int,
+  cmt_min_r int,
+  cmt_mrn int,
+  cmt_paid_to varchar,
+  cmt_reference varchar
+);
+CREATE TABLE IF NOT EXISTS Recurring_Ch (
+  rc_ID integer PRIMARY KEY AUTOINCREMENT,
+  rc_act_date datetime,
+  rc_act_user varchar,
+  rc_amount decimal(15,2),
+  rc_comments varchar,
+  rc_date_fi datetime,
+  rc_date_lc datetime,
+  rc_date_re datetime,
+  rc_date_st datetime,
+  rc_dd_ref varchar,
+  rc_details varchar,
+  rc_exp_type varchar,
+  rc_final_amount decimal(15,2),
+  rc_freq int,
+  rc_freq_ind varchar,
+  rc_initial_amount decimal(15,2),
+  rc_matter int,
+  rc_supplier varchar,
+  rc_tr_type varchar
+);
+CREATE TABLE IF NOT EXISTS Recurring_Ch_Allocations (
+  rca_id integer PRIMARY KEY AUTOINCREMENT,
+  rca_act_date datetime,
+  rca_act_user varchar,
+  rca_final_amount decimal(15,2),
+  rca_initial_amount decimal(15,2),
+  rca_rc_id int,
+  rca_recurring_amount decimal(15,2),
+  rca_resource varchar
+);
+CREATE TABLE IF NOT EXISTS Bench_Mark_Header (
+  bh_id integer PRIMARY KEY AUTOINCREMENT,
+  bh_act_date datetime,
+  bh_act_user varchar,
+  bh_code varchar UNIQUE,
+  bh_days int,
+  bh_description varchar,
+  bh_measure_group varchar,
+  bh_size varchar,
+  bh_status varchar,
+  bh_work_type varchar
+);
+CREATE TABLE IF NOT EXISTS Bench_Mark_Detail (
+  bd_id integer PRIMARY KEY AUTOINCREMENT,
+  bd_act_date datetime,
+  bd_act_user varchar,
+  bd_code varchar,
+  bd_disbursement decimal(15,2),
+  bd_event varchar,
+  bd_event_seq int,
+  bd_no_days int,
+  bd_template_type varchar,
+  bd_work_value decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS Matter_Est_Disbursements (
+  mde_id integer PRIMARY KEY AUTOINCREMENT,
+  mde_act_date datetime,
+  mde_act_user varchar,
+  mde_amount decimal(15,2),
+  mde_code varchar,
+  mde_file_ind varchar,
+  mde_file_no int,
+  mde_remarks varchar,
+  mde_units decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS Matter_Status_History (
+  msh_id integer PRIMARY KEY AUTOINCREMENT,
+  msh_act_date datetime,
+  msh_act_user varchar,
+  msh_end_date datetime,
+  msh_file_ind varchar,
+  msh_file_no int,
+  msh_start_date datetime,
+  msh_status varchar
+);
+CREATE TABLE IF NOT EXISTS Trust_History (
+  mt_ID integer PRIMARY KEY AUTOINCREMENT,
+  mt_act_date datetime,
+  mt_act_user varchar,
+  mt_amount decimal(15,2),
+  mt_audit_no int,
+  mt_bnk_bal decimal(15,2),
+  mt_bnk_no varchar,
+  mt_cl_date datetime,
+  mt_date datetime,
+  mt_db_acct varchar,
+  mt_db_bank varchar,
+  mt_db_br varchar,
+  mt_db_name varchar,
+  mt_flag varchar,
+  mt_fund_no varchar,
+  mt_gst decimal(15,2),
+  mt_jrnl_no varchar,
+  mt_matter int,
+  mt_mrn int,
+  mt_name varchar,
+  mt_nar varchar,
+  mt_person_no varchar,
+  mt_pno int,
+  mt_ref_no varchar,
+  mt_source_no int,
+  mt_sys varchar,
+  mt_tr_type varchar,
+  mt_trt_bal decimal(15,2),
+  mt_voucher int,
+  mt_ybd datetime
 );
