@@ -48,8 +48,9 @@ namespace SqlServerStandIn
       }
     }
 
+    // As SQL Server compares names, trailing blanks aside ("@p_id " finds @p_id).
     public RoutineParam Find(string name) =>
-      Params.FirstOrDefault(p => string.Equals(p.Name, name.StartsWith("@") ? name : "@" + name, StringComparison.OrdinalIgnoreCase));
+      Params.FirstOrDefault(p => string.Equals(p.Name, (name.StartsWith("@") ? name : "@" + name).TrimEnd(), StringComparison.OrdinalIgnoreCase));
   }
 
   internal sealed class Database
