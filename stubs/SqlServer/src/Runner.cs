@@ -17,6 +17,7 @@ namespace SqlServerStandIn
     private static readonly Regex Exec = new Regex(@"^EXEC(?:UTE)?\s+((?:\[?\w+\]?\.)?\[?\w+\]?)\s*(.*)$", I | RegexOptions.Singleline);
     private static readonly Regex SchemaCall = new Regex(@"\[?dbo\]?\.\[?(\w+)\]?\s*\(", I);
     private static readonly Regex Variable = new Regex(@"(?<![@\w])@\w+");
+    private static readonly Regex RowCount = new Regex(@"^SET\s+ROWCOUNT\s+(\d+)\s+(SELECT\b.*)$", I | RegexOptions.Singleline);
     private static readonly Regex Top = new Regex(@"^SELECT\s+TOP\s*\(?\s*(\d+)\s*\)?", I);
     private static readonly KeyValuePair<Regex, string>[] Translations =
     {
@@ -53,6 +54,13 @@ namespace SqlServerStandIn
       foreach (var piece in Split(sql))
       {
         var statement = piece.Trim();
+        // "SET ROWCOUNT n SELECT ..." in one statement: the SELECT with at most n rows (0: all).
+        var rowCount = RowCount.Match(statement);
+        if (rowCount.Success)
+        {
+          statement = rowCount.Groups[2].Value + " LIMIT " + (rowCount.Groups[1].Value == "0" ? "-1" : rowCount.Groups[1].Value);
+        }
+
         var exec = Exec.Match(statement);
         if (exec.Success)
         {
