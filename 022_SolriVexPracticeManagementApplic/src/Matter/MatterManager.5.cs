@@ -22,7 +22,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Matter
 		{
 			MatterAttendancesDataSet ds = new MatterAttendancesDataSet();
 			SolriVex.Sql.Statements.StoredProcStatement sp = new SolriVex.Sql.Statements.StoredProcStatement("usp_ma_cmat_GetMatterAttendanceRecord");
-			sp.Parameters.Add(new Parameter("p_cmat_id", cmat_id));
+			sp.Parameters.Add(new Parameter("p_cmat_id ", cmat_id));
 			IDbCommand cmd = sp.Command;
 			cmd.Transaction = tran;
 			cmd.Connection = tran.Connection;
