@@ -723,13 +723,13 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TypeC varchar
 );
 
--- Matters (issue 29, MatterManager): per-matter control counters, draft bills, bills and open invoices,
--- references, attendances, services and their components, investments and their history, the transit
--- register, recurring charges with their allocations, benchmarks, estimated disbursements, status history,
--- trust transactions, and the folios filed with a bill. Each holds the columns of the typed DataSet table it
--- is named after (x_act_date is the action date a save compares and renews); Investment_History and
--- Trust_History mirror the two DataSet tables that are both named History (InvestmentRegisterDataSet,
--- MatterTrustFundsDataSet), named as Cost_History is.
+-- Matters (issue 29, MatterManager): per-matter control counters, draft bills, references, attendances, services
+-- and their components, the transit register, recurring charges with their allocations, benchmarks, estimated
+-- disbursements, status history and the folios filed with a bill. Each holds the columns of the typed DataSet table
+-- it is named after; x_act_date is the action date a save compares and renews. Bills (OpenItem), the debtors ledger
+-- (Bill_History), investments (Investments, cmic_amount the sum of its Investment_History) and the trust ledger
+-- (Trust_History: receipts negative, payments positive; Trust_Control the uncleared funds) are defined as issue 27
+-- (accounting) defines them.
 CREATE TABLE IF NOT EXISTS MatterControl (
   cmac_matter int PRIMARY KEY,
   cmac_no_inx int NOT NULL DEFAULT 0,
@@ -762,7 +762,7 @@ CREATE TABLE IF NOT EXISTS DraftBill (
   mdb_ref_no varchar,
   mdb_trust_cr decimal(15,2)
 );
-CREATE TABLE IF NOT EXISTS BillHistory (
+CREATE TABLE IF NOT EXISTS Bill_History (
   mb_ID integer PRIMARY KEY AUTOINCREMENT,
   mb_act_date datetime,
   mb_act_user varchar,
@@ -781,7 +781,7 @@ CREATE TABLE IF NOT EXISTS BillHistory (
   mb_nar varchar,
   mb_person_no varchar,
   mb_pno int,
-  mb_prec_no varchar,
+  mb_prec_no int,
   mb_ref_no varchar,
   mb_sys varchar,
   mb_tr_type varchar,
@@ -880,7 +880,6 @@ CREATE TABLE IF NOT EXISTS MatterComponents (
   mcc_remarks varchar,
   mcc_service_no int
 );
--- cmic_amount, the amount still invested, is read as the sum of the investment's history.
 CREATE TABLE IF NOT EXISTS Investments (
   cmi_id integer PRIMARY KEY AUTOINCREMENT,
   cmi_acct_nam varchar,
@@ -902,6 +901,7 @@ CREATE TABLE IF NOT EXISTS Investments (
   cmi_tax_no varchar,
   cmi_tax_no2 varchar,
   cmi_type varchar,
+  cmic_amount decimal(15,2),
   UNIQUE (cmi_matter, cmi_min)
 );
 CREATE TABLE IF NOT EXISTS Investment_History (
@@ -924,7 +924,8 @@ CREATE TABLE IF NOT EXISTS Investment_History (
   cmih_print varchar,
   cmih_ref_no varchar,
   cmih_tr_type varchar,
-  cmih_ybd datetime
+  cmih_ybd datetime,
+  cmih_flag varchar
 );
 CREATE TABLE IF NOT EXISTS Transit_Reg (
   cmt_id integer PRIMARY KEY AUTOINCREMENT,
@@ -1041,7 +1042,7 @@ CREATE TABLE IF NOT EXISTS Trust_History (
   mt_gst decimal(15,2),
   mt_jrnl_no varchar,
   mt_matter int,
-  mt_mrn int,
+  mt_mrn varchar,
   mt_name varchar,
   mt_nar varchar,
   mt_person_no varchar,
@@ -1053,4 +1054,11 @@ CREATE TABLE IF NOT EXISTS Trust_History (
   mt_trt_bal decimal(15,2),
   mt_voucher int,
   mt_ybd datetime
+);
+CREATE TABLE IF NOT EXISTS Trust_Control (
+  mtc_matter int NOT NULL,
+  mtc_fund_no varchar NOT NULL,
+  mtc_amount decimal(15,2) NOT NULL DEFAULT 0,
+  mtc_cl_date datetime,
+  PRIMARY KEY (mtc_matter, mtc_fund_no)
 );
