@@ -1,0 +1,7 @@
+-- Stand-in for the database procedure: all draft bills (MatterDataSet.DraftBillSearch) with their matter's
+-- description, client, lawyer and partner, by matter (at most p_max_records; 0 no limit).
+-- @p_max_records int = 0
+SELECT d.*, m.cma_desc AS wt_matter_desc, m.cma_client AS wt_client, c.cm_name AS wt_client_name, m.cma_ppl AS wt_lawyer, m.cma_partner AS wt_partner
+FROM DraftBill d JOIN Matter m ON m.cma_matter = d.mdb_matter_no LEFT JOIN Client c ON c.cm_client_no = m.cma_client
+ORDER BY d.mdb_matter_no
+LIMIT CASE WHEN ifnull(@p_max_records, 0) > 0 THEN @p_max_records ELSE -1 END;

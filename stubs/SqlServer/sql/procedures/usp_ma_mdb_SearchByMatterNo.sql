@@ -1,0 +1,7 @@
+-- Stand-in for the database procedure: the draft bill of a matter, as usp_ma_mdb_SearchAll reads it.
+-- @p_mdb_matter_no int
+-- @p_max_records int = 0
+SELECT d.*, m.cma_desc AS wt_matter_desc, m.cma_client AS wt_client, c.cm_name AS wt_client_name, m.cma_ppl AS wt_lawyer, m.cma_partner AS wt_partner
+FROM DraftBill d JOIN Matter m ON m.cma_matter = d.mdb_matter_no LEFT JOIN Client c ON c.cm_client_no = m.cma_client
+WHERE d.mdb_matter_no = @p_mdb_matter_no
+LIMIT CASE WHEN ifnull(@p_max_records, 0) > 0 THEN @p_max_records ELSE -1 END;
