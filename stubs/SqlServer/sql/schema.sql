@@ -729,7 +729,7 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
 -- it is named after; x_act_date is the action date a save compares and renews. Bills (OpenItem), the debtors ledger
 -- (Bill_History), investments (Investments, cmic_amount the sum of its Investment_History) and the trust ledger
 -- (Trust_History: receipts negative, payments positive; Trust_Control the uncleared funds) are defined as issue 27
--- (accounting) defines them.
+-- (accounting) defines them, the parties of matters (VMatterParty1) as issue 30 (matter work) does.
 CREATE TABLE IF NOT EXISTS MatterControl (
   cmac_matter int PRIMARY KEY,
   cmac_no_inx int NOT NULL DEFAULT 0,
@@ -1062,3 +1062,70 @@ CREATE TABLE IF NOT EXISTS Trust_Control (
   mtc_cl_date datetime,
   PRIMARY KEY (mtc_matter, mtc_fund_no)
 );
+CREATE TABLE IF NOT EXISTS VMatterParty1 (
+  cmp_ID integer PRIMARY KEY AUTOINCREMENT,
+  cmp_act_date datetime,
+  cmp_act_usr varchar,
+  cmp_matter int,
+  cmp_party_ind varchar,
+  cmp_person varchar,
+  cmp_remarks varchar,
+  cmp_type varchar
+);
+
+-- The matter search view (the code's SQL names it, MatterManager.SearchByWorkAttributes): each matter with its
+-- control figures (cmac_*: unbilled and billed fees and disbursements, debtors, bills, trust money held, last
+-- activity) and the descriptions of its codes and people (wt_*); the matter searches read it too. Figures that no
+-- table here keeps are NULL.
+CREATE VIEW IF NOT EXISTS VMatter5 AS
+SELECT m.*,
+  NULL AS cmac_act_cost, NULL AS cmac_act_date, NULL AS cmac_advance_bal, NULL AS cmac_bar_os,
+  NULL AS cmac_bill_seq,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type = 'D') AS cmac_cst_dis,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type NOT IN ('D', 'AD')) AS cmac_cst_fee,
+  NULL AS cmac_cst_wo, NULL AS cmac_deb_ac, NULL AS cmac_deb_bf,
+  (SELECT ifnull(sum(moi_balance), 0) FROM OpenItem WHERE moi_matter = m.cma_matter) AS cmac_deb_tot,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type = 'D' AND h.mc_bill_flag = 'B') AS cmac_dis_billed,
+  NULL AS cmac_dis_date, NULL AS cmac_fee_date,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type NOT IN ('D', 'AD') AND h.mc_bill_flag = 'B') AS cmac_fees_billed,
+  NULL AS cmac_grant, NULL AS cmac_grant_adv, NULL AS cmac_id_cost, NULL AS cmac_int_date,
+  (SELECT ifnull(sum(moi_total_debits), 0) FROM OpenItem WHERE moi_matter = m.cma_matter) AS cmac_inv_tot,
+  (SELECT max(h.mc_date) FROM Cost_History h WHERE h.mc_matter = m.cma_matter) AS cmac_last_activity,
+  NULL AS cmac_last_advance, NULL AS cmac_last_service, NULL AS cmac_last_tr_receipt,
+  (SELECT max(h.mc_date) FROM Cost_History h WHERE h.mc_matter = m.cma_matter) AS cmac_last_trans,
+  NULL AS cmac_lst_act, NULL AS cmac_lst_date,
+  m.cma_matter AS cmac_matter,
+  (SELECT count(*) FROM OpenItem WHERE moi_matter = m.cma_matter) AS cmac_no_inv,
+  ifnull(mc.cmac_no_inx, 0) AS cmac_no_inx,
+  NULL AS cmac_nxt_act, NULL AS cmac_nxt_date, NULL AS cmac_op_trt, NULL AS cmac_part_no, NULL AS cmac_tr_ccd,
+  (SELECT -ifnull(sum(mt_amount), 0) FROM Trust_History WHERE mt_matter = m.cma_matter) AS cmac_trt_tot,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type = 'D' AND ifnull(h.mc_bill_flag, '') = '') AS cmac_wip_dis,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type NOT IN ('D', 'AD') AND ifnull(h.mc_bill_flag, '') = '') AS cmac_wip_fees,
+  NULL AS cmac_xfr_tot,
+  (SELECT ifnull(sum(moi_balance), 0) FROM OpenItem WHERE moi_matter = m.cma_matter) AS cmac_os_deb,
+  NULL AS cmac_os_interest, NULL AS cmac_dd_int_date, NULL AS wt_actual_fees, NULL AS wt_bill_matter,
+  NULL AS wt_cleared_funds,
+  c.cm_name AS wt_client_name,
+  (SELECT cm_name FROM Client WHERE cm_client_no = m.cma_contact_id) AS wt_contact_name,
+  c.cm_credit_status AS wt_credit_status,
+  m.cma_deb_flag AS wt_deb_flag,
+  (SELECT cm_name FROM Client WHERE cm_client_no = coalesce(nullif(m.cma_bill_entity, ''), m.cma_client)) AS wt_debtor_name,
+  (SELECT count(*) FROM DraftBill WHERE mdb_matter_no = m.cma_matter) AS wt_draft_bill_count,
+  NULL AS wt_event_desc,
+  c.cm_file_no AS wt_file_no,
+  m.cma_master AS wt_master,
+  NULL AS wt_mtm_template, NULL AS wt_notes,
+  (SELECT Par_Descript FROM Parameters WHERE Par_Type = 'WU' AND Par_Code = m.cma_office) AS wt_of_desc,
+  (SELECT re_descript FROM Resources WHERE re_res_no = m.cma_partner) AS wt_partner_desc,
+  NULL AS wt_pc_complete,
+  (SELECT re_descript FROM Resources WHERE re_res_no = m.cma_ppl) AS wt_ppl_desc,
+  NULL AS wt_template,
+  CASE WHEN (SELECT -ifnull(sum(mt_amount), 0) FROM Trust_History WHERE mt_matter = m.cma_matter) > 0 THEN 'Y' ELSE 'N' END AS wt_trust_flag,
+  NULL AS wt_trust_trans, NULL AS wt_variance,
+  (SELECT Par_Descript FROM Parameters WHERE Par_Type = 'WT' AND Par_Code = m.cma_work_typ) AS wt_wt_desc,
+  NULL AS wt_sub_status, NULL AS wt_fees_profitability,
+  (SELECT ifnull(sum(mde_amount), 0) FROM Matter_Est_Disbursements WHERE mde_file_ind = 'M' AND mde_file_no = m.cma_matter) AS wt_est_disb,
+  NULL AS wt_disb_variance, NULL AS cmac_act_costd, NULL AS wt_disb_profitability
+FROM Matter m
+LEFT JOIN MatterControl mc ON mc.cmac_matter = m.cma_matter
+LEFT JOIN Client c ON c.cm_client_no = m.cma_client;
