@@ -1727,6 +1727,251 @@ CREATE TABLE IF NOT EXISTS Process_Log (
   pl_userid varchar,
   pl_text varchar,
   pl_date datetime
+-- Accounting and assets (issue 27), from here to the end: the asset register, standing journals, creditor vouchers,
+-- the matter trust ledger and its controlled funds, requisitions, the system log, receipts, bank deposit listings,
+-- investments, bills, instalments and the debtors ledger. x_act_date is the action date a save compares and renews.
+
+-- The fixed-asset register (AssetsDataSet: Assets, Purchase, Sale, and Depreciation as JournalManager's SQL names it,
+-- Asset_dep).
+CREATE TABLE IF NOT EXISTS Assets (
+  as_ID integer PRIMARY KEY AUTOINCREMENT,
+  as_act_date datetime,
+  as_act_usr varchar,
+  as_as_gl_acct varchar,
+  as_asset_no varchar NOT NULL UNIQUE,
+  as_bc_no varchar,
+  as_co varchar,
+  as_date_warranty datetime,
+  as_dep_gl_acct varchar,
+  as_dep_meth varchar,
+  as_dep_rate decimal(15,4),
+  as_desc varchar,
+  as_dlv varchar,
+  as_fault_contact varchar,
+  as_ins_policy varchar,
+  as_insure_date datetime,
+  as_insurer varchar,
+  as_location varchar,
+  as_min_dep_v decimal(15,2),
+  as_model_no varchar,
+  as_parent varchar,
+  as_part_no varchar,
+  as_policy_details varchar,
+  as_reg_no varchar,
+  as_replacement_date datetime,
+  as_sdesc varchar,
+  as_serial_no varchar,
+  as_type varchar,
+  as_warranty varchar
+);
+
+CREATE TABLE IF NOT EXISTS Asset_Purchase (
+  asp_id integer PRIMARY KEY AUTOINCREMENT,
+  asp_act_date datetime,
+  asp_act_usr varchar,
+  asp_asset_no varchar,
+  asp_purch_da datetime,
+  asp_purch_fr varchar,
+  asp_purch_pr decimal(15,2)
+);
+
+CREATE TABLE IF NOT EXISTS Asset_Sale (
+  ass_id integer PRIMARY KEY AUTOINCREMENT,
+  ass_acct_dep decimal(15,2),
+  ass_act_date datetime,
+  ass_act_usr varchar,
+  ass_asset_no varchar,
+  ass_cost_pr decimal(15,2),
+  ass_rec_dep decimal(15,2),
+  ass_sale_pol decimal(15,2),
+  ass_sold_da datetime,
+  ass_sold_pr decimal(15,2),
+  ass_sold_to varchar
+);
+
+CREATE TABLE IF NOT EXISTS Asset_dep (
+  asd_ID integer PRIMARY KEY AUTOINCREMENT,
+  asd_act_date datetime,
+  asd_act_usr varchar,
+  asd_asset_no varchar,
+  asd_audit_no int,
+  asd_date datetime,
+  asd_date_fr datetime,
+  asd_dep decimal(15,2),
+  asd_jrnl_no varchar,
+  asd_nar varchar,
+  asd_pno int,
+  asd_reversal_asd_id int,
+  asd_ybd datetime
+);
+
+-- Standing GL journals, StandingJournalDataSet.Journal (headers, glsh_*) and .Transactions (their lines, glsjt_*).
+CREATE TABLE IF NOT EXISTS Standing_Journal (
+  glsh_ID integer PRIMARY KEY AUTOINCREMENT,
+  glsh_act_date datetime,
+  glsh_act_user varchar,
+  glsh_amountc decimal(15,2),
+  glsh_amountd decimal(15,2),
+  glsh_basis varchar,
+  glsh_date_fi datetime,
+  glsh_date_lc datetime,
+  glsh_date_re datetime,
+  glsh_date_st datetime,
+  glsh_freq int,
+  glsh_freq_ind varchar,
+  glsh_jrnl_no varchar NOT NULL UNIQUE,
+  glsh_nar varchar,
+  glsh_ref_no varchar,
+  glsh_remarks varchar
+);
+
+CREATE TABLE IF NOT EXISTS Standing_Journal_Trans (
+  glsjt_ID integer PRIMARY KEY AUTOINCREMENT,
+  glsjt_acct_no varchar,
+  glsjt_act_date datetime,
+  glsjt_act_user varchar,
+  glsjt_amount decimal(15,2),
+  glsjt_jrnl_no varchar,
+  glsjt_mv_code varchar
+);
+
+-- Creditor vouchers, AccountsPayableDataSet.Voucher: csp_id is the voucher number (sequence VN), which the callers use
+-- as the voucher's id; csp_chq_no is the cheque (or direct deposit run) that paid it, 0 while unpaid; csp_hold 'Y'
+-- holds it from payment runs.
+CREATE TABLE IF NOT EXISTS Voucher (
+  csp_id integer PRIMARY KEY,
+  csp_abn varchar,
+  csp_act_date datetime,
+  csp_act_usr varchar,
+  csp_amount decimal(15,2),
+  csp_analysis varchar,
+  csp_bank_no varchar,
+  csp_chq_no int NOT NULL DEFAULT 0,
+  csp_client varchar,
+  csp_date datetime,
+  csp_details varchar,
+  csp_due_dat datetime,
+  csp_gst_paid decimal(15,2),
+  csp_manual varchar,
+  csp_particulars varchar,
+  csp_payee varchar,
+  csp_ref_no varchar,
+  csp_reference varchar,
+  csp_tax_file_no varchar,
+  csp_voucher int,
+  csp_office varchar,
+  csp_hold varchar NOT NULL DEFAULT 'N',
+  csp_paid_date datetime,
+  csp_paid_amount decimal(15,2),
+  csp_db_run int
+);
+
+-- The allocations of a voucher, AccountsPayableDataSet.Allocations (to a matter, a matter's trust fund or a GL account).
+CREATE TABLE IF NOT EXISTS Voucher_Allocations (
+  payd_ID integer PRIMARY KEY AUTOINCREMENT,
+  payd_act_dat datetime,
+  payd_act_usr varchar,
+  payd_amount decimal(15,2),
+  payd_audit_no int,
+  payd_bank_no varchar,
+  payd_date datetime,
+  payd_details varchar,
+  payd_exp_typ varchar,
+  payd_fund_no varchar,
+  payd_gl_acct varchar,
+  payd_gst_paid decimal(15,2),
+  payd_matter int,
+  payd_min int,
+  payd_od_ind varchar,
+  payd_pno int,
+  payd_po_id int,
+  payd_reduce_amt decimal(15,2),
+  payd_reduce_mc_id int,
+  payd_ref_no varchar,
+  payd_tr_type varchar,
+  payd_voucher int,
+  payd_ybd datetime
+);
+
+-- Matter trust ledger, MatterTrustFundsDataSet.History: receipts are credits (negative mt_amount), payments debits
+-- (positive), so a matter's balance is negative while it holds money and positive when overdrawn; mt_cl_date is when
+-- a receipt's funds clear.
+CREATE TABLE IF NOT EXISTS Trust_History (
+  mt_ID integer PRIMARY KEY AUTOINCREMENT,
+  mt_act_date datetime,
+  mt_act_user varchar,
+  mt_amount decimal(15,2),
+  mt_audit_no int,
+  mt_bnk_bal decimal(15,2),
+  mt_bnk_no varchar,
+  mt_cl_date datetime,
+  mt_date datetime,
+  mt_db_acct varchar,
+  mt_db_bank varchar,
+  mt_db_br varchar,
+  mt_db_name varchar,
+  mt_flag varchar,
+  mt_fund_no varchar,
+  mt_gst decimal(15,2),
+  mt_jrnl_no varchar,
+  mt_matter int,
+  mt_mrn varchar,
+  mt_name varchar,
+  mt_nar varchar,
+  mt_person_no varchar,
+  mt_pno int,
+  mt_ref_no varchar,
+  mt_source_no int,
+  mt_sys varchar,
+  mt_tr_type varchar,
+  mt_trt_bal decimal(15,2),
+  mt_voucher int,
+  mt_ybd datetime
+);
+
+-- Controlled (uncleared) trust funds per matter and fund: the amount not yet cleared and the date it clears
+-- (TrustManager.FundClearance).
+CREATE TABLE IF NOT EXISTS Trust_Control (
+  mtc_matter int NOT NULL,
+  mtc_fund_no varchar NOT NULL,
+  mtc_amount decimal(15,2) NOT NULL DEFAULT 0,
+  mtc_cl_date datetime,
+  PRIMARY KEY (mtc_matter, mtc_fund_no)
+);
+
+-- Trust requisitions, RequisitionDataSet.Requisition (keyed by the voucher number they reserve); a requisition
+-- is paid once tr_pay_date is set. tr_folio_no links it to its folio (usp_ma_trf_Update).
+CREATE TABLE IF NOT EXISTS Requisition (
+  tr_voucher_no integer PRIMARY KEY,
+  tr_abn_no varchar,
+  tr_act_date datetime,
+  tr_act_user varchar,
+  tr_amount decimal(15,2),
+  tr_bank_no varchar,
+  tr_date_required datetime,
+  tr_db_analysis varchar,
+  tr_db_particulars varchar,
+  tr_db_reference varchar,
+  tr_details varchar,
+  tr_disb_code varchar,
+  tr_fund_no varchar,
+  tr_gst decimal(15,2),
+  tr_ins_date datetime,
+  tr_ins_usr varchar,
+  tr_instructions varchar,
+  tr_matter_no int,
+  tr_media varchar,
+  tr_min int,
+  tr_pay_date datetime,
+  tr_pay_usr varchar,
+  tr_payee varchar,
+  tr_person_id varchar,
+  tr_reduce_mc_id int,
+  tr_reduce_to decimal(15,2),
+  tr_ref_no varchar,
+  tr_tax_file_no varchar,
+  tr_type varchar,
+  tr_folio_no int
 );
 
 -- The system log (SystemManager.InsertSystemLogMessage): application, data type, item id, action, message, flag.
@@ -1762,4 +2007,195 @@ CREATE TABLE IF NOT EXISTS AuditTrail (
   at_field varchar,
   at_old_value varchar,
   at_new_value varchar
+-- Cash receipts, AccountsReceivableDataSet.Receipt: csr_rec_no is the receipt's transaction number (sequence CS),
+-- csr_prec_no the printed receipt's number; csr_bdl_id the bank deposit listing that banked it, csr_db_run the
+-- direct debit run that collects it (media 'D'), csr_reversed 'Y' once reversed.
+CREATE TABLE IF NOT EXISTS Receipt (
+  csr_id integer PRIMARY KEY AUTOINCREMENT,
+  csr_act_date datetime,
+  csr_act_usr varchar,
+  csr_amount decimal(15,2),
+  csr_bank_no varchar,
+  csr_chq_bank varchar,
+  csr_chq_loc varchar,
+  csr_cl_date datetime,
+  csr_client varchar,
+  csr_date datetime,
+  csr_drawer varchar,
+  csr_media varchar,
+  csr_office varchar,
+  csr_prec_no int,
+  csr_proc varchar,
+  csr_rec_no int,
+  csr_recd_fr varchar,
+  csr_rpf varchar,
+  csr_audit_no int,
+  csr_bdl_id int,
+  csr_db_run int,
+  csr_reversed varchar NOT NULL DEFAULT 'N'
+);
+
+-- The allocations of a receipt, AccountsReceivableDataSet.Allocations (to a matter's trust fund, a bill, a GL account
+-- or an investment), with the receipt's bank and transaction number.
+CREATE TABLE IF NOT EXISTS Receipt_Allocations (
+  cstd_ID integer PRIMARY KEY AUTOINCREMENT,
+  cstd_act_dat datetime,
+  cstd_act_usr varchar,
+  cstd_amount decimal(15,2),
+  cstd_apply_inv varchar,
+  cstd_audit_no int,
+  cstd_bank_no varchar,
+  cstd_date datetime,
+  cstd_details varchar,
+  cstd_gl_acct varchar,
+  cstd_matter int,
+  cstd_min int,
+  cstd_od_ind varchar,
+  cstd_pno int,
+  cstd_rec_no int,
+  cstd_tr_type varchar,
+  cstd_trust_fund varchar,
+  cstd_ybd datetime
+);
+
+-- Bank deposit listings (BankDepositListingDataSet.Bank_Deposit_Listings): one deposit of receipts into a bank; the
+-- receipts point at it (csr_bdl_id); bdl_folio_no is the folio that keeps its printed listing.
+CREATE TABLE IF NOT EXISTS Bank_Deposit_Listings (
+  bdl_id integer PRIMARY KEY AUTOINCREMENT,
+  bdl_bank_no varchar,
+  bdl_date datetime,
+  bdl_folio_no int,
+  bdl_act_user varchar,
+  bdl_act_date datetime
+);
+
+-- Matter trust investments, InvestmentRegisterDataSet.Investments (cmic_amount, the invested amount, is the sum of the
+-- investment's history), and their transactions, InvestmentRegisterDataSet.History.
+CREATE TABLE IF NOT EXISTS Investments (
+  cmi_id integer PRIMARY KEY AUTOINCREMENT,
+  cmi_acct_nam varchar,
+  cmi_acct_no varchar,
+  cmi_act_date datetime,
+  cmi_act_usr varchar,
+  cmi_bank varchar,
+  cmi_date_inv datetime,
+  cmi_details varchar,
+  cmi_int_rate decimal(15,4),
+  cmi_mat_date datetime,
+  cmi_matter int,
+  cmi_min int,
+  cmi_other_investor varchar,
+  cmi_pay_acc_nam varchar,
+  cmi_pay_acc_no varchar,
+  cmi_pay_type varchar,
+  cmi_person varchar,
+  cmi_tax_no varchar,
+  cmi_tax_no2 varchar,
+  cmi_type varchar,
+  cmic_amount decimal(15,2),
+  UNIQUE (cmi_matter, cmi_min)
+);
+
+CREATE TABLE IF NOT EXISTS Investment_History (
+  cmih_ID integer PRIMARY KEY AUTOINCREMENT,
+  cmih_act_dat datetime,
+  cmih_act_usr varchar,
+  cmih_amount decimal(15,2),
+  cmih_audit_no int,
+  cmih_authorised_by varchar,
+  cmih_bal decimal(15,2),
+  cmih_credited varchar,
+  cmih_date datetime,
+  cmih_db_acct varchar,
+  cmih_db_name varchar,
+  cmih_details varchar,
+  cmih_jrnl_no varchar,
+  cmih_matter int,
+  cmih_min int,
+  cmih_pno int,
+  cmih_print varchar,
+  cmih_ref_no varchar,
+  cmih_tr_type varchar,
+  cmih_ybd datetime,
+  cmih_flag varchar
+);
+
+-- Bills (open items) of matters, MatterInvoicesDataSet.OpenItem: moi_ref_no the bill number, moi_balance what is
+-- still owed (debits less credits), moi_billing_entity the debtor.
+CREATE TABLE IF NOT EXISTS OpenItem (
+  moi_id integer PRIMARY KEY AUTOINCREMENT,
+  moi_act_date datetime,
+  moi_act_user varchar,
+  moi_amounts_1 decimal(15,2),
+  moi_amounts_2 decimal(15,2),
+  moi_amounts_3 decimal(15,2),
+  moi_balance decimal(15,2),
+  moi_billing_entity varchar,
+  moi_cr_date datetime,
+  moi_credits_1 decimal(15,2),
+  moi_credits_2 decimal(15,2),
+  moi_credits_3 decimal(15,2),
+  moi_date datetime,
+  moi_deb_ac varchar,
+  moi_gst_amount decimal(15,2),
+  moi_gst_credit decimal(15,2),
+  moi_int_date datetime,
+  moi_matter int,
+  moi_notice_amount decimal(15,2),
+  moi_notice_date datetime,
+  moi_notice_no int,
+  moi_payment_remarks varchar,
+  moi_ref_no varchar,
+  moi_status varchar,
+  moi_status_date datetime,
+  moi_total_credits decimal(15,2),
+  moi_total_debits decimal(15,2),
+  moi_trf_matter int
+);
+
+-- Instalment arrangements for paying bills, MatterInvoicesDataSet.Installment (one per matter and bill).
+CREATE TABLE IF NOT EXISTS Installment (
+  ins_ID integer PRIMARY KEY AUTOINCREMENT,
+  ins_act_date datetime,
+  ins_act_user varchar,
+  ins_dd_reference varchar,
+  ins_first_installment decimal(15,2),
+  ins_ins_bf decimal(15,2),
+  ins_installment decimal(15,2),
+  ins_last_pay_date datetime,
+  ins_matter int,
+  ins_ref_no varchar,
+  ins_remarks varchar,
+  ins_repayments int,
+  ins_start_date datetime
+);
+
+-- The debtors ledger of matters, BillHistoryDataSet.BillHistory: bills, adjustments (debtors journals), reversals and
+-- transfers, each against a bill (mb_apply_inv); mb_flag 'X' leaves a transaction off statements.
+CREATE TABLE IF NOT EXISTS Bill_History (
+  mb_ID integer PRIMARY KEY AUTOINCREMENT,
+  mb_act_date datetime,
+  mb_act_user varchar,
+  mb_amount decimal(15,2),
+  mb_apply_inv varchar,
+  mb_audit_no int,
+  mb_bank_no varchar,
+  mb_bill_seq int,
+  mb_billing_entity varchar,
+  mb_date datetime,
+  mb_deb_ac varchar,
+  mb_flag varchar,
+  mb_gl_acct varchar,
+  mb_jrnl_no varchar,
+  mb_matter int,
+  mb_nar varchar,
+  mb_person_no varchar,
+  mb_pno int,
+  mb_prec_no int,
+  mb_ref_no varchar,
+  mb_sys varchar,
+  mb_tr_type varchar,
+  mb_trf_matter int,
+  mb_voucher int,
+  mb_ybd datetime
 );
