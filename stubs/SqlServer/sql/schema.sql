@@ -46,10 +46,34 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_login_attempt int,
   re_login_attempt_time datetime,
   re_system_access varchar,
-  re_search_logins varchar,
-  re_2fa_secret varchar,
+  re_search_logins varchar DEFAULT '',
+  re_2fa_secret varchar DEFAULT '',
   re_act_date datetime,
-  re_act_usr varchar
+  re_act_usr varchar,
+  re_act_rate decimal(15,2),
+  re_bc int,
+  re_chg_rate decimal(15,2),
+  re_client_no varchar,
+  re_date_pwc datetime,
+  re_date_terminated datetime,
+  re_eff_date datetime,
+  re_ext_no varchar,
+  re_fte decimal,
+  re_limit int,
+  re_limit_po int,
+  re_location varchar,
+  re_mob_phone varchar,
+  re_old_act_rate decimal(15,2),
+  re_old_chg_rate decimal(15,2),
+  re_old_office varchar,
+  re_old_type varchar,
+  re_outlooktasks_override varchar,
+  re_phone_no varchar,
+  re_position varchar,
+  re_ppl varchar,
+  re_remarks varchar,
+  re_scan_op_no int,
+  re_sync_emails varchar
 );
 
 -- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
@@ -298,7 +322,8 @@ CREATE TABLE IF NOT EXISTS Matter_Folios (
   mfo_time int,
   mfo_to_from varchar,
   mfo_type varchar,
-  mfo_ver_no int
+  mfo_ver_no int,
+  mfo_text_word7 varchar
 );
 
 -- Stored files and versions of folios, FoliosStorageDataSet.Folios_Storage.
@@ -315,7 +340,12 @@ CREATE TABLE IF NOT EXISTS Folios_Storage (
   fs_mail_sent_on datetime,
   fs_server varchar,
   fs_status varchar,
-  fs_storage varchar
+  fs_storage varchar,
+  fs_act_user varchar,
+  fes_holder varchar,
+  fes_location varchar,
+  fes_date datetime,
+  fes_type varchar
 );
 
 -- Bring-ups, BringUpsDataSet.To_Do_List.
@@ -582,7 +612,8 @@ CREATE TABLE IF NOT EXISTS LoginHistory (
   lh_domain varchar,
   lh_version varchar,
   lh_login_system varchar,
-  lh_date datetime
+  lh_date datetime,
+  lh_logout_date datetime
 );
 
 -- The versions that the database requires of the application service and the clients, and its own schema
@@ -723,13 +754,1463 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TypeC varchar
 );
 
--- Matters (issue 29, MatterManager): per-matter control counters, draft bills, references, attendances, services
--- and their components, the transit register, recurring charges with their allocations, benchmarks, estimated
+-- Folios, bring-ups, diary, scanned documents and cabinets (issue 31). Matter_Folios.mfo_text_word7 holds a
+-- folio's text (FoliosDataSet wt_text); Folios_Storage.fs_act_user is who last changed a stored file, and
+-- fes_holder, fes_location ('[MACHINE]path'), fes_date and fes_type say who has it checked out, where and since
+-- when (DmsDataSet.FolioDocument). To_Do_List_Audit keeps each deleted bring-up with why it went
+-- (tdl_audit_action 'A' actioned, 'D' deleted), when and by whom; actioned ones show in the searches.
+CREATE TABLE IF NOT EXISTS To_Do_List_Audit (
+  tdl_item_no int,
+  tdl_act_date datetime,
+  tdl_act_user varchar,
+  tdl_client_web_access varchar,
+  tdl_details varchar,
+  tdl_est_time decimal(15,2),
+  tdl_limit_date datetime,
+  tdl_nxt_act varchar,
+  tdl_nxt_task varchar,
+  tdl_officer varchar,
+  tdl_ol_ref varchar,
+  tdl_orig_limit_date datetime,
+  tdl_orig_officer varchar,
+  tdl_override_template varchar,
+  tdl_owner varchar,
+  tdl_priority int,
+  tdl_ref_ind varchar,
+  tdl_ref_no varchar,
+  tdl_reminder_datetime datetime,
+  tdl_reminder_flag varchar,
+  tdl_audit_action varchar,
+  tdl_audit_date datetime,
+  tdl_audit_user varchar
+);
+
+-- Recurring bring-ups, RecurringBringupDataSet.Recurring_Bringup: every rbu_freq days (rbu_freq_ind 'D'), weeks
+-- ('W'), months ('M') or years ('Y') from rbu_start_da until rbu_end_da; rbu_last_act is the last one raised.
+CREATE TABLE IF NOT EXISTS Recurring_Bringup (
+  rbu_ID integer PRIMARY KEY AUTOINCREMENT,
+  rbu_act_date datetime,
+  rbu_act_user varchar,
+  rbu_details varchar,
+  rbu_end_da datetime,
+  rbu_est_time decimal(15,2),
+  rbu_file_ind varchar,
+  rbu_file_ref varchar,
+  rbu_freq int,
+  rbu_freq_ind varchar,
+  rbu_last_act datetime,
+  rbu_nxt_act varchar,
+  rbu_nxt_task varchar,
+  rbu_officer varchar,
+  rbu_priority int,
+  rbu_review_da datetime,
+  rbu_start_da datetime
+);
+
+-- Scanned documents of folios, ScanDocDataSet.ScanDocs (sc_read_status 'N' while unread).
+CREATE TABLE IF NOT EXISTS ScanDocs (
+  sc_id integer PRIMARY KEY AUTOINCREMENT,
+  sc_act_date datetime,
+  sc_act_user varchar,
+  sc_author varchar,
+  sc_date_crt datetime,
+  sc_date_read datetime,
+  sc_date_sr datetime,
+  sc_file_action varchar,
+  sc_file_ind varchar,
+  sc_file_no int,
+  sc_folio_no int,
+  sc_from varchar,
+  sc_info_type varchar,
+  sc_instructions varchar,
+  sc_named_url varchar,
+  sc_no_pages int,
+  sc_read_status varchar,
+  sc_ref_no varchar,
+  sc_scan_date datetime,
+  sc_scan_user varchar,
+  sc_server varchar,
+  sc_text_word varchar,
+  sc_type varchar,
+  sc_url varchar,
+  sc_work_unit varchar
+);
+
+-- Virtual cabinets of files and folios, CabinetsDataSet (cabi_file_ind 'F' with the folio number in cabi_file_no).
+CREATE TABLE IF NOT EXISTS Cabinets (
+  cab_id integer PRIMARY KEY AUTOINCREMENT,
+  cab_act_date datetime,
+  cab_act_user varchar,
+  cab_file_ind varchar,
+  cab_file_no varchar,
+  cab_finalised varchar,
+  cab_ins_user varchar,
+  cab_name varchar,
+  cab_notes varchar,
+  cab_sec_level varchar
+);
+CREATE TABLE IF NOT EXISTS Cabinet_Items (
+  cabi_id integer PRIMARY KEY AUTOINCREMENT,
+  cabi_act_date datetime,
+  cabi_act_user varchar,
+  cabi_cab_id int,
+  cabi_file_ind varchar,
+  cabi_file_no varchar,
+  cabi_section varchar,
+  cabi_sort_order int
+);
+
+-- Signed URLs handed out for folios (FoliosManager.CreateSignedURL), valid for mfs_expiry_hours from mfs_act_date.
+CREATE TABLE IF NOT EXISTS Matter_Folios_Signed (
+  mfs_id integer PRIMARY KEY AUTOINCREMENT,
+  mfs_act_date datetime,
+  mfs_act_user varchar,
+  mfs_expiry_hours int,
+  mfs_folio_no int,
+  mfs_signed_url varchar
+);
+
+-- Stored files queued for an archive action (FoliosDataSet.FoliosArch): the DMS moves the file of storage record
+-- fa_fs_id and reports the new locator, fa_status 'Passed' or 'Failed'.
+CREATE TABLE IF NOT EXISTS FoliosArch (
+  fa_id integer PRIMARY KEY AUTOINCREMENT,
+  fa_action varchar,
+  fa_act_date datetime,
+  fa_act_user varchar,
+  fa_fs_id int,
+  fa_locator varchar,
+  fa_new_locator varchar,
+  fa_status varchar
+);
+
+-- The rows of the folio register as FoliosDataSet.Folios reads them: the folio, its first stored file and the
+-- descriptions of its file.
+CREATE VIEW IF NOT EXISTS vw_Folios AS
+SELECT f.Folio_No, ifnull(s.fs_file_name, '') AS fs_file_name, ifnull(s.fs_server, '') AS fs_server,
+  ifnull(s.fs_storage, '') AS fs_storage, f.mfo_act_date, f.mfo_act_user, f.mfo_archive_directory, f.mfo_author,
+  f.mfo_based_on_fol_no, f.mfo_client_web_access, f.mfo_date_crt, f.mfo_date_destroyed, f.mfo_date_disclosed,
+  f.mfo_date_sr, f.mfo_date_trf, f.mfo_destroyed, f.mfo_destroyed_user, f.mfo_disclosed, f.mfo_discoverable,
+  f.mfo_event, f.mfo_event_task, f.mfo_event_type, f.mfo_file_ind, f.mfo_importance, f.mfo_info_type,
+  f.mfo_location, f.mfo_matter, f.mfo_memo_amount, f.mfo_milestone_flag, f.mfo_orig_fol, f.mfo_orig_fol_no,
+  f.mfo_part_no, f.mfo_print, f.mfo_privileged, f.mfo_ref_no, f.mfo_reg_type, f.mfo_ret_date,
+  f.mfo_retention_type, f.mfo_sec_level, f.mfo_signature_status, f.mfo_status, f.mfo_time, f.mfo_to_from,
+  f.mfo_type, f.mfo_ver_no, ifnull(s.fs_id, 0) AS wt_1st_fs_id, CASE WHEN s.fs_id IS NULL THEN 'N' ELSE 'Y' END AS wt_attachments,
+  ifnull(substr(f.mfo_text_word7, 1, 64), '') AS wt_f_desc,
+  CASE f.mfo_file_ind WHEN 'D' THEN 'Deed' WHEN 'P' THEN 'Employee' WHEN 'C' THEN 'Entity' WHEN 'M' THEN 'Matter'
+    WHEN 'R' THEN 'Request' WHEN 'S' THEN 'Subject File' WHEN 'L' THEN 'Technical Library' WHEN 'Q' THEN 'New Client'
+    ELSE 'Unknown File' END AS wt_file_ind_desc,
+  CAST(f.mfo_matter AS text) AS wt_file_no, ifnull(ifnull(m.cma_desc, c.cm_name), '') AS wt_file_no_desc,
+  ifnull(f.mfo_info_type, '') AS wt_info_desc, 0 AS wt_search_score_rank, substr(f.mfo_text_word7, 1, 255) AS wt_summary,
+  ifnull(f.mfo_text_word7, '') AS wt_text, CAST(ifnull(f.mfo_ver_no, 1) AS text) AS wt_ver_no,
+  'V' || ifnull(f.mfo_ver_no, 1) AS wt_version_no
+FROM Matter_Folios f
+LEFT JOIN Folios_Storage s ON s.fs_id = (SELECT min(fs_id) FROM Folios_Storage WHERE fs_folio_no = f.Folio_No)
+LEFT JOIN Matter m ON f.mfo_file_ind = 'M' AND m.cma_matter = f.mfo_matter
+LEFT JOIN Client c ON f.mfo_file_ind = 'C' AND c.cm_file_no = f.mfo_matter;
+
+-- The stored files of folios as DmsDataSet.FolioDocument reads them: the file, its check-out and its folio.
+CREATE VIEW IF NOT EXISTS vw_FolioDocument AS
+SELECT s.fes_date, ifnull(s.fes_holder, '') AS fes_holder, ifnull(s.fes_location, '') AS fes_location, s.fs_act_date,
+  s.fs_act_user, s.fs_checksum, s.fs_client_web_access, s.fs_file_name, s.fs_file_size, s.fs_folio_no, s.fs_id,
+  s.fs_locator, s.fs_mail_attachment_count, s.fs_mail_sent_on, s.fs_server, s.fs_status, s.fs_storage, f.mfo_author,
+  f.mfo_date_crt, f.mfo_file_ind, f.mfo_matter, f.mfo_sec_level, f.mfo_status, f.mfo_text_word7, f.mfo_to_from,
+  CASE WHEN ifnull(s.fes_holder, '') <> '' THEN 'Y' ELSE 'N' END AS wt_checked_out,
+  ifnull(ifnull(m.cma_desc, c.cm_name), '') AS wt_file_desc, '' AS wt_referred_to
+FROM Folios_Storage s
+JOIN Matter_Folios f ON f.Folio_No = s.fs_folio_no
+LEFT JOIN Matter m ON f.mfo_file_ind = 'M' AND m.cma_matter = f.mfo_matter
+LEFT JOIN Client c ON f.mfo_file_ind = 'C' AND c.cm_file_no = f.mfo_matter;
+
+-- Bring-ups as BringUpsSearchDataSet.BringUps reads them: the open ones (wt_actioned 'N') and the actioned ones
+-- kept in To_Do_List_Audit ('Y'), with what they are about (a matter 'M' or an entity 'C').
+CREATE VIEW IF NOT EXISTS vw_BringUps AS
+SELECT b.*, ifnull(m.cma_work_typ, '') AS Work_Type, ifnull(m.cma_desc, '') AS wt_details, '' AS wt_icon,
+  ifnull(m.cma_location, '') AS wt_location, ifnull(ifnull(mc.cm_name, c.cm_name), '') AS wt_reference,
+  CASE b.tdl_ref_ind WHEN 'M' THEN 'Matter' WHEN 'C' THEN 'Entity' WHEN 'D' THEN 'Deed' WHEN 'P' THEN 'Employee'
+    WHEN 'R' THEN 'Request' WHEN 'S' THEN 'Subject File' WHEN 'F' THEN 'Folio' ELSE 'General' END AS wt_type
+FROM (SELECT tdl_item_no, tdl_act_date, tdl_act_user, tdl_client_web_access, tdl_details, tdl_est_time, tdl_limit_date,
+        tdl_nxt_act, tdl_nxt_task, tdl_officer, tdl_ol_ref, tdl_orig_limit_date, tdl_orig_officer, tdl_override_template,
+        tdl_owner, tdl_priority, tdl_ref_ind, tdl_ref_no, tdl_reminder_datetime, tdl_reminder_flag, 'N' AS wt_actioned
+      FROM To_Do_List
+      UNION ALL
+      SELECT tdl_item_no, tdl_act_date, tdl_act_user, tdl_client_web_access, tdl_details, tdl_est_time, tdl_limit_date,
+        tdl_nxt_act, tdl_nxt_task, tdl_officer, tdl_ol_ref, tdl_orig_limit_date, tdl_orig_officer, tdl_override_template,
+        tdl_owner, tdl_priority, tdl_ref_ind, tdl_ref_no, tdl_reminder_datetime, tdl_reminder_flag, 'Y'
+      FROM To_Do_List_Audit WHERE tdl_audit_action = 'A') b
+LEFT JOIN Matter m ON b.tdl_ref_ind = 'M' AND m.cma_matter = b.tdl_ref_no
+LEFT JOIN Client mc ON mc.cm_client_no = m.cma_client
+LEFT JOIN Client c ON b.tdl_ref_ind = 'C' AND c.cm_client_no = b.tdl_ref_no;
+-- Matter work (issue 30): work attributes and their values, checklists, events and tasks, Hotdocs variables,
+-- template views, case plans, matter issues, matter parties and attendances, the matter archive, new-client
+-- enquiries and file alerts, debt history, charge rates, system variables. Each table holds the columns of
+-- the typed DataSet table that mirrors it; x_act_date is the action date a save compares and renews.
+CREATE TABLE IF NOT EXISTS Work_Attribute (
+  caf_ID integer PRIMARY KEY AUTOINCREMENT,
+  caf_act_date datetime,
+  caf_act_user varchar,
+  caf_action varchar,
+  caf_condition varchar,
+  caf_data_type varchar,
+  caf_dec_places int,
+  caf_desc varchar,
+  caf_field_id varchar,
+  caf_help_text varchar,
+  caf_init_amount decimal(15,2),
+  caf_init_date datetime,
+  caf_init_entity varchar,
+  caf_init_value varchar,
+  caf_mandatory varchar,
+  caf_par_code varchar,
+  caf_party varchar,
+  caf_prompt varchar,
+  caf_visible varchar,
+  caf_work_type varchar
+);
+-- Attribute values of a file: ma_file_ind 'M' matter (ma_matter its number), 'Q' enquiry (its enquiry
+-- number), 'C' entity (Client.cm_ID).
+CREATE TABLE IF NOT EXISTS Matter_Att_Values (
+  ma_ID integer PRIMARY KEY AUTOINCREMENT,
+  ma_act_date datetime,
+  ma_act_user varchar,
+  ma_amount decimal(15,2),
+  ma_caf_ID int,
+  ma_date datetime,
+  ma_entity varchar,
+  ma_field_id varchar,
+  ma_file_ind varchar,
+  ma_matter int,
+  ma_value varchar
+);
+CREATE VIEW IF NOT EXISTS VMatter_Att_Values AS
+  SELECT v.*, a.caf_data_type, a.caf_party FROM Matter_Att_Values v LEFT JOIN Work_Attribute a ON a.caf_ID = v.ma_caf_ID;
+CREATE TABLE IF NOT EXISTS Matter_Check_List (
+  mcl_ID integer PRIMARY KEY AUTOINCREMENT,
+  mcl_act_date datetime,
+  mcl_act_user varchar,
+  mcl_client_web_remarks varchar,
+  mcl_disb decimal(15,2),
+  mcl_done varchar,
+  mcl_event varchar,
+  mcl_fees decimal(15,2),
+  mcl_file_ind varchar,
+  mcl_matter int,
+  mcl_remarks varchar,
+  mcl_task varchar,
+  mcl_type varchar
+);
+-- Each save of a checklist item, as it was saved (usp_ma_clh_SearchbyFileNo).
+CREATE TABLE IF NOT EXISTS Matter_Check_List_His (
+  clh_ID integer PRIMARY KEY AUTOINCREMENT,
+  clh_mcl_ID int,
+  clh_file_ind varchar,
+  clh_matter int,
+  clh_type varchar,
+  clh_event varchar,
+  clh_task varchar,
+  clh_done varchar,
+  clh_remarks varchar,
+  clh_act_date datetime,
+  clh_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Events (
+  mpd_ID integer PRIMARY KEY AUTOINCREMENT,
+  mpd_act_date datetime,
+  mpd_act_usr varchar,
+  mpd_auto_flag varchar,
+  mpd_client_web_desc varchar,
+  mpd_condition varchar,
+  mpd_desc varchar,
+  mpd_details7 varchar,
+  mpd_event varchar,
+  mpd_event_flag varchar,
+  mpd_nest_event varchar,
+  mpd_nest_type varchar,
+  mpd_type varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Event_Tasks (
+  met_ID integer PRIMARY KEY AUTOINCREMENT,
+  met_act_date datetime,
+  met_act_usr varchar,
+  met_auto_flag varchar,
+  met_client_web_desc varchar,
+  met_desc varchar,
+  met_event varchar,
+  met_mandatory varchar,
+  met_script varchar,
+  met_task varchar,
+  met_type varchar
+);
+CREATE TABLE IF NOT EXISTS Hotdocs_Variables (
+  hdv_id integer PRIMARY KEY AUTOINCREMENT,
+  hdv_act_date datetime,
+  hdv_act_user varchar,
+  hdv_app_variable varchar,
+  hdv_app_variable_description varchar,
+  hdv_app_variable_options varchar,
+  hdv_app_variable_repeat_field varchar,
+  hdv_app_variable_type varchar,
+  hdv_directive varchar,
+  hdv_import varchar,
+  hdv_template varchar,
+  hdv_variable varchar
+);
+-- System variables of templates: the directive srvsys_getdata evaluates (an attribute field id of the file,
+-- or a column of its matter or client) and the prompt shown when it has no value.
+CREATE TABLE IF NOT EXISTS ZSysVar (
+  zsv_variable varchar PRIMARY KEY,
+  zsv_description varchar,
+  zsv_directive varchar,
+  zsv_warning_prompt varchar
+);
+CREATE TABLE IF NOT EXISTS Template_View (
+  tv_id integer PRIMARY KEY AUTOINCREMENT,
+  tv_act_date datetime,
+  tv_act_user varchar,
+  tv_directive varchar,
+  tv_event varchar,
+  tv_group varchar,
+  tv_hidden varchar,
+  tv_label varchar,
+  tv_resource_types varchar,
+  tv_seq int,
+  tv_system_types varchar,
+  tv_template varchar,
+  tv_template_mtm varchar,
+  tv_variable varchar
+);
+-- Case plans: the framework of a template, and the actions taken on a matter.
+CREATE TABLE IF NOT EXISTS Framework (
+  cf_id integer PRIMARY KEY AUTOINCREMENT,
+  cf_act_date datetime,
+  cf_act_user varchar,
+  cf_action_type varchar,
+  cf_action_value varchar,
+  cf_allow_bup varchar,
+  cf_blue_print_type varchar,
+  cf_bup_days int,
+  cf_bup_details varchar,
+  cf_bup_event varchar,
+  cf_bup_task varchar,
+  cf_bup_template varchar,
+  cf_colour1 varchar,
+  cf_colour2 varchar,
+  cf_desc varchar,
+  cf_details_code varchar,
+  cf_display_dir1 varchar,
+  cf_display_dir2 varchar,
+  cf_display_var1 varchar,
+  cf_display_var2 varchar,
+  cf_document_dir varchar,
+  cf_document_var varchar,
+  cf_expanded varchar,
+  cf_header varchar,
+  cf_header_type varchar,
+  cf_sub_type varchar,
+  cf_template varchar,
+  cf_type varchar,
+  cf_update1 varchar,
+  cf_update2 varchar,
+  cf_update_dir1 varchar,
+  cf_update_dir2 varchar,
+  cf_update_var1 varchar,
+  cf_update_var2 varchar
+);
+CREATE TABLE IF NOT EXISTS Action (
+  cp_id integer PRIMARY KEY AUTOINCREMENT,
+  cp_act_date datetime,
+  cp_act_user varchar,
+  cp_action_value varchar,
+  cp_bup_item_no varchar,
+  cp_details_code varchar,
+  cp_matter_no int,
+  cp_option varchar,
+  cp_other varchar,
+  cp_outcome_comment varchar,
+  cp_sub_type varchar,
+  cp_type varchar,
+  cp_variable varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Issues (
+  mis_issue_no integer PRIMARY KEY AUTOINCREMENT,
+  mis_act_date datetime,
+  mis_act_user varchar,
+  mis_action varchar,
+  mis_date datetime,
+  mis_details varchar,
+  mis_matter_no int,
+  mis_status varchar,
+  mis_status_date datetime,
+  mis_summary varchar,
+  mis_type varchar
+);
+-- Each saved state of a matter issue (mis_ID its own key); a review (srvupd_matter_issues1) adds one too.
+CREATE TABLE IF NOT EXISTS Matter_Issue_His (
+  mis_ID integer PRIMARY KEY AUTOINCREMENT,
+  mis_issue_no int,
+  mis_act_date datetime,
+  mis_act_user varchar,
+  mis_action varchar,
+  mis_date datetime,
+  mis_details varchar,
+  mis_matter_no int,
+  mis_status varchar,
+  mis_status_date datetime,
+  mis_summary varchar,
+  mis_type varchar,
+  mis_review_date datetime
+);
+-- Matter parties, PartyDataSet.VMatterParty1 (cmp_party_ind 'M' a matter's party).
+CREATE TABLE IF NOT EXISTS VMatterParty1 (
+  cmp_ID integer PRIMARY KEY AUTOINCREMENT,
+  cmp_act_date datetime,
+  cmp_act_usr varchar,
+  cmp_matter int,
+  cmp_party_ind varchar,
+  cmp_person varchar,
+  cmp_remarks varchar,
+  cmp_type varchar
+);
+-- People invited to attend to a matter, MatterAttendancesDataSet.Matter_Attendances.
+CREATE TABLE IF NOT EXISTS Matter_Attendances (
+  cmat_id integer PRIMARY KEY AUTOINCREMENT,
+  cmat_act_date datetime,
+  cmat_act_user varchar,
+  cmat_matter int,
+  cmat_person varchar,
+  cmat_remarks varchar,
+  cmat_status varchar,
+  cmat_status_date datetime
+);
+-- Archived (purged) matters, MatterArchiveDataSet.ArchiveMatters; the archive index of live matters is in
+-- Matter (cma_arch_no, cma_location, cma_destroy_date...).
+CREATE TABLE IF NOT EXISTS ArchiveMatters (
+  cmv_matter int PRIMARY KEY,
+  cmv_act_date datetime,
+  cmv_act_usr varchar,
+  cmv_arch_no int,
+  cmv_client varchar,
+  cmv_date_arc datetime,
+  cmv_date_cl datetime,
+  cmv_date_op datetime,
+  cmv_desc varchar,
+  cmv_destroy_date datetime,
+  cmv_destroy_date_actual datetime,
+  cmv_image_ref varchar,
+  cmv_location varchar,
+  cmv_missing varchar,
+  cmv_no_parts int,
+  cmv_office varchar,
+  cmv_review_date datetime
+);
+CREATE TABLE IF NOT EXISTS NewClient (
+  nce_id integer PRIMARY KEY AUTOINCREMENT,
+  nce_act_date datetime,
+  nce_act_user varchar,
+  nce_appointment_calendar varchar,
+  nce_appointment_id varchar,
+  nce_author varchar,
+  nce_client varchar,
+  nce_country varchar,
+  nce_country_code varchar,
+  nce_decline_remarks varchar,
+  nce_details varchar,
+  nce_email varchar,
+  nce_enq_inj_party varchar,
+  nce_enq_no int UNIQUE,
+  nce_est_fees decimal(15,2),
+  nce_first_names varchar,
+  nce_gender varchar,
+  nce_ins_date datetime,
+  nce_ins_user varchar,
+  nce_interview_assigned varchar,
+  nce_interview_date datetime,
+  nce_interview_remarks varchar,
+  nce_matter int,
+  nce_mobile_phone_number varchar,
+  nce_phone_number varchar,
+  nce_post_code varchar,
+  nce_proceed varchar,
+  nce_refer_code varchar,
+  nce_refer_remarks varchar,
+  nce_refer_type varchar,
+  nce_referred_to varchar,
+  nce_state varchar,
+  nce_status varchar,
+  nce_status_date datetime,
+  nce_street_address varchar,
+  nce_street_address_extra_info varchar,
+  nce_suburb varchar,
+  nce_surname varchar,
+  nce_title varchar,
+  nce_type varchar,
+  nce_wit varchar,
+  nce_work_unit varchar
+);
+-- Enquiries with the descriptions of their codes (parameters NT type, NS status, WU work unit, RC referral
+-- code) and of the people they name.
+CREATE VIEW IF NOT EXISTS VNew_Client_Enquiry AS
+  SELECT n.*, c.cm_name AS w_client_name, t.Par_Descript AS Type_Desc, s.Par_Descript AS Status_Desc,
+    w.Par_Descript AS Work_Unit_Desc, w.par_details_1 AS Work_Unit_Mask, n.nce_refer_type AS Referred_By_Type,
+    CASE n.nce_refer_type WHEN 'I' THEN rr.re_descript WHEN 'X' THEN rc.cm_name ELSE rp.Par_Descript END AS Referred_By_Desc,
+    a.re_descript AS Author_Name
+  FROM NewClient n
+  LEFT JOIN Client c ON c.cm_client_no = n.nce_client
+  LEFT JOIN Parameters t ON t.Par_Type = 'NT' AND t.Par_Code = n.nce_type
+  LEFT JOIN Parameters s ON s.Par_Type = 'NS' AND s.Par_Code = n.nce_status
+  LEFT JOIN Parameters w ON w.Par_Type = 'WU' AND w.Par_Code = n.nce_work_unit
+  LEFT JOIN Parameters rp ON rp.Par_Type = 'RC' AND rp.Par_Code = n.nce_refer_code
+  LEFT JOIN Resources rr ON rr.re_res_no = n.nce_refer_code
+  LEFT JOIN Client rc ON rc.cm_client_no = n.nce_refer_code
+  LEFT JOIN Resources a ON a.re_res_no = n.nce_author;
+CREATE TABLE IF NOT EXISTS FileAlerts (
+  al_id integer PRIMARY KEY AUTOINCREMENT,
+  al_act_date datetime,
+  al_act_user varchar,
+  al_details varchar,
+  al_file_ind varchar,
+  al_file_no int
+);
+-- Transactions of a debt collection matter (mdh_type 'D' the debt, 'P' a payment, 'I' interest, 'F' fees).
+CREATE TABLE IF NOT EXISTS DebtHistory (
+  mdh_id integer PRIMARY KEY AUTOINCREMENT,
+  mdh_act_date datetime,
+  mdh_act_user varchar,
+  mdh_amount decimal(15,2),
+  mdh_audit_no int,
+  mdh_collection_fees decimal(15,2),
+  mdh_date datetime,
+  mdh_details varchar,
+  mdh_matter int,
+  mdh_pno int,
+  mdh_ref_no varchar,
+  mdh_type varchar,
+  mdh_ybd datetime
+);
+CREATE TABLE IF NOT EXISTS ChargeRates (
+  mrc_id integer PRIMARY KEY AUTOINCREMENT,
+  mrc_act_code varchar,
+  mrc_act_date datetime,
+  mrc_act_user varchar,
+  mrc_date datetime,
+  mrc_old_rate decimal(15,2),
+  mrc_old_scale_rate decimal(15,2),
+  mrc_old_scale_rate_extra decimal(15,2),
+  mrc_rate decimal(15,2),
+  mrc_remarks varchar,
+  mrc_res_type varchar,
+  mrc_scale varchar,
+  mrc_scale_rate decimal(15,2),
+  mrc_scale_rate_extra decimal(15,2),
+  mrc_unit varchar
+);
+-- The archive index (MatterArchiveDataSet.ArchiveIndex): archived live matters (Matter with an archive number)
+-- and purged ones (ArchiveMatters, mai_purged 'Y').
+CREATE VIEW IF NOT EXISTS VMatter_Archive_Index AS
+  SELECT m.cma_matter AS mai_matter, m.cma_desc AS mai_desc, m.cma_client AS mai_client, c.cm_name AS mai_client_name,
+    CAST(m.cma_arch_no AS int) AS mai_arch_no, m.cma_location AS mai_location, m.cma_office AS mai_office, m.cma_date_cl AS mai_date_cl,
+    m.cma_destroy_date AS mai_destroy_date, m.cma_destroy_date_actual AS mai_destroy_date_actual, m.cma_missing AS mai_missing,
+    'N' AS mai_purged
+  FROM Matter m LEFT JOIN Client c ON c.cm_client_no = m.cma_client WHERE ifnull(m.cma_arch_no, '') NOT IN ('', '0')
+  UNION ALL
+  SELECT a.cmv_matter, a.cmv_desc, a.cmv_client, c.cm_name, a.cmv_arch_no, a.cmv_location, a.cmv_office, a.cmv_date_cl,
+    a.cmv_destroy_date, a.cmv_destroy_date_actual, a.cmv_missing, 'Y'
+  FROM ArchiveMatters a LEFT JOIN Client c ON c.cm_client_no = a.cmv_client;
+-- Resources, security, system and general (issue 33): resource skills, budget days, targets, unavailability,
+-- favourites, contacts and prior passwords; security records and program runs; distribution lists and processing
+-- options; menus, modules, programs with their parameters and layouts, user-defined queries; service templates;
+-- test modules, cases and results; the process and system logs, context help and the audit trail.
+-- Skills (attributes) of resources, ResAttributesDataSet.Resource_Attr.
+CREATE TABLE IF NOT EXISTS Resource_Attr (
+  rea_ID integer PRIMARY KEY AUTOINCREMENT,
+  rea_act_date datetime,
+  rea_act_user varchar,
+  rea_attr varchar,
+  rea_date datetime,
+  rea_remarks varchar,
+  rea_res_no varchar,
+  rea_type varchar
+);
+
+-- The firm's budget working days per period (1 to 13) of a financial year (rd_ybd), ResDaysDataSet.Resource_Days.
+CREATE TABLE IF NOT EXISTS Resource_Days (
+  rd_ID integer PRIMARY KEY AUTOINCREMENT,
+  rd_act_date datetime,
+  rd_act_usr varchar,
+  rd_bfwip_pc decimal,
+  rd_bud varchar,
+  rd_days_1 int,
+  rd_days_10 int,
+  rd_days_11 int,
+  rd_days_12 int,
+  rd_days_13 int,
+  rd_days_2 int,
+  rd_days_3 int,
+  rd_days_4 int,
+  rd_days_5 int,
+  rd_days_6 int,
+  rd_days_7 int,
+  rd_days_8 int,
+  rd_days_9 int,
+  rd_days_debtors decimal,
+  rd_days_wip decimal,
+  rd_default_leave int,
+  rd_default_units decimal,
+  rd_default_wo int,
+  rd_first_day_1 datetime,
+  rd_first_day_10 datetime,
+  rd_first_day_11 datetime,
+  rd_first_day_12 datetime,
+  rd_first_day_13 datetime,
+  rd_first_day_2 datetime,
+  rd_first_day_3 datetime,
+  rd_first_day_4 datetime,
+  rd_first_day_5 datetime,
+  rd_first_day_6 datetime,
+  rd_first_day_7 datetime,
+  rd_first_day_8 datetime,
+  rd_first_day_9 datetime,
+  rd_workdone_pc decimal,
+  rd_ybd datetime
+);
+
+-- Budgets (targets) of a resource for a financial year, ResTargetsDataSet.Resource_Targets.
+CREATE TABLE IF NOT EXISTS Resource_Targets (
+  rt_ID integer PRIMARY KEY AUTOINCREMENT,
+  rt_act_date datetime,
+  rt_act_rate decimal,
+  rt_act_usr varchar,
+  rt_bfwip_pc decimal,
+  rt_billing_template varchar,
+  rt_fixed varchar,
+  rt_gno_days int,
+  rt_gtarget decimal,
+  rt_gtotal_units decimal,
+  rt_no_days_1 int,
+  rt_no_days_10 int,
+  rt_no_days_11 int,
+  rt_no_days_12 int,
+  rt_no_days_13 int,
+  rt_no_days_2 int,
+  rt_no_days_3 int,
+  rt_no_days_4 int,
+  rt_no_days_5 int,
+  rt_no_days_6 int,
+  rt_no_days_7 int,
+  rt_no_days_8 int,
+  rt_no_days_9 int,
+  rt_op_wip decimal,
+  rt_rate decimal,
+  rt_res_no varchar,
+  rt_target_1 decimal,
+  rt_target_10 decimal,
+  rt_target_11 decimal,
+  rt_target_12 decimal,
+  rt_target_13 decimal,
+  rt_target_2 decimal,
+  rt_target_3 decimal,
+  rt_target_4 decimal,
+  rt_target_5 decimal,
+  rt_target_6 decimal,
+  rt_target_7 decimal,
+  rt_target_8 decimal,
+  rt_target_9 decimal,
+  rt_total_units_1 decimal,
+  rt_total_units_10 decimal,
+  rt_total_units_11 decimal,
+  rt_total_units_12 decimal,
+  rt_total_units_13 decimal,
+  rt_total_units_2 decimal,
+  rt_total_units_3 decimal,
+  rt_total_units_4 decimal,
+  rt_total_units_5 decimal,
+  rt_total_units_6 decimal,
+  rt_total_units_7 decimal,
+  rt_total_units_8 decimal,
+  rt_total_units_9 decimal,
+  rt_units_1 decimal,
+  rt_units_10 decimal,
+  rt_units_11 decimal,
+  rt_units_12 decimal,
+  rt_units_13 decimal,
+  rt_units_2 decimal,
+  rt_units_3 decimal,
+  rt_units_4 decimal,
+  rt_units_5 decimal,
+  rt_units_6 decimal,
+  rt_units_7 decimal,
+  rt_units_8 decimal,
+  rt_units_9 decimal,
+  rt_wip_1 decimal,
+  rt_wip_10 decimal,
+  rt_wip_11 decimal,
+  rt_wip_12 decimal,
+  rt_wip_13 decimal,
+  rt_wip_2 decimal,
+  rt_wip_3 decimal,
+  rt_wip_4 decimal,
+  rt_wip_5 decimal,
+  rt_wip_6 decimal,
+  rt_wip_7 decimal,
+  rt_wip_8 decimal,
+  rt_wip_9 decimal,
+  rt_wo_pc_1 decimal,
+  rt_wo_pc_10 decimal,
+  rt_wo_pc_11 decimal,
+  rt_wo_pc_12 decimal,
+  rt_wo_pc_13 decimal,
+  rt_wo_pc_2 decimal,
+  rt_wo_pc_3 decimal,
+  rt_wo_pc_4 decimal,
+  rt_wo_pc_5 decimal,
+  rt_wo_pc_6 decimal,
+  rt_wo_pc_7 decimal,
+  rt_wo_pc_8 decimal,
+  rt_wo_pc_9 decimal,
+  rt_workdone_pc decimal,
+  rt_ybd datetime
+);
+
+-- Days a resource is unavailable (leave) in a period of a financial year,
+-- ResUnavailabilityDataSet.Resource_Unavailability.
+CREATE TABLE IF NOT EXISTS Resource_Unavailability (
+  ru_ID integer PRIMARY KEY AUTOINCREMENT,
+  ru_act_date datetime,
+  ru_act_usr varchar,
+  ru_date_from datetime,
+  ru_date_to datetime,
+  ru_days decimal,
+  ru_pno int,
+  ru_remarks varchar,
+  ru_res_no varchar,
+  ru_type varchar,
+  ru_ybd datetime
+);
+
+-- A resource's favourites (files, programs, queries, web sites, saved searches) in their order,
+-- FavouritesDataSet.VFavourites.
+CREATE TABLE IF NOT EXISTS Favourites (
+  fav_id integer PRIMARY KEY AUTOINCREMENT,
+  fav_act_date datetime,
+  fav_act_user varchar,
+  fav_auto_open varchar,
+  fav_desc varchar,
+  fav_file_ind varchar,
+  fav_file_no varchar,
+  fav_order int,
+  fav_proc_no varchar,
+  fav_program varchar,
+  fav_res_no varchar,
+  fav_sss_id varchar,
+  fav_type varchar,
+  fav_website varchar
+);
+
+-- The client contacts of (confidential) resources, ResListDataSet.ResList.
+CREATE TABLE IF NOT EXISTS ResList (
+  rel_id integer PRIMARY KEY AUTOINCREMENT,
+  rel_act_date datetime,
+  rel_act_user varchar,
+  rel_client_no varchar,
+  rel_contact_type varchar,
+  rel_res_no varchar
+);
+
+-- The passwords (hashes) a resource had before, with the day they were set (srvre_prior_passwords).
+CREATE TABLE IF NOT EXISTS PriorPasswords (
+  re_res_no varchar NOT NULL,
+  re_password varchar,
+  re_date_pwc datetime
+);
+
+-- Security records of resources (sec_user_id). sec_type '0': the Windows login (sec_program, domain\user or
+-- user@domain); '1': the default user whose records apply too (sec_program); 'N': no login; 'U': the user matter
+-- (sec_program); 'Z': an option (sec_program); 'A': a licensed module seat (sec_label); 'P': a program the user may
+-- run (sec_program, a prg_code; sec_enquiry 'Y' for enquiry only); 'S': a matter security level the user may see
+-- (sec_program, a cma_sec_level; fn_GetSecurityClass). Searches return the default user in sec_def_user.
+CREATE TABLE IF NOT EXISTS Security (
+  sec_ID integer PRIMARY KEY AUTOINCREMENT,
+  sec_act_date datetime,
+  sec_act_user varchar,
+  sec_def_user varchar,
+  sec_enquiry varchar,
+  sec_label varchar,
+  sec_program varchar,
+  sec_type varchar,
+  sec_user_id varchar
+);
+
+-- Program runs (SecurityManager.AddProgramRunLog), SecurityDataSet.Program_Run_Log.
+CREATE TABLE IF NOT EXISTS Program_Run_Log (
+  prl_act_user varchar,
+  prl_computer_name varchar,
+  prl_desc varchar,
+  prl_domain varchar,
+  prl_end_date datetime,
+  prl_net_user_name varchar,
+  prl_prog_code varchar,
+  prl_sql varchar,
+  prl_start_date datetime,
+  prl_type varchar,
+  prl_version varchar
+);
+
+-- 0 and 1 as bit values: a procedure that answers a yes/no question selects its answer from here, so that it
+-- comes back typed as bit (an expression column would come back as int).
+CREATE TABLE IF NOT EXISTS Bit_Values (bit_value bit PRIMARY KEY);
+INSERT OR IGNORE INTO Bit_Values VALUES (0), (1);
+
+-- Distribution lists: the users (dl_userid) that a type of message (dl_type) goes to, as To, Cc or Bcc (dl_to_ind),
+-- DistributionListDataSet.DistributionList.
+CREATE TABLE IF NOT EXISTS Distribution_List (
+  dl_ID integer PRIMARY KEY AUTOINCREMENT,
+  dl_act_date datetime,
+  dl_to_ind varchar,
+  dl_type varchar,
+  dl_userid varchar
+);
+
+-- The processing options of the srvsys_zzm* procedures (ParametersManager.Get*Options), one row per option: its
+-- group (ACCT, BANK, COMPANY, MARKETING, MATTER, MISC, OFFICE, PAYROLL, WP), the bank, company or office it belongs
+-- to ('' for the firm), its name as the procedure returns it (w_...) and its value.
+CREATE TABLE IF NOT EXISTS Processing_Options (
+  po_group varchar NOT NULL,
+  po_key varchar NOT NULL,
+  po_name varchar NOT NULL,
+  po_value varchar,
+  po_act_user varchar,
+  po_act_date datetime,
+  PRIMARY KEY (po_group, po_key, po_name)
+);
+
+-- Menu entries: program mnu_prg_code in module mnu_module of menu mnu_menu, in order, MenusDataSet.ZMenus.
+CREATE TABLE IF NOT EXISTS ZMenus (
+  mnu_ID integer PRIMARY KEY AUTOINCREMENT,
+  mnu_act_date datetime,
+  mnu_act_user varchar,
+  mnu_hidden varchar,
+  mnu_menu varchar,
+  mnu_module varchar,
+  mnu_order int,
+  mnu_prg_code varchar
+);
+
+-- Modules of a menu (mod_menu), a tree through mod_parent, ModulesDataSet.ZModules.
+CREATE TABLE IF NOT EXISTS ZModules (
+  mod_id integer PRIMARY KEY AUTOINCREMENT,
+  mod_act_date datetime,
+  mod_act_user varchar,
+  mod_application varchar,
+  mod_code varchar,
+  mod_image int,
+  mod_internal varchar,
+  mod_menu varchar,
+  mod_module varchar,
+  mod_order int,
+  mod_parent varchar,
+  mod_prg_code varchar
+);
+
+-- Programs (prg_code) with their titles, user type and options, ProgramsDataSet.Programs.
+CREATE TABLE IF NOT EXISTS Programs (
+  prg_ID integer PRIMARY KEY AUTOINCREMENT,
+  prg_act_date datetime,
+  prg_act_user varchar,
+  prg_code varchar,
+  prg_help varchar,
+  prg_image varchar,
+  prg_internal varchar,
+  prg_options varchar,
+  prg_password varchar,
+  prg_program varchar,
+  prg_select varchar,
+  prg_title varchar,
+  prg_type varchar,
+  prg_user varchar
+);
+
+-- The parameters (prompts) of a program or a user-defined query (pp_prg_code), ProgramsDataSet.ProgramParameters
+-- and QueryDataset.QueryParameters.
+CREATE TABLE IF NOT EXISTS ProgramParameters (
+  pp_ID integer PRIMARY KEY AUTOINCREMENT,
+  pp_act_date datetime,
+  pp_act_user varchar,
+  pp_default varchar,
+  pp_help varchar,
+  pp_label varchar,
+  pp_options varchar,
+  pp_order varchar,
+  pp_prg_code varchar,
+  pp_token varchar,
+  pp_type varchar
+);
+
+-- The saved screen layout of a program, ProgramsDataSet.ProgramLayout.
+CREATE TABLE IF NOT EXISTS ProgramLayout (
+  pl_code varchar PRIMARY KEY,
+  pl_act_date datetime,
+  pl_act_user varchar,
+  pl_layout varchar
+);
+
+-- User-defined queries: SQL with its prompts (ProgramParameters under qp_proc_no), QueryDataset.UserQuery.
+CREATE TABLE IF NOT EXISTS UserQuery (
+  qp_id integer PRIMARY KEY AUTOINCREMENT,
+  qp_act_date datetime,
+  qp_act_user varchar,
+  qp_auto_height varchar,
+  qp_description varchar,
+  qp_format_data varchar,
+  qp_group varchar,
+  qp_menu varchar,
+  qp_menu_header varchar,
+  qp_options varchar,
+  qp_password varchar,
+  qp_powerBi_navigation_view varchar,
+  qp_proc_no varchar,
+  qp_prompt_parameters varchar,
+  qp_sql varchar,
+  qp_title varchar,
+  qp_website_view varchar
+);
+
+-- Service templates: the default units and expense type of a service code, ServiceTemplateDataSet.ServiceTemplates.
+CREATE TABLE IF NOT EXISTS ServiceTemplates (
+  sdt_ID integer PRIMARY KEY AUTOINCREMENT,
+  sdt_act_date datetime,
+  sdt_base varchar,
+  sdt_code varchar,
+  sdt_est_units decimal,
+  sdt_exp_type varchar,
+  sdt_par_type varchar,
+  sdt_remarks varchar
+);
+
+-- Test modules, cases, their parameters and results (TestManager), as TestDataSet names them.
+CREATE TABLE IF NOT EXISTS test_modules (
+  module_id integer PRIMARY KEY AUTOINCREMENT,
+  module_desc varchar,
+  module_name varchar
+);
+
+CREATE TABLE IF NOT EXISTS test_cases (
+  case_id integer PRIMARY KEY AUTOINCREMENT,
+  case_desc varchar,
+  case_manager varchar,
+  case_name varchar,
+  case_order int,
+  case_program varchar,
+  case_type varchar,
+  module_id int
+);
+
+CREATE TABLE IF NOT EXISTS test_parameters (
+  parameter_id integer PRIMARY KEY AUTOINCREMENT,
+  case_id int,
+  parameter_name varchar,
+  parameter_type varchar,
+  parameter_value varchar
+);
+
+CREATE TABLE IF NOT EXISTS test_results (
+  case_id int,
+  result_command varchar,
+  result_end_time datetime,
+  result_error_text varchar,
+  result_return_value varchar,
+  result_start_time datetime,
+  result_success_ind varchar,
+  result_id integer PRIMARY KEY AUTOINCREMENT
+);
+
+-- The process log (SystemManager.InsertLog): lines of text from a user, with the time.
+CREATE TABLE IF NOT EXISTS Process_Log (
+  pl_id integer PRIMARY KEY AUTOINCREMENT,
+  pl_userid varchar,
+  pl_text varchar,
+  pl_date datetime
+);
+
+-- Accounting and assets (issue 27), from here to the end: the asset register, standing journals, creditor vouchers,
+-- the matter trust ledger and its controlled funds, requisitions, the system log, receipts, bank deposit listings,
+-- investments, bills, instalments and the debtors ledger. x_act_date is the action date a save compares and renews.
+
+-- The fixed-asset register (AssetsDataSet: Assets, Purchase, Sale, and Depreciation as JournalManager's SQL names it,
+-- Asset_dep).
+CREATE TABLE IF NOT EXISTS Assets (
+  as_ID integer PRIMARY KEY AUTOINCREMENT,
+  as_act_date datetime,
+  as_act_usr varchar,
+  as_as_gl_acct varchar,
+  as_asset_no varchar NOT NULL UNIQUE,
+  as_bc_no varchar,
+  as_co varchar,
+  as_date_warranty datetime,
+  as_dep_gl_acct varchar,
+  as_dep_meth varchar,
+  as_dep_rate decimal(15,4),
+  as_desc varchar,
+  as_dlv varchar,
+  as_fault_contact varchar,
+  as_ins_policy varchar,
+  as_insure_date datetime,
+  as_insurer varchar,
+  as_location varchar,
+  as_min_dep_v decimal(15,2),
+  as_model_no varchar,
+  as_parent varchar,
+  as_part_no varchar,
+  as_policy_details varchar,
+  as_reg_no varchar,
+  as_replacement_date datetime,
+  as_sdesc varchar,
+  as_serial_no varchar,
+  as_type varchar,
+  as_warranty varchar
+);
+
+CREATE TABLE IF NOT EXISTS Asset_Purchase (
+  asp_id integer PRIMARY KEY AUTOINCREMENT,
+  asp_act_date datetime,
+  asp_act_usr varchar,
+  asp_asset_no varchar,
+  asp_purch_da datetime,
+  asp_purch_fr varchar,
+  asp_purch_pr decimal(15,2)
+);
+
+CREATE TABLE IF NOT EXISTS Asset_Sale (
+  ass_id integer PRIMARY KEY AUTOINCREMENT,
+  ass_acct_dep decimal(15,2),
+  ass_act_date datetime,
+  ass_act_usr varchar,
+  ass_asset_no varchar,
+  ass_cost_pr decimal(15,2),
+  ass_rec_dep decimal(15,2),
+  ass_sale_pol decimal(15,2),
+  ass_sold_da datetime,
+  ass_sold_pr decimal(15,2),
+  ass_sold_to varchar
+);
+
+CREATE TABLE IF NOT EXISTS Asset_dep (
+  asd_ID integer PRIMARY KEY AUTOINCREMENT,
+  asd_act_date datetime,
+  asd_act_usr varchar,
+  asd_asset_no varchar,
+  asd_audit_no int,
+  asd_date datetime,
+  asd_date_fr datetime,
+  asd_dep decimal(15,2),
+  asd_jrnl_no varchar,
+  asd_nar varchar,
+  asd_pno int,
+  asd_reversal_asd_id int,
+  asd_ybd datetime
+);
+
+-- Standing GL journals, StandingJournalDataSet.Journal (headers, glsh_*) and .Transactions (their lines, glsjt_*).
+CREATE TABLE IF NOT EXISTS Standing_Journal (
+  glsh_ID integer PRIMARY KEY AUTOINCREMENT,
+  glsh_act_date datetime,
+  glsh_act_user varchar,
+  glsh_amountc decimal(15,2),
+  glsh_amountd decimal(15,2),
+  glsh_basis varchar,
+  glsh_date_fi datetime,
+  glsh_date_lc datetime,
+  glsh_date_re datetime,
+  glsh_date_st datetime,
+  glsh_freq int,
+  glsh_freq_ind varchar,
+  glsh_jrnl_no varchar NOT NULL UNIQUE,
+  glsh_nar varchar,
+  glsh_ref_no varchar,
+  glsh_remarks varchar
+);
+
+CREATE TABLE IF NOT EXISTS Standing_Journal_Trans (
+  glsjt_ID integer PRIMARY KEY AUTOINCREMENT,
+  glsjt_acct_no varchar,
+  glsjt_act_date datetime,
+  glsjt_act_user varchar,
+  glsjt_amount decimal(15,2),
+  glsjt_jrnl_no varchar,
+  glsjt_mv_code varchar
+);
+
+-- Creditor vouchers, AccountsPayableDataSet.Voucher: csp_id is the voucher number (sequence VN), which the callers use
+-- as the voucher's id; csp_chq_no is the cheque (or direct deposit run) that paid it, 0 while unpaid; csp_hold 'Y'
+-- holds it from payment runs.
+CREATE TABLE IF NOT EXISTS Voucher (
+  csp_id integer PRIMARY KEY,
+  csp_abn varchar,
+  csp_act_date datetime,
+  csp_act_usr varchar,
+  csp_amount decimal(15,2),
+  csp_analysis varchar,
+  csp_bank_no varchar,
+  csp_chq_no int NOT NULL DEFAULT 0,
+  csp_client varchar,
+  csp_date datetime,
+  csp_details varchar,
+  csp_due_dat datetime,
+  csp_gst_paid decimal(15,2),
+  csp_manual varchar,
+  csp_particulars varchar,
+  csp_payee varchar,
+  csp_ref_no varchar,
+  csp_reference varchar,
+  csp_tax_file_no varchar,
+  csp_voucher int,
+  csp_office varchar,
+  csp_hold varchar NOT NULL DEFAULT 'N',
+  csp_paid_date datetime,
+  csp_paid_amount decimal(15,2),
+  csp_db_run int
+);
+
+-- The allocations of a voucher, AccountsPayableDataSet.Allocations (to a matter, a matter's trust fund or a GL account).
+CREATE TABLE IF NOT EXISTS Voucher_Allocations (
+  payd_ID integer PRIMARY KEY AUTOINCREMENT,
+  payd_act_dat datetime,
+  payd_act_usr varchar,
+  payd_amount decimal(15,2),
+  payd_audit_no int,
+  payd_bank_no varchar,
+  payd_date datetime,
+  payd_details varchar,
+  payd_exp_typ varchar,
+  payd_fund_no varchar,
+  payd_gl_acct varchar,
+  payd_gst_paid decimal(15,2),
+  payd_matter int,
+  payd_min int,
+  payd_od_ind varchar,
+  payd_pno int,
+  payd_po_id int,
+  payd_reduce_amt decimal(15,2),
+  payd_reduce_mc_id int,
+  payd_ref_no varchar,
+  payd_tr_type varchar,
+  payd_voucher int,
+  payd_ybd datetime
+);
+
+-- Matter trust ledger, MatterTrustFundsDataSet.History: receipts are credits (negative mt_amount), payments debits
+-- (positive), so a matter's balance is negative while it holds money and positive when overdrawn; mt_cl_date is when
+-- a receipt's funds clear.
+CREATE TABLE IF NOT EXISTS Trust_History (
+  mt_ID integer PRIMARY KEY AUTOINCREMENT,
+  mt_act_date datetime,
+  mt_act_user varchar,
+  mt_amount decimal(15,2),
+  mt_audit_no int,
+  mt_bnk_bal decimal(15,2),
+  mt_bnk_no varchar,
+  mt_cl_date datetime,
+  mt_date datetime,
+  mt_db_acct varchar,
+  mt_db_bank varchar,
+  mt_db_br varchar,
+  mt_db_name varchar,
+  mt_flag varchar,
+  mt_fund_no varchar,
+  mt_gst decimal(15,2),
+  mt_jrnl_no varchar,
+  mt_matter int,
+  mt_mrn varchar,
+  mt_name varchar,
+  mt_nar varchar,
+  mt_person_no varchar,
+  mt_pno int,
+  mt_ref_no varchar,
+  mt_source_no int,
+  mt_sys varchar,
+  mt_tr_type varchar,
+  mt_trt_bal decimal(15,2),
+  mt_voucher int,
+  mt_ybd datetime
+);
+
+-- Controlled (uncleared) trust funds per matter and fund: the amount not yet cleared and the date it clears
+-- (TrustManager.FundClearance).
+CREATE TABLE IF NOT EXISTS Trust_Control (
+  mtc_matter int NOT NULL,
+  mtc_fund_no varchar NOT NULL,
+  mtc_amount decimal(15,2) NOT NULL DEFAULT 0,
+  mtc_cl_date datetime,
+  PRIMARY KEY (mtc_matter, mtc_fund_no)
+);
+
+-- Trust requisitions, RequisitionDataSet.Requisition (keyed by the voucher number they reserve); a requisition
+-- is paid once tr_pay_date is set. tr_folio_no links it to its folio (usp_ma_trf_Update).
+CREATE TABLE IF NOT EXISTS Requisition (
+  tr_voucher_no integer PRIMARY KEY,
+  tr_abn_no varchar,
+  tr_act_date datetime,
+  tr_act_user varchar,
+  tr_amount decimal(15,2),
+  tr_bank_no varchar,
+  tr_date_required datetime,
+  tr_db_analysis varchar,
+  tr_db_particulars varchar,
+  tr_db_reference varchar,
+  tr_details varchar,
+  tr_disb_code varchar,
+  tr_fund_no varchar,
+  tr_gst decimal(15,2),
+  tr_ins_date datetime,
+  tr_ins_usr varchar,
+  tr_instructions varchar,
+  tr_matter_no int,
+  tr_media varchar,
+  tr_min int,
+  tr_pay_date datetime,
+  tr_pay_usr varchar,
+  tr_payee varchar,
+  tr_person_id varchar,
+  tr_reduce_mc_id int,
+  tr_reduce_to decimal(15,2),
+  tr_ref_no varchar,
+  tr_tax_file_no varchar,
+  tr_type varchar,
+  tr_folio_no int
+);
+
+-- The system log (SystemManager.InsertSystemLogMessage): application, data type, item id, action, message, flag.
+CREATE TABLE IF NOT EXISTS System_Log (
+  sl_id integer PRIMARY KEY AUTOINCREMENT,
+  sl_application varchar,
+  sl_data_type varchar,
+  sl_item_id int,
+  sl_action varchar,
+  sl_details varchar,
+  sl_flag varchar,
+  sl_date datetime,
+  sl_user varchar
+);
+
+-- The help topic of each form of the desktop client, ContextHelpDataSet.ContextHelp.
+CREATE TABLE IF NOT EXISTS ContextHelp (
+  hlp_form varchar PRIMARY KEY,
+  hlp_topic varchar
+);
+
+-- The audit trail (GeneralManager.GetAuditTrail): one row per change of a field of a record of an audited table
+-- (lm_audit 'Y' in ZLM_Properties): the table, the record's id (or key), when, who, the action, the field and its
+-- values before and after.
+CREATE TABLE IF NOT EXISTS AuditTrail (
+  at_audit_id integer PRIMARY KEY AUTOINCREMENT,
+  at_table varchar NOT NULL,
+  at_id int,
+  at_key varchar,
+  at_date datetime,
+  at_user varchar,
+  at_action varchar,
+  at_field varchar,
+  at_old_value varchar,
+  at_new_value varchar
+);
+
+-- Cash receipts, AccountsReceivableDataSet.Receipt: csr_rec_no is the receipt's transaction number (sequence CS),
+-- csr_prec_no the printed receipt's number; csr_bdl_id the bank deposit listing that banked it, csr_db_run the
+-- direct debit run that collects it (media 'D'), csr_reversed 'Y' once reversed.
+CREATE TABLE IF NOT EXISTS Receipt (
+  csr_id integer PRIMARY KEY AUTOINCREMENT,
+  csr_act_date datetime,
+  csr_act_usr varchar,
+  csr_amount decimal(15,2),
+  csr_bank_no varchar,
+  csr_chq_bank varchar,
+  csr_chq_loc varchar,
+  csr_cl_date datetime,
+  csr_client varchar,
+  csr_date datetime,
+  csr_drawer varchar,
+  csr_media varchar,
+  csr_office varchar,
+  csr_prec_no int,
+  csr_proc varchar,
+  csr_rec_no int,
+  csr_recd_fr varchar,
+  csr_rpf varchar,
+  csr_audit_no int,
+  csr_bdl_id int,
+  csr_db_run int,
+  csr_reversed varchar NOT NULL DEFAULT 'N'
+);
+
+-- The allocations of a receipt, AccountsReceivableDataSet.Allocations (to a matter's trust fund, a bill, a GL account
+-- or an investment), with the receipt's bank and transaction number.
+CREATE TABLE IF NOT EXISTS Receipt_Allocations (
+  cstd_ID integer PRIMARY KEY AUTOINCREMENT,
+  cstd_act_dat datetime,
+  cstd_act_usr varchar,
+  cstd_amount decimal(15,2),
+  cstd_apply_inv varchar,
+  cstd_audit_no int,
+  cstd_bank_no varchar,
+  cstd_date datetime,
+  cstd_details varchar,
+  cstd_gl_acct varchar,
+  cstd_matter int,
+  cstd_min int,
+  cstd_od_ind varchar,
+  cstd_pno int,
+  cstd_rec_no int,
+  cstd_tr_type varchar,
+  cstd_trust_fund varchar,
+  cstd_ybd datetime
+);
+
+-- Bank deposit listings (BankDepositListingDataSet.Bank_Deposit_Listings): one deposit of receipts into a bank; the
+-- receipts point at it (csr_bdl_id); bdl_folio_no is the folio that keeps its printed listing.
+CREATE TABLE IF NOT EXISTS Bank_Deposit_Listings (
+  bdl_id integer PRIMARY KEY AUTOINCREMENT,
+  bdl_bank_no varchar,
+  bdl_date datetime,
+  bdl_folio_no int,
+  bdl_act_user varchar,
+  bdl_act_date datetime
+);
+
+-- Matter trust investments, InvestmentRegisterDataSet.Investments (cmic_amount, the invested amount, is the sum of the
+-- investment's history), and their transactions, InvestmentRegisterDataSet.History.
+CREATE TABLE IF NOT EXISTS Investments (
+  cmi_id integer PRIMARY KEY AUTOINCREMENT,
+  cmi_acct_nam varchar,
+  cmi_acct_no varchar,
+  cmi_act_date datetime,
+  cmi_act_usr varchar,
+  cmi_bank varchar,
+  cmi_date_inv datetime,
+  cmi_details varchar,
+  cmi_int_rate decimal(15,4),
+  cmi_mat_date datetime,
+  cmi_matter int,
+  cmi_min int,
+  cmi_other_investor varchar,
+  cmi_pay_acc_nam varchar,
+  cmi_pay_acc_no varchar,
+  cmi_pay_type varchar,
+  cmi_person varchar,
+  cmi_tax_no varchar,
+  cmi_tax_no2 varchar,
+  cmi_type varchar,
+  cmic_amount decimal(15,2),
+  UNIQUE (cmi_matter, cmi_min)
+);
+
+CREATE TABLE IF NOT EXISTS Investment_History (
+  cmih_ID integer PRIMARY KEY AUTOINCREMENT,
+  cmih_act_dat datetime,
+  cmih_act_usr varchar,
+  cmih_amount decimal(15,2),
+  cmih_audit_no int,
+  cmih_authorised_by varchar,
+  cmih_bal decimal(15,2),
+  cmih_credited varchar,
+  cmih_date datetime,
+  cmih_db_acct varchar,
+  cmih_db_name varchar,
+  cmih_details varchar,
+  cmih_jrnl_no varchar,
+  cmih_matter int,
+  cmih_min int,
+  cmih_pno int,
+  cmih_print varchar,
+  cmih_ref_no varchar,
+  cmih_tr_type varchar,
+  cmih_ybd datetime,
+  cmih_flag varchar
+);
+
+-- Bills (open items) of matters, MatterInvoicesDataSet.OpenItem: moi_ref_no the bill number, moi_balance what is
+-- still owed (debits less credits), moi_billing_entity the debtor.
+CREATE TABLE IF NOT EXISTS OpenItem (
+  moi_id integer PRIMARY KEY AUTOINCREMENT,
+  moi_act_date datetime,
+  moi_act_user varchar,
+  moi_amounts_1 decimal(15,2),
+  moi_amounts_2 decimal(15,2),
+  moi_amounts_3 decimal(15,2),
+  moi_balance decimal(15,2),
+  moi_billing_entity varchar,
+  moi_cr_date datetime,
+  moi_credits_1 decimal(15,2),
+  moi_credits_2 decimal(15,2),
+  moi_credits_3 decimal(15,2),
+  moi_date datetime,
+  moi_deb_ac varchar,
+  moi_gst_amount decimal(15,2),
+  moi_gst_credit decimal(15,2),
+  moi_int_date datetime,
+  moi_matter int,
+  moi_notice_amount decimal(15,2),
+  moi_notice_date datetime,
+  moi_notice_no int,
+  moi_payment_remarks varchar,
+  moi_ref_no varchar,
+  moi_status varchar,
+  moi_status_date datetime,
+  moi_total_credits decimal(15,2),
+  moi_total_debits decimal(15,2),
+  moi_trf_matter int
+);
+
+-- Instalment arrangements for paying bills, MatterInvoicesDataSet.Installment (one per matter and bill).
+CREATE TABLE IF NOT EXISTS Installment (
+  ins_ID integer PRIMARY KEY AUTOINCREMENT,
+  ins_act_date datetime,
+  ins_act_user varchar,
+  ins_dd_reference varchar,
+  ins_first_installment decimal(15,2),
+  ins_ins_bf decimal(15,2),
+  ins_installment decimal(15,2),
+  ins_last_pay_date datetime,
+  ins_matter int,
+  ins_ref_no varchar,
+  ins_remarks varchar,
+  ins_repayments int,
+  ins_start_date datetime
+);
+
+-- The debtors ledger of matters, BillHistoryDataSet.BillHistory: bills, adjustments (debtors journals), reversals and
+-- transfers, each against a bill (mb_apply_inv); mb_flag 'X' leaves a transaction off statements.
+CREATE TABLE IF NOT EXISTS Bill_History (
+  mb_ID integer PRIMARY KEY AUTOINCREMENT,
+  mb_act_date datetime,
+  mb_act_user varchar,
+  mb_amount decimal(15,2),
+  mb_apply_inv varchar,
+  mb_audit_no int,
+  mb_bank_no varchar,
+  mb_bill_seq int,
+  mb_billing_entity varchar,
+  mb_date datetime,
+  mb_deb_ac varchar,
+  mb_flag varchar,
+  mb_gl_acct varchar,
+  mb_jrnl_no varchar,
+  mb_matter int,
+  mb_nar varchar,
+  mb_person_no varchar,
+  mb_pno int,
+  mb_prec_no int,
+  mb_ref_no varchar,
+  mb_sys varchar,
+  mb_tr_type varchar,
+  mb_trf_matter int,
+  mb_voucher int,
+  mb_ybd datetime
+);
+
+-- Matters (issue 29, MatterManager): per-matter control counters, draft bills, references, services and their
+-- components, the transit register, recurring charges with their allocations, benchmarks, estimated
 -- disbursements, status history and the folios filed with a bill. Each holds the columns of the typed DataSet table
--- it is named after; x_act_date is the action date a save compares and renews. Bills (OpenItem), the debtors ledger
--- (Bill_History), investments (Investments, cmic_amount the sum of its Investment_History) and the trust ledger
--- (Trust_History: receipts negative, payments positive; Trust_Control the uncleared funds) are defined as issue 27
--- (accounting) defines them, the parties of matters (VMatterParty1) as issue 30 (matter work) does.
+-- it is named after; x_act_date is the action date a save compares and renews. Bills (OpenItem), the debtors
+-- ledger (Bill_History), investments and the trust ledger (Trust_History: receipts negative, payments positive)
+-- are issue 27's tables, matter parties (VMatterParty1) and attendances issue 30's.
 CREATE TABLE IF NOT EXISTS MatterControl (
   cmac_matter int PRIMARY KEY,
   cmac_no_inx int NOT NULL DEFAULT 0,
@@ -762,63 +2243,6 @@ CREATE TABLE IF NOT EXISTS DraftBill (
   mdb_ref_no varchar,
   mdb_trust_cr decimal(15,2)
 );
-CREATE TABLE IF NOT EXISTS Bill_History (
-  mb_ID integer PRIMARY KEY AUTOINCREMENT,
-  mb_act_date datetime,
-  mb_act_user varchar,
-  mb_amount decimal(15,2),
-  mb_apply_inv varchar,
-  mb_audit_no int,
-  mb_bank_no varchar,
-  mb_bill_seq int,
-  mb_billing_entity varchar,
-  mb_date datetime,
-  mb_deb_ac varchar,
-  mb_flag varchar,
-  mb_gl_acct varchar,
-  mb_jrnl_no varchar,
-  mb_matter int,
-  mb_nar varchar,
-  mb_person_no varchar,
-  mb_pno int,
-  mb_prec_no int,
-  mb_ref_no varchar,
-  mb_sys varchar,
-  mb_tr_type varchar,
-  mb_trf_matter int,
-  mb_voucher int,
-  mb_ybd datetime
-);
-CREATE TABLE IF NOT EXISTS OpenItem (
-  moi_id integer PRIMARY KEY AUTOINCREMENT,
-  moi_act_date datetime,
-  moi_act_user varchar,
-  moi_amounts_1 decimal(15,2),
-  moi_amounts_2 decimal(15,2),
-  moi_amounts_3 decimal(15,2),
-  moi_balance decimal(15,2),
-  moi_billing_entity varchar,
-  moi_cr_date datetime,
-  moi_credits_1 decimal(15,2),
-  moi_credits_2 decimal(15,2),
-  moi_credits_3 decimal(15,2),
-  moi_date datetime,
-  moi_deb_ac varchar,
-  moi_gst_amount decimal(15,2),
-  moi_gst_credit decimal(15,2),
-  moi_int_date datetime,
-  moi_matter int,
-  moi_notice_amount decimal(15,2),
-  moi_notice_date datetime,
-  moi_notice_no int,
-  moi_payment_remarks varchar,
-  moi_ref_no varchar,
-  moi_status varchar,
-  moi_status_date datetime,
-  moi_total_credits decimal(15,2),
-  moi_total_debits decimal(15,2),
-  moi_trf_matter int
-);
 CREATE TABLE IF NOT EXISTS bill_folio (
   mbf_ref_no varchar NOT NULL,
   mbf_folio_no int NOT NULL,
@@ -835,16 +2259,6 @@ CREATE TABLE IF NOT EXISTS MatterReferences (
   cmrf_ref varchar,
   cmrf_remarks varchar,
   cmrf_type varchar
-);
-CREATE TABLE IF NOT EXISTS Matter_Attendances (
-  cmat_id integer PRIMARY KEY AUTOINCREMENT,
-  cmat_act_date datetime,
-  cmat_act_user varchar,
-  cmat_matter int,
-  cmat_person varchar,
-  cmat_remarks varchar,
-  cmat_status varchar,
-  cmat_status_date datetime
 );
 CREATE TABLE IF NOT EXISTS MatterServices (
   ms_id integer PRIMARY KEY AUTOINCREMENT,
@@ -879,53 +2293,6 @@ CREATE TABLE IF NOT EXISTS MatterComponents (
   mcc_rate decimal(15,2),
   mcc_remarks varchar,
   mcc_service_no int
-);
-CREATE TABLE IF NOT EXISTS Investments (
-  cmi_id integer PRIMARY KEY AUTOINCREMENT,
-  cmi_acct_nam varchar,
-  cmi_acct_no varchar,
-  cmi_act_date datetime,
-  cmi_act_usr varchar,
-  cmi_bank varchar,
-  cmi_date_inv datetime,
-  cmi_details varchar,
-  cmi_int_rate decimal(15,4),
-  cmi_mat_date datetime,
-  cmi_matter int,
-  cmi_min int,
-  cmi_other_investor varchar,
-  cmi_pay_acc_nam varchar,
-  cmi_pay_acc_no varchar,
-  cmi_pay_type varchar,
-  cmi_person varchar,
-  cmi_tax_no varchar,
-  cmi_tax_no2 varchar,
-  cmi_type varchar,
-  cmic_amount decimal(15,2),
-  UNIQUE (cmi_matter, cmi_min)
-);
-CREATE TABLE IF NOT EXISTS Investment_History (
-  cmih_ID integer PRIMARY KEY AUTOINCREMENT,
-  cmih_act_dat datetime,
-  cmih_act_usr varchar,
-  cmih_amount decimal(15,2),
-  cmih_audit_no int,
-  cmih_authorised_by varchar,
-  cmih_bal decimal(15,2),
-  cmih_credited varchar,
-  cmih_date datetime,
-  cmih_db_acct varchar,
-  cmih_db_name varchar,
-  cmih_details varchar,
-  cmih_jrnl_no varchar,
-  cmih_matter int,
-  cmih_min int,
-  cmih_pno int,
-  cmih_print varchar,
-  cmih_ref_no varchar,
-  cmih_tr_type varchar,
-  cmih_ybd datetime,
-  cmih_flag varchar
 );
 CREATE TABLE IF NOT EXISTS Transit_Reg (
   cmt_id integer PRIMARY KEY AUTOINCREMENT,
@@ -1022,55 +2389,6 @@ CREATE TABLE IF NOT EXISTS Matter_Status_History (
   msh_file_no int,
   msh_start_date datetime,
   msh_status varchar
-);
-CREATE TABLE IF NOT EXISTS Trust_History (
-  mt_ID integer PRIMARY KEY AUTOINCREMENT,
-  mt_act_date datetime,
-  mt_act_user varchar,
-  mt_amount decimal(15,2),
-  mt_audit_no int,
-  mt_bnk_bal decimal(15,2),
-  mt_bnk_no varchar,
-  mt_cl_date datetime,
-  mt_date datetime,
-  mt_db_acct varchar,
-  mt_db_bank varchar,
-  mt_db_br varchar,
-  mt_db_name varchar,
-  mt_flag varchar,
-  mt_fund_no varchar,
-  mt_gst decimal(15,2),
-  mt_jrnl_no varchar,
-  mt_matter int,
-  mt_mrn varchar,
-  mt_name varchar,
-  mt_nar varchar,
-  mt_person_no varchar,
-  mt_pno int,
-  mt_ref_no varchar,
-  mt_source_no int,
-  mt_sys varchar,
-  mt_tr_type varchar,
-  mt_trt_bal decimal(15,2),
-  mt_voucher int,
-  mt_ybd datetime
-);
-CREATE TABLE IF NOT EXISTS Trust_Control (
-  mtc_matter int NOT NULL,
-  mtc_fund_no varchar NOT NULL,
-  mtc_amount decimal(15,2) NOT NULL DEFAULT 0,
-  mtc_cl_date datetime,
-  PRIMARY KEY (mtc_matter, mtc_fund_no)
-);
-CREATE TABLE IF NOT EXISTS VMatterParty1 (
-  cmp_ID integer PRIMARY KEY AUTOINCREMENT,
-  cmp_act_date datetime,
-  cmp_act_usr varchar,
-  cmp_matter int,
-  cmp_party_ind varchar,
-  cmp_person varchar,
-  cmp_remarks varchar,
-  cmp_type varchar
 );
 
 -- The matter search view (the code's SQL names it, MatterManager.SearchByWorkAttributes): each matter with its
