@@ -445,9 +445,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Matter
                     break;
                 case DataRowState.Deleted:
                     // The row is marked Deleted, so its field values cannot be read as current
-                    // values. AcceptChanges detaches it from the table, which is why it runs
-                    // before cma_matter and cma_act_date are read.
-                    dr.AcceptChanges();
+                    // values. RejectChanges restores them, which is why it runs before cma_matter
+                    // and cma_act_date are read.
+                    dr.RejectChanges();
                     DeleteMatter(GeneralManager.GetDeleteDataSet(dr.cma_matter, dr.cma_act_date, actUser), trans);
                     // The Deleted branch returns the matter number itself, not a value read back
                     // from the procedure.
