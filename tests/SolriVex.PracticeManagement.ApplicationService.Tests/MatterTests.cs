@@ -91,9 +91,11 @@ public class MatterTests
         Assert.Contains("is not closed", Refusal(() => _manager.ReOpenMatter(29001, "I29L")));
         Assert.Contains("does not exist", Refusal(() => _manager.ReOpenMatter(29999, "I29L")));
 
-        var gone = _manager.GetMatter(29002).Matters[0];
-        _manager.DeleteMatter(GeneralManager.GetDeleteDataSet(29002, gone.cma_act_date, "I29P"));
+        var gone = _manager.GetMatter(29002);
+        gone.Matters[0].Delete();
+        Assert.Equal(29002, _manager.UpdateMatters(gone, "I29P"));
         Assert.Empty(_manager.GetMatter(29002).Matters);
+        Assert.Contains("changed or deleted", Refusal(() => _manager.DeleteMatter(GeneralManager.GetDeleteDataSet(29002, DateTime.Today, "I29P"))));
         Assert.Throws<ServiceException>(() => _manager.GetMatter(29003, "NONE"));
     }
 
