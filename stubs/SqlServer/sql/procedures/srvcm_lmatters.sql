@@ -1,7 +1,7 @@
 -- Stand-in for the database procedure: a user's recent matters, most recent activity first (columns "Matter No",
--- "Matter Re", "Client Name", "Client", "Last Activity"): the matters they recorded costs on, with w_recent_only not 'Y'
--- also the open matters they are the lawyer of, and with w_include_workunit 'Y' the open matters of their work unit
--- (Resources.re_office). At most w_top.
+-- "Matter Re", "Client Name", "Client", "Last Activity"): the matters they recorded costs on, with w_recent_only not
+-- 'Y' also the open matters they are the lawyer of, and with w_include_workunit 'Y' the open matters of their work
+-- unit (Resources.re_office). At most w_top.
 -- @w_login_user varchar
 -- @w_check_parameter varchar
 -- @w_recent_only varchar

@@ -1,5 +1,6 @@
 -- Stand-in for the database procedure: the archived matters (an archive number) numbered from p_archive_from up, by
--- archive number, that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner) (at most p_max_records; 0 no limit).
+-- archive number, that the user may see (its security level in p_sec_levels, or private ('$') to the user as its
+-- lawyer or partner) (at most p_max_records; 0 no limit).
 -- @p_archive_from int
 -- @p_max_records int = 0
 -- @p_sec_levels varchar

@@ -1,5 +1,6 @@
--- Stand-in for the database procedure: the matters opened between two dates (inclusive) that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner), by date
--- opened (at most p_max_records; 0 no limit).
+-- Stand-in for the database procedure: the matters opened between two dates (inclusive) that the user may see (its
+-- security level in p_sec_levels, or private ('$') to the user as its lawyer or partner), by date opened (at most
+-- p_max_records; 0 no limit).
 -- @p_date_from datetime
 -- @p_date_to datetime
 -- @p_max_records int = 0

@@ -1,6 +1,7 @@
 -- Stand-in for the database procedure: the matters of an entity - as their client (p_entity_type CLIENT), else as a
--- party (VMatterParty1) - whose description is like p_cma_desc, open, closed or all (p_option, its first letter O, C,
--- else all), that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner) (at most p_max_records; 0 no limit).
+-- party (VMatterParty1) - whose description is like p_cma_desc, open, closed or all (p_option, its first letter O,
+-- C, else all), that the user may see (its security level in p_sec_levels, or private ('$') to the user as its
+-- lawyer or partner) (at most p_max_records; 0 no limit).
 -- @p_cma_client varchar
 -- @p_cma_desc varchar
 -- @p_option varchar

@@ -1,8 +1,9 @@
--- Stand-in for the database procedure: a lawyer's matters, open, closed or all (p_option O, C, else all), opened on or after
--- p_cma_date_op (NULL: any), of a work type (empty: any), that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner); with p_trust 'Y' only those holding trust money,
--- p_unbilled_bal 'Y' those with unbilled costs, p_debtor_bal 'Y' those with bills owing, p_trust_transfers 'Y' those
--- holding trust money while bills are owing; p_wip and p_disb (above 0) the least unbilled fees and disbursements.
--- At most p_max_records (0 no limit).
+-- Stand-in for the database procedure: a lawyer's matters, open, closed or all (p_option O, C, else all), opened on
+-- or after p_cma_date_op (NULL: any), of a work type (empty: any), that the user may see (its security level in
+-- p_sec_levels, or private ('$') to the user as its lawyer or partner); with p_trust 'Y' only those holding trust
+-- money, p_unbilled_bal 'Y' those with unbilled costs, p_debtor_bal 'Y' those with bills owing, p_trust_transfers
+-- 'Y' those holding trust money while bills are owing; p_wip and p_disb (above 0) the least unbilled fees and
+-- disbursements. At most p_max_records (0 no limit).
 -- @p_cma_ppl varchar
 -- @p_option varchar
 -- @p_cma_date_op datetime

@@ -1,6 +1,6 @@
--- Stand-in for the database procedure: a lawyer's matters, open, closed or all (p_status O, C, else all), of a client
--- (empty: any) and with a description containing p_cma_desc (empty: any), that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner) (at most p_max_records; 0 no
--- limit).
+-- Stand-in for the database procedure: a lawyer's matters, open, closed or all (p_status O, C, else all), of a
+-- client (empty: any) and with a description containing p_cma_desc (empty: any), that the user may see (its security
+-- level in p_sec_levels, or private ('$') to the user as its lawyer or partner) (at most p_max_records; 0 no limit).
 -- @p_cma_ppl varchar
 -- @p_status varchar
 -- @p_cma_client varchar

@@ -1,5 +1,6 @@
--- Stand-in for the database procedure: the matters in p_list (numbers, comma separated) that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner), by number
--- (at most p_max_records; 0 no limit).
+-- Stand-in for the database procedure: the matters in p_list (numbers, comma separated) that the user may see (its
+-- security level in p_sec_levels, or private ('$') to the user as its lawyer or partner), by number (at most
+-- p_max_records; 0 no limit).
 -- @p_list varchar
 -- @p_max_records int = 0
 -- @p_sec_levels varchar

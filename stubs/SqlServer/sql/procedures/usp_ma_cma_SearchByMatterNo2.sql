@@ -1,5 +1,6 @@
--- Stand-in for the database procedure: the matters numbered from p_cma_matter up that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner), by number, from the
--- matter search view (at most p_max_records; 0 no limit).
+-- Stand-in for the database procedure: the matters numbered from p_cma_matter up that the user may see (its security
+-- level in p_sec_levels, or private ('$') to the user as its lawyer or partner), by number, from the matter search
+-- view (at most p_max_records; 0 no limit).
 -- @p_cma_matter int
 -- @p_max_records int = 0
 -- @p_sec_levels varchar

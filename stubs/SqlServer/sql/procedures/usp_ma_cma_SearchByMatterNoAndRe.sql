@@ -1,5 +1,6 @@
 -- Stand-in for the database procedure: the matters whose number starts with p_search or whose description holds its
--- words in order, open, closed or all (p_option O, C, else all), that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner) (at most p_max_records; 0 no limit).
+-- words in order, open, closed or all (p_option O, C, else all), that the user may see (its security level in
+-- p_sec_levels, or private ('$') to the user as its lawyer or partner) (at most p_max_records; 0 no limit).
 -- p_for_omnisearch changes nothing in the rows (the caller fills another table with them).
 -- @p_search varchar
 -- @p_option varchar

@@ -1,6 +1,7 @@
 -- Stand-in for the database procedure: the matters whose description holds the words of p_search in order (with
 -- p_action 'Full' the client's name or the matter number may hold them instead), of a client (empty: any), open,
--- closed or all (p_option O, C, else all), that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner) (at most p_max_records; 0 no limit).
+-- closed or all (p_option O, C, else all), that the user may see (its security level in p_sec_levels, or private
+-- ('$') to the user as its lawyer or partner) (at most p_max_records; 0 no limit).
 -- @p_search varchar
 -- @p_option varchar
 -- @p_client varchar

@@ -1,6 +1,6 @@
--- Stand-in for the database procedure: the matters with a reference of type p_cmrf_type equal to p_cmrf_ref
--- (p_match 'Y') or containing it, open, closed or all (p_option O, C, else all), that the user may see (its security level in p_sec_levels, or private ('$') to the user as its lawyer or partner) (at most p_max_records;
--- 0 no limit).
+-- Stand-in for the database procedure: the matters with a reference of type p_cmrf_type equal to p_cmrf_ref (p_match
+-- 'Y') or containing it, open, closed or all (p_option O, C, else all), that the user may see (its security level in
+-- p_sec_levels, or private ('$') to the user as its lawyer or partner) (at most p_max_records; 0 no limit).
 -- @p_cmrf_type varchar
 -- @p_cmrf_ref varchar
 -- @p_match varchar

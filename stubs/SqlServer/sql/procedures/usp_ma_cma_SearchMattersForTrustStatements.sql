@@ -1,9 +1,9 @@
--- Stand-in for the database procedure: the matters due a trust statement (MatterDataSet.MattersForTrustStatements): with
--- a trust ledger opened before p_ledger_opened_before, and closed with no statement since (when
--- p_no_statement_since_matter_close is 'Y'), or with no statement since p_no_statement_since_date and transactions after
--- p_transactions_since_statement_after and after the last statement, or with a zero balance and transactions after
--- p_zero_balance_transactions_after. The ledger does not mark EFT transactions, so p_exclude_eft_only leaves none out.
--- At most p_max_records (0 no limit).
+-- Stand-in for the database procedure: the matters due a trust statement (MatterDataSet.MattersForTrustStatements):
+-- with a trust ledger opened before p_ledger_opened_before, and closed with no statement since (when
+-- p_no_statement_since_matter_close is 'Y'), or with no statement since p_no_statement_since_date and transactions
+-- after p_transactions_since_statement_after and after the last statement, or with a zero balance and transactions
+-- after p_zero_balance_transactions_after. The ledger does not mark EFT transactions, so p_exclude_eft_only leaves
+-- none out. At most p_max_records (0 no limit).
 -- @p_no_statement_since_matter_close varchar
 -- @p_no_statement_since_date datetime
 -- @p_ledger_opened_before datetime

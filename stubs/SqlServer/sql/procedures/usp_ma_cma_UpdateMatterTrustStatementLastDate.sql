@@ -1,6 +1,6 @@
--- Stand-in for the database procedure: records the date of a matter's last trust statement (Matter.cma_trust_stmt_date):
--- p_statement_date, or the matter's close date when p_set_date_to_closed_date is 'Y' and the matter is closed.
--- Error 50000 when the matter does not exist.
+-- Stand-in for the database procedure: records the date of a matter's last trust statement
+-- (Matter.cma_trust_stmt_date): p_statement_date, or the matter's close date when p_set_date_to_closed_date is 'Y'
+-- and the matter is closed. Error 50000 when the matter does not exist.
 -- @p_matter_no int
 -- @p_set_date_to_closed_date varchar
 -- @p_statement_date datetime

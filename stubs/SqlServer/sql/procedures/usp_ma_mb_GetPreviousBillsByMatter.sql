@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: the bills of a matter, latest first (at most p_max_records; 0 no limit): number,
--- date, debtor, what each billed (fees, disbursements, GST, total), what was paid and what is owed.
+-- Stand-in for the database procedure: the bills of a matter, latest first (at most p_max_records; 0 no limit):
+-- number, date, debtor, what each billed (fees, disbursements, GST, total), what was paid and what is owed.
 -- @p_matter int
 -- @p_max_records int = 0
 SELECT moi_ref_no, moi_date, moi_billing_entity, moi_amounts_1 AS fees, moi_amounts_2 AS disbursements, moi_gst_amount AS gst,
