@@ -275,7 +275,8 @@ CREATE TABLE IF NOT EXISTS Matter (
   cma_trt_bank varchar,
   cma_upfront_payment varchar,
   cma_wip_limit decimal(15,2),
-  cma_work_typ varchar
+  cma_work_typ varchar,
+  cma_trust_stmt_date datetime -- the date of the last trust statement (MatterManager.SetTrustStatementLastDate)
 );
 
 -- The folio register, FoliosDataSet.Folios (Folio_No from sequence FO); its file lies in Folios_Storage.
@@ -2862,3 +2863,246 @@ LEFT JOIN Parameters ty ON ty.Par_Type = 'R1' AND ty.Par_Code = rf_type
 LEFT JOIN Parameters sy ON sy.Par_Type = 'R3' AND sy.Par_Code = rf_system
 LEFT JOIN Parameters ve ON ve.Par_Type = 'RF' AND ve.Par_Code = rf_version
 LEFT JOIN Parameters ra ON ra.Par_Type = 'RF' AND ra.Par_Code = rf_release_as;
+
+-- Matters (issue 29, MatterManager): per-matter control counters, draft bills, references, services and their
+-- components, the transit register, recurring charges with their allocations, benchmarks, estimated
+-- disbursements, status history and the folios filed with a bill. Each holds the columns of the typed DataSet table
+-- it is named after; x_act_date is the action date a save compares and renews. Bills (OpenItem), the debtors
+-- ledger (Bill_History), investments and the trust ledger (Trust_History: receipts negative, payments positive)
+-- are issue 27's tables, matter parties (VMatterParty1) and attendances issue 30's.
+CREATE TABLE IF NOT EXISTS MatterControl (
+  cmac_matter int PRIMARY KEY,
+  cmac_no_inx int NOT NULL DEFAULT 0,
+  cmac_trt_tot decimal(15,2) NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS DraftBill (
+  mdb_matter_no int PRIMARY KEY,
+  mdb_act_date datetime,
+  mdb_act_user varchar,
+  mdb_bill_basis varchar,
+  mdb_bill_entity varchar,
+  mdb_bill_opt varchar,
+  mdb_date datetime,
+  mdb_date_disb datetime,
+  mdb_date_on_bill datetime,
+  mdb_disbursement decimal(15,2),
+  mdb_fee decimal(15,2),
+  mdb_fee_nar7 varchar,
+  mdb_fee_nar_rtf varbinary,
+  mdb_final varchar,
+  mdb_gst decimal(15,2),
+  mdb_instructions varchar,
+  mdb_print varchar,
+  mdb_print_trust varchar,
+  mdb_prop_disbursement decimal(15,2),
+  mdb_prop_fee decimal(15,2),
+  mdb_prop_inc_gst varchar,
+  mdb_raise_refund varchar,
+  mdb_raise_transfer varchar,
+  mdb_ref_no varchar,
+  mdb_trust_cr decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS bill_folio (
+  mbf_ref_no varchar NOT NULL,
+  mbf_folio_no int NOT NULL,
+  mbf_act_date datetime,
+  mbf_act_user varchar,
+  PRIMARY KEY (mbf_ref_no, mbf_folio_no)
+);
+CREATE TABLE IF NOT EXISTS MatterReferences (
+  cmrf_id integer PRIMARY KEY AUTOINCREMENT,
+  cmrf_act_date datetime,
+  cmrf_act_usr varchar,
+  cmrf_details7 varchar,
+  cmrf_matter int,
+  cmrf_ref varchar,
+  cmrf_remarks varchar,
+  cmrf_type varchar
+);
+CREATE TABLE IF NOT EXISTS MatterServices (
+  ms_id integer PRIMARY KEY AUTOINCREMENT,
+  ms_act_date datetime,
+  ms_act_user varchar,
+  ms_code varchar,
+  ms_completed datetime,
+  ms_cst_dis decimal(15,2),
+  ms_cst_fee decimal(15,2),
+  ms_date datetime,
+  ms_details varchar,
+  ms_est_completed datetime,
+  ms_est_dis decimal(15,2),
+  ms_est_fee decimal(15,2),
+  ms_grant_bal decimal(15,2),
+  ms_lawyer varchar,
+  ms_matter int,
+  ms_service_no int,
+  UNIQUE (ms_matter, ms_service_no)
+);
+CREATE TABLE IF NOT EXISTS MatterComponents (
+  mcc_id integer PRIMARY KEY AUTOINCREMENT,
+  mcc_act_date datetime,
+  mcc_act_user varchar,
+  mcc_base varchar,
+  mcc_est_amount decimal(15,2),
+  mcc_est_units decimal(15,2),
+  mcc_exp_type varchar,
+  mcc_gst decimal(15,2),
+  mcc_matter int,
+  mcc_par_type varchar,
+  mcc_rate decimal(15,2),
+  mcc_remarks varchar,
+  mcc_service_no int
+);
+CREATE TABLE IF NOT EXISTS Transit_Reg (
+  cmt_id integer PRIMARY KEY AUTOINCREMENT,
+  cmt_act_date datetime,
+  cmt_act_usr varchar,
+  cmt_action varchar,
+  cmt_amount decimal(15,2),
+  cmt_audit_no int,
+  cmt_date_pd datetime,
+  cmt_date_rec datetime,
+  cmt_details varchar,
+  cmt_drawer varchar,
+  cmt_from varchar,
+  cmt_matter int,
+  cmt_media varchar,
+  cmt_min_f int,
+  cmt_min_r int,
+  cmt_mrn int,
+  cmt_paid_to varchar,
+  cmt_reference varchar
+);
+CREATE TABLE IF NOT EXISTS Recurring_Ch (
+  rc_ID integer PRIMARY KEY AUTOINCREMENT,
+  rc_act_date datetime,
+  rc_act_user varchar,
+  rc_amount decimal(15,2),
+  rc_comments varchar,
+  rc_date_fi datetime,
+  rc_date_lc datetime,
+  rc_date_re datetime,
+  rc_date_st datetime,
+  rc_dd_ref varchar,
+  rc_details varchar,
+  rc_exp_type varchar,
+  rc_final_amount decimal(15,2),
+  rc_freq int,
+  rc_freq_ind varchar,
+  rc_initial_amount decimal(15,2),
+  rc_matter int,
+  rc_supplier varchar,
+  rc_tr_type varchar
+);
+CREATE TABLE IF NOT EXISTS Recurring_Ch_Allocations (
+  rca_id integer PRIMARY KEY AUTOINCREMENT,
+  rca_act_date datetime,
+  rca_act_user varchar,
+  rca_final_amount decimal(15,2),
+  rca_initial_amount decimal(15,2),
+  rca_rc_id int,
+  rca_recurring_amount decimal(15,2),
+  rca_resource varchar
+);
+CREATE TABLE IF NOT EXISTS Bench_Mark_Header (
+  bh_id integer PRIMARY KEY AUTOINCREMENT,
+  bh_act_date datetime,
+  bh_act_user varchar,
+  bh_code varchar UNIQUE,
+  bh_days int,
+  bh_description varchar,
+  bh_measure_group varchar,
+  bh_size varchar,
+  bh_status varchar,
+  bh_work_type varchar
+);
+CREATE TABLE IF NOT EXISTS Bench_Mark_Detail (
+  bd_id integer PRIMARY KEY AUTOINCREMENT,
+  bd_act_date datetime,
+  bd_act_user varchar,
+  bd_code varchar,
+  bd_disbursement decimal(15,2),
+  bd_event varchar,
+  bd_event_seq int,
+  bd_no_days int,
+  bd_template_type varchar,
+  bd_work_value decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS Matter_Est_Disbursements (
+  mde_id integer PRIMARY KEY AUTOINCREMENT,
+  mde_act_date datetime,
+  mde_act_user varchar,
+  mde_amount decimal(15,2),
+  mde_code varchar,
+  mde_file_ind varchar,
+  mde_file_no int,
+  mde_remarks varchar,
+  mde_units decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS Matter_Status_History (
+  msh_id integer PRIMARY KEY AUTOINCREMENT,
+  msh_act_date datetime,
+  msh_act_user varchar,
+  msh_end_date datetime,
+  msh_file_ind varchar,
+  msh_file_no int,
+  msh_start_date datetime,
+  msh_status varchar
+);
+
+-- The matter search view (the code's SQL names it, MatterManager.SearchByWorkAttributes): each matter with its
+-- control figures (cmac_*: unbilled and billed fees and disbursements, debtors, bills, trust money held, last
+-- activity) and the descriptions of its codes and people (wt_*); the matter searches read it too. Figures that no
+-- table here keeps are NULL.
+CREATE VIEW IF NOT EXISTS VMatter5 AS
+SELECT m.*,
+  NULL AS cmac_act_cost, NULL AS cmac_act_date, NULL AS cmac_advance_bal, NULL AS cmac_bar_os,
+  NULL AS cmac_bill_seq,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type = 'D') AS cmac_cst_dis,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type NOT IN ('D', 'AD')) AS cmac_cst_fee,
+  NULL AS cmac_cst_wo, NULL AS cmac_deb_ac, NULL AS cmac_deb_bf,
+  (SELECT ifnull(sum(moi_balance), 0) FROM OpenItem WHERE moi_matter = m.cma_matter) AS cmac_deb_tot,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type = 'D' AND h.mc_bill_flag = 'B') AS cmac_dis_billed,
+  NULL AS cmac_dis_date, NULL AS cmac_fee_date,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type NOT IN ('D', 'AD') AND h.mc_bill_flag = 'B') AS cmac_fees_billed,
+  NULL AS cmac_grant, NULL AS cmac_grant_adv, NULL AS cmac_id_cost, NULL AS cmac_int_date,
+  (SELECT ifnull(sum(moi_total_debits), 0) FROM OpenItem WHERE moi_matter = m.cma_matter) AS cmac_inv_tot,
+  (SELECT max(h.mc_date) FROM Cost_History h WHERE h.mc_matter = m.cma_matter) AS cmac_last_activity,
+  NULL AS cmac_last_advance, NULL AS cmac_last_service, NULL AS cmac_last_tr_receipt,
+  (SELECT max(h.mc_date) FROM Cost_History h WHERE h.mc_matter = m.cma_matter) AS cmac_last_trans,
+  NULL AS cmac_lst_act, NULL AS cmac_lst_date,
+  m.cma_matter AS cmac_matter,
+  (SELECT count(*) FROM OpenItem WHERE moi_matter = m.cma_matter) AS cmac_no_inv,
+  ifnull(mc.cmac_no_inx, 0) AS cmac_no_inx,
+  NULL AS cmac_nxt_act, NULL AS cmac_nxt_date, NULL AS cmac_op_trt, NULL AS cmac_part_no, NULL AS cmac_tr_ccd,
+  (SELECT -ifnull(sum(mt_amount), 0) FROM Trust_History WHERE mt_matter = m.cma_matter) AS cmac_trt_tot,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type = 'D' AND ifnull(h.mc_bill_flag, '') = '') AS cmac_wip_dis,
+  (SELECT ifnull(sum(h.mc_amount), 0) FROM Cost_History h WHERE h.mc_matter = m.cma_matter AND h.mc_tr_type NOT IN ('D', 'AD') AND ifnull(h.mc_bill_flag, '') = '') AS cmac_wip_fees,
+  NULL AS cmac_xfr_tot,
+  (SELECT ifnull(sum(moi_balance), 0) FROM OpenItem WHERE moi_matter = m.cma_matter) AS cmac_os_deb,
+  NULL AS cmac_os_interest, NULL AS cmac_dd_int_date, NULL AS wt_actual_fees, NULL AS wt_bill_matter,
+  NULL AS wt_cleared_funds,
+  c.cm_name AS wt_client_name,
+  (SELECT cm_name FROM Client WHERE cm_client_no = m.cma_contact_id) AS wt_contact_name,
+  c.cm_credit_status AS wt_credit_status,
+  m.cma_deb_flag AS wt_deb_flag,
+  (SELECT cm_name FROM Client WHERE cm_client_no = coalesce(nullif(m.cma_bill_entity, ''), m.cma_client)) AS wt_debtor_name,
+  (SELECT count(*) FROM DraftBill WHERE mdb_matter_no = m.cma_matter) AS wt_draft_bill_count,
+  NULL AS wt_event_desc,
+  c.cm_file_no AS wt_file_no,
+  m.cma_master AS wt_master,
+  NULL AS wt_mtm_template, NULL AS wt_notes,
+  (SELECT Par_Descript FROM Parameters WHERE Par_Type = 'WU' AND Par_Code = m.cma_office) AS wt_of_desc,
+  (SELECT re_descript FROM Resources WHERE re_res_no = m.cma_partner) AS wt_partner_desc,
+  NULL AS wt_pc_complete,
+  (SELECT re_descript FROM Resources WHERE re_res_no = m.cma_ppl) AS wt_ppl_desc,
+  NULL AS wt_template,
+  CASE WHEN (SELECT -ifnull(sum(mt_amount), 0) FROM Trust_History WHERE mt_matter = m.cma_matter) > 0 THEN 'Y' ELSE 'N' END AS wt_trust_flag,
+  NULL AS wt_trust_trans, NULL AS wt_variance,
+  (SELECT Par_Descript FROM Parameters WHERE Par_Type = 'WT' AND Par_Code = m.cma_work_typ) AS wt_wt_desc,
+  NULL AS wt_sub_status, NULL AS wt_fees_profitability,
+  (SELECT ifnull(sum(mde_amount), 0) FROM Matter_Est_Disbursements WHERE mde_file_ind = 'M' AND mde_file_no = m.cma_matter) AS wt_est_disb,
+  NULL AS wt_disb_variance, NULL AS cmac_act_costd, NULL AS wt_disb_profitability
+FROM Matter m
+LEFT JOIN MatterControl mc ON mc.cmac_matter = m.cma_matter
+LEFT JOIN Client c ON c.cm_client_no = m.cma_client;
