@@ -644,8 +644,9 @@ CREATE TABLE IF NOT EXISTS pp_stp_reports (
   stp_response text
 );
 
--- The pay event data of an STP report (srvpp_get_stp_payevent_data, 2018 layout): one table per result set, as
--- PayrollDataSet names the columns, each row keyed by the report's stp_id.
+-- The pay event data of an STP report (srvpp_get_stp_payevent_data, 2018 layout; the 2020 layout's columns at the
+-- ends and its tables in the block of issue 35): one table per result set, as PayrollDataSet names the columns,
+-- each row keyed by the report's stp_id.
 CREATE TABLE IF NOT EXISTS pp_stp_payevent (
   stp_id int NOT NULL,
   AmendmentI varchar,
@@ -668,7 +669,9 @@ CREATE TABLE IF NOT EXISTS pp_stp_payevent (
   SoftwareInformationBusinessManagementSystemId varchar,
   StateOrTerritoryC varchar,
   TelephoneMinimalN varchar,
-  TotalGrossPaymentsWithholdingA decimal(18,2)
+  TotalGrossPaymentsWithholdingA decimal(18,2),
+  TotalChildSupportGarnisheeA decimal(18,2),
+  TotalChildSupportWithholdingA decimal(18,2)
 );
 CREATE TABLE IF NOT EXISTS pp_stp_payevent_emp (
   stp_id int NOT NULL,
@@ -705,7 +708,16 @@ CREATE TABLE IF NOT EXISTS pp_stp_payevent_emp (
   UnusedAnnualOrLongServiceLeavePaymentLumpSumDA decimal(18,2),
   UnusedAnnualOrLongServiceLeavePaymentLumpSumEA decimal(18,2),
   WorkplaceFeesA decimal(18,2),
-  WorkplaceGivingA decimal(18,2)
+  WorkplaceGivingA decimal(18,2),
+  AustralianBusinessNumberId varchar,
+  CessationTypeC varchar,
+  ChildSupportGarnisheeA decimal(18,2),
+  ChildSupportWithholdingA decimal(18,2),
+  EmploymentBasisCode varchar,
+  GrossBonusesAndCommissionsA decimal(18,2),
+  OvertimePaymentA decimal(18,2),
+  TaxOffsetClaimTotalA decimal(18,2),
+  TaxTreatmentC varchar
 );
 CREATE TABLE IF NOT EXISTS pp_stp_auditno (
   stp_id int NOT NULL,
@@ -1290,3 +1302,263 @@ CREATE VIEW IF NOT EXISTS VMatter_Archive_Index AS
   SELECT a.cmv_matter, a.cmv_desc, a.cmv_client, c.cm_name, a.cmv_arch_no, a.cmv_location, a.cmv_office, a.cmv_date_cl,
     a.cmv_destroy_date, a.cmv_destroy_date_actual, a.cmv_missing, 'Y'
   FROM ArchiveMatters a LEFT JOIN Client c ON c.cm_client_no = a.cmv_client;
+
+-- Payroll (issue 35): employees (EmployeeDataSet.Employee, em_emp_no the key) with their bank accounts, history,
+-- standard deductions, leave register (Leave_Reg) and superannuation register (Super_Reg); timesheets: a pay's
+-- header in Earn_Hist (ehp_bank and ehp_pay_no name it), its pay items and allowances in Earn_Tran_Det (etd_pay_code
+-- 'H' pay, 'A' allowance), deductions in Earn_Tran_Ded and termination payments in Earn_Termination; Tax_Scale
+-- holds the withholding formula of each tax scale; the 2020 layout's extra tables of STP reports. x_act_date is the
+-- action date a save compares and renews.
+CREATE TABLE IF NOT EXISTS Employee (
+  em_id integer PRIMARY KEY AUTOINCREMENT,
+  em_emp_no varchar NOT NULL UNIQUE,
+  em_act_date datetime,
+  em_act_usr varchar,
+  em_add1 varchar,
+  em_add2 varchar,
+  em_add3 varchar,
+  em_award varchar,
+  em_benefits varchar,
+  em_birth_da datetime,
+  em_br_dept varchar,
+  em_cessation_type varchar,
+  em_ch_name varchar,
+  em_cl varchar,
+  em_country varchar,
+  em_country_code varchar,
+  em_dep_all decimal(15,2),
+  em_ee_sup decimal(15,2),
+  em_email_address varchar,
+  em_er_sup decimal(15,2),
+  em_file_no int,
+  em_fund_no varchar,
+  em_gc varchar,
+  em_gl_acct varchar,
+  em_gl_acct2 varchar,
+  em_gl_acct3 varchar,
+  em_gl_acct4 varchar,
+  em_gl_acct5 varchar,
+  em_gl_pc decimal(15,2),
+  em_gl_pc2 decimal(15,2),
+  em_gl_pc3 decimal(15,2),
+  em_gl_pc4 decimal(15,2),
+  em_gl_pc5 decimal(15,2),
+  em_hire_da datetime,
+  em_image_folio varchar,
+  em_job_class varchar,
+  em_kin_add1 varchar,
+  em_kin_add2 varchar,
+  em_kin_bus varchar,
+  em_kin_mobile varchar,
+  em_kin_postcode varchar,
+  em_kin_prv varchar,
+  em_med_cd varchar,
+  em_method varchar,
+  em_mobile_no varchar,
+  em_ms varchar,
+  em_next_kin varchar,
+  em_period varchar,
+  em_phone varchar,
+  em_position varchar,
+  em_post_code varchar,
+  em_rate decimal(15,4),
+  em_rdo_amt decimal(15,2),
+  em_rdo_hrs decimal(15,2),
+  em_re_employ varchar,
+  em_sacrifice decimal(15,2),
+  em_sal_eff_date datetime,
+  em_salary decimal(15,2),
+  em_sec_level varchar,
+  em_sex varchar,
+  em_state varchar,
+  em_super_agree varchar,
+  em_super_gl_acct varchar,
+  em_super_no varchar,
+  em_surname varchar,
+  em_tax_no varchar,
+  em_tax_scale varchar,
+  em_term_da datetime,
+  em_term_reas varchar,
+  em_units decimal(15,2),
+  em_user_id varchar,
+  em_zone_all decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS EmployeeBankAccounts (
+  emb_id integer PRIMARY KEY AUTOINCREMENT,
+  emb_emp_no varchar NOT NULL,
+  emb_act_date datetime,
+  emb_act_user varchar,
+  emb_db_acct varchar,
+  emb_db_amount varchar,
+  emb_db_bank varchar,
+  emb_db_branch varchar,
+  emb_db_name varchar,
+  emb_seq varchar
+);
+CREATE TABLE IF NOT EXISTS EmployeeHistory (
+  eh_ID integer PRIMARY KEY AUTOINCREMENT,
+  eh_act_date datetime,
+  eh_act_usr varchar,
+  eh_code varchar,
+  eh_date datetime,
+  eh_emp_no varchar NOT NULL,
+  eh_nar varchar,
+  eh_provider varchar,
+  eh_type varchar,
+  eh_units decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS Standard_Allow_Deduct (
+  est_id integer PRIMARY KEY AUTOINCREMENT,
+  est_act_date datetime,
+  est_act_user varchar,
+  est_amt decimal(15,2),
+  est_emp_no varchar NOT NULL,
+  est_ref_no varchar,
+  est_remarks varchar,
+  est_type varchar
+);
+-- Leave register: elr_tr_type 'A' accrual, 'T' taken, 'J' adjustment; elr_hours signed (taken negative); elr_bal_lv the
+-- employee's balance of that leave type after the entry.
+CREATE TABLE IF NOT EXISTS Leave_Reg (
+  elr_ID integer PRIMARY KEY AUTOINCREMENT,
+  elr_act_date datetime,
+  elr_act_usr varchar,
+  elr_amount decimal(15,2),
+  elr_audit_no int,
+  elr_bal_lv decimal(15,2),
+  elr_bank varchar,
+  elr_date datetime,
+  elr_emp_no varchar NOT NULL,
+  elr_hours decimal(15,2),
+  elr_nar varchar,
+  elr_pay_no int,
+  elr_tr_type varchar,
+  elr_type varchar
+);
+CREATE TABLE IF NOT EXISTS Super_Reg (
+  es_ID integer PRIMARY KEY AUTOINCREMENT,
+  es_act_date datetime,
+  es_act_usr varchar,
+  es_amount decimal(15,2),
+  es_audit_no int,
+  es_date datetime,
+  es_emp_no varchar NOT NULL,
+  es_nar varchar,
+  es_ord_pay decimal(15,2),
+  es_ord_units decimal(15,2),
+  es_ref_no varchar,
+  es_type varchar,
+  es_ybd datetime
+);
+-- A pay (timesheet): ehp_proc 'Y' once its pay is calculated for good; ehp_weeks the weeks it pays; ehp_ybd the payroll
+-- year it falls in (Parameters PP/YB).
+CREATE TABLE IF NOT EXISTS Earn_Hist (
+  ehp_id integer PRIMARY KEY AUTOINCREMENT,
+  ehp_act_date datetime,
+  ehp_act_usr varchar,
+  ehp_audit_no int,
+  ehp_bank varchar NOT NULL,
+  ehp_chq_no int,
+  ehp_chq_no1 varchar,
+  ehp_chq_no2 varchar,
+  ehp_chq_no3 varchar,
+  ehp_chq_no4 varchar,
+  ehp_date datetime,
+  ehp_date_from datetime,
+  ehp_date_to datetime,
+  ehp_ded decimal(15,2),
+  ehp_emp_no varchar NOT NULL,
+  ehp_etp varchar,
+  ehp_gross decimal(15,2),
+  ehp_method varchar,
+  ehp_nett decimal(15,2),
+  ehp_ord_pay decimal(15,2),
+  ehp_ot_pay decimal(15,2),
+  ehp_oth_pay decimal(15,2),
+  ehp_pay_no int NOT NULL,
+  ehp_proc varchar,
+  ehp_tax decimal(15,2),
+  ehp_tax_flag varchar,
+  ehp_weeks decimal(15,2),
+  ehp_ybd datetime,
+  UNIQUE (ehp_bank, ehp_pay_no)
+);
+CREATE TABLE IF NOT EXISTS Earn_Tran_Det (
+  etd_id integer PRIMARY KEY AUTOINCREMENT,
+  etd_act_date datetime,
+  etd_act_usr varchar,
+  etd_bank varchar NOT NULL,
+  etd_gl_acct varchar,
+  etd_gross decimal(15,2),
+  etd_lv_from datetime,
+  etd_lv_to datetime,
+  etd_pay_code varchar,
+  etd_pay_no int NOT NULL,
+  etd_rate decimal(15,4),
+  etd_remarks varchar,
+  etd_tax_flag varchar,
+  etd_units decimal(15,2)
+);
+CREATE TABLE IF NOT EXISTS Earn_Tran_Ded (
+  etdd_ID integer PRIMARY KEY AUTOINCREMENT,
+  etdd_act_date datetime,
+  etdd_act_user varchar,
+  etdd_amt decimal(15,2),
+  etdd_bank_no varchar NOT NULL,
+  etdd_code varchar,
+  etdd_pay_no int NOT NULL,
+  etdd_ref_no varchar,
+  etdd_remarks varchar,
+  etdd_tax_flag varchar
+);
+CREATE TABLE IF NOT EXISTS Earn_Termination (
+  etp_id integer PRIMARY KEY AUTOINCREMENT,
+  etp_act_date datetime,
+  etp_act_user varchar,
+  etp_bank varchar NOT NULL,
+  etp_death_benefit varchar,
+  etp_death_benefit_type varchar,
+  etp_part_earlier_year varchar,
+  etp_pay_no int NOT NULL,
+  etp_transitional varchar
+);
+-- Withholding of tax scale ts_scale (Employee.em_tax_scale) for weekly earnings below ts_limit: ts_a x weekly earnings
+-- less ts_b, in whole dollars.
+CREATE TABLE IF NOT EXISTS Tax_Scale (
+  ts_scale varchar NOT NULL,
+  ts_limit decimal(15,2) NOT NULL,
+  ts_a decimal(15,4) NOT NULL,
+  ts_b decimal(15,4) NOT NULL,
+  PRIMARY KEY (ts_scale, ts_limit)
+);
+CREATE TABLE IF NOT EXISTS pp_stp_paidleave (
+  stp_id int NOT NULL,
+  EmpNo varchar,
+  PaymentA decimal(18,2),
+  TypeC varchar
+);
+CREATE TABLE IF NOT EXISTS pp_stp_salarysacrifice (
+  stp_id int NOT NULL,
+  EmpNo varchar,
+  PaymentA decimal(18,2),
+  TypeC varchar
+);
+CREATE TABLE IF NOT EXISTS pp_stp_lumpsums (
+  stp_id int NOT NULL,
+  EmpNo varchar,
+  FinancialY int,
+  PaymentsA decimal(18,2),
+  TypeC varchar
+);
+CREATE TABLE IF NOT EXISTS pp_stp_fringebenefits (
+  stp_id int NOT NULL,
+  A decimal(18,2),
+  EmpNo varchar,
+  FringeBenefitsReportableExemptionC varchar
+);
+CREATE TABLE IF NOT EXISTS pp_stp_superannuation (
+  stp_id int NOT NULL,
+  EmpNo varchar,
+  EmployerContributionsYearToDateA decimal(18,2),
+  EntitlementTypeC varchar
+);
