@@ -1417,8 +1417,8 @@ CREATE TABLE IF NOT EXISTS Standard_Allow_Deduct (
   est_remarks varchar,
   est_type varchar
 );
--- Leave register: elr_tr_type 'A' accrual, 'T' taken, 'J' adjustment; elr_hours signed (taken negative); elr_bal_lv the
--- employee's balance of that leave type after the entry.
+-- Leave register: elr_tr_type 'A' accrual, 'T' taken (its hours count against the balance), others adjustments;
+-- elr_bal_lv the employee's balance of that leave type (elr_type) after the entry.
 CREATE TABLE IF NOT EXISTS Leave_Reg (
   elr_ID integer PRIMARY KEY AUTOINCREMENT,
   elr_act_date datetime,
