@@ -3672,15 +3672,16 @@ namespace SolriVex.PracticeManagement.ApplicationService.Employee
                    "w_ehp_pay_no", PayNo));
                 sp.Parameters.Add(new Sql.Tokens.Parameter(
                    "w_final", Final));
-                // The output totals start at 0 and the message holds up to 1024 characters.
+                // The output totals start at 0 (money, so the cents come back) and the message holds
+                // up to 1024 characters.
                 sp.Parameters.Add(new Sql.Tokens.Parameter(
-                   "w_gross", 0, ParameterDirection.Output));
+                   "w_gross", 0M, ParameterDirection.Output, DbType.Currency));
                 sp.Parameters.Add(new Sql.Tokens.Parameter(
-                    "w_calc_tax", 0, ParameterDirection.Output));
+                    "w_calc_tax", 0M, ParameterDirection.Output, DbType.Currency));
                 sp.Parameters.Add(new Sql.Tokens.Parameter(
-                    "w_deduct", 0, ParameterDirection.Output));
+                    "w_deduct", 0M, ParameterDirection.Output, DbType.Currency));
                 sp.Parameters.Add(new Sql.Tokens.Parameter(
-                    "w_nett", 0, ParameterDirection.Output));
+                    "w_nett", 0M, ParameterDirection.Output, DbType.Currency));
                 sp.Parameters.Add(new Sql.Tokens.Parameter(
                     "w_message", "", ParameterDirection.Output, 1024));
 
