@@ -95,6 +95,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Assert.Equal("I35M1", _manager.GetEmpMasterRecord("I35U1").Employee[0].em_emp_no);
             Assert.Equal(new[] { "I35M1", "I35M2" }, _manager.SearchByEmployeeNo("I35M", "", "I35", 0).Employee.Select(r => r.em_emp_no));
             Assert.Equal("I35M1", _manager.ResolveFileNo(_manager.ResolveEmployeeNo("I35M1")));
+            Assert.Equal(2, _manager.GetPrintData("I35M1,I35M2").FormData.Rows.Count);
 
             var stale = (EmployeeDataSet)read.Copy();
             read.Employee[0].em_position = "Clerk";
@@ -193,6 +194,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Employee("I35P1", "Page", e => e.em_er_sup = 11.5m);
             Employee("I35P2", "Pike", e => e.em_term_da = new DateTime(2024, 7, 1));
             int pay = Timesheet("I35P1", new DateTime(2024, 7, 14), 2, ("H", 76, 40.13m, 0), ("A", 0, 0, 50), ("D", 0, 0, 30));
+            _db.Execute("INSERT INTO Cost_History (mc_ppl, mc_date, mc_units, mc_matter) VALUES ('I35P1', '2024-07-02 00:00:00.000', 6, 35001), ('I35P1', '2024-07-03 00:00:00.000', 7.5, 35001), ('I35P1', '2024-07-20 00:00:00.000', 3, 35001)");
+            Assert.Equal(2, _manager.SearchTimeEntries("I35P1", new DateTime(2024, 7, 1), new DateTime(2024, 7, 14)).VCost_History6.Rows.Count);
             var saved = _manager.GetTimesheetData("I35", pay);
             Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { saved.EarningsHistory.Count, saved.EarningsPay.Count, saved.EarningsAllowances.Count, saved.EarningsDeductions.Count });
             _manager.ValidateTimesheetHeader("SAVE", "I35", 0, "I35P2", new DateTime(2024, 7, 14), "E", 0, out var message);
