@@ -127,7 +127,7 @@ namespace SolriVex.Litigation.DataLayer
 			{
 				connection.Open();
 
-				StoredProcedure storedProcedure = new StoredProcedure("srvls_lscourt", connection);
+				StoredProcedure storedProcedure = new StoredProcedure("srvls_import_lm", connection);
 
 				storedProcedure.AddParameter("w_matter", matterNumber);
 				storedProcedure.ExecuteNonQuery();

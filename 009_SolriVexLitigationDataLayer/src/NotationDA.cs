@@ -106,8 +106,7 @@ namespace SolriVex.Litigation.DataLayer
         }
 
         /// <summary>
-        /// This calls the data-value delete procedure with notation-style parameter names (p_no_*).
-        /// The procedure must accept those names.
+        /// Deletes a data value through the data-value delete procedure, as DataValueDA does.
         /// </summary>
         public void DeleteDataValue(int id, DateTime actionDate, string actionUser)
         {
@@ -115,9 +114,9 @@ namespace SolriVex.Litigation.DataLayer
             // The procedure is told which action to do through p_action, along with the acting
             // user and time for the audit.
             sp.AddParameter("p_action", "Delete");
-            sp.AddParameter("p_no_act_date", actionDate);
-            sp.AddParameter("p_no_act_usr", actionUser);
-            sp.AddParameter("p_no_id", id);
+            sp.AddParameter("p_dtv_act_date", actionDate);
+            sp.AddParameter("p_dtv_act_user", actionUser);
+            sp.AddParameter("p_dtv_id", id);
 
             DataHelper.Update(sp, "Failed to delete data value");
         }
