@@ -1,7 +1,8 @@
 // Stand-in for the Microsoft Word COM interop assembly (Microsoft.Office.Interop.Word), which no
 // registry serves. Word is a whole host program; this plain stand-in only lets the calling code run:
 // it keeps the host's open documents in memory (one list for every Application object, as Word is a
-// single host) and has no fields or tables of contents to update. Only the members the callers use.
+// single host) and has no fields or tables of contents to update; the selection is a span of the text typed into
+// the host. Only the members the callers use.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -15,8 +16,14 @@ namespace Microsoft.Office.Interop.Word
     public class Application
     {
         private static readonly Documents OpenDocuments = new Documents();
+        private static readonly Selection CurrentSelection = new Selection();
 
         public bool Visible { get; set; }
+
+        /// <summary>Whether the focus is in a mail's header (its subject or addresses) rather than its body.</summary>
+        public bool FocusInMailHeader { get; set; }
+
+        public Selection Selection => CurrentSelection;
 
         public Documents Documents => OpenDocuments;
 
@@ -61,6 +68,8 @@ namespace Microsoft.Office.Interop.Word
 
         public string FullName { get; }
 
+        public Application Application => new Application();
+
         public bool Saved { get; set; }
 
         public Fields Fields { get; } = new Fields();
@@ -74,6 +83,26 @@ namespace Microsoft.Office.Interop.Word
         public void SaveAs() { Saved = true; }
 
         public void Close(WdSaveOptions saveChanges = WdSaveOptions.wdPromptToSaveChanges) { _owner.Remove(this); }
+    }
+
+    /// <summary>The selection: the span Start to End of the text typed into the host.</summary>
+    public class Selection
+    {
+        private string _text = "";
+        private int _start, _end;
+
+        public int Start { get => _start; set { _start = System.Math.Max(0, System.Math.Min(value, _text.Length)); _end = System.Math.Max(_start, _end); } }
+
+        public int End { get => _end; set => _end = System.Math.Max(_start, System.Math.Min(value, _text.Length)); }
+
+        public string Text => _text.Substring(_start, _end - _start);
+
+        /// <summary>Inserts the text at the end of the selection, which grows to hold it.</summary>
+        public void InsertAfter(string Text)
+        {
+            _text = _text.Insert(_end, Text);
+            _end += Text.Length;
+        }
     }
 
     public class Fields
