@@ -127,6 +127,14 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Common
             UserID = AddInEntryPoint.Username;
         }
 
+        /// <summary>
+        /// Files the mail to a folio of the given file through the client.
+        /// </summary>
+        public void SaveEmailToFolio(Microsoft.Office.Interop.Outlook.MailItem mail, string fileInd, string fileNo)
+        {
+            AddInEntryPoint.SaveEmailToFolio(mail, fileInd, fileNo);
+        }
+
         public void Dispose()
         {
             Dispose(true);
