@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using NLog;
 
-using SolriVex.PracticeManagement.OutlookAddIn.Common.RemotingEntryConfigTableAdapters;
 using SolriVex.PracticeManagement.OutlookAddIn.AddIn.Classes;
 using SolriVex.PracticeManagement.OutlookAddIn.Common;
 

@@ -16,7 +16,6 @@ using SolriVex.PracticeManagement.OutlookAddIn.AddIn.SubjectReader;
 using SolriVex.PracticeManagement.OutlookAddIn.AddIn.Wrappers;
 using SolriVex.PracticeManagement.OutlookAddIn.Common;
 using SolriVex.PracticeManagement.OutlookAddIn.Common.Exceptions;
-using SolriVex.PracticeManagement.OutlookAddIn.Common.RemotingEntryConfig;
 using NLog;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using Exception = System.Exception;
@@ -599,7 +598,9 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn
                     var mailItem = new MailItemWrapper((MailItem)item);
                     // Filing also needs the app service name property, not just the SolriVex
                     // marker.
-                    if (mailItem.IsSolriVexItem && mailItem.PropertyExists("SolriVexAppServiceName"))
+                    // A mail the web add-in files itself is left to it.
+                    if (mailItem.IsSolriVexItem && mailItem.PropertyExists("SolriVexAppServiceName")
+                        && (!mailItem.PropertyExists("SolriVexWebAddIn") || mailItem.LMWebAddIn.Length == 0))
                     {
                         // The sent-items folder and the item are passed by reference to the client
                         // entry point.

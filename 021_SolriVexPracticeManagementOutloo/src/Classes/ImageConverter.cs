@@ -177,6 +177,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Classes
         /// stored numeric values.
         /// </summary>
         Unknown,
+        None = Unknown,
         Matter,
         Request,
         Entity,

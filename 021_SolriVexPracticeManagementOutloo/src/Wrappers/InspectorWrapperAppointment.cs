@@ -21,6 +21,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Wrappers
     private string _selectedServerName;
     private bool _fileValid;
     private string _fileDescription;
+    private SolriVex.PracticeManagement.OutlookAddIn.Common.AppointmentItemWrapper _appointmentWrapper;
 
     public AppointmentItem Appointment { get; private set; }
 

@@ -23,6 +23,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Wrappers
     /// </summary>
     private readonly bool _safeModeAtStartup;
     private List<SolriVex.PracticeManagement.OutlookAddIn.Common.EmailEntity> _mailEntities;
+    private MailItemWrapper _mailWrapper;
 
     public MailItem Mail { get; set; }
 
