@@ -35,30 +35,37 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Properties
             get { return (Icon)ResourceManager.GetObject("SolriVex"); }
         }
 
+        /// <summary>One set of images for every culture.</summary>
         private sealed class EmbeddedImageManager : ResourceManager
+        {
+            private ResourceSet _images;
+
+            protected override ResourceSet InternalGetResourceSet(CultureInfo culture, bool createIfNotExists, bool tryParents)
+            {
+                return _images ?? (_images = new ImageSet());
+            }
+        }
+
+        private sealed class ImageSet : ResourceSet
         {
             private const string Prefix = "SolriVex.PracticeManagement.OutlookAddIn.AddIn.Resources.";
 
-            /// <summary>The image of that name, or null where there is none.</summary>
-            public override object GetObject(string name, CultureInfo culture)
+            public ImageSet()
             {
                 var assembly = Assembly.GetExecutingAssembly();
-                using (var png = assembly.GetManifestResourceStream(Prefix + name + ".png"))
+                foreach (var resource in assembly.GetManifestResourceNames())
                 {
-                    if (png != null)
-                        return new Bitmap(new MemoryStream(ReadAll(png)));
+                    if (!resource.StartsWith(Prefix))
+                        continue;
+                    var name = Path.GetFileNameWithoutExtension(resource.Substring(Prefix.Length));
+                    using (var stream = assembly.GetManifestResourceStream(resource))
+                    {
+                        var image = new MemoryStream();
+                        stream.CopyTo(image);
+                        image.Position = 0;
+                        Table[name] = resource.EndsWith(".ico") ? (object)new Icon(image) : new Bitmap(image);
+                    }
                 }
-                using (var ico = assembly.GetManifestResourceStream(Prefix + name + ".ico"))
-                {
-                    return ico == null ? null : new Icon(ico);
-                }
-            }
-
-            private static byte[] ReadAll(Stream stream)
-            {
-                var buffer = new MemoryStream();
-                stream.CopyTo(buffer);
-                return buffer.ToArray();
             }
         }
     }
