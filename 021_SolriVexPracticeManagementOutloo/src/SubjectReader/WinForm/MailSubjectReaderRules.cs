@@ -20,7 +20,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.SubjectReader.WinForm
         {
             Text = "Subject Rules";
             ClientSize = new System.Drawing.Size(484, 256);
-            gridRules.Columns.Add(new DataGridViewComboBoxColumn { HeaderText = "File Type", DataPropertyName = "FileType", DataSource = Enum.GetValues(typeof(FileInd)), Width = 120 });
+            gridRules.Columns.Add(new DataGridViewComboBoxColumn { HeaderText = "File Type", DataPropertyName = "FileType", DataSource = Enum.GetValues(typeof(FileInd)).Cast<FileInd>().Distinct().ToList(), Width = 120 });
             gridRules.Columns.Add(new DataGridViewComboBoxColumn { HeaderText = "Rule Type", DataPropertyName = "RuleType", DataSource = Enum.GetValues(typeof(MailSubjectReaderRuleType)), Width = 100 });
             gridRules.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Rule", DataPropertyName = "Rule", Width = 200 });
             gridRules.DataSource = _rules;
