@@ -1,11 +1,9 @@
 // Stand-in for the remote sign-in server and e-signing service that 011 (auth client) and 012 (signing
-// client) call; neither can be had here. One small HTTP server on 127.0.0.1 that answers only the calls
-// the README examples and the tests make, keeping what it was sent:
+// client) call; neither can be had here. One small HTTP server on 127.0.0.1 that keeps what it was sent
+// and answers from it. This file holds the sign-in calls (Bearer tokens for all else):
 //   POST /connect/token                           password grant (Basic client credentials)
 //   POST /secure/api/v1/client/login              create a login (Bearer token from /connect/token)
-//   POST /signIT/api/Integration/document         create a document
-//   GET  /signIT/api/Integration/document/{id}    its summary
-//   PUT  /signIT/api/Integration/document/{id}/void
+// StandInServer.Signing.cs holds the e-signing service's calls.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -20,7 +18,7 @@ using Newtonsoft.Json.Linq;
 
 namespace AuthSignServer
 {
-    public sealed class StandInServer : IDisposable
+    public sealed partial class StandInServer : IDisposable
     {
         public class Login
         {
@@ -29,24 +27,18 @@ namespace AuthSignServer
             public bool IsAdmin;
         }
 
-        public class Document
-        {
-            public int OrderId;
-            public JObject Request;
-            public int Status;   // ContractStatus: 0 PendingSignatures, 4 Voided
-        }
-
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentDictionary<string, Login> _tokens = new ConcurrentDictionary<string, Login>();
         private int _nextId = 1000;
 
         public ConcurrentDictionary<string, Login> Logins { get; } = new ConcurrentDictionary<string, Login>();
-        public ConcurrentDictionary<int, Document> Documents { get; } = new ConcurrentDictionary<int, Document>();
         public string Url { get; }
 
-        /// <summary>Listens on 127.0.0.1:port (0 takes a free port) with one login already there.</summary>
-        public StandInServer(int port, string username, string password)
+        /// <summary>Listens on 127.0.0.1:port (0 takes a free port) with one login already there; each
+        /// signer of a document is charged feePerSigner.</summary>
+        public StandInServer(int port, string username, string password, decimal feePerSigner = 0)
         {
+            FeePerSigner = feePerSigner;
             if (port == 0)
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -151,41 +143,7 @@ namespace AuthSignServer
                 return 200;
             }
 
-            const string documents = "/signIT/api/Integration/document";
-            if (request.HttpMethod == "POST" && path == documents)
-            {
-                var document = new Document { OrderId = Interlocked.Increment(ref _nextId), Request = JObject.Parse(body) };
-                Documents[document.OrderId] = document;
-                reply = new { OrderId = document.OrderId, ViewUrl = Url + "/view/" + document.OrderId, StatusCode = 200 };
-                return 200;
-            }
-            if (path.StartsWith(documents + "/"))
-            {
-                var parts = path.Substring(documents.Length + 1).Split('/');
-                if (!int.TryParse(parts[0], out var orderId) || !Documents.TryGetValue(orderId, out var document)) { reply = new { Message = "No such document." }; return 404; }
-                if (request.HttpMethod == "GET" && parts.Length == 1) { reply = Summary(document); return 200; }
-                if (request.HttpMethod == "PUT" && parts.Length == 2 && parts[1] == "void") { document.Status = 4; return 200; }
-            }
-            reply = new { Message = "No HTTP resource was found that matches the request URI." };
-            return 404;
-        }
-
-        private static object Summary(Document document)
-        {
-            var doc = (JObject)document.Request["Document"];
-            var groups = doc["PartyGroups"] as JArray ?? new JArray();
-            var parties = groups.SelectMany(g => ((g["Parties"] as JArray) ?? new JArray()).Concat(g["GroupRepresentative"]?.Type == JTokenType.Object ? new[] { g["GroupRepresentative"] } : new JToken[0]))
-                .Select((p, i) => new { Id = i + 1, Name = (string)p["Name"], Email = (string)p["Email"], Role = (int?)p["Role"] ?? 0, Type = (int?)p["Type"] ?? 0, Ordinal = (int?)p["Ordinal"], SignOrder = (int?)p["SignOrder"] ?? 0 });
-            return new
-            {
-                DocumentId = document.OrderId,
-                OrderId = document.OrderId,
-                ClientReference = (string)doc["ClientReference"],
-                DocumentDescription = (string)doc["DocumentDescription"],
-                Workflow = (int?)doc["Workflow"] ?? 0,
-                Status = document.Status,
-                Parties = parties.ToList()
-            };
+            return RouteSigning(request, body, _tokens[auth.Substring(7)], out reply);
         }
 
         public void Dispose()
