@@ -116,7 +116,7 @@ namespace AuthSignServer
                         return 200;
                 }
                 var party = parts.Length > 2 && parts[1] == "party" && int.TryParse(parts[2], out var partyId) ? document.Parties.FirstOrDefault(p => p.Id == partyId) : null;
-                if (party == null && parts.Length > 2) return Refuse(404, "No party " + parts[2] + " on document " + orderId + ".", false, out reply);
+                if (party == null && parts.Length > 1 && parts[1] == "party") return Refuse(404, "No party " + parts.ElementAtOrDefault(2) + " on document " + orderId + ".", false, out reply);
                 switch (action)
                 {
                     case "GET party": reply = PartyView(document, party); return 200;
