@@ -34,6 +34,7 @@ namespace SqlServerStandIn
     private readonly SqliteConnection _conn;
     private readonly TokenWriter _out;
     private long _transaction;
+    private bool _beginPending; // a transaction begun by the client that has run no statement yet
 
     public Runner(Database db, TokenWriter output)
     {
@@ -188,6 +189,7 @@ namespace SqlServerStandIn
       columns = new List<Column>();
       try
       {
+        BeginPending();
         using (var cmd = _conn.CreateCommand())
         {
           cmd.CommandText = sql;
@@ -368,22 +370,27 @@ namespace SqlServerStandIn
         switch (type)
         {
           case 5:
-            Database.Execute(_conn, "BEGIN IMMEDIATE");
+            // As SQL Server takes no locks before a transaction's first statement, SQLite's write lock is
+            // taken then (so another connection may write meanwhile, as the code expects).
+            _beginPending = true;
             _transaction++;
             _out.EnvChange(8, BitConverter.GetBytes(_transaction), new byte[0]);
             break;
           case 7:
-            Database.Execute(_conn, "COMMIT");
+            if (!_beginPending) Database.Execute(_conn, "COMMIT");
+            _beginPending = false;
             _out.EnvChange(9, new byte[0], descriptor);
             break;
           case 8 when name.Length > 0:
             Database.Execute(_conn, "ROLLBACK TO \"" + name.Replace("\"", "\"\"") + "\"");
             break;
           case 8:
-            Database.Execute(_conn, "ROLLBACK");
+            if (!_beginPending) Database.Execute(_conn, "ROLLBACK");
+            _beginPending = false;
             _out.EnvChange(10, new byte[0], descriptor);
             break;
           case 9:
+            BeginPending();
             Database.Execute(_conn, "SAVEPOINT \"" + name.Replace("\"", "\"\"") + "\"");
             break;
           default:
@@ -398,9 +405,17 @@ namespace SqlServerStandIn
       _out.Done(TokenWriter.DONE, 0, 0, 0);
     }
 
+    private void BeginPending()
+    {
+      if (!_beginPending) return;
+      _beginPending = false;
+      Database.Execute(_conn, "BEGIN IMMEDIATE");
+    }
+
     /// <summary>Rolls back what a pooled connection left open when the client resets it.</summary>
     public void Reset()
     {
+      _beginPending = false;
       try
       {
         Database.Execute(_conn, "ROLLBACK");
