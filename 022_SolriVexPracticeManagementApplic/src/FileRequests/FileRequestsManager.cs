@@ -174,8 +174,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.FileRequests
 					}
 					else if (r.RowState == DataRowState.Deleted)
 					{
-						// A Deleted row's current values cannot be read, so these field reads rely
-						// on the typed row allowing access for deleted rows.
+						// A Deleted row's values cannot be read; rejecting the change restores the
+						// original ones, as the other managers do before deleting.
+						r.RejectChanges();
 						this.DeleteFileRequest(GeneralManager.GetDeleteDataSet(r.fr_id, r.fr_act_date, r.fr_act_user), tran);
 					}
 				}
