@@ -256,8 +256,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
             IDbConnection cn = SqlManager.CreateConnection(true);
             try
             {
-                sp.Command.Connection = cn;
-                sp.Command.ExecuteNonQuery();
+                // Command builds a new command on each read, so the one given the connection is kept.
+                IDbCommand cmd = sp.Command;
+                cmd.Connection = cn;
+                cmd.ExecuteNonQuery();
             }
             finally
             {
