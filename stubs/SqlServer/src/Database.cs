@@ -48,9 +48,8 @@ namespace SqlServerStandIn
       }
     }
 
-    /// <summary>The parameter of that name (with or without its @; trailing spaces ignored, as SQL Server compares names).</summary>
     public RoutineParam Find(string name) =>
-      Params.FirstOrDefault(p => string.Equals(p.Name, (name.StartsWith("@") ? name : "@" + name).TrimEnd(), StringComparison.OrdinalIgnoreCase));
+      Params.FirstOrDefault(p => string.Equals(p.Name, name.StartsWith("@") ? name : "@" + name, StringComparison.OrdinalIgnoreCase));
   }
 
   internal sealed class Database

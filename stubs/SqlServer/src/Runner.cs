@@ -34,7 +34,6 @@ namespace SqlServerStandIn
     private readonly SqliteConnection _conn;
     private readonly TokenWriter _out;
     private long _transaction;
-    private bool _beginPending; // a transaction begun by the client that has run no statement yet
 
     public Runner(Database db, TokenWriter output)
     {
@@ -189,7 +188,6 @@ namespace SqlServerStandIn
       columns = new List<Column>();
       try
       {
-        BeginPending();
         using (var cmd = _conn.CreateCommand())
         {
           cmd.CommandText = sql;
@@ -370,27 +368,22 @@ namespace SqlServerStandIn
         switch (type)
         {
           case 5:
-            // As SQL Server takes no locks before a transaction's first statement, SQLite's write lock is
-            // taken then (so another connection may write meanwhile, as the code expects).
-            _beginPending = true;
+            Database.Execute(_conn, "BEGIN IMMEDIATE");
             _transaction++;
             _out.EnvChange(8, BitConverter.GetBytes(_transaction), new byte[0]);
             break;
           case 7:
-            if (!_beginPending) Database.Execute(_conn, "COMMIT");
-            _beginPending = false;
+            Database.Execute(_conn, "COMMIT");
             _out.EnvChange(9, new byte[0], descriptor);
             break;
           case 8 when name.Length > 0:
             Database.Execute(_conn, "ROLLBACK TO \"" + name.Replace("\"", "\"\"") + "\"");
             break;
           case 8:
-            if (!_beginPending) Database.Execute(_conn, "ROLLBACK");
-            _beginPending = false;
+            Database.Execute(_conn, "ROLLBACK");
             _out.EnvChange(10, new byte[0], descriptor);
             break;
           case 9:
-            BeginPending();
             Database.Execute(_conn, "SAVEPOINT \"" + name.Replace("\"", "\"\"") + "\"");
             break;
           default:
@@ -405,17 +398,9 @@ namespace SqlServerStandIn
       _out.Done(TokenWriter.DONE, 0, 0, 0);
     }
 
-    private void BeginPending()
-    {
-      if (!_beginPending) return;
-      _beginPending = false;
-      Database.Execute(_conn, "BEGIN IMMEDIATE");
-    }
-
     /// <summary>Rolls back what a pooled connection left open when the client resets it.</summary>
     public void Reset()
     {
-      _beginPending = false;
       try
       {
         Database.Execute(_conn, "ROLLBACK");
