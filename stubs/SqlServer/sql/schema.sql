@@ -49,7 +49,8 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_search_logins varchar,
   re_2fa_secret varchar,
   re_act_date datetime,
-  re_act_usr varchar
+  re_act_usr varchar,
+  re_bc varchar
 );
 
 -- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
@@ -297,7 +298,8 @@ CREATE TABLE IF NOT EXISTS Matter_Folios (
   mfo_time int,
   mfo_to_from varchar,
   mfo_type varchar,
-  mfo_ver_no int
+  mfo_ver_no int,
+  mfo_text_word7 varchar
 );
 
 -- Stored files and versions of folios, FoliosStorageDataSet.Folios_Storage.
@@ -314,7 +316,12 @@ CREATE TABLE IF NOT EXISTS Folios_Storage (
   fs_mail_sent_on datetime,
   fs_server varchar,
   fs_status varchar,
-  fs_storage varchar
+  fs_storage varchar,
+  fs_act_user varchar,
+  fes_holder varchar,
+  fes_location varchar,
+  fes_date datetime,
+  fes_type varchar
 );
 
 -- Bring-ups, BringUpsDataSet.To_Do_List.
@@ -766,6 +773,412 @@ CREATE TABLE IF NOT EXISTS client_image (
   ci_act_user varchar
 );
 -- Matter and deed parties, PartyDataSet.VMatterParty1 (cmp_party_ind M matter, D deed: cmp_matter is then the dr_RSN).
+-- Folios, bring-ups, diary, scanned documents and cabinets (issue 31). Matter_Folios.mfo_text_word7 holds a
+-- folio's text (FoliosDataSet wt_text); Folios_Storage.fs_act_user is who last changed a stored file, and
+-- fes_holder, fes_location ('[MACHINE]path'), fes_date and fes_type say who has it checked out, where and since
+-- when (DmsDataSet.FolioDocument). To_Do_List_Audit keeps each deleted bring-up with why it went
+-- (tdl_audit_action 'A' actioned, 'D' deleted), when and by whom; actioned ones show in the searches.
+CREATE TABLE IF NOT EXISTS To_Do_List_Audit (
+  tdl_item_no int,
+  tdl_act_date datetime,
+  tdl_act_user varchar,
+  tdl_client_web_access varchar,
+  tdl_details varchar,
+  tdl_est_time decimal(15,2),
+  tdl_limit_date datetime,
+  tdl_nxt_act varchar,
+  tdl_nxt_task varchar,
+  tdl_officer varchar,
+  tdl_ol_ref varchar,
+  tdl_orig_limit_date datetime,
+  tdl_orig_officer varchar,
+  tdl_override_template varchar,
+  tdl_owner varchar,
+  tdl_priority int,
+  tdl_ref_ind varchar,
+  tdl_ref_no varchar,
+  tdl_reminder_datetime datetime,
+  tdl_reminder_flag varchar,
+  tdl_audit_action varchar,
+  tdl_audit_date datetime,
+  tdl_audit_user varchar
+);
+
+-- Recurring bring-ups, RecurringBringupDataSet.Recurring_Bringup: every rbu_freq days (rbu_freq_ind 'D'), weeks
+-- ('W'), months ('M') or years ('Y') from rbu_start_da until rbu_end_da; rbu_last_act is the last one raised.
+CREATE TABLE IF NOT EXISTS Recurring_Bringup (
+  rbu_ID integer PRIMARY KEY AUTOINCREMENT,
+  rbu_act_date datetime,
+  rbu_act_user varchar,
+  rbu_details varchar,
+  rbu_end_da datetime,
+  rbu_est_time decimal(15,2),
+  rbu_file_ind varchar,
+  rbu_file_ref varchar,
+  rbu_freq int,
+  rbu_freq_ind varchar,
+  rbu_last_act datetime,
+  rbu_nxt_act varchar,
+  rbu_nxt_task varchar,
+  rbu_officer varchar,
+  rbu_priority int,
+  rbu_review_da datetime,
+  rbu_start_da datetime
+);
+
+-- Scanned documents of folios, ScanDocDataSet.ScanDocs (sc_read_status 'N' while unread).
+CREATE TABLE IF NOT EXISTS ScanDocs (
+  sc_id integer PRIMARY KEY AUTOINCREMENT,
+  sc_act_date datetime,
+  sc_act_user varchar,
+  sc_author varchar,
+  sc_date_crt datetime,
+  sc_date_read datetime,
+  sc_date_sr datetime,
+  sc_file_action varchar,
+  sc_file_ind varchar,
+  sc_file_no int,
+  sc_folio_no int,
+  sc_from varchar,
+  sc_info_type varchar,
+  sc_instructions varchar,
+  sc_named_url varchar,
+  sc_no_pages int,
+  sc_read_status varchar,
+  sc_ref_no varchar,
+  sc_scan_date datetime,
+  sc_scan_user varchar,
+  sc_server varchar,
+  sc_text_word varchar,
+  sc_type varchar,
+  sc_url varchar,
+  sc_work_unit varchar
+);
+
+-- Virtual cabinets of files and folios, CabinetsDataSet (cabi_file_ind 'F' with the folio number in cabi_file_no).
+CREATE TABLE IF NOT EXISTS Cabinets (
+  cab_id integer PRIMARY KEY AUTOINCREMENT,
+  cab_act_date datetime,
+  cab_act_user varchar,
+  cab_file_ind varchar,
+  cab_file_no varchar,
+  cab_finalised varchar,
+  cab_ins_user varchar,
+  cab_name varchar,
+  cab_notes varchar,
+  cab_sec_level varchar
+);
+CREATE TABLE IF NOT EXISTS Cabinet_Items (
+  cabi_id integer PRIMARY KEY AUTOINCREMENT,
+  cabi_act_date datetime,
+  cabi_act_user varchar,
+  cabi_cab_id int,
+  cabi_file_ind varchar,
+  cabi_file_no varchar,
+  cabi_section varchar,
+  cabi_sort_order int
+);
+
+-- Signed URLs handed out for folios (FoliosManager.CreateSignedURL), valid for mfs_expiry_hours from mfs_act_date.
+CREATE TABLE IF NOT EXISTS Matter_Folios_Signed (
+  mfs_id integer PRIMARY KEY AUTOINCREMENT,
+  mfs_act_date datetime,
+  mfs_act_user varchar,
+  mfs_expiry_hours int,
+  mfs_folio_no int,
+  mfs_signed_url varchar
+);
+
+-- Stored files queued for an archive action (FoliosDataSet.FoliosArch): the DMS moves the file of storage record
+-- fa_fs_id and reports the new locator, fa_status 'Passed' or 'Failed'.
+CREATE TABLE IF NOT EXISTS FoliosArch (
+  fa_id integer PRIMARY KEY AUTOINCREMENT,
+  fa_action varchar,
+  fa_act_date datetime,
+  fa_act_user varchar,
+  fa_fs_id int,
+  fa_locator varchar,
+  fa_new_locator varchar,
+  fa_status varchar
+);
+
+-- The rows of the folio register as FoliosDataSet.Folios reads them: the folio, its first stored file and the
+-- descriptions of its file.
+CREATE VIEW IF NOT EXISTS vw_Folios AS
+SELECT f.Folio_No, ifnull(s.fs_file_name, '') AS fs_file_name, ifnull(s.fs_server, '') AS fs_server,
+  ifnull(s.fs_storage, '') AS fs_storage, f.mfo_act_date, f.mfo_act_user, f.mfo_archive_directory, f.mfo_author,
+  f.mfo_based_on_fol_no, f.mfo_client_web_access, f.mfo_date_crt, f.mfo_date_destroyed, f.mfo_date_disclosed,
+  f.mfo_date_sr, f.mfo_date_trf, f.mfo_destroyed, f.mfo_destroyed_user, f.mfo_disclosed, f.mfo_discoverable,
+  f.mfo_event, f.mfo_event_task, f.mfo_event_type, f.mfo_file_ind, f.mfo_importance, f.mfo_info_type,
+  f.mfo_location, f.mfo_matter, f.mfo_memo_amount, f.mfo_milestone_flag, f.mfo_orig_fol, f.mfo_orig_fol_no,
+  f.mfo_part_no, f.mfo_print, f.mfo_privileged, f.mfo_ref_no, f.mfo_reg_type, f.mfo_ret_date,
+  f.mfo_retention_type, f.mfo_sec_level, f.mfo_signature_status, f.mfo_status, f.mfo_time, f.mfo_to_from,
+  f.mfo_type, f.mfo_ver_no, ifnull(s.fs_id, 0) AS wt_1st_fs_id, CASE WHEN s.fs_id IS NULL THEN 'N' ELSE 'Y' END AS wt_attachments,
+  ifnull(substr(f.mfo_text_word7, 1, 64), '') AS wt_f_desc,
+  CASE f.mfo_file_ind WHEN 'D' THEN 'Deed' WHEN 'P' THEN 'Employee' WHEN 'C' THEN 'Entity' WHEN 'M' THEN 'Matter'
+    WHEN 'R' THEN 'Request' WHEN 'S' THEN 'Subject File' WHEN 'L' THEN 'Technical Library' WHEN 'Q' THEN 'New Client'
+    ELSE 'Unknown File' END AS wt_file_ind_desc,
+  CAST(f.mfo_matter AS text) AS wt_file_no, ifnull(ifnull(m.cma_desc, c.cm_name), '') AS wt_file_no_desc,
+  ifnull(f.mfo_info_type, '') AS wt_info_desc, 0 AS wt_search_score_rank, substr(f.mfo_text_word7, 1, 255) AS wt_summary,
+  ifnull(f.mfo_text_word7, '') AS wt_text, CAST(ifnull(f.mfo_ver_no, 1) AS text) AS wt_ver_no,
+  'V' || ifnull(f.mfo_ver_no, 1) AS wt_version_no
+FROM Matter_Folios f
+LEFT JOIN Folios_Storage s ON s.fs_id = (SELECT min(fs_id) FROM Folios_Storage WHERE fs_folio_no = f.Folio_No)
+LEFT JOIN Matter m ON f.mfo_file_ind = 'M' AND m.cma_matter = f.mfo_matter
+LEFT JOIN Client c ON f.mfo_file_ind = 'C' AND c.cm_file_no = f.mfo_matter;
+
+-- The stored files of folios as DmsDataSet.FolioDocument reads them: the file, its check-out and its folio.
+CREATE VIEW IF NOT EXISTS vw_FolioDocument AS
+SELECT s.fes_date, ifnull(s.fes_holder, '') AS fes_holder, ifnull(s.fes_location, '') AS fes_location, s.fs_act_date,
+  s.fs_act_user, s.fs_checksum, s.fs_client_web_access, s.fs_file_name, s.fs_file_size, s.fs_folio_no, s.fs_id,
+  s.fs_locator, s.fs_mail_attachment_count, s.fs_mail_sent_on, s.fs_server, s.fs_status, s.fs_storage, f.mfo_author,
+  f.mfo_date_crt, f.mfo_file_ind, f.mfo_matter, f.mfo_sec_level, f.mfo_status, f.mfo_text_word7, f.mfo_to_from,
+  CASE WHEN ifnull(s.fes_holder, '') <> '' THEN 'Y' ELSE 'N' END AS wt_checked_out,
+  ifnull(ifnull(m.cma_desc, c.cm_name), '') AS wt_file_desc, '' AS wt_referred_to
+FROM Folios_Storage s
+JOIN Matter_Folios f ON f.Folio_No = s.fs_folio_no
+LEFT JOIN Matter m ON f.mfo_file_ind = 'M' AND m.cma_matter = f.mfo_matter
+LEFT JOIN Client c ON f.mfo_file_ind = 'C' AND c.cm_file_no = f.mfo_matter;
+
+-- Bring-ups as BringUpsSearchDataSet.BringUps reads them: the open ones (wt_actioned 'N') and the actioned ones
+-- kept in To_Do_List_Audit ('Y'), with what they are about (a matter 'M' or an entity 'C').
+CREATE VIEW IF NOT EXISTS vw_BringUps AS
+SELECT b.*, ifnull(m.cma_work_typ, '') AS Work_Type, ifnull(m.cma_desc, '') AS wt_details, '' AS wt_icon,
+  ifnull(m.cma_location, '') AS wt_location, ifnull(ifnull(mc.cm_name, c.cm_name), '') AS wt_reference,
+  CASE b.tdl_ref_ind WHEN 'M' THEN 'Matter' WHEN 'C' THEN 'Entity' WHEN 'D' THEN 'Deed' WHEN 'P' THEN 'Employee'
+    WHEN 'R' THEN 'Request' WHEN 'S' THEN 'Subject File' WHEN 'F' THEN 'Folio' ELSE 'General' END AS wt_type
+FROM (SELECT tdl_item_no, tdl_act_date, tdl_act_user, tdl_client_web_access, tdl_details, tdl_est_time, tdl_limit_date,
+        tdl_nxt_act, tdl_nxt_task, tdl_officer, tdl_ol_ref, tdl_orig_limit_date, tdl_orig_officer, tdl_override_template,
+        tdl_owner, tdl_priority, tdl_ref_ind, tdl_ref_no, tdl_reminder_datetime, tdl_reminder_flag, 'N' AS wt_actioned
+      FROM To_Do_List
+      UNION ALL
+      SELECT tdl_item_no, tdl_act_date, tdl_act_user, tdl_client_web_access, tdl_details, tdl_est_time, tdl_limit_date,
+        tdl_nxt_act, tdl_nxt_task, tdl_officer, tdl_ol_ref, tdl_orig_limit_date, tdl_orig_officer, tdl_override_template,
+        tdl_owner, tdl_priority, tdl_ref_ind, tdl_ref_no, tdl_reminder_datetime, tdl_reminder_flag, 'Y'
+      FROM To_Do_List_Audit WHERE tdl_audit_action = 'A') b
+LEFT JOIN Matter m ON b.tdl_ref_ind = 'M' AND m.cma_matter = b.tdl_ref_no
+LEFT JOIN Client mc ON mc.cm_client_no = m.cma_client
+LEFT JOIN Client c ON b.tdl_ref_ind = 'C' AND c.cm_client_no = b.tdl_ref_no;
+-- Matter work (issue 30): work attributes and their values, checklists, events and tasks, Hotdocs variables,
+-- template views, case plans, matter issues, matter parties and attendances, the matter archive, new-client
+-- enquiries and file alerts, debt history, charge rates, system variables. Each table holds the columns of
+-- the typed DataSet table that mirrors it; x_act_date is the action date a save compares and renews.
+CREATE TABLE IF NOT EXISTS Work_Attribute (
+  caf_ID integer PRIMARY KEY AUTOINCREMENT,
+  caf_act_date datetime,
+  caf_act_user varchar,
+  caf_action varchar,
+  caf_condition varchar,
+  caf_data_type varchar,
+  caf_dec_places int,
+  caf_desc varchar,
+  caf_field_id varchar,
+  caf_help_text varchar,
+  caf_init_amount decimal(15,2),
+  caf_init_date datetime,
+  caf_init_entity varchar,
+  caf_init_value varchar,
+  caf_mandatory varchar,
+  caf_par_code varchar,
+  caf_party varchar,
+  caf_prompt varchar,
+  caf_visible varchar,
+  caf_work_type varchar
+);
+-- Attribute values of a file: ma_file_ind 'M' matter (ma_matter its number), 'Q' enquiry (its enquiry
+-- number), 'C' entity (Client.cm_ID).
+CREATE TABLE IF NOT EXISTS Matter_Att_Values (
+  ma_ID integer PRIMARY KEY AUTOINCREMENT,
+  ma_act_date datetime,
+  ma_act_user varchar,
+  ma_amount decimal(15,2),
+  ma_caf_ID int,
+  ma_date datetime,
+  ma_entity varchar,
+  ma_field_id varchar,
+  ma_file_ind varchar,
+  ma_matter int,
+  ma_value varchar
+);
+CREATE VIEW IF NOT EXISTS VMatter_Att_Values AS
+  SELECT v.*, a.caf_data_type, a.caf_party FROM Matter_Att_Values v LEFT JOIN Work_Attribute a ON a.caf_ID = v.ma_caf_ID;
+CREATE TABLE IF NOT EXISTS Matter_Check_List (
+  mcl_ID integer PRIMARY KEY AUTOINCREMENT,
+  mcl_act_date datetime,
+  mcl_act_user varchar,
+  mcl_client_web_remarks varchar,
+  mcl_disb decimal(15,2),
+  mcl_done varchar,
+  mcl_event varchar,
+  mcl_fees decimal(15,2),
+  mcl_file_ind varchar,
+  mcl_matter int,
+  mcl_remarks varchar,
+  mcl_task varchar,
+  mcl_type varchar
+);
+-- Each save of a checklist item, as it was saved (usp_ma_clh_SearchbyFileNo).
+CREATE TABLE IF NOT EXISTS Matter_Check_List_His (
+  clh_ID integer PRIMARY KEY AUTOINCREMENT,
+  clh_mcl_ID int,
+  clh_file_ind varchar,
+  clh_matter int,
+  clh_type varchar,
+  clh_event varchar,
+  clh_task varchar,
+  clh_done varchar,
+  clh_remarks varchar,
+  clh_act_date datetime,
+  clh_act_user varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Events (
+  mpd_ID integer PRIMARY KEY AUTOINCREMENT,
+  mpd_act_date datetime,
+  mpd_act_usr varchar,
+  mpd_auto_flag varchar,
+  mpd_client_web_desc varchar,
+  mpd_condition varchar,
+  mpd_desc varchar,
+  mpd_details7 varchar,
+  mpd_event varchar,
+  mpd_event_flag varchar,
+  mpd_nest_event varchar,
+  mpd_nest_type varchar,
+  mpd_type varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Event_Tasks (
+  met_ID integer PRIMARY KEY AUTOINCREMENT,
+  met_act_date datetime,
+  met_act_usr varchar,
+  met_auto_flag varchar,
+  met_client_web_desc varchar,
+  met_desc varchar,
+  met_event varchar,
+  met_mandatory varchar,
+  met_script varchar,
+  met_task varchar,
+  met_type varchar
+);
+CREATE TABLE IF NOT EXISTS Hotdocs_Variables (
+  hdv_id integer PRIMARY KEY AUTOINCREMENT,
+  hdv_act_date datetime,
+  hdv_act_user varchar,
+  hdv_app_variable varchar,
+  hdv_app_variable_description varchar,
+  hdv_app_variable_options varchar,
+  hdv_app_variable_repeat_field varchar,
+  hdv_app_variable_type varchar,
+  hdv_directive varchar,
+  hdv_import varchar,
+  hdv_template varchar,
+  hdv_variable varchar
+);
+-- System variables of templates: the directive srvsys_getdata evaluates (an attribute field id of the file,
+-- or a column of its matter or client) and the prompt shown when it has no value.
+CREATE TABLE IF NOT EXISTS ZSysVar (
+  zsv_variable varchar PRIMARY KEY,
+  zsv_description varchar,
+  zsv_directive varchar,
+  zsv_warning_prompt varchar
+);
+CREATE TABLE IF NOT EXISTS Template_View (
+  tv_id integer PRIMARY KEY AUTOINCREMENT,
+  tv_act_date datetime,
+  tv_act_user varchar,
+  tv_directive varchar,
+  tv_event varchar,
+  tv_group varchar,
+  tv_hidden varchar,
+  tv_label varchar,
+  tv_resource_types varchar,
+  tv_seq int,
+  tv_system_types varchar,
+  tv_template varchar,
+  tv_template_mtm varchar,
+  tv_variable varchar
+);
+-- Case plans: the framework of a template, and the actions taken on a matter.
+CREATE TABLE IF NOT EXISTS Framework (
+  cf_id integer PRIMARY KEY AUTOINCREMENT,
+  cf_act_date datetime,
+  cf_act_user varchar,
+  cf_action_type varchar,
+  cf_action_value varchar,
+  cf_allow_bup varchar,
+  cf_blue_print_type varchar,
+  cf_bup_days int,
+  cf_bup_details varchar,
+  cf_bup_event varchar,
+  cf_bup_task varchar,
+  cf_bup_template varchar,
+  cf_colour1 varchar,
+  cf_colour2 varchar,
+  cf_desc varchar,
+  cf_details_code varchar,
+  cf_display_dir1 varchar,
+  cf_display_dir2 varchar,
+  cf_display_var1 varchar,
+  cf_display_var2 varchar,
+  cf_document_dir varchar,
+  cf_document_var varchar,
+  cf_expanded varchar,
+  cf_header varchar,
+  cf_header_type varchar,
+  cf_sub_type varchar,
+  cf_template varchar,
+  cf_type varchar,
+  cf_update1 varchar,
+  cf_update2 varchar,
+  cf_update_dir1 varchar,
+  cf_update_dir2 varchar,
+  cf_update_var1 varchar,
+  cf_update_var2 varchar
+);
+CREATE TABLE IF NOT EXISTS Action (
+  cp_id integer PRIMARY KEY AUTOINCREMENT,
+  cp_act_date datetime,
+  cp_act_user varchar,
+  cp_action_value varchar,
+  cp_bup_item_no varchar,
+  cp_details_code varchar,
+  cp_matter_no int,
+  cp_option varchar,
+  cp_other varchar,
+  cp_outcome_comment varchar,
+  cp_sub_type varchar,
+  cp_type varchar,
+  cp_variable varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Issues (
+  mis_issue_no integer PRIMARY KEY AUTOINCREMENT,
+  mis_act_date datetime,
+  mis_act_user varchar,
+  mis_action varchar,
+  mis_date datetime,
+  mis_details varchar,
+  mis_matter_no int,
+  mis_status varchar,
+  mis_status_date datetime,
+  mis_summary varchar,
+  mis_type varchar
+);
+-- Each saved state of a matter issue (mis_ID its own key); a review (srvupd_matter_issues1) adds one too.
+CREATE TABLE IF NOT EXISTS Matter_Issue_His (
+  mis_ID integer PRIMARY KEY AUTOINCREMENT,
+  mis_issue_no int,
+  mis_act_date datetime,
+  mis_act_user varchar,
+  mis_action varchar,
+  mis_date datetime,
+  mis_details varchar,
+  mis_matter_no int,
+  mis_status varchar,
+  mis_status_date datetime,
+  mis_summary varchar,
+  mis_type varchar,
+  mis_review_date datetime
+);
+-- Matter parties, PartyDataSet.VMatterParty1 (cmp_party_ind 'M' a matter's party).
 CREATE TABLE IF NOT EXISTS VMatterParty1 (
   cmp_ID integer PRIMARY KEY AUTOINCREMENT,
   cmp_act_date datetime,
@@ -933,3 +1346,148 @@ CREATE TABLE IF NOT EXISTS Movements (
   mv_to_resource_id varchar,
   mv_type varchar
 );
+-- People invited to attend to a matter, MatterAttendancesDataSet.Matter_Attendances.
+CREATE TABLE IF NOT EXISTS Matter_Attendances (
+  cmat_id integer PRIMARY KEY AUTOINCREMENT,
+  cmat_act_date datetime,
+  cmat_act_user varchar,
+  cmat_matter int,
+  cmat_person varchar,
+  cmat_remarks varchar,
+  cmat_status varchar,
+  cmat_status_date datetime
+);
+-- Archived (purged) matters, MatterArchiveDataSet.ArchiveMatters; the archive index of live matters is in
+-- Matter (cma_arch_no, cma_location, cma_destroy_date...).
+CREATE TABLE IF NOT EXISTS ArchiveMatters (
+  cmv_matter int PRIMARY KEY,
+  cmv_act_date datetime,
+  cmv_act_usr varchar,
+  cmv_arch_no int,
+  cmv_client varchar,
+  cmv_date_arc datetime,
+  cmv_date_cl datetime,
+  cmv_date_op datetime,
+  cmv_desc varchar,
+  cmv_destroy_date datetime,
+  cmv_destroy_date_actual datetime,
+  cmv_image_ref varchar,
+  cmv_location varchar,
+  cmv_missing varchar,
+  cmv_no_parts int,
+  cmv_office varchar,
+  cmv_review_date datetime
+);
+CREATE TABLE IF NOT EXISTS NewClient (
+  nce_id integer PRIMARY KEY AUTOINCREMENT,
+  nce_act_date datetime,
+  nce_act_user varchar,
+  nce_appointment_calendar varchar,
+  nce_appointment_id varchar,
+  nce_author varchar,
+  nce_client varchar,
+  nce_country varchar,
+  nce_country_code varchar,
+  nce_decline_remarks varchar,
+  nce_details varchar,
+  nce_email varchar,
+  nce_enq_inj_party varchar,
+  nce_enq_no int UNIQUE,
+  nce_est_fees decimal(15,2),
+  nce_first_names varchar,
+  nce_gender varchar,
+  nce_ins_date datetime,
+  nce_ins_user varchar,
+  nce_interview_assigned varchar,
+  nce_interview_date datetime,
+  nce_interview_remarks varchar,
+  nce_matter int,
+  nce_mobile_phone_number varchar,
+  nce_phone_number varchar,
+  nce_post_code varchar,
+  nce_proceed varchar,
+  nce_refer_code varchar,
+  nce_refer_remarks varchar,
+  nce_refer_type varchar,
+  nce_referred_to varchar,
+  nce_state varchar,
+  nce_status varchar,
+  nce_status_date datetime,
+  nce_street_address varchar,
+  nce_street_address_extra_info varchar,
+  nce_suburb varchar,
+  nce_surname varchar,
+  nce_title varchar,
+  nce_type varchar,
+  nce_wit varchar,
+  nce_work_unit varchar
+);
+-- Enquiries with the descriptions of their codes (parameters NT type, NS status, WU work unit, RC referral
+-- code) and of the people they name.
+CREATE VIEW IF NOT EXISTS VNew_Client_Enquiry AS
+  SELECT n.*, c.cm_name AS w_client_name, t.Par_Descript AS Type_Desc, s.Par_Descript AS Status_Desc,
+    w.Par_Descript AS Work_Unit_Desc, w.par_details_1 AS Work_Unit_Mask, n.nce_refer_type AS Referred_By_Type,
+    CASE n.nce_refer_type WHEN 'I' THEN rr.re_descript WHEN 'X' THEN rc.cm_name ELSE rp.Par_Descript END AS Referred_By_Desc,
+    a.re_descript AS Author_Name
+  FROM NewClient n
+  LEFT JOIN Client c ON c.cm_client_no = n.nce_client
+  LEFT JOIN Parameters t ON t.Par_Type = 'NT' AND t.Par_Code = n.nce_type
+  LEFT JOIN Parameters s ON s.Par_Type = 'NS' AND s.Par_Code = n.nce_status
+  LEFT JOIN Parameters w ON w.Par_Type = 'WU' AND w.Par_Code = n.nce_work_unit
+  LEFT JOIN Parameters rp ON rp.Par_Type = 'RC' AND rp.Par_Code = n.nce_refer_code
+  LEFT JOIN Resources rr ON rr.re_res_no = n.nce_refer_code
+  LEFT JOIN Client rc ON rc.cm_client_no = n.nce_refer_code
+  LEFT JOIN Resources a ON a.re_res_no = n.nce_author;
+CREATE TABLE IF NOT EXISTS FileAlerts (
+  al_id integer PRIMARY KEY AUTOINCREMENT,
+  al_act_date datetime,
+  al_act_user varchar,
+  al_details varchar,
+  al_file_ind varchar,
+  al_file_no int
+);
+-- Transactions of a debt collection matter (mdh_type 'D' the debt, 'P' a payment, 'I' interest, 'F' fees).
+CREATE TABLE IF NOT EXISTS DebtHistory (
+  mdh_id integer PRIMARY KEY AUTOINCREMENT,
+  mdh_act_date datetime,
+  mdh_act_user varchar,
+  mdh_amount decimal(15,2),
+  mdh_audit_no int,
+  mdh_collection_fees decimal(15,2),
+  mdh_date datetime,
+  mdh_details varchar,
+  mdh_matter int,
+  mdh_pno int,
+  mdh_ref_no varchar,
+  mdh_type varchar,
+  mdh_ybd datetime
+);
+CREATE TABLE IF NOT EXISTS ChargeRates (
+  mrc_id integer PRIMARY KEY AUTOINCREMENT,
+  mrc_act_code varchar,
+  mrc_act_date datetime,
+  mrc_act_user varchar,
+  mrc_date datetime,
+  mrc_old_rate decimal(15,2),
+  mrc_old_scale_rate decimal(15,2),
+  mrc_old_scale_rate_extra decimal(15,2),
+  mrc_rate decimal(15,2),
+  mrc_remarks varchar,
+  mrc_res_type varchar,
+  mrc_scale varchar,
+  mrc_scale_rate decimal(15,2),
+  mrc_scale_rate_extra decimal(15,2),
+  mrc_unit varchar
+);
+-- The archive index (MatterArchiveDataSet.ArchiveIndex): archived live matters (Matter with an archive number)
+-- and purged ones (ArchiveMatters, mai_purged 'Y').
+CREATE VIEW IF NOT EXISTS VMatter_Archive_Index AS
+  SELECT m.cma_matter AS mai_matter, m.cma_desc AS mai_desc, m.cma_client AS mai_client, c.cm_name AS mai_client_name,
+    CAST(m.cma_arch_no AS int) AS mai_arch_no, m.cma_location AS mai_location, m.cma_office AS mai_office, m.cma_date_cl AS mai_date_cl,
+    m.cma_destroy_date AS mai_destroy_date, m.cma_destroy_date_actual AS mai_destroy_date_actual, m.cma_missing AS mai_missing,
+    'N' AS mai_purged
+  FROM Matter m LEFT JOIN Client c ON c.cm_client_no = m.cma_client WHERE ifnull(m.cma_arch_no, '') NOT IN ('', '0')
+  UNION ALL
+  SELECT a.cmv_matter, a.cmv_desc, a.cmv_client, c.cm_name, a.cmv_arch_no, a.cmv_location, a.cmv_office, a.cmv_date_cl,
+    a.cmv_destroy_date, a.cmv_destroy_date_actual, a.cmv_missing, 'Y'
+  FROM ArchiveMatters a LEFT JOIN Client c ON c.cm_client_no = a.cmv_client;
