@@ -729,11 +729,11 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TypeC varchar
 );
 
--- Entities and records (issue 32): entity attributes, relationships and photos, deeds and their parties,
--- subject files and their parts, the tech library, file requests, missing files, file referrals and file
--- movements, each with every column of its typed DataSet table. An item of records management is named by a
--- file indicator and number: C entity (cm_file_no), D deed (dr_RSN), S subject file (f_File_No), T tech
--- library item (Item_No), M matter, F folio.
+-- Entities and records (issue 32): entity attributes, relationships and photos, deeds (their parties are the
+-- VMatterParty1 rows with cmp_party_ind D, cmp_matter the dr_RSN), subject files and their parts, the tech
+-- library, file requests, missing files, file referrals and file movements, each with every column of its typed
+-- DataSet table. An item of records management is named by a file indicator and number: C entity (cm_file_no), D
+-- deed (dr_RSN), S subject file (f_File_No), T tech library item (Item_No), M matter, F folio.
 CREATE TABLE IF NOT EXISTS EntityAttributes (
   cl_id integer PRIMARY KEY AUTOINCREMENT,
   cl_act_date datetime,
@@ -772,7 +772,164 @@ CREATE TABLE IF NOT EXISTS client_image (
   ci_act_date datetime,
   ci_act_user varchar
 );
--- Matter and deed parties, PartyDataSet.VMatterParty1 (cmp_party_ind M matter, D deed: cmp_matter is then the dr_RSN).
+CREATE TABLE IF NOT EXISTS Deeds (
+  dr_RSN integer PRIMARY KEY AUTOINCREMENT,
+  dr_act_date datetime,
+  dr_act_user varchar,
+  dr_action varchar,
+  dr_client varchar,
+  dr_date_rec datetime,
+  dr_date_rel datetime,
+  dr_date_ret datetime,
+  dr_details varchar,
+  dr_doc_date datetime,
+  dr_doc_type varchar,
+  dr_exp_date datetime,
+  dr_matter int,
+  dr_packet_no varchar,
+  dr_prev_rel varchar,
+  dr_reason varchar,
+  dr_reference varchar,
+  dr_rel_entity_id varchar,
+  dr_rel_rec_no int,
+  dr_rel_status varchar,
+  dr_rel_to varchar,
+  dr_sname varchar,
+  dr_status varchar,
+  dr_storage varchar
+);
+CREATE TABLE IF NOT EXISTS Files (
+  f_File_No int PRIMARY KEY,
+  f_act_date datetime,
+  f_act_user varchar,
+  f_date_cl varchar,
+  f_date_op datetime,
+  f_desc7 varchar,
+  f_ext_ref varchar,
+  f_part_ref int,
+  f_ret_code varchar,
+  f_sec_level varchar,
+  f_store_ind varchar,
+  f_type varchar
+);
+CREATE TABLE IF NOT EXISTS File_Parts (
+  fip_ID integer PRIMARY KEY AUTOINCREMENT,
+  fip_act_date datetime,
+  fip_act_user varchar,
+  fip_bc bigint,
+  fip_date_op datetime,
+  fip_File_Ind varchar,
+  fip_File_No int,
+  fip_part_No int,
+  fip_remarks varchar,
+  fip_store_add varchar,
+  fip_store_ind varchar
+);
+-- The current location status of a file part (usp_rm_fip_UpdateStatus).
+CREATE TABLE IF NOT EXISTS File_Parts_Current (
+  fipc_file_ind varchar NOT NULL,
+  fipc_file_no int NOT NULL,
+  fipc_part_no int NOT NULL,
+  fipc_on_loc varchar,
+  fipc_date_loc datetime,
+  fipc_act_user varchar,
+  PRIMARY KEY (fipc_file_ind, fipc_file_no, fipc_part_no)
+);
+CREATE TABLE IF NOT EXISTS Tech_Library (
+  Item_No int PRIMARY KEY,
+  tl_act_date datetime,
+  tl_act_user varchar,
+  tl_author7 varchar,
+  tl_contents varchar,
+  tl_date_op datetime,
+  tl_desc7 varchar,
+  tl_edition varchar,
+  tl_ext_ref varchar,
+  tl_mat_type varchar,
+  tl_pub_place varchar,
+  tl_publisher varchar,
+  tl_remarks7 varchar,
+  tl_review_date datetime,
+  tl_status varchar,
+  tl_status_date datetime,
+  tl_store_ind varchar,
+  tl_subject7 varchar
+);
+CREATE TABLE IF NOT EXISTS File_Requests (
+  fr_id integer PRIMARY KEY AUTOINCREMENT,
+  fr_act_date datetime,
+  fr_act_user varchar,
+  fr_delivery_loc varchar,
+  fr_exp_return_date datetime,
+  fr_file_ind varchar,
+  fr_file_no int,
+  fr_file_part int,
+  fr_issue_by varchar,
+  fr_issue_date varchar,
+  fr_reason varchar,
+  fr_request_by varchar,
+  fr_request_date datetime,
+  fr_request_type varchar,
+  fr_required_by_entity_id varchar,
+  fr_required_by_resource_id varchar,
+  fr_required_date datetime,
+  fr_status varchar,
+  fr_status_date datetime
+);
+CREATE TABLE IF NOT EXISTS Missing_Files (
+  mf_id integer PRIMARY KEY AUTOINCREMENT,
+  mf_act_date datetime,
+  mf_act_user varchar,
+  mf_file_ind varchar,
+  mf_file_no int,
+  mf_file_part int,
+  mf_ins_date datetime,
+  mf_ins_user varchar,
+  mf_remarks varchar,
+  mf_status varchar
+);
+-- wt_referred_to: the resources the item is referred to, comma-separated.
+CREATE TABLE IF NOT EXISTS File_Referrals (
+  ref_id integer PRIMARY KEY AUTOINCREMENT,
+  ref_act_date datetime,
+  ref_act_user varchar,
+  ref_file_ind varchar,
+  ref_file_no varchar,
+  ref_ins_date datetime,
+  ref_ins_user varchar,
+  ref_issue_type varchar,
+  ref_last_referred_by varchar,
+  ref_last_referred_date datetime,
+  ref_letter_of_instruction varchar,
+  ref_priority int,
+  ref_reason varchar,
+  ref_remarks varchar,
+  wt_ref_reason_desc varchar,
+  wt_referred_to varchar
+);
+-- The resources for whom a referral is unread (usp_rm_ref_SetUnread).
+CREATE TABLE IF NOT EXISTS File_Referrals_Unread (
+  refu_ref_id int NOT NULL,
+  refu_res_no varchar NOT NULL,
+  PRIMARY KEY (refu_ref_id, refu_res_no)
+);
+-- Movements of files and their parts (mv_item_type a file indicator, mv_type I issue, R return, P permanent).
+CREATE TABLE IF NOT EXISTS Movements (
+  mv_ID integer PRIMARY KEY AUTOINCREMENT,
+  mv_Officer_Id varchar,
+  mv_act_date varchar,
+  mv_date_moved varchar,
+  mv_delivery_loc varchar,
+  mv_item_no varchar,
+  mv_item_type varchar,
+  mv_part_no varchar,
+  mv_remarks varchar,
+  mv_to varchar,
+  mv_to_entity_id varchar,
+  mv_to_resource_id varchar,
+  mv_type varchar
+);
+
 -- Folios, bring-ups, diary, scanned documents and cabinets (issue 31). Matter_Folios.mfo_text_word7 holds a
 -- folio's text (FoliosDataSet wt_text); Folios_Storage.fs_act_user is who last changed a stored file, and
 -- fes_holder, fes_location ('[MACHINE]path'), fes_date and fes_type say who has it checked out, where and since
@@ -1188,163 +1345,6 @@ CREATE TABLE IF NOT EXISTS VMatterParty1 (
   cmp_person varchar,
   cmp_remarks varchar,
   cmp_type varchar
-);
-CREATE TABLE IF NOT EXISTS Deeds (
-  dr_RSN integer PRIMARY KEY AUTOINCREMENT,
-  dr_act_date datetime,
-  dr_act_user varchar,
-  dr_action varchar,
-  dr_client varchar,
-  dr_date_rec datetime,
-  dr_date_rel datetime,
-  dr_date_ret datetime,
-  dr_details varchar,
-  dr_doc_date datetime,
-  dr_doc_type varchar,
-  dr_exp_date datetime,
-  dr_matter int,
-  dr_packet_no varchar,
-  dr_prev_rel varchar,
-  dr_reason varchar,
-  dr_reference varchar,
-  dr_rel_entity_id varchar,
-  dr_rel_rec_no int,
-  dr_rel_status varchar,
-  dr_rel_to varchar,
-  dr_sname varchar,
-  dr_status varchar,
-  dr_storage varchar
-);
-CREATE TABLE IF NOT EXISTS Files (
-  f_File_No int PRIMARY KEY,
-  f_act_date datetime,
-  f_act_user varchar,
-  f_date_cl varchar,
-  f_date_op datetime,
-  f_desc7 varchar,
-  f_ext_ref varchar,
-  f_part_ref int,
-  f_ret_code varchar,
-  f_sec_level varchar,
-  f_store_ind varchar,
-  f_type varchar
-);
-CREATE TABLE IF NOT EXISTS File_Parts (
-  fip_ID integer PRIMARY KEY AUTOINCREMENT,
-  fip_act_date datetime,
-  fip_act_user varchar,
-  fip_bc bigint,
-  fip_date_op datetime,
-  fip_File_Ind varchar,
-  fip_File_No int,
-  fip_part_No int,
-  fip_remarks varchar,
-  fip_store_add varchar,
-  fip_store_ind varchar
-);
--- The current location status of a file part (usp_rm_fip_UpdateStatus).
-CREATE TABLE IF NOT EXISTS File_Parts_Current (
-  fipc_file_ind varchar NOT NULL,
-  fipc_file_no int NOT NULL,
-  fipc_part_no int NOT NULL,
-  fipc_on_loc varchar,
-  fipc_date_loc datetime,
-  fipc_act_user varchar,
-  PRIMARY KEY (fipc_file_ind, fipc_file_no, fipc_part_no)
-);
-CREATE TABLE IF NOT EXISTS Tech_Library (
-  Item_No int PRIMARY KEY,
-  tl_act_date datetime,
-  tl_act_user varchar,
-  tl_author7 varchar,
-  tl_contents varchar,
-  tl_date_op datetime,
-  tl_desc7 varchar,
-  tl_edition varchar,
-  tl_ext_ref varchar,
-  tl_mat_type varchar,
-  tl_pub_place varchar,
-  tl_publisher varchar,
-  tl_remarks7 varchar,
-  tl_review_date datetime,
-  tl_status varchar,
-  tl_status_date datetime,
-  tl_store_ind varchar,
-  tl_subject7 varchar
-);
-CREATE TABLE IF NOT EXISTS File_Requests (
-  fr_id integer PRIMARY KEY AUTOINCREMENT,
-  fr_act_date datetime,
-  fr_act_user varchar,
-  fr_delivery_loc varchar,
-  fr_exp_return_date datetime,
-  fr_file_ind varchar,
-  fr_file_no int,
-  fr_file_part int,
-  fr_issue_by varchar,
-  fr_issue_date varchar,
-  fr_reason varchar,
-  fr_request_by varchar,
-  fr_request_date datetime,
-  fr_request_type varchar,
-  fr_required_by_entity_id varchar,
-  fr_required_by_resource_id varchar,
-  fr_required_date datetime,
-  fr_status varchar,
-  fr_status_date datetime
-);
-CREATE TABLE IF NOT EXISTS Missing_Files (
-  mf_id integer PRIMARY KEY AUTOINCREMENT,
-  mf_act_date datetime,
-  mf_act_user varchar,
-  mf_file_ind varchar,
-  mf_file_no int,
-  mf_file_part int,
-  mf_ins_date datetime,
-  mf_ins_user varchar,
-  mf_remarks varchar,
-  mf_status varchar
-);
--- wt_referred_to: the resources the item is referred to, comma-separated.
-CREATE TABLE IF NOT EXISTS File_Referrals (
-  ref_id integer PRIMARY KEY AUTOINCREMENT,
-  ref_act_date datetime,
-  ref_act_user varchar,
-  ref_file_ind varchar,
-  ref_file_no varchar,
-  ref_ins_date datetime,
-  ref_ins_user varchar,
-  ref_issue_type varchar,
-  ref_last_referred_by varchar,
-  ref_last_referred_date datetime,
-  ref_letter_of_instruction varchar,
-  ref_priority int,
-  ref_reason varchar,
-  ref_remarks varchar,
-  wt_ref_reason_desc varchar,
-  wt_referred_to varchar
-);
--- The resources for whom a referral is unread (usp_rm_ref_SetUnread).
-CREATE TABLE IF NOT EXISTS File_Referrals_Unread (
-  refu_ref_id int NOT NULL,
-  refu_res_no varchar NOT NULL,
-  PRIMARY KEY (refu_ref_id, refu_res_no)
-);
--- Movements of files and their parts (mv_item_type a file indicator, mv_type I issue, R return, P permanent).
-CREATE TABLE IF NOT EXISTS Movements (
-  mv_ID integer PRIMARY KEY AUTOINCREMENT,
-  mv_Officer_Id varchar,
-  mv_act_date varchar,
-  mv_date_moved varchar,
-  mv_delivery_loc varchar,
-  mv_item_no varchar,
-  mv_item_type varchar,
-  mv_part_no varchar,
-  mv_remarks varchar,
-  mv_to varchar,
-  mv_to_entity_id varchar,
-  mv_to_resource_id varchar,
-  mv_type varchar
 );
 -- People invited to attend to a matter, MatterAttendancesDataSet.Matter_Attendances.
 CREATE TABLE IF NOT EXISTS Matter_Attendances (
