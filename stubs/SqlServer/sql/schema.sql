@@ -1928,6 +1928,8 @@ CREATE TABLE IF NOT EXISTS Process_Log (
   pl_userid varchar,
   pl_text varchar,
   pl_date datetime
+);
+
 -- Accounting and assets (issue 27), from here to the end: the asset register, standing journals, creditor vouchers,
 -- the matter trust ledger and its controlled funds, requisitions, the system log, receipts, bank deposit listings,
 -- investments, bills, instalments and the debtors ledger. x_act_date is the action date a save compares and renews.
@@ -2208,6 +2210,8 @@ CREATE TABLE IF NOT EXISTS AuditTrail (
   at_field varchar,
   at_old_value varchar,
   at_new_value varchar
+);
+
 -- Cash receipts, AccountsReceivableDataSet.Receipt: csr_rec_no is the receipt's transaction number (sequence CS),
 -- csr_prec_no the printed receipt's number; csr_bdl_id the bank deposit listing that banked it, csr_db_run the
 -- direct debit run that collects it (media 'D'), csr_reversed 'Y' once reversed.
