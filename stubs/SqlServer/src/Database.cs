@@ -70,6 +70,7 @@ namespace SqlServerStandIn
 
     public Database(string filePath, string sqlFolder)
     {
+      Functions.Register();
       FilePath = filePath;
       SqlFolder = sqlFolder;
     }

@@ -30,6 +30,10 @@ namespace SqlServerStandIn
       Pair(@"\bGETDATE\s*\(\s*\)", "datetime('now', 'localtime')"),
       Pair(@"\bSCOPE_IDENTITY\s*\(\s*\)|@@IDENTITY", "last_insert_rowid()"),
       Pair(@"\binformation_schema\.parameters\b", "temp.information_schema_parameters"),
+      Pair(@"\bRIGHT\s*\(", "sqlserver_right("),
+      // + beside a string literal joins strings, as in T-SQL ('000' + x, @x + '-%').
+      Pair(@"(?<![\w'])('(?:[^']|'')*')\s*\+", "$1 ||"),
+      Pair(@"\+\s*('(?:[^']|'')*')(?![\w'])", "|| $1"),
     };
 
     private readonly Database _db;
@@ -225,7 +229,10 @@ namespace SqlServerStandIn
 
             for (int i = 0; i < reader.FieldCount; i++)
             {
-              columns.Add(Describe(reader.GetName(i), reader.GetDataTypeName(i), rows.Select(r => r[i])));
+              // An unnamed expression column is named by its text in SQLite, but has no name in SQL Server (and
+              // a TDS column name is at most 128 characters).
+              var name = reader.GetName(i);
+              columns.Add(Describe(name.Length > 128 ? "" : name, reader.GetDataTypeName(i), rows.Select(r => r[i])));
             }
           }
         }
