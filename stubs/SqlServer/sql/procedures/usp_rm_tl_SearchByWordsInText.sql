@@ -5,9 +5,12 @@
 -- @p_search varchar
 -- @p_max_records int
 SELECT * FROM Tech_Library
-WHERE dbo.fn_rm_has_words(CASE lower(ifnull(@p_action, '')) WHEN 'title' THEN tl_desc7 WHEN 'author' THEN tl_author7
-  WHEN 'subject' THEN tl_subject7 WHEN 'contents' THEN tl_contents WHEN 'remarks' THEN tl_remarks7
-  ELSE ifnull(tl_desc7, '') || ' ' || ifnull(tl_author7, '') || ' ' || ifnull(tl_subject7, '') || ' ' || ifnull(tl_contents, '') || ' ' || ifnull(tl_remarks7, '') END,
-  @p_search)
+WHERE CASE lower(ifnull(@p_action, ''))
+  WHEN 'title' THEN dbo.fn_rm_has_words(tl_desc7, @p_search)
+  WHEN 'author' THEN dbo.fn_rm_has_words(tl_author7, @p_search)
+  WHEN 'subject' THEN dbo.fn_rm_has_words(tl_subject7, @p_search)
+  WHEN 'contents' THEN dbo.fn_rm_has_words(tl_contents, @p_search)
+  WHEN 'remarks' THEN dbo.fn_rm_has_words(tl_remarks7, @p_search)
+  ELSE dbo.fn_rm_has_words(ifnull(tl_desc7, '') || ' ' || ifnull(tl_author7, '') || ' ' || ifnull(tl_subject7, '') || ' ' || ifnull(tl_contents, '') || ' ' || ifnull(tl_remarks7, ''), @p_search) END
 ORDER BY Item_No
 LIMIT CASE WHEN @p_max_records > 0 THEN @p_max_records ELSE -1 END;
