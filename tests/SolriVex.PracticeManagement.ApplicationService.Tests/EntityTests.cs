@@ -108,6 +108,26 @@ public class EntityTests
     }
 
     [Fact]
+    public void Entities_are_found_by_number_words_matter_and_file_number_as_the_sites_look_them_up()
+    {
+        _db.Execute("INSERT OR IGNORE INTO Client (cm_client_no, cm_init_name, cm_file_no) VALUES ('I32S1', 'Ann I32Smith', 32501), " +
+            "('I32S2', 'Bob I32Smithers', 32502), ('I32S3', 'Cat Jones', 32503)");
+        _db.Execute("INSERT INTO Matter (cma_matter, cma_client) VALUES (32501, 'I32S1')");
+        _db.Execute("INSERT INTO VMatterParty1 (cmp_matter, cmp_person, cmp_party_ind) VALUES (32501, 'I32S2', 'M')");
+        _db.Execute("INSERT INTO RelatedEntities (cmre_parent, cmre_child, cmre_reason) VALUES ('I32S2', 'I32S3', 'DIR')");
+        var manager = new EntityManager();
+
+        Assert.Equal("Ann I32Smith", manager.SearchByEntityID("I32S1", 1).Clients.Single().cm_init_name);
+        Assert.Equal(new[] { "I32S1", "I32S3" }, manager.SearchByEntityIds("I32S1,I32S3", 10).Clients.Select(c => c.cm_client_no));
+        Assert.Equal(new[] { "I32S1", "I32S2" }, manager.SearchByWordsInText("name", 10, "\"i32smith*\"", "", "", false).Clients.Select(c => c.cm_client_no));
+        Assert.Equal(new[] { "I32S1", "I32S2" }, manager.SearchByMatter(32501, false, 10).Clients.Select(c => c.cm_client_no));
+        Assert.Equal(3, manager.SearchByMatter(32501, true, 10).Clients.Count);
+        Assert.Equal(32503, new GeneralManager().ResolveFileNo("C", "I32S3"));
+        Assert.Equal("I32S3", manager.ResolveFileNo(32503));
+        Assert.Equal(0, manager.ResolveEntityNo("I32NONE"));
+    }
+
+    [Fact]
     public void Addresses_come_mailing_first_without_duplicates_unless_asked()
     {
         Entity("I32AD", "Addressed");

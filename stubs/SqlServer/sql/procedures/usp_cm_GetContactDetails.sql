@@ -1,4 +1,5 @@
--- Stand-in for the database procedure: an entity's phone numbers, email addresses and web site with their comments.
+-- Stand-in for the database procedure: an entity's phone numbers, email addresses and web site with their
+-- comments.
 -- @p_cl_client_no varchar
 SELECT cm_client_no, cm_init_name, cm_bus_phone, cm_bus_phone_comment, cm_dir_phone, cm_dir_phone_comment, cm_prv_phone,
   cm_prv_phone_comment, cm_mobile_phone, cm_mobile_phone_comment, cm_mobile_phone1, cm_mobile_phone1_comment, cm_fax_no,

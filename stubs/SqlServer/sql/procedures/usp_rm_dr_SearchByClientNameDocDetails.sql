@@ -1,5 +1,6 @@
--- Stand-in for the database procedure: deeds whose client's name or details hold every word of p_search, with their client's name and short name, by packet number,
--- at most p_max_records (0: all); p_exec_rel, when given, keeps those of that status.
+-- Stand-in for the database procedure: deeds whose client's name or details hold every word of p_search, with
+-- their client's name and short name, by packet number, at most p_max_records (0: all); p_exec_rel, when given,
+-- keeps those of that status.
 -- @p_search varchar
 -- @p_exec_rel varchar
 -- @p_max_records int

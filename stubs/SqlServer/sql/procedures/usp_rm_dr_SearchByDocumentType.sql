@@ -1,5 +1,6 @@
--- Stand-in for the database procedure: deeds of a document type with a document date between the two dates, with their client's name and short name, by packet number,
--- at most p_max_records (0: all); p_exec_rel, when given, keeps those of that status.
+-- Stand-in for the database procedure: deeds of a document type with a document date between the two dates, with
+-- their client's name and short name, by packet number, at most p_max_records (0: all); p_exec_rel, when given,
+-- keeps those of that status.
 -- @p_dr_doc_type varchar
 -- @p_date_from datetime
 -- @p_date_to datetime

@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: deeds lodged (received, dr_date_rec) between the two dates, with their client's name and short name, by packet number,
--- at most p_max_records (0: all).
+-- Stand-in for the database procedure: deeds lodged (received, dr_date_rec) between the two dates, with their
+-- client's name and short name, by packet number, at most p_max_records (0: all).
 -- @p_lodge_datef datetime
 -- @p_lodge_datet datetime
 -- @p_max_records int

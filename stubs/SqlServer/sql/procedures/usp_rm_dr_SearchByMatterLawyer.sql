@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: deeds of the matters of a lawyer (cma_ppl), with their client's name and short name, by packet number,
--- at most p_max_records (0: all).
+-- Stand-in for the database procedure: deeds of the matters of a lawyer (cma_ppl), with their client's name and
+-- short name, by packet number, at most p_max_records (0: all).
 -- @p_cma_ppl varchar
 -- @p_max_records int
 SELECT d.*, c.cm_init_name AS client_name, c.cm_sname AS client_sname FROM Deeds d LEFT JOIN Client c ON c.cm_client_no = d.dr_client

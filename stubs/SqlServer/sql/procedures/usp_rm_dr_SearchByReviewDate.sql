@@ -1,5 +1,6 @@
--- Stand-in for the database procedure: deeds due for review (dr_exp_date) between the two dates, with their client's name and short name, by packet number,
--- at most p_max_records (0: all); p_exec_rel, when given, keeps those of that status.
+-- Stand-in for the database procedure: deeds due for review (dr_exp_date) between the two dates, with their
+-- client's name and short name, by packet number, at most p_max_records (0: all); p_exec_rel, when given, keeps
+-- those of that status.
 -- @p_review_datef datetime
 -- @p_review_datet datetime
 -- @p_exec_rel varchar

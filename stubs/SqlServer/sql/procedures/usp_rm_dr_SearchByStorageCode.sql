@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: deeds of a storage code, with their client's name and short name, by packet number,
--- at most p_max_records (0: all); p_exec_rel, when given, keeps those of that status.
+-- Stand-in for the database procedure: deeds of a storage code, with their client's name and short name, by
+-- packet number, at most p_max_records (0: all); p_exec_rel, when given, keeps those of that status.
 -- @p_dr_storage varchar
 -- @p_exec_rel varchar
 -- @p_max_records int

@@ -1,5 +1,6 @@
--- Stand-in for the database procedure: deeds whose details hold every word of p_search, of a document date between the two dates (a null date leaves that side open), with their client's name and short name, by packet number,
--- at most p_max_records (0: all); p_exec_rel, when given, keeps those of that status.
+-- Stand-in for the database procedure: deeds whose details hold every word of p_search, of a document date
+-- between the two dates (a null date leaves that side open), with their client's name and short name, by packet
+-- number, at most p_max_records (0: all); p_exec_rel, when given, keeps those of that status.
 -- @p_search varchar
 -- @p_exec_rel varchar
 -- @p_max_records int

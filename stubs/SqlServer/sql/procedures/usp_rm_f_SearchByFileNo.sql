@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: subject files of a file number, of a security level of the caller's (p_sec_levels) or
--- none, by number, at most p_max_records (0: all).
+-- Stand-in for the database procedure: subject files of a file number, of a security level of the caller's
+-- (p_sec_levels) or none, by number, at most p_max_records (0: all).
 -- @p_f_file_no int
 -- @p_sec_levels varchar
 -- @p_max_records int

@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: subject files whose client reference (f_ext_ref) begins with p_f_ext_ref, of a security level of the caller's (p_sec_levels) or
--- none, by number, at most p_max_records (0: all).
+-- Stand-in for the database procedure: subject files whose client reference (f_ext_ref) begins with p_f_ext_ref,
+-- of a security level of the caller's (p_sec_levels) or none, by number, at most p_max_records (0: all).
 -- @p_f_ext_ref varchar
 -- @p_sec_levels varchar
 -- @p_max_records int

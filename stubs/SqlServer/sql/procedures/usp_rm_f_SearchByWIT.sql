@@ -1,5 +1,5 @@
--- Stand-in for the database procedure: subject files whose description holds every word of p_search, of a security level of the caller's (p_sec_levels) or
--- none, by number, at most p_max_records (0: all).
+-- Stand-in for the database procedure: subject files whose description holds every word of p_search, of a
+-- security level of the caller's (p_sec_levels) or none, by number, at most p_max_records (0: all).
 -- @p_search varchar
 -- @p_sec_levels varchar
 -- @p_max_records int

@@ -1,7 +1,8 @@
--- Stand-in for the database procedure: records one movement for each part of a file (its File_Parts rows; part
--- 0 when it has none), the file must exist. An issue (I) marks the file's waiting requests of the recipient issued;
--- a return (R) records '*** Checked In ***' as the destination, completes the issued requests and gives the
--- file's waiting requests in p_next_file_requests (comma-separated ids). Returns the receipt of the new movements.
+-- Stand-in for the database procedure: records one movement for each part of a file (its File_Parts rows; part 0
+-- when it has none), the file must exist. An issue (I) marks the file's waiting requests of the recipient
+-- issued; a return (R) records '*** Checked In ***' as the destination, completes the issued requests and gives
+-- the file's waiting requests in p_next_file_requests (comma-separated ids). Returns the receipt of the new
+-- movements.
 -- @p_mv_act_user varchar
 -- @p_mv_date_moved datetime
 -- @p_mv_delivery_loc varchar

@@ -1,6 +1,6 @@
 -- Stand-in for the database procedure: whether an item (file indicator and number) may be referred: not when it
--- is referred already (is_valid 'N', the message and that referral's id, indicator and number). Cabinets are not in
--- the stand-in, so an item is never in a referred cabinet.
+-- is referred already (is_valid 'N', the message and that referral's id, indicator and number). Cabinets are not
+-- in the stand-in, so an item is never in a referred cabinet.
 -- @file_ind varchar
 -- @file_no varchar
 -- @p_userid varchar

@@ -1,0 +1,9 @@
+-- Stand-in for the database procedure: entities added (cm_ins_date) between two dates, with their ids, names,
+-- type, phone, e-mail and suburb, by name, at most p_max_records (0: all).
+-- @p_date_from datetime
+-- @p_date_to datetime
+-- @p_max_records int
+SELECT c.cm_client_no, c.cm_file_no, c.cm_init_name, c.cm_sname, c.cm_type, c.cm_bus_phone, c.cm_email_address, c.cm_email_address1, c.cm_msuburb
+FROM Client c WHERE date(c.cm_ins_date) BETWEEN date(@p_date_from) AND date(@p_date_to)
+ORDER BY c.cm_init_name, c.cm_client_no
+LIMIT CASE WHEN @p_max_records > 0 THEN @p_max_records ELSE -1 END;

@@ -1,0 +1,15 @@
+-- Stand-in for the database procedure: entities of a deed: its client and its parties, and with
+-- p_related_entities 'Y' the entities related to them as children, with their ids, names, type, phone, e-mail
+-- and suburb, by name, at most p_max_records (0: all).
+-- @p_dr_rsn int
+-- @p_related_entities varchar
+-- @p_max_records int
+SELECT c.cm_client_no, c.cm_file_no, c.cm_init_name, c.cm_sname, c.cm_type, c.cm_bus_phone, c.cm_email_address, c.cm_email_address1, c.cm_msuburb
+FROM Client c WHERE c.cm_client_no IN (
+  SELECT dr_client FROM Deeds WHERE dr_RSN = @p_dr_rsn
+  UNION SELECT cmp_person FROM VMatterParty1 WHERE cmp_matter = @p_dr_rsn AND cmp_party_ind = 'D'
+  UNION SELECT r.cmre_child FROM RelatedEntities r WHERE @p_related_entities = 'Y' AND r.cmre_parent IN (
+    SELECT dr_client FROM Deeds WHERE dr_RSN = @p_dr_rsn
+    UNION SELECT cmp_person FROM VMatterParty1 WHERE cmp_matter = @p_dr_rsn AND cmp_party_ind = 'D'))
+ORDER BY c.cm_init_name, c.cm_client_no
+LIMIT CASE WHEN @p_max_records > 0 THEN @p_max_records ELSE -1 END;

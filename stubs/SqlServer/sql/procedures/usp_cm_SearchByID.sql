@@ -1,0 +1,8 @@
+-- Stand-in for the database procedure: entities whose client number is like p_cm_client_no (the caller's
+-- pattern), with their ids, names, type, phone, e-mail and suburb, by name, at most p_max_records (0: all).
+-- @p_cm_client_no varchar
+-- @p_max_records int
+SELECT c.cm_client_no, c.cm_file_no, c.cm_init_name, c.cm_sname, c.cm_type, c.cm_bus_phone, c.cm_email_address, c.cm_email_address1, c.cm_msuburb
+FROM Client c WHERE c.cm_client_no LIKE @p_cm_client_no
+ORDER BY c.cm_init_name, c.cm_client_no
+LIMIT CASE WHEN @p_max_records > 0 THEN @p_max_records ELSE -1 END;
