@@ -91,8 +91,11 @@ public class EntityTests
         Entity("I32K2", "Merge");
         _db.Execute("INSERT INTO Matter (cma_matter, cma_client, cma_desc) VALUES (32101, 'I32K2', 'Lease'), (32102, 'I32K1', 'Sale')");
         _db.Execute("INSERT INTO VMatterParty1 (cmp_matter, cmp_person, cmp_type, cmp_party_ind) VALUES (32102, 'I32K2', 'Buyer', 'M')");
+        _db.Execute("UPDATE Client SET cm_surname1 = 'I32Kay' WHERE cm_client_no IN ('I32K1', 'I32K2')");
         var manager = new EntityManager();
         manager.SavePhoto("I32K2", new byte[] { 1, 2 }, "I32");
+        var duplicates = manager.GetDuplicateEntities(false, false, 0, 1).Rows.Cast<System.Data.DataRow>().Where(r => ((string)r["wt_id"]).StartsWith("I32K"));
+        Assert.Equal(new[] { "I32K1", "I32K2" }, duplicates.Select(r => r["cm_client_no"]));
 
         manager.CombineEntity("I32K1", "I32K2", "I32");
 
