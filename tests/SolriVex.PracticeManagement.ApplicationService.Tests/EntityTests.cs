@@ -143,6 +143,7 @@ public class EntityTests
         Assert.Equal("1 High St\nTown 4000", addresses[0].Address);
         Assert.Equal(new[] { 1, 2, 3 }, manager.GetAddresses("I32AD", false).Select(a => (int)a.TypeNo));
         Assert.Empty(manager.GetAddresses("I32NONE"));
+        Assert.Equal("Town 4000", manager.GetAddressLabels("I32AD").FormData.Rows[0]["label_town"]);
     }
 
     [Fact]
@@ -258,5 +259,11 @@ public class EntityTests
         Assert.Contains("changed or deleted", Refusal(() => manager.DeleteAttribute(GeneralManager.GetDeleteDataSet(left.cl_id, left.cl_act_date.AddMinutes(-1), "I32"))));
         manager.DeleteAttribute(GeneralManager.GetDeleteDataSet(left.cl_id, left.cl_act_date, "I32"));
         Assert.Empty(manager.GetClientAttributes("I32AT").EntityAttributes);
+
+        // The same change for a list of entities, all or none.
+        var entities = new EntityManager();
+        entities.ChangeAttributeForEntities(new List<string> { "I32AT" }, AttributeChangeType.Add, "MK", "NEWS", "", "I32");
+        Assert.Contains("does not exist", Refusal(() => entities.ChangeAttributeForEntities(new List<string> { "I32AT", "I32NONE" }, AttributeChangeType.Amend, "MK", "XMAS", "NEWS", "I32")));
+        Assert.Equal("NEWS", manager.GetClientAttributes("I32AT").EntityAttributes.Single().cl_attr);
     }
 }
