@@ -753,8 +753,8 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TypeC varchar
 );
 
--- Entities and records (issue 32): entity attributes, relationships and photos, deeds (their parties are the
--- VMatterParty1 rows with cmp_party_ind D, cmp_matter the dr_RSN), subject files and their parts, the tech
+-- Entities and records (issue 32): entity attributes, relationships and photos (deeds are issue 34's Deeds, their
+-- parties the VMatterParty1 rows with cmp_party_ind D, cmp_matter the dr_RSN), subject files and their parts, the tech
 -- library, file requests, missing files, file referrals and file movements, each with every column of its typed
 -- DataSet table. An item of records management is named by a file indicator and number: C entity (cm_file_no), D
 -- deed (dr_RSN), S subject file (f_File_No), T tech library item (Item_No), M matter, F folio.
@@ -795,32 +795,6 @@ CREATE TABLE IF NOT EXISTS client_image (
   ci_image varbinary,
   ci_act_date datetime,
   ci_act_user varchar
-);
-CREATE TABLE IF NOT EXISTS Deeds (
-  dr_RSN integer PRIMARY KEY AUTOINCREMENT,
-  dr_act_date datetime,
-  dr_act_user varchar,
-  dr_action varchar,
-  dr_client varchar,
-  dr_date_rec datetime,
-  dr_date_rel datetime,
-  dr_date_ret datetime,
-  dr_details varchar,
-  dr_doc_date datetime,
-  dr_doc_type varchar,
-  dr_exp_date datetime,
-  dr_matter int,
-  dr_packet_no varchar,
-  dr_prev_rel varchar,
-  dr_reason varchar,
-  dr_reference varchar,
-  dr_rel_entity_id varchar,
-  dr_rel_rec_no int,
-  dr_rel_status varchar,
-  dr_rel_to varchar,
-  dr_sname varchar,
-  dr_status varchar,
-  dr_storage varchar
 );
 CREATE TABLE IF NOT EXISTS Files (
   f_File_No int PRIMARY KEY,
