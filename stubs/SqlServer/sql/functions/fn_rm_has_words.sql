@@ -1,4 +1,4 @@
--- Stand-in's own helper for the records searches (not a function the code calls): 1 when the text holds every
+-- Stand-in for the database function: stand-in's own helper for the records searches (not a function the code calls): 1 when the text holds every
 -- word of the search (any case; quotes, wildcards and the words AND, OR aside), else 0.
 -- @text varchar
 -- @search varchar

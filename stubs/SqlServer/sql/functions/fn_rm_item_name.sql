@@ -1,4 +1,4 @@
--- Stand-in's own helper for the records procedures (not a function the code calls): the description of the
+-- Stand-in for the database function: stand-in's own helper for the records procedures (not a function the code calls): the description of the
 -- item a file indicator and number name (C entity by cm_file_no, D deed, S subject file, T tech library item,
 -- M matter, F folio), NULL when there is no such item.
 -- @file_ind varchar

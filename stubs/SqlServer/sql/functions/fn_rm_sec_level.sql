@@ -1,4 +1,4 @@
--- Stand-in's own helper for the records procedures (not a function the code calls): the security level of the
+-- Stand-in for the database function: stand-in's own helper for the records procedures (not a function the code calls): the security level of the
 -- item a file indicator and number name (S subject file, M matter, F folio; '' for others and unknown items).
 -- @file_ind varchar
 -- @file_no varchar
