@@ -26,6 +26,7 @@ namespace DevExpress.Web
     /// <summary>An option: the text shown and the value it stands for.</summary>
     public class ListEditItem
     {
+        public ListEditItem() { }
         public ListEditItem(string text, object value) { Text = text; Value = value; }
         public string Text { get; set; }
         public object Value { get; set; }
@@ -41,11 +42,13 @@ namespace DevExpress.Web
         }
     }
 
-    /// <summary>A select of its items (kept in view state); Value and Text are the chosen item's.</summary>
+    /// <summary>A select of its items (from markup or code, kept in view state); Value and Text are the chosen item's.</summary>
+    [ParseChildren(true), PersistChildren(false)]
     public class ASPxComboBox : WebControl, IPostBackDataHandler
     {
         public ASPxComboBox() : base(HtmlTextWriterTag.Select) { }
 
+        [PersistenceMode(PersistenceMode.InnerProperty)]
         public ListEditItemCollection Items { get; } = new ListEditItemCollection();
         public bool IsValid { get; set; } = true;
         public string ErrorText { get; set; } = "";
