@@ -3,7 +3,19 @@
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
     <asp:ScriptManager ID="WorkbenchScriptManager" runat="server" />
     <dx:ASPxLabel ID="searchTypeLabel" runat="server" Text="Search by" />
-    <dx:ASPxComboBox ID="searchTypeComboBox" runat="server" />
+    <dx:ASPxComboBox ID="searchTypeComboBox" runat="server" SelectedIndex="0">
+        <Items>
+            <dx:ListEditItem Text="Outstanding requests" Value="OUTSTANDING REQUESTS" />
+            <dx:ListEditItem Text="Request number" Value="REQUESTNO" />
+            <dx:ListEditItem Text="Version" Value="VERSION" />
+            <dx:ListEditItem Text="Release" Value="RELEASE" />
+            <dx:ListEditItem Text="Words" Value="WORDS" />
+            <dx:ListEditItem Text="Status and date" Value="STATUSANDDATE" />
+            <dx:ListEditItem Text="Module and status" Value="MODULEANDSTATUS" />
+            <dx:ListEditItem Text="Unread" Value="UNREAD" />
+            <dx:ListEditItem Text="All" Value="ALL" />
+        </Items>
+    </dx:ASPxComboBox>
     <dx:ASPxCheckBox ID="viewOnlyOwnRequestsCheckBox" runat="server" Text="Only my requests" />
     <dx:ASPxButton ID="searchButton" runat="server" Text="Search" OnClick="searchButton_Clicked" />
     <div id="searchRequestNoView" runat="server"><dx:ASPxTextBox ID="searchRequestNo" runat="server" /></div>

@@ -136,6 +136,7 @@ public class Workbench : System.Web.UI.Page, IPostBackEventHandler
     protected void searchButton_Clicked(object sender, EventArgs e)
     {
         this.FetchRequests();
+        this.BindData();
     }
     protected void exportExcelButton_Click(object sender, EventArgs e)
     {
