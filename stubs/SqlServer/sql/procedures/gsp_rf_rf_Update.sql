@@ -2,7 +2,8 @@
 -- RequestFaultDataSet.RequestFaultSearchByNo but the wt_ lookups; the act user is the saving user). 'Add' inserts
 -- it under its number p_rf_request_no (the caller takes it from sequence RF; a number taken fails as a duplicate
 -- key); 'Modify' updates it if its action date is still the one read (error 50000 if not). Both set the action
--- date to now, to the second (the request workbench compares it as a long date and time).
+-- date to now, in SQL Server's datetime steps of 1/300 s (the request workbench saves only while it differs from
+-- the same date to the second, as it does on SQL Server but for one time in 300).
 -- @p_action varchar
 -- @p_rf_act_date datetime
 -- @p_rf_act_user varchar
@@ -43,7 +44,7 @@
 -- @p_rf_type varchar
 -- @p_rf_user_read_flag varchar
 -- @p_rf_version varchar
-SELECT strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime') AS "@now";
+SELECT strftime('%Y-%m-%d %H:%M:%S.', 'now', 'localtime') || printf('%03d', CAST(substr(strftime('%f', 'now'), 4) AS int) * 3 / 10 * 10 / 3) AS "@now";
 SELECT 'Request ' || @p_rf_request_no || ' was changed or deleted by another user.' AS "@error"
 WHERE @p_action = 'Modify' AND NOT EXISTS (SELECT 1 FROM Request_Fault WHERE rf_request_no = @p_rf_request_no AND rf_act_date = @p_rf_act_date);
 INSERT INTO Request_Fault (rf_request_no, rf_act_date, rf_act_user, rf_action, rf_admin_notes, rf_assigned_to, rf_billed_date,
