@@ -48,7 +48,15 @@
     </asp:Table>
     <dx:ASPxGridViewExporter ID="requestGridExporter" runat="server" />
     <dx:ASPxGridView ID="requestGrid" runat="server">
-        <Columns><dx:GridViewDataColumn FieldName="Req No" Caption="Req No" /></Columns>
+        <Columns>
+            <dx:GridViewDataColumn FieldName="Req No" Caption="Req No" />
+            <dx:GridViewDataColumn FieldName="Date" />
+            <dx:GridViewDataColumn FieldName="Type" />
+            <dx:GridViewDataColumn FieldName="Module" />
+            <dx:GridViewDataColumn FieldName="Status" />
+            <dx:GridViewDataColumn FieldName="Version" />
+            <dx:GridViewDataColumn FieldName="Details" />
+        </Columns>
     </dx:ASPxGridView>
     <dx:ASPxPopupMenu ID="requestGridPopupMenu" runat="server" OnItemClick="RequestGridPopupMenuClick">
         <Items><dx:MenuItem Text="View Request" /></Items>

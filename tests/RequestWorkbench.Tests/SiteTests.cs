@@ -1,14 +1,37 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace RequestWorkbench.Tests
 {
-    /// <summary>The site served by its serve.sh over the SQL Server stand-in.</summary>
+    /// <summary>The site served by its serve.sh over the SQL Server stand-in, with users, parameters and requests.</summary>
     public sealed class SiteFixture : SolriVex.Tests.ServedSiteFixture
     {
-        public SiteFixture() : base("010_part", "RWB", "default.aspx") { }
+        public SiteFixture() : base("010_part", "RWB", "default.aspx")
+        {
+            // The versions the site's version check reads (client and service as the site's own).
+            Db.Execute("INSERT INTO ZVersion (ver_bus_layer, ver_client, ver_database) VALUES ('0.0.0.0', @c, '999.999.999')",
+                ("@c", typeof(global::Global).Assembly.GetName().Version.ToString()));
+            // Ann and Ben act for one entity; Nora for another.
+            Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_password, re_p_method, re_login_attempt, re_client_no) VALUES"
+                + " ('I22A', 'Ann Able', 'pw', 0, 0, 'I22E'), ('I22B', 'Ben Best', 'pw', 0, 0, 'I22E'), ('I22N', 'Nora New', 'pw', 0, 0, 'I22F'), ('I22L', 'Lee Last', 'pw', 0, 0, '')");
+            Db.Execute("INSERT INTO Client (cm_client_no, cm_name, cm_init_name, cm_email_address, cm_bus_phone) VALUES ('I22A', 'Able, Ann', 'Able,Ann', 'ann@able.test', '07 3000 0001'),"
+                + " ('I22N', 'New, Nora', 'Fern Legal', 'nora@fern.test', '07 3000 0002'), ('I22F', 'Fern Legal', 'New,Nora', '', '')");
+            Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, Par_Date, par_visible) VALUES"
+                + " ('RF', 'V10', 'Version 10', '', '2024-01-10', 'Y'), ('RF', 'V11', 'Version 11', '', '2024-06-10', 'Y'), ('R1', '1', 'Fault', '', NULL, 'Y'),"
+                + " ('R1', '5', 'Enhancement', '', NULL, 'Y'), ('R2', '0', 'New', '', NULL, 'Y'), ('R2', '50', 'In progress', '', NULL, 'Y'), ('R2', '90', 'Completed', '', NULL, 'Y'),"
+                + " ('R3', 'GL', 'General Ledger', '', NULL, 'Y'), ('R3', 'TR', 'Trust', '', NULL, 'Y'), ('R4', '3', 'Normal', '', NULL, 'Y'), ('R5', 'N', 'Not chargeable', '', NULL, 'Y')");
+            Db.Execute("INSERT INTO Request_Fault (rf_request_no, rf_act_date, rf_client, rf_contact, rf_date, rf_details, rf_status, rf_status_date, rf_system, rf_type, rf_version, rf_priority, rf_chargeable) VALUES"
+                + " (22001, '2024-07-01 10:00:00.123', 'I22A', 'Ann', '2024-07-01', 'Trust report totals are wrong', 0, '2024-07-01', 'TR', '1', 'V10', '3', 'N'),"
+                + " (22002, '2024-07-02 10:00:00.123', 'I22A', 'Ann', '2024-07-02', 'Ledger export needs a date column', 50, '2024-07-05', 'GL', '5', 'V11', '3', 'N'),"
+                + " (22003, '2024-07-03 10:00:00.123', 'I22B', 'Ben', '2024-07-03', 'Trust receipts print twice', 90, '2024-07-06', 'TR', '1', 'V11', '3', 'N')");
+            Db.Execute("INSERT INTO sys_NextNumbers (nn_application, nn_last) VALUES ('RF', 22009)");
+        }
     }
 
     public class SiteTests : IClassFixture<SiteFixture>
@@ -17,17 +40,32 @@ namespace RequestWorkbench.Tests
         private readonly SiteFixture _site;
         public SiteTests(SiteFixture site) { _site = site; }
 
+        /// <summary>A postback of the page's hidden fields, the given fields in place of those of the same name.</summary>
+        private static string PostBack(string page, params (string Name, string Value)[] fields) =>
+            string.Join("&", SolriVex.Tests.ServedSiteFixture.PostBack(page).Split('&').Where(f => !fields.Any(g => f.StartsWith(g.Name + "=")))
+                .Append(SolriVex.Tests.ServedSiteFixture.PostBack("", fields)));
+
+        /// <summary>Signs in on the login page as a user with password pw; the session's cookies and the workbench it reaches.</summary>
+        private (CookieContainer Cookies, string Page) Login(string user)
+        {
+            var cookies = new CookieContainer();
+            var form = PostBack(_site.Get("default.aspx", cookies), (Field + "UserIDTextBox", user), (Field + "PasswordTextBox", "pw"), (Field + "LoginButton", "Log in"));
+            using (var response = _site.Send("default.aspx", cookies, form)) Assert.EndsWith("Workbench.aspx", response.Headers["Location"]);
+            return (cookies, _site.Get("Workbench.aspx", cookies));
+        }
+
+        /// <summary>The request numbers in the workbench grid, in its order.</summary>
+        private static string Requests(string page) =>
+            string.Join(" ", Regex.Matches(page.Substring(page.IndexOf("<th>Req No</th>")), "<tr[^>]*>\\s*<td>(\\d+)</td>").Cast<Match>().Select(m => m.Groups[1].Value));
+
         [Fact]
         public void LoginPageRendersAndRefusesAWrongPassword()
         {
-            // The versions the site's version check reads (client and service as the site's own) and a user with another password.
-            _site.Db.Execute("INSERT INTO ZVersion (ver_bus_layer, ver_client, ver_database) VALUES ('0.0.0.0', @c, '999.999.999')",
-                ("@c", typeof(global::Global).Assembly.GetName().Version.ToString()));
             _site.Db.Execute("INSERT INTO Resources (re_res_no, re_password, re_p_method, re_login_attempt) VALUES ('JS', 'secret', 0, 0)");
             var cookies = new CookieContainer();
             var page = _site.Get("default.aspx", cookies);
             Assert.Contains("name=\"" + Field + "UserIDTextBox\"", page);
-            var form = SolriVex.Tests.ServedSiteFixture.PostBack(page, (Field + "UserIDTextBox", "JS"), (Field + "PasswordTextBox", "wrong"), (Field + "LoginButton", "Log in"));
+            var form = PostBack(page, (Field + "UserIDTextBox", "JS"), (Field + "PasswordTextBox", "wrong"), (Field + "LoginButton", "Log in"));
 
             Assert.Contains("Login Failed: Incorrect user ID and / or password.", _site.Get("default.aspx", cookies, form));
 
@@ -35,6 +73,98 @@ namespace RequestWorkbench.Tests
             {
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
                 Assert.EndsWith("default.aspx", response.Headers["Location"]);
+            }
+        }
+
+        [Fact]
+        public void TheWorkbenchSearchesTheUsersAndItsEntitysRequestsAndExportsThem()
+        {
+            var (cookies, page) = Login("I22A");
+            Assert.Equal("22002 22001", Requests(page)); // outstanding: status under 80
+            using (var response = _site.Send("Workbench.aspx", cookies, PostBack(page, (Field + "exportExcelButton", "Export to Excel"))))
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                Assert.StartsWith("application/vnd.ms-excel", response.ContentType);
+                Assert.Contains("22001\t", reader.ReadToEnd());
+            }
+
+            // search type (its index in the combo), the field it reads and the requests found
+            foreach (var (type, field, value, found) in new[] {
+                ("8", "searchWords", "", "22003 22002 22001"), ("4", "searchWords", "Trust", "22003 22001"),
+                ("1", "searchRequestNo", "22002", "22002"), ("4", "searchWords", "no such words", "") })
+            {
+                page = _site.Get("Workbench.aspx", cookies, PostBack(page, (Field + "searchTypeComboBox", type), (Field + field, value), (Field + "searchButton", "Search")));
+                Assert.Equal(found, Requests(page));
+            }
+            Assert.Equal("", Requests(_site.Get("Workbench.aspx", cookies))); // the last search is kept for the next visit
+        }
+
+        [Fact]
+        public void ANewRequestIsSavedUnderTheNextNumberAndListed()
+        {
+            var (cookies, _) = Login("I22N");
+            var page = _site.Get("NewRequest.aspx", cookies);
+            Assert.Contains("value=\"Fern Legal\"", page); // the user's entity
+            Assert.Contains("value=\"Nora New\"", page); // its default request contact
+            var form = PostBack(page, (Field + "contactNameTextBox", "Nora New"), (Field + "moduleComboBox", "1"), (Field + "versionComboBox", "1"), (Field + "saveNewRequestButton", "Save"));
+            Assert.Contains("Please specify request details", _site.Get("NewRequest.aspx", cookies, form));
+
+            using (var response = _site.Send("NewRequest.aspx", cookies, form + "&" + Uri.EscapeDataString(Field + "detailsMemo") + "=Add+a+total+line"))
+                Assert.EndsWith("Workbench.aspx", response.Headers["Location"]);
+            page = _site.Get("Workbench.aspx", cookies);
+            Assert.Contains("Request 22010 successfully added.", page);
+            Assert.Equal("22010", Requests(page));
+            Assert.Contains("Add a total line", page);
+        }
+
+        [Fact]
+        public void ARequestOpenedFromTheWorkbenchIsUpdatedByItsClientOnly()
+        {
+            var (cookies, page) = Login("I22A");
+            using (var response = _site.Send("Workbench.aspx", cookies, PostBack(page, ("__EVENTTARGET", "__Page"), ("__EVENTARGUMENT", "ViewFocusedRequest"))))
+                Assert.EndsWith("ViewRequest.aspx?reqno=22002", response.Headers["Location"]);
+            page = _site.Get("ViewRequest.aspx?reqno=22002", cookies);
+            Assert.Contains("Ledger export needs a date column", page);
+
+            page = _site.Get("ViewRequest.aspx?reqno=22002", cookies, PostBack(page, (Field + "contactNameTextBox", "Ann Able"), (Field + "phoneNoTextBox", "07 5555 0000"),
+                (Field + "commentsMemo", "Still needed"), (Field + "saveChangesButton", "Save changes")));
+            Assert.Contains("Request successfully updated.", page);
+            Assert.Contains("value=\"07 5555 0000\"", page);
+            Assert.Contains("Still needed" + Environment.NewLine + "(User I22A", page);
+
+            page = _site.Get("ViewRequest.aspx?reqno=22003", cookies); // Ben's
+            Assert.Contains("Viewing another clients request.", page);
+            Assert.DoesNotContain("saveChangesButton", page);
+        }
+
+        [Fact]
+        public void ChosenRequestsArePrintedAndAnUnknownOneEndsOnTheErrorPage()
+        {
+            var (cookies, _) = Login("I22A");
+            var page = _site.Get("PrintRequests.aspx?reqnos=22001,22003", cookies);
+            Assert.Contains("Request 22001", page);
+            Assert.Contains("Contact: Ann", page);
+            Assert.Contains("Trust receipts print twice", page); // 22003, without its contact: Ben's
+            Assert.DoesNotContain("Contact: Ben", page);
+
+            using (var response = _site.Send("PrintRequests.aspx?reqnos=22999", cookies))
+                Assert.Contains("Error.aspx", response.Headers["Location"]);
+            Assert.Contains("An error occurred.", _site.Get("Error.aspx", cookies));
+        }
+
+        [Fact]
+        public void LogOffEndsTheSessionAndTheWebLogin()
+        {
+            var (cookies, page) = Login("I22L");
+            using (var response = _site.Send("Workbench.aspx", cookies, PostBack(page, ("__EVENTTARGET", "ctl00"), ("__EVENTARGUMENT", "LogOff"))))
+                Assert.EndsWith("default.aspx", response.Headers["Location"]);
+            using (var response = _site.Send("NewRequest.aspx", cookies)) Assert.EndsWith("default.aspx", response.Headers["Location"]);
+
+            using (var conn = new SqlConnection(_site.Db.ConnectionString))
+            using (var cmd = new SqlCommand("SELECT count(*) FROM LoginHistory WHERE lh_userid = 'I22L' AND lh_login_system = 'WEB' AND lh_logout_date IS NOT NULL", conn))
+            {
+                conn.Open();
+                for (var i = 0; (int)cmd.ExecuteScalar() == 0; i++) { Assert.True(i < 50, "the login was not ended"); Thread.Sleep(100); }
             }
         }
     }
