@@ -42,7 +42,8 @@
     <asp:Table ID="gridButtonsTable" runat="server">
         <asp:TableRow><asp:TableCell>
             <dx:ASPxButton ID="exportExcelButton" runat="server" Text="Export to Excel" OnClick="exportExcelButton_Click" />
-            <dx:ASPxButton ID="printRequestsButton" runat="server" Text="Print" />
+            <dx:ASPxButton ID="printRequestsButton" runat="server" Text="Print"
+                OnClientClick="var n = []; document.querySelectorAll('#ctl00_ContentPlaceHolder1_requestGrid td:first-child').forEach(function (c) { n.push(c.textContent); }); window.open('PrintRequests.aspx?reqnos=' + n.join(',')); return false;" />
             <dx:ASPxLabel ID="gridButtonsLoadingLabel" runat="server" />
         </asp:TableCell></asp:TableRow>
     </asp:Table>
