@@ -25,8 +25,13 @@ namespace DevExpress.Web
         public ITemplate DataItemTemplate { get; set; }
     }
 
-    /// <summary>Holds one cell's instance of a column's DataItemTemplate.</summary>
-    public class GridViewDataItemTemplateContainer : Control, INamingContainer { }
+    /// <summary>Holds one cell's instance of a column's DataItemTemplate, bound to its row (Eval in the template reads it).</summary>
+    public class GridViewDataItemTemplateContainer : Control, INamingContainer, IDataItemContainer
+    {
+        public object DataItem { get; internal set; }
+        public int DataItemIndex { get; internal set; }
+        public int DisplayIndex { get { return DataItemIndex; } }
+    }
 
     public class ASPxGridViewCustomCallbackEventArgs : EventArgs
     {
@@ -112,12 +117,14 @@ namespace DevExpress.Web
         /// <summary>The bound DataRow at visibleIndex, or null when there is none or the row is no DataRow.</summary>
         public System.Data.DataRow GetDataRow(int visibleIndex)
         {
+            EnsureBound();
             return visibleIndex >= 0 && visibleIndex < _items.Count ? (_items[visibleIndex] as System.Data.DataRowView)?.Row : null;
         }
 
         /// <summary>The value of one field of the bound row at visibleIndex (an array for several fields); null without that row.</summary>
         public object GetRowValues(int visibleIndex, params string[] fieldNames)
         {
+            EnsureBound();
             if (visibleIndex < 0 || visibleIndex >= _items.Count) return null;
             var values = fieldNames.Select(f => DataBinder.GetPropertyValue(_items[visibleIndex], f)).ToArray();
             return values.Length == 1 ? values[0] : values;
@@ -147,6 +154,7 @@ namespace DevExpress.Web
             foreach (var column in Columns)
                 header.Cells.Add(new TableHeaderCell { Text = HttpUtility.HtmlEncode(column.Caption.Length > 0 ? column.Caption : column.FieldName) });
             _table.Rows.Add(header);
+            Controls.Add(_table);
 
             if (DataSource == null && !string.IsNullOrEmpty(DataSourceID))
                 ((IDataSource)NamingContainer.FindControl(DataSourceID)).GetView("").Select(DataSourceSelectArguments.Empty, data => DataSource = data);
@@ -159,7 +167,7 @@ namespace DevExpress.Web
                     var cell = new TableCell();
                     if (column.DataItemTemplate != null)
                     {
-                        var container = new GridViewDataItemTemplateContainer();
+                        var container = new GridViewDataItemTemplateContainer { DataItem = item, DataItemIndex = _items.Count };
                         column.DataItemTemplate.InstantiateIn(container);
                         cell.Controls.Add(container);
                     }
@@ -174,17 +182,24 @@ namespace DevExpress.Web
                 }
                 if (ClientSideEvents.RowDblClick.Length > 0) row.Attributes["ondblclick"] = "(" + ClientSideEvents.RowDblClick + ")(this, event)";
                 _table.Rows.Add(row);
+                foreach (TableCell cell in row.Cells)
+                    foreach (Control container in cell.Controls) container.DataBind();
                 _items.Add(item);
                 HtmlRowPrepared?.Invoke(this, new ASPxGridViewTableRowEventArgs(GridViewRowType.Data, row, item, _items.Count - 1));
             }
-            Controls.Add(_table);
             if (!string.IsNullOrEmpty(DataSourceID)) DataSource = null;
         }
 
         protected override void OnPreRender(EventArgs e)
         {
-            if (!_bound && !string.IsNullOrEmpty(DataSourceID)) DataBind();
+            EnsureBound();
             base.OnPreRender(e);
+        }
+
+        /// <summary>Binds from the data source control when the rows are first needed (rendering, or reading a row).</summary>
+        private void EnsureBound()
+        {
+            if (!_bound && !string.IsNullOrEmpty(DataSourceID)) DataBind();
         }
     }
 }
