@@ -9,7 +9,7 @@
         <SelectParameters><asp:SessionParameter Name="resourceID" SessionField="ResourceID" Type="String" /></SelectParameters>
     </asp:ObjectDataSource>
     <dx:ASPxGridView ID="MattersGridView" runat="server" DataSourceID="MattersObjectDataSource">
-        <Columns><dx:GridViewDataColumn FieldName="Matter_No" Caption="Matter" /></Columns>
+        <Columns><dx:GridViewDataColumn FieldName="Matter_No" Caption="Matter" /><dx:GridViewDataColumn FieldName="Description" /><dx:GridViewDataColumn FieldName="Client" /></Columns>
     </dx:ASPxGridView>
     <dx:ASPxPageControl ID="MasterTabControl" runat="server">
         <dx:ContentControl ID="TabContentControl_Summary" runat="server">
@@ -19,7 +19,9 @@
                     <asp:Parameter Name="matter" Type="Int32" DefaultValue="0" />
                 </SelectParameters>
             </asp:ObjectDataSource>
-            <dx:ASPxGridView ID="MatterSummaryGridView" runat="server" DataSourceID="MatterSummaryDataSource" />
+            <dx:ASPxGridView ID="MatterSummaryGridView" runat="server" DataSourceID="MatterSummaryDataSource">
+                <Columns><dx:GridViewDataColumn FieldName="tv_label" Caption="Item" /><dx:GridViewDataColumn FieldName="tv_value" Caption="Value" /></Columns>
+            </dx:ASPxGridView>
         </dx:ContentControl>
         <dx:ContentControl ID="TabContentControl_WorkDone" runat="server">
             <asp:ObjectDataSource ID="WorkDoneObjectDataSource" runat="server" TypeName="ClientWebAccess.CWADataLayer" SelectMethod="GetMatterWorkDone" OnSelecting="WorkDoneObjectDataSource_Selecting">
@@ -37,10 +39,10 @@
             <dx:ASPxGridView ID="WorkDoneGridView" runat="server" DataSourceID="WorkDoneObjectDataSource" OnHtmlRowPrepared="WorkDoneGridView_HtmlRowPrepared">
                 <Columns>
                     <dx:GridViewDataColumn FieldName="work_date" Caption="Date" />
-                    <dx:GridViewDataColumn Caption="Type" />
-                    <dx:GridViewDataColumn Caption="Details" />
+                    <dx:GridViewDataColumn FieldName="work_type" Caption="Type" />
+                    <dx:GridViewDataColumn FieldName="work_details" Caption="Details" />
                     <dx:GridViewDataColumn Caption="Document">
-                        <DataItemTemplate><asp:HyperLink ID="FolioDownloadButton" runat="server" Text="Download" /></DataItemTemplate>
+                        <DataItemTemplate><asp:HyperLink ID="FolioDownloadButton" runat="server" Text="Download" NavigateUrl='<%# "FolioAttachment.ashx?foliono=" + Eval("work_folio_no") %>' /></DataItemTemplate>
                     </dx:GridViewDataColumn>
                 </Columns>
             </dx:ASPxGridView>
@@ -57,6 +59,8 @@
                     <dx:GridViewDataColumn Caption="Date">
                         <DataItemTemplate><asp:Label ID="WorkToBeDoneDateLabel" runat="server" /></DataItemTemplate>
                     </dx:GridViewDataColumn>
+                    <dx:GridViewDataColumn FieldName="work_task" Caption="Task" />
+                    <dx:GridViewDataColumn FieldName="work_details" Caption="Details" />
                 </Columns>
             </dx:ASPxGridView>
         </dx:ContentControl>
