@@ -7,6 +7,8 @@ using Newtonsoft.Json.Linq;
 using SolriVex.Service.Config;
 using SolriVex.Service.Controllers;
 using SolriVex.Service.DataAccess;
+using SolriVex.PracticeManagement.ApplicationService.Security;
+using SolriVex.Web.Helpers;
 
 namespace SolriVex.Service
 {
@@ -19,6 +21,8 @@ namespace SolriVex.Service
 
             // Every action needs a signed-in user unless it allows anonymous callers.
             config.Filters.Add(new AuthorizeAttribute());
+            // The signed-in user's system access decides which routes of this service they may call.
+            config.Filters.Add(new AuthorizationFilter(WebService.Integration));
 
             config.Services.Replace(typeof(IHttpControllerSelector), new DataAccessControllerSelector(config));
         }
