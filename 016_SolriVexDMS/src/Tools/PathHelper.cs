@@ -17,13 +17,14 @@ namespace SolriVex.DMS.Tools
         public static bool IsFolioPathForThisDatabase(string folioFilePath, string folioStatus)
         {
             // The comparisons are case-insensitive by upper-casing both sides; the docs directory
-            // gets a trailing backslash so a sibling folder with a longer name does not match as a
+            // gets a trailing separator so a sibling folder with a longer name does not match as a
             // prefix.
+            var separator = System.IO.Path.DirectorySeparatorChar.ToString();
             var docsDir = DmsConfig.DocsDirectory.ToUpper();
-            var dbNameBacklashes = string.Format("\\{0}\\", DmsConfig.DatabaseName.ToUpper());
+            var dbNameBacklashes = string.Format("{1}{0}{1}", DmsConfig.DatabaseName.ToUpper(), separator);
 
-            if (!docsDir.EndsWith("\\")) {
-                docsDir = docsDir + "\\";
+            if (!docsDir.EndsWith(separator)) {
+                docsDir = docsDir + separator;
             }
 
             folioFilePath = folioFilePath.ToUpper();
@@ -33,7 +34,7 @@ namespace SolriVex.DMS.Tools
                 // Good - if it's in the docsDir it will also be this database.
                 return true;
             } else if (folioStatus.ToUpper() == "A" && folioFilePath.Contains(dbNameBacklashes)) {
-                // Good - since the \[dbname]\ is still in the path.
+                // Good - since the [dbname] folder is still in the path.
                 return true;
             } else {
                 // No good!
