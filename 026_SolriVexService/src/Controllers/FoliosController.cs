@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Description;
+using SolriVex.DMS.Tools;
 using SolriVex.Models;
 using SolriVex.Service.Filters;
 using System.Collections.Generic;
@@ -58,6 +59,25 @@ namespace SolriVex.Service.Controllers
                 Console.WriteLine(ex.InnerException);
                 return Request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} not found", folioNo)).ToString();
             }
+        }
+
+        /// <summary>
+        /// The folio's attachment, when the user may see the folio.
+        /// </summary>
+        [Route("{folioNo}/attachment", Name = "GetFolioAttachment")]
+        [HttpGet]
+        public HttpResponseMessage GetFolioAttachment(int folioNo)
+        {
+            var attachment = _folioRepo.Get(folioNo, User.Identity.Name, Constants.UrlAuthorizeTime) == null ? null : _folioRepo.GetAttachment(folioNo);
+            if (attachment == null)
+            {
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} attachment not found", folioNo)));
+            }
+            if (!PathHelper.IsFolioPathForThisDatabase(attachment.fs_locator, attachment.Isfs_statusNull() ? "" : attachment.fs_status))
+            {
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, PathHelper.FormatInvalidDatabaseErrorMessage(folioNo)));
+            }
+            return FileTransferHelper.CreateFileTransferResponse(attachment.fs_locator, folioNo, 0, attachment.fs_file_name);
         }
 
         [Route("")]

@@ -144,7 +144,7 @@ namespace SolriVex.Service.Controllers
                 .Select(mf =>
                 {
                     var fc = mf.Clone();
-                    fc.Url = string.IsNullOrEmpty(mf.Url) ? null : Url.Link("GetFolioAttachment", new { id = mf.Id });
+                    fc.Url = string.IsNullOrEmpty(mf.Url) ? null : Url.Link("GetFolioAttachment", new { folioNo = mf.Id });
                     return fc;
                 }
                 );

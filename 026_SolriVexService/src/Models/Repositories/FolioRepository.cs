@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Security.Cryptography;
+using SolriVex.Common.Enums;
 using SolriVex.Models.Folio;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
+using SolriVex.PracticeManagement.DataSets;
 using SolriVex.Web.Helpers;
 
 namespace SolriVex.Service.Models.Repositories
@@ -30,17 +32,11 @@ namespace SolriVex.Service.Models.Repositories
         }
 
         /// <summary>
-        /// The request URL with a random signature added, recorded against the folio and the user.
+        /// The request URL, signed for the folio and the user for the service's authorisation time.
         /// </summary>
         public string GetFolioSignedURL(string requestUri, int folioNo, string user)
         {
-            var signature = new byte[32];
-            using (var rng = RandomNumberGenerator.Create())
-                rng.GetBytes(signature);
-            string signedUrl = new Uri(requestUri).AddQueryParam("signature", Convert.ToBase64String(signature)).AbsoluteUri;
-            int expiryHours = (int)Math.Ceiling(Constants.UrlAuthorizeTime.TotalHours);
-            new FoliosManager().CreateSignedURL(folioNo, signedUrl, expiryHours, user);
-            return signedUrl;
+            return Sign(new Uri(requestUri), folioNo, user, Constants.UrlAuthorizeTime).AbsoluteUri;
         }
 
         /// <summary>
@@ -56,12 +52,40 @@ namespace SolriVex.Service.Models.Repositories
         }
 
         /// <summary>
-        /// A relative URL under which the user may add folios to the container until it expires.
+        /// The address at which the user may upload folios into the container until the authorisation
+        /// time passes: the folio upload route of the DMS service that keeps the container's files,
+        /// naming the container, signed as a folio's signed URL is (for no folio yet, number 0).
         /// </summary>
         public Uri GetUploadUrl(FolioContainerType containerType, int containerId, string user, TimeSpan authorizeTime)
         {
-            string expires = Uri.EscapeDataString(DateTime.UtcNow.Add(authorizeTime).ToString("o"));
-            return new Uri($"api/V4/{containerType.ToString().ToLowerInvariant()}s/{containerId}/folios?user={Uri.EscapeDataString(user ?? "")}&expires={expires}", UriKind.Relative);
+            string fileInd = containerType.GetCode();
+            var dms = new FoliosStorageManager().DmsGetClientByFileAssociation(fileInd, containerId)
+                ?? throw new InvalidOperationException($"No DMS service keeps the files of {containerType} {containerId}");
+            var upload = new Uri(new Uri(dms.ServiceUrl), "api/folios")
+                .AddQueryParam("fileInd", fileInd).AddQueryParam("fileNo", containerId.ToString());
+            return Sign(upload, 0, user, authorizeTime);
+        }
+
+        /// <summary>
+        /// The folio's stored attachment (its latest storage record), or null when it has none.
+        /// </summary>
+        public DmsDataSet.FolioDocumentRow GetAttachment(int folioNo)
+        {
+            return new FoliosStorageManager().SearchByFolio(folioNo).FolioDocument.LastOrDefault();
+        }
+
+        /// <summary>
+        /// The URL with a random signature added, recorded against the folio and the user; the record
+        /// holds for the authorisation time in whole hours, which the signed URL's check reads.
+        /// </summary>
+        private static Uri Sign(Uri url, int folioNo, string user, TimeSpan authorizeTime)
+        {
+            var signature = new byte[32];
+            using (var rng = RandomNumberGenerator.Create())
+                rng.GetBytes(signature);
+            Uri signedUrl = url.AddQueryParam("signature", Convert.ToBase64String(signature));
+            new FoliosManager().CreateSignedURL(folioNo, signedUrl.AbsoluteUri, (int)Math.Ceiling(authorizeTime.TotalHours), user);
+            return signedUrl;
         }
 
         private static Folio ToModel(DataRow r)
