@@ -6,6 +6,7 @@ using System.Web.Http.Dispatcher;
 using Newtonsoft.Json.Linq;
 using SolriVex.Service.Config;
 using SolriVex.Service.Controllers;
+using SolriVex.DMS.Filters;
 using SolriVex.Service.DataAccess;
 using SolriVex.PracticeManagement.ApplicationService.Security;
 using SolriVex.Web.Helpers;
@@ -23,6 +24,8 @@ namespace SolriVex.Service
             config.Filters.Add(new AuthorizeAttribute());
             // The signed-in user's system access decides which routes of this service they may call.
             config.Filters.Add(new AuthorizationFilter(WebService.Integration));
+            // A body that breaks its model's validation attributes (a required field missing) is refused with 400.
+            config.Filters.Add(new ModelValidationFilter());
 
             config.Services.Replace(typeof(IHttpControllerSelector), new DataAccessControllerSelector(config));
         }

@@ -52,6 +52,10 @@ namespace SolriVex.Service.Controllers
                 }
                 entityRepo.Update(entity, User.Identity.Name);
             }
+            catch (HttpResponseException)
+            {
+                throw;
+            }
             catch (System.Collections.Generic.KeyNotFoundException e)
             {
                 throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, e.Message));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SolriVex.PracticeManagement.DataSets;
 using SolriVex.Service.Models.Repositories.Interfaces;
+using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.PracticeManagement.ApplicationService.Matter;
 
 namespace SolriVex.Service.Models.Repositories
@@ -50,9 +51,18 @@ namespace SolriVex.Service.Models.Repositories
         public MatterReference Get(int id)
         {
             MatterManager mm = new MatterManager();
-            MatterReferenceDataSet mrDataSet = mm.GetMatterRefRecord(id);
-            // An empty data set means no record with this id. It is reported as not found rather
-            // than returned as null.
+            MatterReferenceDataSet mrDataSet;
+            try
+            {
+                mrDataSet = mm.GetMatterRefRecord(id);
+            }
+            catch (ServiceException ex) when (ex.Message == "Matter References record not found")
+            {
+                throw new KeyNotFoundException($"Could not find matter reference with id {id}");
+            }
+
+            // An empty data set, or the manager's not-found error, means no record with this id. It
+            // is reported as not found rather than returned as null.
             if (mrDataSet.MatterReferences.Count == 0)
             {
                 throw new KeyNotFoundException($"Could not find matter reference with id {id}");
