@@ -84,6 +84,7 @@ namespace SolriVex.Service.Controllers
                     return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ModelState);
                 }
 
+                _dao.Update(value);
                 return Request.CreateResponse(HttpStatusCode.OK);
             });
 

@@ -33,7 +33,7 @@ namespace SolriVex.Service.Models.Repositories
             if (row == null)
                 throw new KeyNotFoundException($"Resource {resource.ResourceNo} not found");
 
-            row.re_system_access = string.Concat(resource.SystemAccessTypes ?? new List<string>());
+            row.re_system_access = string.Join("|", resource.SystemAccessTypes ?? new List<string>());
             row.re_type = resource.ResourceType;
             row.re_office = resource.WorkUnit;
             row.re_location = resource.Location;
@@ -57,8 +57,8 @@ namespace SolriVex.Service.Models.Repositories
             return new Resource
             {
                 ResourceNo = row.re_res_no,
-                // Each letter of the access string is one system access type.
-                SystemAccessTypes = row.Isre_system_accessNull() ? new List<string>() : row.re_system_access.Select(c => c.ToString()).ToList(),
+                // The access string holds the system access types '|'-separated, as the security checks read it.
+                SystemAccessTypes = row.Isre_system_accessNull() ? new List<string>() : row.re_system_access.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).ToList(),
                 ResourceType = row.Isre_typeNull() ? "" : row.re_type,
                 WorkUnit = row.Isre_officeNull() ? "" : row.re_office,
                 Location = row.Isre_locationNull() ? "" : row.re_location,
