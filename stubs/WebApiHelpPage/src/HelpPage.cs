@@ -1,5 +1,5 @@
 // Stand-in for the Web API help-page template code (Microsoft.AspNet.WebApi.HelpPage, a source package that a
-// PackageReference does not add): only what HelpPageConfig calls. The service's help pages (controller, views) are not in the repo.
+// PackageReference does not add): only what HelpPageConfig calls. The help page itself is HelpController.cs with Views/.
 using System;
 using System.Collections.Generic;
 using System.Linq;
