@@ -83,7 +83,7 @@ namespace SolriVex.Service.Models.Repositories
             var signature = new byte[32];
             using (var rng = RandomNumberGenerator.Create())
                 rng.GetBytes(signature);
-            Uri signedUrl = url.AddQueryParam("signature", Convert.ToBase64String(signature));
+            var signedUrl = new Uri(url.AddQueryParam("signature", Convert.ToBase64String(signature)).AbsoluteUri);
             new FoliosManager().CreateSignedURL(folioNo, signedUrl.AbsoluteUri, (int)Math.Ceiling(authorizeTime.TotalHours), user);
             return signedUrl;
         }
