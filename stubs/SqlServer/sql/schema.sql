@@ -3377,3 +3377,30 @@ CREATE TABLE IF NOT EXISTS pp_stp_superannuation (
   EmployerContributionsYearToDateA decimal(18,2),
   EntitlementTypeC varchar
 );
+
+-- Indexing (issue 25): the folio changes the search index has to follow. SQL Server gives each folio row a
+-- rowversion; here the triggers on Matter_Folios give each inserted, changed or deleted folio the next number in
+-- Matter_Folios_RowVer (mfr_deleted 1 for a deleted one; mfr_skip 1 once srvmfrt_rowver_skip has marked a deleted
+-- one, after the index was deleted). Matter_Folios_RowVer_Tracking holds the row version to index from next, as the
+-- indexer's own SQL reads it ('0x' and 16 hex digits).
+CREATE TABLE IF NOT EXISTS Matter_Folios_RowVer_Tracking (
+  mfrt_row_ver varchar
+);
+CREATE TABLE IF NOT EXISTS Matter_Folios_RowVer (
+  mfr_folio_no int PRIMARY KEY,
+  mfr_row_ver bigint NOT NULL,
+  mfr_deleted bit NOT NULL DEFAULT 0,
+  mfr_skip bit NOT NULL DEFAULT 0
+);
+CREATE TRIGGER IF NOT EXISTS Matter_Folios_RowVer_Insert AFTER INSERT ON Matter_Folios BEGIN
+  INSERT OR REPLACE INTO Matter_Folios_RowVer (mfr_folio_no, mfr_row_ver)
+  VALUES (NEW.Folio_No, (SELECT ifnull(max(mfr_row_ver), 0) + 1 FROM Matter_Folios_RowVer));
+END;
+CREATE TRIGGER IF NOT EXISTS Matter_Folios_RowVer_Update AFTER UPDATE ON Matter_Folios BEGIN
+  INSERT OR REPLACE INTO Matter_Folios_RowVer (mfr_folio_no, mfr_row_ver)
+  VALUES (NEW.Folio_No, (SELECT ifnull(max(mfr_row_ver), 0) + 1 FROM Matter_Folios_RowVer));
+END;
+CREATE TRIGGER IF NOT EXISTS Matter_Folios_RowVer_Delete AFTER DELETE ON Matter_Folios BEGIN
+  INSERT OR REPLACE INTO Matter_Folios_RowVer (mfr_folio_no, mfr_row_ver, mfr_deleted)
+  VALUES (OLD.Folio_No, (SELECT ifnull(max(mfr_row_ver), 0) + 1 FROM Matter_Folios_RowVer), 1);
+END;
