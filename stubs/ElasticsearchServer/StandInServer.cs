@@ -98,6 +98,11 @@ namespace ElasticsearchServer
                 status = 400;
                 reply = new SearchException(400, "parse_exception", ex.Message).ToJson();
             }
+            catch (Exception ex)
+            {
+                status = 500;
+                reply = new SearchException(500, "exception", ex.Message).ToJson();
+            }
             var bytes = reply == null || context.Request.HttpMethod == "HEAD" ? new byte[0] : Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
             context.Response.StatusCode = status;
             context.Response.Headers["X-elastic-product"] = "Elasticsearch";
@@ -253,7 +258,11 @@ namespace ElasticsearchServer
         private static JObject Item(string index, string id, int status, SearchException error = null)
         {
             var item = new JObject { ["_index"] = index, ["_type"] = "_doc", ["_id"] = id, ["status"] = status };
-            if (error != null) item["error"] = error.ToJson()["error"];
+            if (error != null)
+            {
+                item["error"] = error.ToJson()["error"];
+                ((JObject)item["error"]).Remove("root_cause");
+            }
             return item;
         }
 
