@@ -100,7 +100,7 @@ namespace SolriVex.Indexing.Tests
         [InlineData("lease NOT land", new[] { 25001 })]
         public void SearchFindsTheIndexedFoliosThatHoldTheWords(string searchText, int[] folioNos)
         {
-            IndexFolios(25001, 25002);
+            IndexTwoFolios();
 
             Assert.Equal(folioNos, Search(searchText));
         }
@@ -108,7 +108,7 @@ namespace SolriVex.Indexing.Tests
         [Fact]
         public void StatsFollowTheIndexerThatPausesAndResumes()
         {
-            IndexFolios(25001, 25002);
+            IndexTwoFolios();
             Assert.True(WaitFor(() => _manager.GetIndexingJobStats().DocumentsInIndex == 2));
             var stats = _manager.GetIndexingJobStats();
             Assert.Equal(0, stats.DocumentsToBeIndexed);
@@ -128,7 +128,7 @@ namespace SolriVex.Indexing.Tests
         [Fact]
         public void DeleteIndexStartsTheIndexingOverWithoutTheDeletedFolios()
         {
-            IndexFolios(25001, 25002);
+            IndexTwoFolios();
             _db.Execute("DELETE FROM Matter_Folios WHERE Folio_No = 25002");
             Assert.True(WaitFor(() => _manager.GetIndexingJobStats().DocumentsInIndex == 1));
 
@@ -155,18 +155,18 @@ namespace SolriVex.Indexing.Tests
         }
 
         /// <summary>
-        /// Only the given folios (of 25001 "Lease of the warehouse", 25002 "Contract for the sale of land") wait to be
+        /// Only folios 25001 ("Lease of the warehouse ...") and 25002 ("Contract for the sale of land") wait to be
         /// indexed, from the first row version on; then runs what IndexingJob.Start runs behind its DMA licence check
         /// (refused here): the settings, ConfigureIndex and IndexingLoop, on the job IndexingManager works on, until
         /// it is stopped.
         /// </summary>
-        private void IndexFolios(params int[] folioNos)
+        private void IndexTwoFolios()
         {
             _db.Execute("DELETE FROM Matter_Folios WHERE Folio_No BETWEEN 25000 AND 25099");
             _db.Execute("DELETE FROM Matter_Folios_RowVer");
             _manager.UpdateFolioNextIndex("0x0000000000000000");
-            if (folioNos.Contains(25001)) AddFolio(25001, "Lease of the warehouse at Fortitude Valley", new DateTime(2024, 3, 1));
-            if (folioNos.Contains(25002)) AddFolio(25002, "Contract for the sale of land", new DateTime(2024, 4, 1));
+            AddFolio(25001, "Lease of the warehouse at Fortitude Valley", new DateTime(2024, 3, 1));
+            AddFolio(25002, "Contract for the sale of land", new DateTime(2024, 4, 1));
 
             var job = new IndexingJob(ServiceHost.Instance, IndexingRepositoryFactory.GetIndexingJobRepository(), IndexingRepositoryFactory.GetIndexingConfigRepository());
             typeof(IndexingJob).GetField("_jobInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, job);
@@ -179,7 +179,7 @@ namespace SolriVex.Indexing.Tests
                 ((ManualResetEvent)typeof(IndexingJob).GetField("_stopped", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(job)).Set();
             });
             _indexing = true;
-            Assert.True(WaitFor(() => _manager.GetIndexingJobStats().DocumentsIndexed == folioNos.Length));
+            Assert.True(WaitFor(() => _manager.GetIndexingJobStats().DocumentsIndexed == 2));
         }
 
         private static bool WaitFor(Func<bool> condition)
