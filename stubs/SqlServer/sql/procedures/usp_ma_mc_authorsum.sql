@@ -15,7 +15,7 @@ p AS (SELECT ybd, today, (CAST(strftime('%Y', today) AS int) - CAST(strftime('%Y
 periods AS (
   SELECT 1 AS seq, 'Today' AS period, today AS dfrom, today AS dto, n AS pno, ybd FROM p
   UNION ALL SELECT 2, 'Month', date(ybd, '+' || (n - 1) || ' months'), today, n, ybd FROM p
-  UNION ALL SELECT 3, 'Year', ybd, today, 0, ybd FROM p
+  UNION ALL SELECT 3, 'Year', ybd, today, n, ybd FROM p
   UNION ALL SELECT 4, 'Last Month', date(ybd, '+' || (n - 2) || ' months'), date(ybd, '+' || (n - 1) || ' months', '-1 day'), n - 1, ybd FROM p),
 t AS (SELECT h.*, CASE WHEN m.cma_chg_type = 'N' THEN 'NP' WHEN a.Par_Flag = 'Y' THEN 'NC' ELSE 'C' END AS kind
   FROM Cost_History h LEFT JOIN Matter m ON m.cma_matter = h.mc_matter
@@ -28,10 +28,10 @@ s AS (SELECT d.seq, d.period,
   (SELECT ifnull(sum(mc_units), 0) FROM t WHERE kind = 'C' AND date(mc_date) BETWEEN d.dfrom AND d.dto) AS chargeable_units,
   (SELECT ifnull(sum(mc_units), 0) FROM t WHERE kind = 'NC' AND date(mc_date) BETWEEN d.dfrom AND d.dto) AS nc_productive_units,
   (SELECT ifnull(sum(mc_units), 0) FROM t WHERE kind = 'NP' AND date(mc_date) BETWEEN d.dfrom AND d.dto) AS nc_non_productive_units,
-  ifnull((SELECT CASE WHEN d.pno = 0 THEN rt_gtotal_units
+  ifnull((SELECT CASE WHEN d.seq = 3 THEN rt_gtotal_units
       ELSE CASE d.pno WHEN 1 THEN rt_total_units_1 WHEN 2 THEN rt_total_units_2 WHEN 3 THEN rt_total_units_3 WHEN 4 THEN rt_total_units_4 WHEN 5 THEN rt_total_units_5 WHEN 6 THEN rt_total_units_6 WHEN 7 THEN rt_total_units_7 WHEN 8 THEN rt_total_units_8 WHEN 9 THEN rt_total_units_9 WHEN 10 THEN rt_total_units_10 WHEN 11 THEN rt_total_units_11 WHEN 12 THEN rt_total_units_12 WHEN 13 THEN rt_total_units_13 END * CASE WHEN d.seq = 1 THEN 1.0 / nullif(CASE d.pno WHEN 1 THEN rt_no_days_1 WHEN 2 THEN rt_no_days_2 WHEN 3 THEN rt_no_days_3 WHEN 4 THEN rt_no_days_4 WHEN 5 THEN rt_no_days_5 WHEN 6 THEN rt_no_days_6 WHEN 7 THEN rt_no_days_7 WHEN 8 THEN rt_no_days_8 WHEN 9 THEN rt_no_days_9 WHEN 10 THEN rt_no_days_10 WHEN 11 THEN rt_no_days_11 WHEN 12 THEN rt_no_days_12 WHEN 13 THEN rt_no_days_13 END, 0) ELSE 1 END END
     FROM Resource_Targets WHERE rt_res_no = @p_user_id AND date(rt_ybd) = d.ybd), 0) AS target,
-  ifnull((SELECT CASE WHEN d.pno = 0 THEN ifnull(rt_units_1, 0) + ifnull(rt_units_2, 0) + ifnull(rt_units_3, 0) + ifnull(rt_units_4, 0) + ifnull(rt_units_5, 0) + ifnull(rt_units_6, 0) + ifnull(rt_units_7, 0) + ifnull(rt_units_8, 0) + ifnull(rt_units_9, 0) + ifnull(rt_units_10, 0) + ifnull(rt_units_11, 0) + ifnull(rt_units_12, 0) + ifnull(rt_units_13, 0)
+  ifnull((SELECT CASE WHEN d.seq = 3 THEN ifnull(rt_units_1, 0) + ifnull(rt_units_2, 0) + ifnull(rt_units_3, 0) + ifnull(rt_units_4, 0) + ifnull(rt_units_5, 0) + ifnull(rt_units_6, 0) + ifnull(rt_units_7, 0) + ifnull(rt_units_8, 0) + ifnull(rt_units_9, 0) + ifnull(rt_units_10, 0) + ifnull(rt_units_11, 0) + ifnull(rt_units_12, 0) + ifnull(rt_units_13, 0)
       ELSE CASE d.pno WHEN 1 THEN rt_units_1 WHEN 2 THEN rt_units_2 WHEN 3 THEN rt_units_3 WHEN 4 THEN rt_units_4 WHEN 5 THEN rt_units_5 WHEN 6 THEN rt_units_6 WHEN 7 THEN rt_units_7 WHEN 8 THEN rt_units_8 WHEN 9 THEN rt_units_9 WHEN 10 THEN rt_units_10 WHEN 11 THEN rt_units_11 WHEN 12 THEN rt_units_12 WHEN 13 THEN rt_units_13 END * CASE WHEN d.seq = 1 THEN 1.0 / nullif(CASE d.pno WHEN 1 THEN rt_no_days_1 WHEN 2 THEN rt_no_days_2 WHEN 3 THEN rt_no_days_3 WHEN 4 THEN rt_no_days_4 WHEN 5 THEN rt_no_days_5 WHEN 6 THEN rt_no_days_6 WHEN 7 THEN rt_no_days_7 WHEN 8 THEN rt_no_days_8 WHEN 9 THEN rt_no_days_9 WHEN 10 THEN rt_no_days_10 WHEN 11 THEN rt_no_days_11 WHEN 12 THEN rt_no_days_12 WHEN 13 THEN rt_no_days_13 END, 0) ELSE 1 END END
     FROM Resource_Targets WHERE rt_res_no = @p_user_id AND date(rt_ybd) = d.ybd), 0) AS chargeable_target,
   (SELECT ifnull(sum(mc_amount), 0) FROM t WHERE date(mc_date) < d.dfrom
