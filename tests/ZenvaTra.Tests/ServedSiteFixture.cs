@@ -20,6 +20,8 @@ namespace SolriVex.Tests
         private readonly string _envPrefix;
         public SqlServerFixture Db { get; } = new SqlServerFixture();
         public string Url { get; }
+        /// <summary>The served copy of the site root.</summary>
+        public string SiteRoot => Path.Combine(_work, "site");
 
         /// <param name="part">the part's folder, e.g. 031_ZenvaTra</param>
         /// <param name="envPrefix">the prefix of its serve.sh's SITE and RUN variables</param>
@@ -66,7 +68,7 @@ namespace SolriVex.Tests
             using (var p = Process.Start(start)) { p.WaitForExit(); }
         }
 
-        public HttpWebResponse Send(string path, CookieContainer cookies, string form = null)
+        public HttpWebResponse Send(string path, CookieContainer cookies, string form = null, string contentType = "application/x-www-form-urlencoded")
         {
             var request = (HttpWebRequest)WebRequest.Create(Url + path);
             request.AllowAutoRedirect = false;
@@ -75,15 +77,15 @@ namespace SolriVex.Tests
             if (form != null)
             {
                 request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
+                request.ContentType = contentType;
                 using (var w = new StreamWriter(request.GetRequestStream())) { w.Write(form); }
             }
             return (HttpWebResponse)request.GetResponse();
         }
 
-        public string Get(string path, CookieContainer cookies, string form = null)
+        public string Get(string path, CookieContainer cookies, string form = null, string contentType = "application/x-www-form-urlencoded")
         {
-            using (var response = Send(path, cookies, form))
+            using (var response = Send(path, cookies, form, contentType))
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
