@@ -250,12 +250,14 @@ namespace ZenvaTra.Tests
         }
 
         [Fact]
-        public void DocumentIsFetchedFromTheFoliosDmsAndNoFileOutsideTheTempFolder()
+        public void DocumentIsFetchedFromTheFoliosDmsAndTempFilesOnlyFromTheTempFolder()
         {
             _site.Db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_matter, mfo_file_ind, mfo_reg_type, mfo_type, mfo_to_from, mfo_text_word7) VALUES (24201, 24001, 'M', 'I', '', '', 'Offer');" +
                              "INSERT INTO Folios_Storage (fs_id, fs_folio_no, fs_storage, fs_file_name, fs_server) VALUES (24201, 24201, 'msg', 'Offer', 'DMS24')");
 
             Assert.Contains("Could not find suitable DMS to download folio attachment 24201", _site.Get("Forms/Download.aspx?fn=24201&fs=24201&ext=msg", _kt));
+            File.WriteAllText(Path.Combine(_site.SiteRoot, "Temp", "saved24.txt"), "An attachment saved for the viewer");
+            Assert.Equal("An attachment saved for the viewer", _site.Get("Forms/Download.aspx?f=saved24.txt&ext=txt", _kt));
             Assert.Contains("The requested file could not be found.", _site.Get("Forms/Download.aspx?f=../web.config&ext=config", _kt));
         }
 

@@ -162,7 +162,7 @@ namespace ZenvaTra.Forms
                 {
                     throw new FileNotFoundException("The requested file could not be found.");
                 }
-                filePath = Common.TempVirtualPath + FileName;
+                filePath = Server.MapPath(Common.TempVirtualPath + FileName);
                 TransmitFile(filePath);
             }
         }
