@@ -61,7 +61,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Security
             
             new AuthorizedWebOperation(WebService.Integration, "api/V4/matters.*", @".*", new[] { default(UserRoles) }),
             new AuthorizedWebOperation(WebService.Integration, "api/folios/{folioNo}/attachment", @"GET", new[] { default(UserRoles) }),
-            new AuthorizedWebOperation(WebService.Integration, @"api/log(in|out)", @".*", new[] { default(UserRoles) })
+            new AuthorizedWebOperation(WebService.Integration, @"api/log(in|out)", @".*", new[] { default(UserRoles) }),
+
+            new AuthorizedWebOperation(WebService.DMS, @".*", @".*", new[] { UserRoles.Staff, UserRoles.Service })
         };
     }
 
