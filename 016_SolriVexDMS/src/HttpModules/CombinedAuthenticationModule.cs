@@ -59,20 +59,22 @@ namespace SolriVex.DMS.HttpModules
 
         void context_EndRequest(object sender, EventArgs e)
         {
+            // The request's own context: an asynchronous request can end on a thread without context.
+            var context = ((HttpApplication)sender).Context;
             //if we are blocked and it was intended for the browser:
-            if (HttpContext.Current.Response.StatusCode == (int)System.Net.HttpStatusCode.Redirect &&
-            HttpContext.Current.Response.RedirectLocation.ToUpper().Contains("/LOGIN?RETURNURL="))
+            if (context.Response.StatusCode == (int)System.Net.HttpStatusCode.Redirect &&
+            context.Response.RedirectLocation.ToUpper().Contains("/LOGIN?RETURNURL="))
             {
                 // Do not change this status code
                 // The reason the status is set to this code is due to STAS
-                if (!BrowsersToNot401.Value.Any(s => HttpContext.Current.Request.Browser.Browsers.Contains(s)))
+                if (!BrowsersToNot401.Value.Any(s => context.Request.Browser.Browsers.Contains(s)))
                 {
-                    HttpContext.Current.Response.StatusCode = 401;
-                    HttpContext.Current.Response.StatusDescription = "Access Denied";
-                    HttpContext.Current.Response.RedirectLocation = null;
-                    HttpContext.Current.Response.Clear();
-                    HttpContext.Current.Response.ContentType = "text/html";
-                    HttpContext.Current.Response.Write("<html><body><h1>401 Authorization Required</h1></body></html>");
+                    context.Response.StatusCode = 401;
+                    context.Response.StatusDescription = "Access Denied";
+                    context.Response.RedirectLocation = null;
+                    context.Response.Clear();
+                    context.Response.ContentType = "text/html";
+                    context.Response.Write("<html><body><h1>401 Authorization Required</h1></body></html>");
                 }
             }
         }

@@ -39,10 +39,11 @@ namespace SolriVex.DMS.Tools
             bool lastChunk = false;
             var response = new HttpResponseMessage(HttpStatusCode.OK);
             // A HEAD-style request or a matching ETag gets an empty body, but status stays 200 and
-            // headers are still set below.
+            // headers are still set below. The empty body is a stream: an empty buffered body loses the
+            // response's headers when served by Mono's ASP.NET.
             if (headersOnly || etag == ifNoneMatchTag)
             {
-                response.Content = new StringContent("");
+                response.Content = new StreamContent(new MemoryStream());
             }
             else
             {
@@ -184,10 +185,10 @@ namespace SolriVex.DMS.Tools
             string etag = etagDateOnly ? ETagHelper.CreateETag(lastWriteTimeUtc, false, null) : ETagHelper.CreateETag(lastWriteTimeUtc, false, dataToTransfer.Length);
             var response = new HttpResponseMessage(HttpStatusCode.OK);
 
-            // The client's matching ETag yields an empty 200 body rather than 304.
+            // The client's matching ETag yields an empty 200 body rather than 304 (an empty stream, as above).
             if (headersOnly || etag == ifNoneMatchTag)
             {
-                response.Content = new StringContent("");
+                response.Content = new StreamContent(new MemoryStream());
             }
             else
             {

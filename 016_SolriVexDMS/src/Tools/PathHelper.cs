@@ -1,3 +1,4 @@
+using System.IO;
 using SolriVex.DocumentManagement;
 using SolriVex.DocumentManagement.Helpers;
 
@@ -17,13 +18,14 @@ namespace SolriVex.DMS.Tools
         public static bool IsFolioPathForThisDatabase(string folioFilePath, string folioStatus)
         {
             // The comparisons are case-insensitive by upper-casing both sides; the docs directory
-            // gets a trailing backslash so a sibling folder with a longer name does not match as a
+            // gets a trailing separator so a sibling folder with a longer name does not match as a
             // prefix.
+            var separator = Path.DirectorySeparatorChar.ToString();
             var docsDir = DmsConfig.DocsDirectory.ToUpper();
-            var dbNameBacklashes = string.Format("\\{0}\\", DmsConfig.DatabaseName.ToUpper());
+            var dbNameBacklashes = string.Format("{1}{0}{1}", DmsConfig.DatabaseName.ToUpper(), separator);
 
-            if (!docsDir.EndsWith("\\")) {
-                docsDir = docsDir + "\\";
+            if (!docsDir.EndsWith(separator)) {
+                docsDir = docsDir + separator;
             }
 
             folioFilePath = folioFilePath.ToUpper();
