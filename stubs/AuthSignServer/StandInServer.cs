@@ -3,7 +3,7 @@
 // and answers from it. This file holds the sign-in calls (Bearer tokens for all else):
 //   POST /connect/token                           password grant (Basic client credentials)
 //   POST /secure/api/v1/client/login              create a login (Bearer token from /connect/token)
-// StandInServer.Signing.cs holds the e-signing service's calls.
+// StandInServer.Signing.cs holds the e-signing service's calls, StandInServer.Orders.cs the order service's.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -94,9 +94,9 @@ namespace AuthSignServer
                 status = 500;
                 reply = new { Message = ex.Message };
             }
-            var bytes = reply == null ? new byte[0] : Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply));
+            var bytes = reply == null ? new byte[0] : reply as byte[] ?? Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply));
             context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
+            context.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
@@ -121,6 +121,8 @@ namespace AuthSignServer
                 reply = new { error = "invalid_grant", error_description = "invalid username or password" };
                 return 400;
             }
+
+            if (path == "/orders" || path.StartsWith("/orders/")) return RouteOrders(request, path, auth, out reply);
 
             if (!auth.StartsWith("Bearer ") || !_tokens.ContainsKey(auth.Substring(7))) { reply = new { Message = "Authorization has been denied for this request." }; return 401; }
 

@@ -1879,7 +1879,9 @@ namespace SolriVex.DMS.Jobs
         private int AddFolio(string userId, int matterNo, string fileNameAndExt, byte[] attachment, string documentType,
             string precis, string referenceNo = null, string infoType = null)
         {
-            string tempFilePath = Path.Combine(System.Web.Hosting.HostingEnvironment.MapPath("~/App_Data"), string.Format("{0}.tmp", Guid.NewGuid().ToString()));
+            // The site's App_Data folder (as the upload formatter finds it): a job runs outside any request, where
+            // Mono's HostingEnvironment.MapPath gives null.
+            string tempFilePath = Path.Combine(AppDomain.CurrentDomain.GetData("DataDirectory").ToString(), string.Format("{0}.tmp", Guid.NewGuid().ToString()));
             File.WriteAllBytes(tempFilePath, attachment);
 
             const string fileinddraftFolioDatabase = "M";
