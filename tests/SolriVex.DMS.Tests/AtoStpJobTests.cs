@@ -1,75 +1,39 @@
 using System;
-using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
+using System.IO;
 using System.Xml.Serialization;
 using SolriVex.DMS.Jobs;
 using SolriVex.Jobs;
+using SolriVex.PracticeManagement.ApplicationService.JobScheduler;
 using SolriVex.PracticeManagement.ApplicationService.Payroll.ATOInterface;
 using SolriVex.PracticeManagement.ApplicationService.Security;
 using Xunit;
 
 namespace SolriVex.DMS.Tests
 {
-    // One SQL Server stand-in for the job tests: SqlManager reads one connection for the whole run.
-    [CollectionDefinition("sql")]
-    public class SqlCollection : ICollectionFixture<SqlServerFixture>
-    {
-    }
-
-    [Collection("sql")]
+    /// <summary>
+    /// The single touch payroll jobs as the scheduler runs them from their Jobs rows (their logs kept by
+    /// JobSchedulerManager), against the ATO gateway stand-in (stubs/AtoGateway) that the PPO/MXCAPI row names.
+    /// </summary>
+    [Collection("dms")]
     public class AtoStpJobTests : IDisposable
     {
         private readonly SqlServerFixture _db;
-        private readonly HttpListener _gateway = new HttpListener();
-        private readonly List<string> _requests = new List<string>();
+        private readonly AtoGateway.StandInServer _gateway = new AtoGateway.StandInServer(0, "I21USER", "I21PASS");
 
-        private sealed class NoJobData : IJobDataService
+        public AtoStpJobTests(DmsServiceFixture dms)
         {
-            public List<JobSchedule> GetJobSchedules(string source, string userId = null) => new List<JobSchedule>();
-            public int AddJobLog(JobLog log) => 0;
-            public void UpdateJobLog(JobLog log) { }
-            public void DeleteExcessLogs(int jobId, string userId) { }
-        }
-
-        // The message gateway on a free local port: the ATO's answer to every status read is a
-        // response without errors.
-        public AtoStpJobTests(SqlServerFixture db)
-        {
-            _db = db;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var address = "http://127.0.0.1:" + port + "/";
-            _gateway.Prefixes.Add(address);
-            _gateway.Start();
-            Task.Run(() =>
-            {
-                while (_gateway.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = _gateway.GetContext(); } catch { return; }
-                    lock (_requests) _requests.Add(ctx.Request.Url.PathAndQuery);
-                    var body = Encoding.UTF8.GetBytes("<Response><Event><Severity>Information</Severity></Event></Response>");
-                    ctx.Response.OutputStream.Write(body, 0, body.Length);
-                    ctx.Response.Close();
-                }
-            });
-
+            _db = dms.Db;
             var crypt = new Cryptography();
-            var xml = new System.IO.StringWriter();
-            new XmlSerializer(typeof(MXCParameters)).Serialize(xml, new MXCParameters { PasswordEncrypted = crypt.EncryptWithFixedSymmetricKey("secret") });
+            var xml = new StringWriter();
+            new XmlSerializer(typeof(MXCParameters)).Serialize(xml, new MXCParameters { PasswordEncrypted = crypt.EncryptWithFixedSymmetricKey("I21PASS") });
             _db.Execute("DELETE FROM Parameters WHERE Par_Type = 'PPO' AND Par_Code = 'MXCAPI'; DELETE FROM pp_stp_reports");
             _db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, par_details_1, par_details_2, par_details_3, par_details_4, par_details7) VALUES ('PPO', 'MXCAPI', @a, @p, @d, @u, @x)",
-                ("@a", address), ("@p", crypt.EncryptWithFixedSymmetricKey("project")), ("@d", crypt.EncryptWithFixedSymmetricKey("store")),
-                ("@u", crypt.EncryptWithFixedSymmetricKey("user")), ("@x", xml.ToString()));
+                ("@a", _gateway.Url), ("@p", crypt.EncryptWithFixedSymmetricKey("I21PROJECT")), ("@d", crypt.EncryptWithFixedSymmetricKey("I21STORE")),
+                ("@u", crypt.EncryptWithFixedSymmetricKey("I21USER")), ("@x", xml.ToString()));
         }
 
-        public void Dispose() => _gateway.Close();
+        public void Dispose() => _gateway.Dispose();
 
         private string Status(int id)
         {
@@ -82,49 +46,33 @@ namespace SolriVex.DMS.Tests
             }
         }
 
-        private static void Run(BaseJob job)
+        /// <summary>Runs the job of a new Jobs row as the scheduler does: its class by name, its details, its logs.</summary>
+        private void Run(int jobId, Type job)
         {
-            job.Configure(1, "<Job/>", "PROADM", new NoJobData());
-            job.Run();
-        }
-
-        private string Response(int id)
-        {
-            using (var conn = new SqlConnection(_db.ConnectionString))
-            using (var cmd = new SqlCommand("SELECT stp_response FROM pp_stp_reports WHERE stp_id = @id", conn))
-            {
-                cmd.Parameters.AddWithValue("@id", id);
-                conn.Open();
-                return cmd.ExecuteScalar() as string;
-            }
+            _db.Execute("INSERT INTO Jobs (j_id, j_class_name, j_start, j_details) VALUES (@id, @c, '2026-01-01', '<Job/>')", ("@id", jobId), ("@c", job.AssemblyQualifiedName));
+            var manager = new JobSchedulerManager();
+            var row = manager.GetJob(jobId)[0];
+            var instance = (IJob)Activator.CreateInstance(Type.GetType(row.j_class_name));
+            instance.Configure(row.j_id, row.j_details, "PROADM", manager);
+            instance.Run();
+            Assert.Equal(JobStatus.Complete, manager.GetJobLogs(jobId)[0].jl_status);
         }
 
         [Fact]
-        public void ReportJobSendsWaitingReportsAndFlagsOnesLeftSendingPastTheDelay()
+        public void TheReportJobSendsWaitingReportsAndTheResponseJobRecordsTheAtosAnswer()
         {
             _db.Execute("INSERT INTO pp_stp_reports (stp_id, stp_status, stp_status_date) VALUES (1, 'Sending', '2020-01-01 00:00:00.000'), (2, 'Sending', strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime')), (4, 'NotSent', NULL)");
             _db.Execute("INSERT INTO pp_stp_payevent (stp_id, AustralianBusinessNumberId, DetailsOrganisationalNameT, PostcodeT, CountryC, PayAsYouGoWithholdingTaxWithheldA, TotalGrossPaymentsWithholdingA, IntSignatureD, IntStatementAcceptedI) " +
-                "VALUES (4, '12345678901', 'Firm', '2000', 'au', 300.50, 1000.25, '2020-07-14 00:00:00.000', '1')");
+                "VALUES (4, '51824753556', 'Firm', '2000', 'au', 300.50, 1000.25, '2020-07-14 00:00:00.000', '1')");
             _db.Execute("INSERT INTO pp_stp_payevent_emp (stp_id, TaxFileNumberId, EmploymentPayrollNumberId, FamilyNameT, Line1T, PayrollEventFinalI, GrossA, TaxWithheldA) VALUES (4, '123456782', 'E1', 'Smith', '1 High St', 'Y', 1000.25, 300.50)");
             _db.Execute("INSERT INTO pp_stp_auditno (stp_id, SignatoryId, UpdateEventIndicator) VALUES (4, 'PAYROLL', 0)");
 
-            Run(new AtoStpReportJob());
+            Run(21140, typeof(AtoStpReportJob));
+            Assert.Equal(new[] { "SendingDelayed", "Sending", "WaitingForATOResponse" }, new[] { Status(1), Status(2), Status(4) });
+            Assert.Single(_gateway.Submissions);
 
-            Assert.Equal("SendingDelayed", Status(1));
-            Assert.Equal("Sending", Status(2));
-            Assert.True(Status(4) == "WaitingForATOResponse", Response(4));
-            Assert.Contains("/SendMessage_Auth?P=project", _requests);
-        }
-
-        [Fact]
-        public void ResponseJobRecordsTheAtosAnswerFromTheGateway()
-        {
-            _db.Execute("INSERT INTO pp_stp_reports (stp_id, stp_status, stp_status_date, stp_conversation_id) VALUES (3, 'WaitingForATOResponse', '2020-01-01 00:00:00.000', 'conv-3')");
-
-            Run(new AtoStpResponseJob());
-
-            Assert.Equal("Success", Status(3));
-            Assert.Contains("/DataStoreRead_Auth?P=project&D=store&conversationid=conv-3", _requests);
+            Run(21141, typeof(AtoStpResponseJob));
+            Assert.Equal("Success", Status(4));
         }
     }
 }

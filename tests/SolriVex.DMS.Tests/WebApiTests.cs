@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Controllers;
+using SolriVex.DMS.Controllers;
 using SolriVex.DMS.Filters;
 using SolriVex.DMS.HttpModules;
 using SolriVex.DMS.Tools;
@@ -17,11 +18,6 @@ namespace SolriVex.DMS.Tests
 {
     public class WebApiTests
     {
-        public class FoliosController : ApiController
-        {
-            public void Put(Folio folio) { }
-        }
-
         private static HttpActionContext ActionContext(object argument)
         {
             var config = new HttpConfiguration();
@@ -30,6 +26,7 @@ namespace SolriVex.DMS.Tests
             var controller = new HttpControllerDescriptor(config, "Folios", typeof(FoliosController));
             var context = new HttpActionContext(new HttpControllerContext { Request = request, Configuration = config, ControllerDescriptor = controller },
                 new ReflectedHttpActionDescriptor(controller, typeof(FoliosController).GetMethod("Put")));
+            context.ActionArguments["id"] = 1;
             context.ActionArguments["folio"] = argument;
             return context;
         }
