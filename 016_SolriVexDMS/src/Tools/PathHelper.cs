@@ -1,4 +1,3 @@
-using System.IO;
 using SolriVex.DocumentManagement;
 using SolriVex.DocumentManagement.Helpers;
 
@@ -20,7 +19,7 @@ namespace SolriVex.DMS.Tools
             // The comparisons are case-insensitive by upper-casing both sides; the docs directory
             // gets a trailing separator so a sibling folder with a longer name does not match as a
             // prefix.
-            var separator = Path.DirectorySeparatorChar.ToString();
+            var separator = System.IO.Path.DirectorySeparatorChar.ToString();
             var docsDir = DmsConfig.DocsDirectory.ToUpper();
             var dbNameBacklashes = string.Format("{1}{0}{1}", DmsConfig.DatabaseName.ToUpper(), separator);
 
@@ -35,7 +34,7 @@ namespace SolriVex.DMS.Tools
                 // Good - if it's in the docsDir it will also be this database.
                 return true;
             } else if (folioStatus.ToUpper() == "A" && folioFilePath.Contains(dbNameBacklashes)) {
-                // Good - since the \[dbname]\ is still in the path.
+                // Good - since the [dbname] folder is still in the path.
                 return true;
             } else {
                 // No good!
