@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Dispatcher;
@@ -17,6 +19,8 @@ namespace SolriVex.Service
     {
         public static void Register(HttpConfiguration config)
         {
+            // This service's own controllers only: 016, whose file transfer pieces it takes, holds the DMS service's.
+            config.Services.Replace(typeof(IAssembliesResolver), new ServiceAssemblies());
             config.MapHttpAttributeRoutes();
             config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
 
@@ -29,6 +33,11 @@ namespace SolriVex.Service
 
             config.Services.Replace(typeof(IHttpControllerSelector), new DataAccessControllerSelector(config));
         }
+    }
+
+    public class ServiceAssemblies : IAssembliesResolver
+    {
+        public ICollection<Assembly> GetAssemblies() => new[] { typeof(WebApiConfig).Assembly };
     }
 
     /// <summary>
