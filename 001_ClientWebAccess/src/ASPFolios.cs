@@ -34,6 +34,7 @@ namespace ClientWebAccess
             FolioDocsApp LibraryFolios = new FolioDocsApp();
             
             FoliosDataSet ds = LibraryFolios.GetNewFolioRecord();
+            ds.Folios[0].Folio_No = 0;
             ds.Folios[0].mfo_file_ind = fileInd;
             ds.Folios[0].mfo_matter = fileNo;
             ds.Folios[0].mfo_event = "";
