@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Text;
+using DmsFolio = SolriVex.DocumentManagement.Models.Folio;
 using SolriVex.Protect;
 using Xunit;
 
@@ -13,9 +15,9 @@ namespace BringUpWebBench.Tests
     /// </summary>
     public sealed class SiteFixture : SolriVex.Tests.SignedInSiteFixture
     {
-        public SiteFixture() : base("008_BringUpWebBench", "BRINGUP", "Login.aspx")
+        public SiteFixture() : base("008_BringUpWebBench", "BRINGUP", "Login.aspx", "SolriVexAuth")
         {
-            Db.Execute("INSERT INTO Resources (re_res_no, re_descript) VALUES ('BW', 'Bea West');" +
+            Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_system_access) VALUES ('BW', 'Bea West', 'P');" +
                        "INSERT INTO Security (sec_type, sec_user_id, sec_program) VALUES ('S', 'BW', 'A');" +
                        "INSERT INTO Client (cm_client_no, cm_name) VALUES ('E81', 'Ng, Lee');" +
                        "INSERT INTO Matter (cma_matter, cma_client, cma_desc, cma_sec_level, cma_ppl) VALUES (8001, 'E81', 'Ng estate', 'A', 'BW');" +
@@ -122,14 +124,20 @@ namespace BringUpWebBench.Tests
         }
 
         [Fact]
-        public void FolioDownloadChecksTheFolioAndAsksItsDms()
+        public void FolioDownloadSendsTheFoliosDocumentFromItsDms()
         {
-            var withDmsCookie = _site.SignedIn("BW");
-            withDmsCookie.Add(new Uri(_site.Url), new Cookie("SolriVexAuth", "dms-ticket"));
+            var folioNo = _site.StoreFolio("BW", new DmsFolio { FileInd = "M", FileNo = 8001, RegisterType = "I", DocumentType = "INWARDS", ToFrom = "Registry" }, "grant.pdf", Encoding.ASCII.GetBytes("%PDF grant"));
 
-            Assert.Equal("No such folio", _site.Get("Folio.ashx?FolioID=8999", withDmsCookie));
-            Assert.Equal("Could not download document: Unable to retrieve DMS configuration associated with folio 8101", _site.Get("Folio.ashx?FolioID=8101", withDmsCookie));
-            using (var response = _site.Send("Folio.ashx?FolioID=8101", _bw)) // without the DMS cookie: 401, which forms authentication turns into the login page
+            using (var response = _site.Send("Folio.ashx?FolioID=" + folioNo, _bw))
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                Assert.Equal("application/pdf", response.ContentType);
+                Assert.Equal("attachment; filename=\"M00008001F" + folioNo.ToString("00000000") + ".pdf\"", response.Headers["Content-Disposition"]);
+                Assert.Equal("%PDF grant", reader.ReadToEnd());
+            }
+            Assert.Equal("No such folio", _site.Get("Folio.ashx?FolioID=8999", _bw));
+            Assert.Equal("Could not download document: Unable to retrieve DMS configuration associated with folio 8101", _site.Get("Folio.ashx?FolioID=8101", _bw)); // its server DMS8 is not configured
+            using (var response = _site.Send("Folio.ashx?FolioID=" + folioNo, _site.SignedIn("BW", withDmsTicket: false))) // 401, which forms authentication turns into the login page
             {
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
                 Assert.StartsWith("/Login.aspx", response.Headers["Location"]);

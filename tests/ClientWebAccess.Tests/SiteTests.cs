@@ -1,6 +1,9 @@
 using System;
 using System.Net;
+using System.IO;
 using System.Net.Http;
+using System.Text;
+using SolriVex.DocumentManagement.Models;
 using System.Text.RegularExpressions;
 using SolriVex.Protect;
 using Xunit;
@@ -13,22 +16,22 @@ namespace ClientWebAccess.Tests
     /// </summary>
     public sealed class SiteFixture : SolriVex.Tests.SignedInSiteFixture
     {
-        public SiteFixture() : base("001_ClientWebAccess", "CWA", "Login.aspx")
+        public SiteFixture() : base("001_ClientWebAccess", "CWA", "Login.aspx", "cwaDMScookie")
         {
-            Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_client_no) VALUES ('CW1', 'Jo Ward', 'E11');" +
+            Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_client_no, re_system_access) VALUES ('CW1', 'Jo Ward', 'E11', 'P');" +
                        "INSERT INTO Client (cm_client_no, cm_name) VALUES ('E11', 'Ward, Jo');" +
                        "INSERT INTO Matter (cma_matter, cma_client, cma_desc) VALUES (1001, 'E11', 'Ward conveyance'), (1002, 'E11', 'Ward lease');" +
                        "INSERT INTO Resource_CWA_Matters (cwam_res_no, cwam_matter) VALUES ('CW1', 1001), ('CW1', 1002);" +
                        "INSERT INTO Matter_Folios (Folio_No, mfo_matter, mfo_file_ind, mfo_type, mfo_to_from, mfo_date_crt, mfo_client_web_access) VALUES " +
                        "(1101, 1001, 'M', 'INWARDS', 'Bank', '2026-05-01 00:00:00.000', 'Y'), (1102, 1001, 'M', 'OUTWARDS', 'Client', '2026-05-02 00:00:00.000', 'Y'), " +
                        "(1103, 1001, 'M', 'NOTE', 'Partner', '2026-05-03 00:00:00.000', 'N');" +
-                       "INSERT INTO Folios_Storage (fs_folio_no, fs_storage, fs_file_name, fs_server) VALUES (1101, 'pdf', 'Loan offer', 'DMS11');" +
+                       "INSERT INTO Folios_Storage (fs_folio_no, fs_storage, fs_file_name, fs_server) VALUES (1101, 'pdf', 'Loan offer', @dms);" +
                        "INSERT INTO To_Do_List (tdl_item_no, tdl_ref_ind, tdl_ref_no, tdl_limit_date, tdl_nxt_task, tdl_details, tdl_client_web_access) VALUES " +
                        "(1201, 'M', '1001', '2026-06-20 00:00:00.000', 'SETTLE', 'Settlement', 'Y'), (1202, 'M', '1001', NULL, 'ACCOUNT', 'Final account', 'Y'), " +
                        "(1203, 'M', '1001', '2026-06-21 00:00:00.000', 'CHECK', 'Partner check', 'N');" +
                        "INSERT INTO Template_View (tv_template, tv_seq, tv_label, tv_variable, tv_system_types) VALUES ('ZZZZ', 1, 'Settlement date', 'SETTLE11', 'C');" +
                        "INSERT INTO Matter_Att_Values (ma_file_ind, ma_matter, ma_field_id, ma_value) VALUES ('M', 1001, 'SETTLE11', '20 June 2026');" +
-                       "INSERT INTO Parameters (Par_Type, Par_Code, par_details7) VALUES ('FBL', 'FOLBLKLST', 'EXE,BAT')");
+                       "INSERT INTO Parameters (Par_Type, Par_Code, par_details7) VALUES ('FBL', 'FOLBLKLST', 'EXE,BAT')", ("@dms", Environment.MachineName));
         }
     }
 
@@ -86,30 +89,42 @@ namespace ClientWebAccess.Tests
         }
 
         [Fact]
-        public void ContactFormRefusesAHarmfulFileAndSendsTheNewFolioToTheMattersDms()
+        public void ContactFormFilesTheMessageWithItsFileAsAFolioAndRefusesAHarmfulFile()
         {
             Assert.Contains("This file type is potentially harmful and has been blocked", Contact("setup.exe"));
-            Assert.Contains("Could not find appropriate DMS to upload folio to file M-1001", Contact("notes.txt"));
+            var page = Contact("notes.txt");
+
+            var filed = Regex.Match(page, "<td>Document</td><td>INWARDS Ward, Jo</td><td><a id=\"[^\"]+\" href=\"FolioAttachment.ashx\\?foliono=(\\d+)\">Download</a>");
+            Assert.True(filed.Success, page);
+            Assert.Equal("Please call me", _site.Get("FolioAttachment.ashx?foliono=" + filed.Groups[1].Value, _cw1));
         }
 
-        /// <summary>The contact form posted (multipart, as the browser posts its file) for the focused matter with a file of that name.</summary>
+        /// <summary>The contact form posted (multipart, as the browser posts its file, with the work done boxes ticked) for the focused matter with a file of that name.</summary>
         private string Contact(string fileName)
         {
             var form = new MultipartFormDataContent();
-            foreach (var field in SolriVex.Tests.ServedSiteFixture.PostBack(_site.Get("Default.aspx", _cw1), (Page + "ContactMemo", "Please call me"), (Page + "ContactSubmitButton", "Submit")).Split('&'))
+            foreach (var field in SolriVex.Tests.ServedSiteFixture.PostBack(_site.Get("Default.aspx", _cw1), (Page + "ContactMemo", "Please call me"), (Page + "ContactSubmitButton", "Submit"),
+                (Page + "CheckDoneDocuments", "on"), (Page + "CheckDoneFileNotes", "on"), (Page + "CheckDoneTasks", "on")).Split('&'))
                 form.Add(new StringContent(Uri.UnescapeDataString(field.Substring(field.IndexOf('=') + 1))), Uri.UnescapeDataString(field.Substring(0, field.IndexOf('='))));
-            form.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), Page + "ContactFileUpload", fileName);
+            form.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("Please call me")), Page + "ContactFileUpload", fileName);
             using (var client = new HttpClient(new HttpClientHandler { CookieContainer = _cw1, ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }))
                 return client.PostAsync(_site.Url + "Default.aspx", form).Result.Content.ReadAsStringAsync().Result;
         }
 
         [Fact]
-        public void AttachmentHandlerAnswersOnlyAFolioNumberAndOnlyWithTheDmsCookie()
+        public void AttachmentHandlerSendsTheFoliosDocumentFromTheDmsOnlyWithTheDmsTicket()
         {
-            _site.Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_parent) VALUES ('DS', 'DMS11', 'http://127.0.0.1:9/')");
+            var folioNo = _site.StoreFolio("CW1", new Folio { FileInd = "M", FileNo = 1002, RegisterType = "O", DocumentType = "OUTWARDS", ToFrom = "Client", ClientWebAccess = true },
+                "advice.txt", Encoding.ASCII.GetBytes("Our advice"));
 
+            using (var response = _site.Send("FolioAttachment.ashx?foliono=" + folioNo, _cw1))
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                Assert.Equal("attachment; filename=\"M00001002F" + folioNo.ToString("00000000") + ".txt\"", response.Headers["Content-Disposition"]);
+                Assert.Equal("Our advice", reader.ReadToEnd());
+            }
             Assert.Equal("", _site.Get("FolioAttachment.ashx?foliono=x", _cw1));
-            using (var response = _site.Send("FolioAttachment.ashx?foliono=1101", _cw1)) // 401, which forms authentication turns into the login page
+            using (var response = _site.Send("FolioAttachment.ashx?foliono=" + folioNo, _site.SignedIn("CW1", withDmsTicket: false))) // 401, which forms authentication turns into the login page
             {
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
                 Assert.StartsWith("/Login.aspx", response.Headers["Location"]);

@@ -4,7 +4,9 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Text;
 using System.Threading;
+using SolriVex.DocumentManagement.Models;
 using SolriVex.Protect;
 using Xunit;
 
@@ -21,7 +23,7 @@ namespace ZenvaTra.Tests
 
         public SiteFixture() : this(new SmtpSink()) { }
 
-        private SiteFixture(SmtpSink mail) : base("031_ZenvaTra", "ZENVATRA", "Login.aspx", site =>
+        private SiteFixture(SmtpSink mail) : base("031_ZenvaTra", "ZENVATRA", "Login.aspx", "iBenchDMSCookie", site =>
         {
             var config = Path.Combine(site, "web.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("key=\"IsDebugMode\" value=\"false\" />", "key=\"IsDebugMode\" value=\"true\" />" +
@@ -29,7 +31,7 @@ namespace ZenvaTra.Tests
         })
         {
             Mail = mail;
-            Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_email_address) VALUES ('KT', 'Kim Tran', 'kt@firm.example');" +
+            Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_email_address, re_system_access) VALUES ('KT', 'Kim Tran', 'kt@firm.example', 'P');" +
                        "INSERT INTO Security (sec_type, sec_user_id, sec_program) VALUES ('S', 'KT', 'A');" +
                        "INSERT INTO Client (cm_client_no, cm_file_no, cm_name, cm_init_name, cm_email_address, cm_bus_phone) VALUES " +
                        "('E241', 2401, 'Harper, Ann', 'Ann Harper', 'ann@harper.example', '07 3000 0001'), ('E242', 2402, 'Harper Holdings', 'Harper Holdings Pty Ltd', 'office@harper.example', '07 3000 0002');" +
@@ -233,32 +235,67 @@ namespace ZenvaTra.Tests
         }
 
         [Fact]
-        public void MessageIsSentAndFiledAsAFolioOfTheMatter()
+        public void MessageIsSentWithAFolioDocumentAndFiledAsAFolioOfTheMatter()
         {
-            var message = new { messageType = "EMAIL", fileInd = "M", fileNo = "24002", messageTo = "office@harper.example;", messageCC = "", messageBCC = "", messageSubject = "Lease renewal",
-                messageBody = "The renewal is ready to sign.", messageAttachmentIds = "", messageCreateFolio = "true", messageImportance = "true", messageDiscoverable = "false" };
+            var lease = _site.StoreFolio("KT", new Folio { FileInd = "M", FileNo = 24002, RegisterType = "I", DocumentType = "INWARDS", ToFrom = "Landlord", Precis = "Draft lease" },
+                "lease.txt", Encoding.ASCII.GetBytes("Term: five years"));
             _site.Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_parent) VALUES ('00', 'SMS', '@sms.example')"); // mail to it goes to TestMobile in debug mode
+            var message = new { messageType = "EMAIL", fileInd = "M", fileNo = "24002", messageTo = "office@harper.example;", messageCC = "", messageBCC = "", messageSubject = "Lease renewal",
+                messageBody = "The renewal is ready to sign.", messageAttachmentIds = StorageId(lease), messageCreateFolio = "true", messageImportance = "true", messageDiscoverable = "false" };
             Assert.Equal("", Call("SendMessage", message));
 
             Assert.True(_site.Mail.Messages.TryTake(out var mail, 10000));
             Assert.Contains("From: kt@firm.example", mail);
             Assert.Contains("To: test@firm.example", mail); // the debug mode's test address
             Assert.Contains("The renewal is ready to sign.", mail);
-            Assert.Contains("folioNo=", Call("GetFolios", new { matterNo = "24002", searchText = "renewal ready", dateFrom = "", dateTo = "", searchWithinDocuments = "false", maxRecords = "10" }));
+            Assert.Contains("filename=M00024002F" + lease.ToString("00000000") + ".txt", mail);
+            Assert.Contains("hasAttachments=\"Y\"", Call("GetFolios", new { matterNo = "24002", searchText = "renewal ready", dateFrom = "", dateTo = "", searchWithinDocuments = "false", maxRecords = "10" }));
+            Assert.Equal("messageDialog:Unable to download folio attachment '24999', message not sent.", Call("SendMessage", new { message.messageType, message.fileInd, message.fileNo,
+                message.messageTo, message.messageCC, message.messageBCC, message.messageSubject, message.messageBody, messageAttachmentIds = "24999", message.messageCreateFolio, message.messageImportance, message.messageDiscoverable }));
             Assert.Contains("Message cannot be sent as no recipients were provided.", Call("SendMessage", new { message.messageType, message.fileInd, message.fileNo, messageTo = "", message.messageCC,
-                message.messageBCC, message.messageSubject, message.messageBody, message.messageAttachmentIds, message.messageCreateFolio, message.messageImportance, message.messageDiscoverable }));
+                message.messageBCC, message.messageSubject, message.messageBody, messageAttachmentIds = "", message.messageCreateFolio, message.messageImportance, message.messageDiscoverable }));
         }
 
-        [Fact]
-        public void DocumentIsFetchedFromTheFoliosDmsAndTempFilesOnlyFromTheTempFolder()
-        {
-            _site.Db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_matter, mfo_file_ind, mfo_reg_type, mfo_type, mfo_to_from, mfo_text_word7) VALUES (24201, 24001, 'M', 'I', '', '', 'Offer');" +
-                             "INSERT INTO Folios_Storage (fs_id, fs_folio_no, fs_storage, fs_file_name, fs_server) VALUES (24201, 24201, 'msg', 'Offer', 'DMS24')");
+        /// <summary>The storage id of the folio's document, as the folio's document list gives it.</summary>
+        private string StorageId(int folioNo) => Regex.Match(Call("GetFolioDocuments", new { folioNo = folioNo.ToString() }), "\"fs_id\":\"(\\d+)\"").Groups[1].Value;
 
-            Assert.Contains("Could not find suitable DMS to download folio attachment 24201", _site.Get("Forms/Download.aspx?fn=24201&fs=24201&ext=msg", _kt));
+        [Fact]
+        public void DocumentsAreFetchedFromTheDmsAMessageShownByTheViewerAndTempFilesOnlyFromTheTempFolder()
+        {
+            var folio = new Folio { FileInd = "M", FileNo = 24001, RegisterType = "I", DocumentType = "INWARDS", ToFrom = "Agent", Precis = "From the agent" };
+            var statement = _site.StoreFolio("KT", folio, "statement.txt", Encoding.ASCII.GetBytes("Balance due 1,200.00"));
+            var offer = _site.StoreFolio("KT", folio, "offer.msg", Offer());
+
+            Assert.Equal("Balance due 1,200.00", _site.Get("Forms/Download.aspx?fn=" + statement + "&fs=" + StorageId(statement) + "&ext=txt", _kt));
+            var copy = Call("RetrieveFile", new { folioNo = statement.ToString(), fs_id = StorageId(statement) });
+            Assert.Equal("Balance due 1,200.00", _site.Get(copy.Substring("../".Length), _kt));
+            var viewer = _site.Get("Forms/Download.aspx?fn=" + offer + "&fs=" + StorageId(offer) + "&ext=msg", _kt);
+            Assert.Contains("<b>From:</b>&nbsp;Vic Vendor<br/>", viewer);
+            Assert.Contains("<b>Subject:</b>&nbsp;Offer for Lot 7<br/>", viewer);
+            Assert.Contains("_terms.txt');\" extension=\".txt\">", viewer);
+            Assert.Contains("<p>Please find the offer.</p>", viewer);
+            Assert.Contains("<p>Please find the offer.</p>", Call("RetrieveMessage", new { folioNo = offer.ToString(), fs_id = StorageId(offer) }));
+            Assert.Contains("\"messageTo\":\"kt@firm.example;\",\"messageCC\":\"ann@harper.example;\",\"messageSubject\":\"RE: Offer for Lot 7\"",
+                Call("GetFolioEmailData", new { folioNo = offer.ToString(), fs_id = StorageId(offer), emailOption = "replyAll" }));
+
             File.WriteAllText(Path.Combine(_site.SiteRoot, "Temp", "saved24.txt"), "An attachment saved for the viewer");
             Assert.Equal("An attachment saved for the viewer", _site.Get("Forms/Download.aspx?f=saved24.txt&ext=txt", _kt));
             Assert.Contains("The requested file could not be found.", _site.Get("Forms/Download.aspx?f=../web.config&ext=config", _kt));
+        }
+
+        /// <summary>An Outlook message with a text attachment, as Outlook saves it.</summary>
+        private static byte[] Offer()
+        {
+            using (var email = new MsgKit.Email(new MsgKit.Sender("vendor@agent.example", "Vic Vendor"), "Offer for Lot 7"))
+            using (var saved = new MemoryStream())
+            {
+                email.Recipients.AddTo("kt@firm.example", "Kim Tran");
+                email.Recipients.AddCc("ann@harper.example", "Ann Harper");
+                email.BodyHtml = "<html><body><p>Please find the offer.</p></body></html>";
+                email.Attachments.Add(new MemoryStream(Encoding.ASCII.GetBytes("Deposit 10%")), "terms.txt");
+                email.Save(saved);
+                return saved.ToArray();
+            }
         }
 
         [Fact]
