@@ -3,17 +3,28 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using SolriVex.PracticeManagement.ApplicationService.Folios;
 using Xunit;
 
 namespace RequestWorkbench.Tests
 {
-    /// <summary>The site served by its serve.sh over the SQL Server stand-in, with users, parameters and requests.</summary>
-    public sealed class SiteFixture : SolriVex.Tests.ServedSiteFixture
+    /// <summary>
+    /// The site served by its serve.sh over the SQL Server stand-in, with users, parameters and requests, and the
+    /// document service served beside it over the same stand-in (parameter DS/REQ names it).
+    /// </summary>
+    public sealed class SiteFixture : SolriVex.Tests.ServedSiteFixture, IDisposable
     {
+        public SolriVex.DMS.Tests.DmsServiceFixture Dms { get; }
+
         public SiteFixture() : base("010_part", "RWB", "default.aspx")
         {
+            Dms = new SolriVex.DMS.Tests.DmsServiceFixture(Db);
+            Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Acct1, Par_parent, par_act_date, par_act_usr, par_details_1, par_details_2, par_details_3, par_details_4)"
+                + " VALUES ('DS', 'REQ', 'Requests', '', @url, '2024-07-01 09:00:00', 'ADM', '', '', '', '')", ("@url", Dms.Url));
             // The versions the site's version check reads (client and service as the site's own).
             Db.Execute("INSERT INTO ZVersion (ver_bus_layer, ver_client, ver_database) VALUES ('0.0.0.0', @c, '999.999.999')",
                 ("@c", typeof(global::Global).Assembly.GetName().Version.ToString()));
@@ -31,6 +42,12 @@ namespace RequestWorkbench.Tests
                 + " (22002, '2024-07-02 10:00:00.123', 'I22A', 'Ann', '2024-07-02', 'Ledger export needs a date column', 50, '2024-07-05', 'GL', '5', 'V11', '3', 'N'),"
                 + " (22003, '2024-07-03 10:00:00.123', 'I22B', 'Ben', '2024-07-03', 'Trust receipts print twice', 90, '2024-07-06', 'TR', '1', 'V11', '3', 'N')");
             Db.Execute("INSERT INTO sys_NextNumbers (nn_application, nn_last) VALUES ('RF', 22009)");
+        }
+
+        public new void Dispose()
+        {
+            Dms.Dispose();
+            base.Dispose();
         }
     }
 
@@ -99,8 +116,19 @@ namespace RequestWorkbench.Tests
             Assert.Equal("", Requests(_site.Get("Workbench.aspx", cookies))); // the last search is kept for the next visit
         }
 
+        /// <summary>Posts the form as a browser posts a form with a file: multipart, the file in the file field.</summary>
+        private HttpResponseMessage PostWithFile(string path, CookieContainer cookies, string form, string file, string text)
+        {
+            var content = new MultipartFormDataContent();
+            foreach (var field in form.Split('&').Select(f => f.Split('=')))
+                content.Add(new StringContent(Uri.UnescapeDataString(field[1])), Uri.UnescapeDataString(field[0]));
+            content.Add(new ByteArrayContent(Encoding.ASCII.GetBytes(text)), Field + "requestFileAttachment", file);
+            using (var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false, ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }))
+                return client.PostAsync(_site.Url + path, content).Result;
+        }
+
         [Fact]
-        public void ANewRequestIsSavedUnderTheNextNumberAndListed()
+        public void ANewRequestIsSavedUnderTheNextNumberWithItsAttachmentAndListed()
         {
             var (cookies, _) = Login("I22N");
             var page = _site.Get("NewRequest.aspx", cookies);
@@ -109,12 +137,17 @@ namespace RequestWorkbench.Tests
             var form = PostBack(page, (Field + "contactNameTextBox", "Nora New"), (Field + "moduleComboBox", "1"), (Field + "versionComboBox", "1"), (Field + "saveNewRequestButton", "Save"));
             Assert.Contains("Please specify request details", _site.Get("NewRequest.aspx", cookies, form));
 
-            using (var response = _site.Send("NewRequest.aspx", cookies, form + "&" + Uri.EscapeDataString(Field + "detailsMemo") + "=Add+a+total+line"))
-                Assert.EndsWith("Workbench.aspx", response.Headers["Location"]);
+            using (var response = PostWithFile("NewRequest.aspx", cookies, form + "&" + Uri.EscapeDataString(Field + "detailsMemo") + "=Add%20a%20total%20line", "totals.txt", "Total: 12"))
+                Assert.EndsWith("Workbench.aspx", response.Headers.Location.ToString());
             page = _site.Get("Workbench.aspx", cookies);
             Assert.Contains("Request 22010 successfully added.", page);
             Assert.Equal("22010", Requests(page));
             Assert.Contains("Add a total line", page);
+
+            // The attachment: a folio of the request from the client, its file stored by the document service.
+            var folio = Assert.Single(new FoliosManager().SearchByFileNo("R", 22010).Folios);
+            Assert.Equal(new[] { "Attachment from client", "Nora New", "totals", "txt" }, new[] { folio.wt_text, folio.mfo_to_from, folio.fs_file_name, folio.fs_storage });
+            Assert.Equal("Total: 12", File.ReadAllText(new FoliosStorageManager().SearchByFolio(folio.Folio_No).FolioDocument[0].fs_locator));
         }
 
         [Fact]

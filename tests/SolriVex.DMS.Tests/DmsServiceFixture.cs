@@ -17,21 +17,28 @@ namespace SolriVex.DMS.Tests
     /// with its serve.sh (fastcgi-mono-server4 behind nginx on free loopback ports) over the SQL Server stand-in, and
     /// stops both afterwards. The tests stand for the application service: its ticket (SecurityManager.
     /// InitializeRemotingSecurity, with the service's machine key) goes with every DmsClient call, as user APPSERVER,
-    /// a service resource.
+    /// a service resource. A site's tests (RequestWorkbench.Tests, which links this file) serve it over their own stand-in.
     /// </summary>
     public sealed class DmsServiceFixture : IDisposable
     {
         private readonly string _work = Path.Combine(Path.GetTempPath(), "dms-" + Guid.NewGuid().ToString("N"));
         private readonly string _serve;
 
-        public SqlServerFixture Db { get; } = new SqlServerFixture();
+        private readonly bool _ownsDb;
+        public SqlServerFixture Db { get; }
         public string Url { get; }
         public string Site => Path.Combine(_work, "site");
         public string Docs => Path.Combine(Site, "App_Data", "Docs");
         public DmsClient Client { get; }
 
-        public DmsServiceFixture()
+        public DmsServiceFixture() : this(null)
         {
+        }
+
+        internal DmsServiceFixture(SqlServerFixture db)
+        {
+            _ownsDb = db == null;
+            Db = db ?? new SqlServerFixture();
             var bin = Path.GetDirectoryName(new Uri(typeof(DmsServiceFixture).Assembly.CodeBase).LocalPath);
             var part = Path.GetFullPath(Path.Combine(bin, "../../../..", "016_SolriVexDMS"));
             _serve = Path.Combine(part, "serve.sh");
@@ -105,7 +112,7 @@ namespace SolriVex.DMS.Tests
         {
             Client?.Dispose();
             Serve("stop");
-            Db.Dispose();
+            if (_ownsDb) Db.Dispose();
             Directory.Delete(_work, true);
         }
     }

@@ -14,7 +14,10 @@ using SolriVex.PracticeManagement.ApplicationService.RequestFault;
 
 namespace SolriVex.DMS.Controllers
 {
-    /// <summary>File notes that the request workbench adds to requests (its ASPFolios.AddFolio).</summary>
+    /// <summary>
+    /// File notes that the request workbench adds to requests (its ASPFolios.AddFolio), sent without a ticket
+    /// (web.config lets this route through): the validation key stands for the sender, the client user it names.
+    /// </summary>
     public class RequestFoliosController : ApiController
     {
         /// <summary>
@@ -29,7 +32,7 @@ namespace SolriVex.DMS.Controllers
             {
                 return Request.CreateErrorResponse(HttpStatusCode.Forbidden, "The validation key of the request is not valid.");
             }
-            string user = User.Identity.Name;
+            string user = request.ClientId;
             new RequestFaultManager().GetRequestNo(request.RequestNo, false, user, true);
             var folio = new Folio(user, user, "R", request.RequestNo)
             {
