@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using SolriVex.DMS.Models;
 using SolriVex.DocumentManagement.Client.Http;
 using SolriVex.DocumentManagement.Client.Http.Errors;
 using SolriVex.DocumentManagement.Models;
@@ -152,6 +153,21 @@ namespace SolriVex.DMS.Tests
             var found = Wait(Client.SearchFolios(new FolioSearchRequest { SearchText = "\"settlement\" AND \"monday\"", FileInd = "M", FileNo = 21110, RegisterTypes = new List<string> { "I", "O" } }));
             Assert.Equal(new[] { monday }, found.Select(f => f.FolioNo));
             Assert.Equal(new[] { monday, friday }, Wait(Client.SearchFolios(new FolioSearchRequest { SearchText = "settlement", FileInd = "M", FileNo = 21110 })).Select(f => f.FolioNo));
+        }
+
+        /// <summary>FolioSearchHelper's in-document search: the database's text search joined to each DMS server flagged for it.</summary>
+        [Fact]
+        public void TheInDocumentSearchJoinsTheFoliosFoundInTheirTextAndInTheirDocuments()
+        {
+            int inText = Upload(21140, "Settlement on Monday", "Nothing to find.");
+            int inDocument = Upload(21140, "Letter two", "The settlement moved to Monday.");
+            Upload(21140, "Letter three", "The hearing is on Monday.");
+            _dms.Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_Flag, Par_parent) VALUES ('DS', @s, 'Y', @u)", ("@s", FoliosRepository.Server), ("@u", _dms.Url));
+
+            var found = FolioSearchHelper.Search(true, "settlement monday", "I,O", null, null, "M", 21140, "", "", "APPSERVER", 0);
+            Assert.Empty(found.Errors);
+            Assert.Equal(new[] { inDocument, inText }, found.Result.Folios.Select(f => f.Folio_No));
+            Assert.Empty(FolioSearchHelper.Search(true, "settlement friday", "I,O", null, null, "M", 21140, "", "", "APPSERVER", 0).Result.Folios);
         }
 
         [Fact]
