@@ -126,7 +126,7 @@ namespace BringUpWebBench.Tests
         [Fact]
         public void FolioDownloadSendsTheFoliosDocumentFromItsDms()
         {
-            var folioNo = _site.StoreFolio("BW", new DmsFolio { FileInd = "M", FileNo = 8001, RegisterType = "I", DocumentType = "INWARDS", ToFrom = "Registry" }, "grant.pdf", Encoding.ASCII.GetBytes("%PDF grant"));
+            var folioNo = _site.StoreFolio(new DmsFolio { FileInd = "M", FileNo = 8001, RegisterType = "I", DocumentType = "INWARDS", ToFrom = "Registry" }, "grant.pdf", Encoding.ASCII.GetBytes("%PDF grant"));
 
             using (var response = _site.Send("Folio.ashx?FolioID=" + folioNo, _bw))
             using (var reader = new StreamReader(response.GetResponseStream()))

@@ -114,7 +114,7 @@ namespace ClientWebAccess.Tests
         [Fact]
         public void AttachmentHandlerSendsTheFoliosDocumentFromTheDmsOnlyWithTheDmsTicket()
         {
-            var folioNo = _site.StoreFolio("CW1", new Folio { FileInd = "M", FileNo = 1002, RegisterType = "O", DocumentType = "OUTWARDS", ToFrom = "Client", ClientWebAccess = true },
+            var folioNo = _site.StoreFolio(new Folio { FileInd = "M", FileNo = 1002, RegisterType = "O", DocumentType = "OUTWARDS", ToFrom = "Client", ClientWebAccess = true },
                 "advice.txt", Encoding.ASCII.GetBytes("Our advice"));
 
             using (var response = _site.Send("FolioAttachment.ashx?foliono=" + folioNo, _cw1))

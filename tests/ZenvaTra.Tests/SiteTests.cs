@@ -237,7 +237,7 @@ namespace ZenvaTra.Tests
         [Fact]
         public void MessageIsSentWithAFolioDocumentAndFiledAsAFolioOfTheMatter()
         {
-            var lease = _site.StoreFolio("KT", new Folio { FileInd = "M", FileNo = 24002, RegisterType = "I", DocumentType = "INWARDS", ToFrom = "Landlord", Precis = "Draft lease" },
+            var lease = _site.StoreFolio(new Folio { FileInd = "M", FileNo = 24002, RegisterType = "I", DocumentType = "INWARDS", ToFrom = "Landlord", Precis = "Draft lease" },
                 "lease.txt", Encoding.ASCII.GetBytes("Term: five years"));
             _site.Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_parent) VALUES ('00', 'SMS', '@sms.example')"); // mail to it goes to TestMobile in debug mode
             var message = new { messageType = "EMAIL", fileInd = "M", fileNo = "24002", messageTo = "office@harper.example;", messageCC = "", messageBCC = "", messageSubject = "Lease renewal",
@@ -263,8 +263,8 @@ namespace ZenvaTra.Tests
         public void DocumentsAreFetchedFromTheDmsAMessageShownByTheViewerAndTempFilesOnlyFromTheTempFolder()
         {
             var folio = new Folio { FileInd = "M", FileNo = 24001, RegisterType = "I", DocumentType = "INWARDS", ToFrom = "Agent", Precis = "From the agent" };
-            var statement = _site.StoreFolio("KT", folio, "statement.txt", Encoding.ASCII.GetBytes("Balance due 1,200.00"));
-            var offer = _site.StoreFolio("KT", folio, "offer.msg", Offer());
+            var statement = _site.StoreFolio(folio, "statement.txt", Encoding.ASCII.GetBytes("Balance due 1,200.00"));
+            var offer = _site.StoreFolio(folio, "offer.msg", Offer());
 
             Assert.Equal("Balance due 1,200.00", _site.Get("Forms/Download.aspx?fn=" + statement + "&fs=" + StorageId(statement) + "&ext=txt", _kt));
             var copy = Call("RetrieveFile", new { folioNo = statement.ToString(), fs_id = StorageId(statement) });
