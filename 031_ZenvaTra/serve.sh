@@ -4,22 +4,24 @@
 # (stubs/SqlServer), which it starts (or SOLRIVEX_SQL_CONNECTION, when set) and names in src/bin/ApplicationService.config.
 #   031_ZenvaTra/serve.sh start PORT [FASTCGI_PORT]   (after dotnet build 031_ZenvaTra/ZenvaTra.csproj)
 #   031_ZenvaTra/serve.sh stop
-#   ZENVATRA_SITE and ZENVATRA_RUN, when set, name another site root and state folder.
+#   ZENVATRA_SITE and ZENVATRA_RUN, when set, name another site root and state folder; ZENVATRA_PLAIN=1 serves plain
+#   http without a certificate (the document service, 016, whose clients call it by its http address).
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 site="${ZENVATRA_SITE:-$here/src}"
 run="${ZENVATRA_RUN:-$here/.run}"
+plain="${ZENVATRA_PLAIN:-}"
 case "${1:-}" in
   start)
     port="$2"; fport="${3:-$((port + 1))}"
-    mkdir -p "$run" "$site/Temp"
+    mkdir -p "$run" "$site/Temp" "$site/App_Data"
     connection="${SOLRIVEX_SQL_CONNECTION:-}"
     if [ -z "$connection" ]; then
       connection="Server=127.0.0.1,$("$here/../stubs/SqlServer/sqlserver.sh" start);Database=SolriVex;User ID=solrivex;Password=solrivex;Encrypt=false"
       touch "$run/sql"
     fi
     echo "<ServerRecord><BusinessLayerInfo><Service_Name>SolriVex</Service_Name><Database_Connection>$connection</Database_Connection></BusinessLayerInfo></ServerRecord>" >"$site/bin/ApplicationService.config"
-    [ -f "$run/site.key" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj /CN=127.0.0.1 \
+    [ -n "$plain" ] || [ -f "$run/site.key" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj /CN=127.0.0.1 \
       -keyout "$run/site.key" -out "$run/site.crt" >/dev/null 2>&1
     fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fport >"$run/fastcgi.log" 2>&1 &
     echo $! >"$run/fastcgi.pid"
@@ -31,10 +33,10 @@ error_log $run/nginx.log;
 events { worker_connections 64; }
 http {
   access_log off;
+  client_max_body_size 0;
   client_body_temp_path $run; fastcgi_temp_path $run; proxy_temp_path $run; uwsgi_temp_path $run; scgi_temp_path $run;
   server {
-    listen 127.0.0.1:$port ssl;
-    ssl_certificate $run/site.crt; ssl_certificate_key $run/site.key;
+    $([ -n "$plain" ] && echo "listen 127.0.0.1:$port;" || echo "listen 127.0.0.1:$port ssl; ssl_certificate $run/site.crt; ssl_certificate_key $run/site.key;")
     root $site;
     location / {
       fastcgi_pass 127.0.0.1:$fport;
@@ -48,7 +50,7 @@ http {
 CONF
     nginx -c "$run/nginx.conf" -p "$run" >/dev/null 2>&1 &
     echo $! >"$run/nginx.pid.bg"
-    echo "https://127.0.0.1:$port/Login.aspx"
+    [ -n "$plain" ] && echo "http://127.0.0.1:$port/" || echo "https://127.0.0.1:$port/Login.aspx"
     ;;
   stop)
     pids="$(cat "$run/nginx.pid.bg") $(cat "$run/fastcgi.pid")"
