@@ -14,7 +14,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public delegate void ItemsEvents_ItemChangeEventHandler(object Item);
 
-    public class MAPIFolder
+    public class MAPIFolder : MarshalByRefObject
     {
         internal MAPIFolder(Application application, string name)
         {

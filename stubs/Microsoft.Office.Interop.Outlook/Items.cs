@@ -1,7 +1,8 @@
 // Stand-in for the items of the Microsoft Outlook COM interop assembly (Microsoft.Office.Interop.Outlook): what mail,
 // appointment and task items share (the OutlookItem base class is the stand-in's own). An item keeps its user
 // properties in memory; saving raises Write (a handler may cancel), stamps the item and stores it in its folder.
-// Only the members the callers use.
+// Like COM objects, the items reach another application domain (the client's) by reference. Only the members the
+// callers use.
 using System;
 
 namespace Microsoft.Office.Interop.Outlook
@@ -16,7 +17,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public delegate void ItemEvents_10_UnloadEventHandler();
 
-    public abstract class OutlookItem
+    public abstract class OutlookItem : MarshalByRefObject
     {
         /// <summary>How Outlook reports a date that is not set.</summary>
         internal static readonly DateTime None = new DateTime(4501, 1, 1);

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-    public class UserProperties
+    public class UserProperties : MarshalByRefObject
     {
         private readonly List<UserProperty> _properties = new List<UserProperty>();
 

@@ -2,7 +2,7 @@
 // a name and value held by its in-memory collection. Only the members the callers use.
 namespace Microsoft.Office.Interop.Outlook
 {
-    public class UserProperty
+    public class UserProperty : System.MarshalByRefObject
     {
         private readonly UserProperties _owner;
 
