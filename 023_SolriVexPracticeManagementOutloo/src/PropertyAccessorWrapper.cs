@@ -9,7 +9,8 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Common
     /// EmailUserProperty keeps its tags, named "SolriVex" and the property (e.g. "SolriVexAppServiceName");
     /// "SolriVexItem" marks an item associated with a SolriVex server. Numbers and dates are stored in the
     /// invariant culture (dates to the tick), so a missing number or date cannot be read, while a missing text
-    /// property reads as empty. Setting a property does not save the item.
+    /// property reads as empty. Setting a property does not save the item. They are found as custom properties (the
+    /// flag passes to the client's application domain, where Type.Missing cannot).
     /// </summary>
     public abstract class PropertyAccessorWrapper : MarshalByRefObject
     {
@@ -37,7 +38,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Common
         /// <summary>Whether the item has the user property of that full name.</summary>
         public bool PropertyExists(string name)
         {
-            return Properties.Find(name, Type.Missing) != null;
+            return Properties.Find(name, true) != null;
         }
 
         /// <summary>
@@ -70,13 +71,13 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Common
 
         protected string GetText(string name)
         {
-            var property = Properties.Find(Prefix + name, Type.Missing);
+            var property = Properties.Find(Prefix + name, true);
             return property == null ? "" : Convert.ToString(property.Value, CultureInfo.InvariantCulture) ?? "";
         }
 
         protected void SetText(string name, string value)
         {
-            var property = Properties.Find(Prefix + name, Type.Missing) ?? Properties.Add(Prefix + name, OlUserPropertyType.olText);
+            var property = Properties.Find(Prefix + name, true) ?? Properties.Add(Prefix + name, OlUserPropertyType.olText);
             property.Value = value;
         }
 
@@ -118,7 +119,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Common
 
         private void Delete(string name)
         {
-            var property = Properties.Find(Prefix + name, Type.Missing);
+            var property = Properties.Find(Prefix + name, true);
             if (property != null)
                 property.Delete();
         }
