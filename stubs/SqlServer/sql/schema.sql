@@ -73,7 +73,8 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_ppl varchar,
   re_remarks varchar,
   re_scan_op_no int,
-  re_sync_emails varchar
+  re_sync_emails varchar,
+  re_outlook_sync_date datetime -- when the user's Outlook mail was last kept in step with the folios (FoliosManager.UpdateOutlookSyncTime)
 );
 
 -- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
@@ -3376,4 +3377,16 @@ CREATE TABLE IF NOT EXISTS pp_stp_superannuation (
   EmpNo varchar,
   EmployerContributionsYearToDateA decimal(18,2),
   EntitlementTypeC varchar
+);
+
+-- The Outlook add-in's client (issue 38): each filing of a mail as a folio, by the mail's hash, for the sync of the
+-- mail in Outlook (FoliosManager.UpdateFolioForOutlookSync; action 'I' a filing, any other its removal).
+CREATE TABLE IF NOT EXISTS Folios_Outlook_Sync (
+  fos_id integer PRIMARY KEY AUTOINCREMENT,
+  fos_action varchar,
+  fos_checksum varchar,
+  fos_folio_no int,
+  fos_email_sent_date datetime,
+  fos_ins_user varchar,
+  fos_ins_date datetime
 );
