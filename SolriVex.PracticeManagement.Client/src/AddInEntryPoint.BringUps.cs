@@ -44,7 +44,6 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Client
             task.ActDate = actDate;
             task.ActUser = Username;
             task.ReminderFlagSet = outlookTask.ReminderSet;
-            task.ActDateSynchronise = outlookTask.LastModificationTime;
         }
 
         /// <summary>The task's reminder was dismissed in Outlook: its bring-up's reminder is turned off.</summary>

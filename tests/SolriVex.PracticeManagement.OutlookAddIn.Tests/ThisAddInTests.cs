@@ -32,7 +32,14 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
         }
     }
 
-    public class ThisAddInTests : IClassFixture<Display>
+    /// <summary>The tests that show windows share one display, one at a time.</summary>
+    [CollectionDefinition("Outlook")]
+    public class OutlookCollection : ICollectionFixture<Display>
+    {
+    }
+
+    [Collection("Outlook")]
+    public class ThisAddInTests
     {
         private class Host : IServiceProvider
         {
