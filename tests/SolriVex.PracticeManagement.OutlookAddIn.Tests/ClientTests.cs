@@ -209,7 +209,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             using (var outlook = new Outlook())
             {
                 var tasks = new[] { Task(outlook.App, "Call Smith about the deposit", "I38V"), Task(outlook.App, "Chase the bank", "I38V") };
-                var explorer = outlook.App.Explorers.Add(outlook.App.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderTasks));
+                var folder = outlook.App.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderTasks);
                 foreach (var task in tasks)
                 {
                     outlook.App.Inspectors.Add(task);
@@ -223,11 +223,13 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
                 _db.Execute("UPDATE To_Do_List SET tdl_act_date = '2038-01-01 00:00:00.000' WHERE tdl_item_no = " + ids[1]);
                 foreach (var task in tasks)
                 {
+                    var explorer = outlook.App.Explorers.Add(folder);
                     explorer.AddToSelection(task);
                     outlook.Ribbon.SolriVexTaskContext_Action(new Control("SolriVexTaskDelete", explorer.Selection));
                 }
 
                 Assert.Equal(new object[] { ids[1] }, Rows("SELECT tdl_item_no FROM To_Do_List WHERE tdl_item_no IN (" + ids[0] + ", " + ids[1] + ")"));
+                Assert.Equal(0, folder.Items.Count);
                 Assert.Single(outlook.Shown);
             }
         }
