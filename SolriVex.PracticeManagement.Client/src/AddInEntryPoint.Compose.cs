@@ -1,5 +1,8 @@
+using System.Data;
 using System.Linq;
+using System.Threading;
 using Microsoft.Office.Interop.Outlook;
+using SolriVex.Common;
 using SolriVex.PracticeManagement.ApplicationService.DMS;
 using SolriVex.PracticeManagement.ApplicationService.Entity;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
@@ -8,7 +11,6 @@ using SolriVex.PracticeManagement.ApplicationService.Parameters;
 using SolriVex.PracticeManagement.ApplicationService.TaskManagement;
 using SolriVex.PracticeManagement.OutlookAddIn.Common;
 using SolriVex.PracticeManagement.OutlookAddIn.Common.Exceptions;
-using System.Data;
 
 namespace SolriVex.PracticeManagement.OutlookAddIn.Client
 {
@@ -73,7 +75,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Client
             {
                 throw new SolriVexAddInException("No DMS service is set up for folio " + folio + ".");
             }
-            var path = dms.DownloadFolioAttachment(int.Parse(folio), System.Threading.CancellationToken.None).Result;
+            var path = TaskHelper.ExecuteSync(() => dms.DownloadFolioAttachment(int.Parse(folio), CancellationToken.None));
             mail.Attachments.Add(path);
         }
 

@@ -15,7 +15,6 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Client
     /// </summary>
     public partial class AddInEntryPoint : MarshalByRefObject, IOutlookAddIn
     {
-        private string _serverUrl;
         private string _appServiceName;
         private string _secLevels = "";
         private int _sessionMax;
@@ -29,9 +28,9 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Client
             return null;
         }
 
+        /// <summary>The managers run in this application domain: the server's address is not needed.</summary>
         public void Configure(string serverUrl)
         {
-            _serverUrl = serverUrl;
         }
 
         /// <summary>

@@ -324,24 +324,27 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             }
         }
 
-        // From a mail being written: a bring-up of its file, an address of its matter's entities, and the file's
-        // folios with documents to attach (none here: no DMS service stores them).
+        // From a mail being written: a bring-up of its file, an address of its matter's entities, and a folio of the
+        // file with a document to attach, which its DMS service (none set up here) would give.
         [Fact]
         public void ComposeWindowAddsBringUpAddressAndAttachments()
         {
+            _db.Execute("INSERT OR IGNORE INTO Matter_Folios (Folio_No, mfo_file_ind, mfo_matter, mfo_text_word7) VALUES (380201, 'M', 38002, 'Signed lease')");
+            _db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_file_name, fs_server) SELECT 380201, 'lease.pdf', 'I38DMS' WHERE NOT EXISTS (SELECT 1 FROM Folios_Storage WHERE fs_folio_no = 380201)");
             using (var outlook = new Outlook())
             {
                 var mail = Mail(outlook.App, "Lease renewal", "M", 38002);
                 var window = outlook.App.Inspectors.Add(mail);
-                outlook.Answer("jones@example.com", "");
+                outlook.Answer("jones@example.com", "380201");
                 foreach (var button in new[] { "buttonAddBringup", "buttonAddressBook", "buttonFolioAttachments" })
                     outlook.Ribbon.Button_OnAction(new Control(button, window));
 
                 Assert.Equal(new object[] { "I38U" }, Rows("SELECT tdl_officer FROM To_Do_List WHERE tdl_ref_ind = 'M' AND tdl_ref_no = '38002'"));
                 Assert.Equal("Smith Pty Ltd; jones@example.com", mail.To);
                 Assert.Equal(38101, new MailItemWrapper(mail).GetEntities().Single().FileNo);
-                Assert.Equal(new[] { "Addresses: jones@example.com", "Folios of M38002: " }, outlook.ClientShown);
+                Assert.Equal(new[] { "Addresses: jones@example.com", "Folios of M38002: 380201" }, outlook.ClientShown);
                 Assert.Equal(0, mail.Attachments.Count);
+                Assert.Single(outlook.Shown);
             }
         }
 
