@@ -1,12 +1,17 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Dispatcher;
 using Newtonsoft.Json.Linq;
 using SolriVex.Service.Config;
 using SolriVex.Service.Controllers;
+using SolriVex.DMS.Filters;
 using SolriVex.Service.DataAccess;
+using SolriVex.PracticeManagement.ApplicationService.Security;
+using SolriVex.Web.Helpers;
 
 namespace SolriVex.Service
 {
@@ -14,14 +19,25 @@ namespace SolriVex.Service
     {
         public static void Register(HttpConfiguration config)
         {
+            // This service's own controllers only: 016, whose file transfer pieces it takes, holds the DMS service's.
+            config.Services.Replace(typeof(IAssembliesResolver), new ServiceAssemblies());
             config.MapHttpAttributeRoutes();
             config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
 
             // Every action needs a signed-in user unless it allows anonymous callers.
             config.Filters.Add(new AuthorizeAttribute());
+            // The signed-in user's system access decides which routes of this service they may call.
+            config.Filters.Add(new AuthorizationFilter(WebService.Integration));
+            // A body that breaks its model's validation attributes (a required field missing) is refused with 400.
+            config.Filters.Add(new ModelValidationFilter());
 
             config.Services.Replace(typeof(IHttpControllerSelector), new DataAccessControllerSelector(config));
         }
+    }
+
+    public class ServiceAssemblies : IAssembliesResolver
+    {
+        public ICollection<Assembly> GetAssemblies() => new[] { typeof(WebApiConfig).Assembly };
     }
 
     /// <summary>
