@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Web.Security;
 using System.Windows.Forms;
 using SolriVex.DocumentManagement.Client.Http;
@@ -28,9 +29,13 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Client
             return null;
         }
 
-        /// <summary>The managers run in this application domain: the server's address is not needed.</summary>
+        /// <summary>
+        /// The managers run in this application domain, so the server's address is not needed; as the DMS client's host,
+        /// the client names the folder its documents are downloaded to, to be read.
+        /// </summary>
         public void Configure(string serverUrl)
         {
+            DmsClient.Globals.ReadOnlyPath = Path.Combine(Path.GetTempPath(), "SolriVex", "ReadOnly");
         }
 
         /// <summary>

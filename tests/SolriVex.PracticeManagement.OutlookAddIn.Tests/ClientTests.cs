@@ -4,9 +4,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Tools.Outlook;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
+using SolriVex.DMS.Tests;
+using SolriVex.DocumentManagement.Models;
 using SolriVex.PracticeManagement.ApplicationService.Query;
 using SolriVex.PracticeManagement.ApplicationService.Security;
 using SolriVex.PracticeManagement.OutlookAddIn.AddIn;
@@ -37,16 +40,15 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             var config = Path.Combine(Path.GetDirectoryName(typeof(SolriVex.Sql.SqlManager).Assembly.Location), "ApplicationService.config");
             if (config != Path.Combine(Bin, "ApplicationService.config"))
                 File.Copy(config, Path.Combine(Bin, "ApplicationService.config"), true);
-            // The application service and the client share a machine key, as servers that check each other's login
-            // tokens do; Mono reads a domain's web settings, where no program started it, from System.Web.dll.config
-            // in its base folder (both domains' here).
-            var keys = Path.Combine(Bin, "System.Web.dll.config");
-            if (!File.Exists(keys))
-                File.WriteAllText(keys, "<configuration><system.web><machineKey validationKey=\"" + Hex(64) + "\" decryptionKey=\"" + Hex(24)
-                    + "\" validation=\"SHA1\" decryption=\"AES\" /></system.web></configuration>");
+            // The application service, its client and the DMS service check each other's login tokens with one machine
+            // key, the DMS service's; Mono reads a domain's web settings, where no program started it, from
+            // System.Web.dll.config in its base folder (both domains' here).
+            var service = XDocument.Load(Path.Combine(Bin, "../../../../016_SolriVexDMS/src/web.config"));
+            File.WriteAllText(Path.Combine(Bin, "System.Web.dll.config"), new XElement("configuration", new XElement("system.web",
+                service.Descendants("machineKey").Single())).ToString());
             Environment.SetEnvironmentVariable("APPDATA", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "i38-outlook")).FullName + "/");
             new LMAdminManagerConfigWriter().SetConfigRecordLocal(Server, Bin, "tcp://127.0.0.1/");
-            _db.Execute("INSERT OR IGNORE INTO Resources (re_res_no, re_descript, re_sync_emails) VALUES ('I38U', 'Una User', 'B'), ('I38V', 'Vic Clerk', '')");
+            _db.Execute("INSERT OR IGNORE INTO Resources (re_res_no, re_descript, re_sync_emails, re_system_access) VALUES ('I38U', 'Una User', 'B', 'P'), ('I38V', 'Vic Clerk', '', 'P')");
             _db.Execute("INSERT OR IGNORE INTO Security (sec_user_id, sec_type, sec_program) VALUES ('I38U', 'S', 'A')");
             _db.Execute("INSERT OR IGNORE INTO Matter (cma_matter, cma_desc, cma_sec_level, cma_scale, cma_chg_type, cma_work_typ, cma_client) VALUES "
                 + "(38001, 'Smith purchase', 'A', 'S38', 'T', 'L38', ''), (38002, 'Jones lease', 'A', 'S38', 'T', 'L38', 'I38C1'), (38003, 'Private', 'Z', 'S38', 'T', '', '')");
@@ -67,13 +69,6 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("APPDATA", _appData);
-        }
-
-        private static string Hex(int bytes)
-        {
-            var random = new byte[bytes];
-            new Random().NextBytes(random);
-            return string.Concat(random.Select(b => b.ToString("X2")));
         }
 
         private static string Token(string user)
@@ -324,27 +319,30 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             }
         }
 
-        // From a mail being written: a bring-up of its file, an address of its matter's entities, and a folio of the
-        // file with a document to attach, which its DMS service (none set up here) would give.
+        // From a mail being written: a bring-up of its file, an address of its matter's entities, and the document of
+        // a folio of the file attached, downloaded from the DMS service that stores it.
         [Fact]
-        public void ComposeWindowAddsBringUpAddressAndAttachments()
+        public void ComposeWindowAddsBringUpAddressAndAttachment()
         {
-            _db.Execute("INSERT OR IGNORE INTO Matter_Folios (Folio_No, mfo_file_ind, mfo_matter, mfo_text_word7) VALUES (380201, 'M', 38002, 'Signed lease')");
-            _db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_file_name, fs_server) SELECT 380201, 'lease.pdf', 'I38DMS' WHERE NOT EXISTS (SELECT 1 FROM Folios_Storage WHERE fs_folio_no = 380201)");
+            using (var dms = new DmsServiceFixture(_db))
             using (var outlook = new Outlook())
             {
+                _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Flag, Par_parent) VALUES ('DS', @s, 'Y', @u)", ("@s", Environment.MachineName), ("@u", dms.Url));
+                var document = Path.Combine(Path.GetTempPath(), "i38-lease.txt");
+                File.WriteAllText(document, "Lease of 1 Jones Street");
+                var folio = dms.Client.UploadNewFolioWithAttachment(new Folio("APPSERVER", "APPSERVER", "M", 38002) { Precis = "Signed lease", AttachmentFileExtension = "txt" }, document).Result;
                 var mail = Mail(outlook.App, "Lease renewal", "M", 38002);
                 var window = outlook.App.Inspectors.Add(mail);
-                outlook.Answer("jones@example.com", "380201");
+                outlook.Answer("jones@example.com", folio.ToString());
                 foreach (var button in new[] { "buttonAddBringup", "buttonAddressBook", "buttonFolioAttachments" })
                     outlook.Ribbon.Button_OnAction(new Control(button, window));
 
                 Assert.Equal(new object[] { "I38U" }, Rows("SELECT tdl_officer FROM To_Do_List WHERE tdl_ref_ind = 'M' AND tdl_ref_no = '38002'"));
                 Assert.Equal("Smith Pty Ltd; jones@example.com", mail.To);
                 Assert.Equal(38101, new MailItemWrapper(mail).GetEntities().Single().FileNo);
-                Assert.Equal(new[] { "Addresses: jones@example.com", "Folios of M38002: 380201" }, outlook.ClientShown);
-                Assert.Equal(0, mail.Attachments.Count);
-                Assert.Single(outlook.Shown);
+                Assert.Equal(new[] { "Addresses: jones@example.com", "Folios of M38002: " + folio }, outlook.ClientShown);
+                Assert.Equal(1, mail.Attachments.Count);
+                Assert.Empty(outlook.Shown);
             }
         }
 
