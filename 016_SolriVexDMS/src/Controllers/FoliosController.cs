@@ -12,6 +12,7 @@ using SolriVex.DMS.Models;
 using SolriVex.DMS.Tools;
 using SolriVex.DocumentManagement.Models;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
+using SolriVex.PracticeManagement.ApplicationService.Security;
 using SolriVex.PracticeManagement.DataSets;
 
 namespace SolriVex.DMS.Controllers
@@ -31,7 +32,8 @@ namespace SolriVex.DMS.Controllers
 
         /// <summary>
         /// A new folio, with its attachment when a file comes with it; a folio that has a number already (Id) gets
-        /// the file as its attachment. Answers the folio's address.
+        /// the file as its attachment. Answers the folio's address; 403 when the user may not file on the folio's file
+        /// (a client web user only on the matters it sees).
         /// </summary>
         [HttpPost, Route("")]
         public HttpResponseMessage Post(FileUpload<Folio> upload)
@@ -45,6 +47,11 @@ namespace SolriVex.DMS.Controllers
             }
 
             int folioNo = folio.Id;
+            var filed = folioNo > 0 ? new FoliosManager().GetFoliosRecord(folioNo).Folios[0] : null;
+            if (!new AuthorisationRepository().UserIsAuthorisedToAssociateFolio(UserId, filed?.mfo_file_ind ?? folio.FileInd, filed?.mfo_matter ?? folio.FileNo))
+            {
+                return Request.CreateErrorResponse(HttpStatusCode.Forbidden, "You do not have permission to perform this operation");
+            }
             if (folioNo > 0)
             {
                 var refused = Attach(folioNo, upload.FileList.Single(), folio.AttachmentFileExtension, folio.OverrideFileName,

@@ -63,7 +63,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.Security
             new AuthorizedWebOperation(WebService.Integration, "api/folios/{folioNo}/attachment", @"GET", new[] { default(UserRoles) }),
             new AuthorizedWebOperation(WebService.Integration, @"api/log(in|out)", @".*", new[] { default(UserRoles) }),
 
-            new AuthorizedWebOperation(WebService.DMS, @".*", @".*", new[] { UserRoles.Staff, UserRoles.Service })
+            new AuthorizedWebOperation(WebService.DMS, @".*", @".*", new[] { UserRoles.Staff, UserRoles.Service }),
+            // Clients file a new folio and download an attachment (Web API's route templates hold no inline constraints).
+            new AuthorizedWebOperation(WebService.DMS, @"^api/folios$", @"POST", new[] { default(UserRoles) }),
+            new AuthorizedWebOperation(WebService.DMS, "api/folios/{id}/attachment/{chunk}", @"GET", new[] { default(UserRoles) })
         };
     }
 
