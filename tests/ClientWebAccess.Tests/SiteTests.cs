@@ -18,7 +18,7 @@ namespace ClientWebAccess.Tests
     {
         public SiteFixture() : base("001_ClientWebAccess", "CWA", "Login.aspx", "cwaDMScookie")
         {
-            Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_client_no, re_system_access) VALUES ('CW1', 'Jo Ward', 'E11', 'P');" +
+            Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_client_no, re_system_access) VALUES ('CW1', 'Jo Ward', 'E11', 'C');" +
                        "INSERT INTO Client (cm_client_no, cm_name) VALUES ('E11', 'Ward, Jo');" +
                        "INSERT INTO Matter (cma_matter, cma_client, cma_desc) VALUES (1001, 'E11', 'Ward conveyance'), (1002, 'E11', 'Ward lease');" +
                        "INSERT INTO Resource_CWA_Matters (cwam_res_no, cwam_matter) VALUES ('CW1', 1001), ('CW1', 1002);" +
@@ -124,6 +124,9 @@ namespace ClientWebAccess.Tests
                 Assert.Equal("Our advice", reader.ReadToEnd());
             }
             Assert.Equal("", _site.Get("FolioAttachment.ashx?foliono=x", _cw1));
+            var other = _site.StoreFolio(new Folio { FileInd = "M", FileNo = 1099, RegisterType = "O", DocumentType = "OUTWARDS", ClientWebAccess = true }, "other.txt", new byte[1]);
+            var refused = Assert.Throws<WebException>(() => _site.Send("FolioAttachment.ashx?foliono=" + other, _cw1)); // another client's matter: the DMS finds no attachment for CW1
+            Assert.Contains("Folio " + other + " has no attachment", new StreamReader(refused.Response.GetResponseStream()).ReadToEnd());
             using (var response = _site.Send("FolioAttachment.ashx?foliono=" + folioNo, _site.SignedIn("CW1", withDmsTicket: false))) // 401, which forms authentication turns into the login page
             {
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
