@@ -129,7 +129,11 @@ namespace ZenvaTra.Forms
             Response.AddHeader("Content-Disposition", "inline; filename=\"" + filePath + "\"");
             Response.Clear();
             Response.TransmitFile(filePath);
-            Response.End();
+            // Response.End's thread abort is caught by Page_Load's catch and, under Mono, the page then renders
+            // after the file: the file is sent and the rest of the output suppressed instead.
+            Response.Flush();
+            Response.SuppressContent = true;
+            Context.ApplicationInstance.CompleteRequest();
         }
 
         private void DownloadFolioDocument()
