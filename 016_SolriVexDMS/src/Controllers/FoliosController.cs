@@ -10,6 +10,7 @@ using Independentsoft.Msg;
 using SolriVex.DMS.FileUpload;
 using SolriVex.DMS.Models;
 using SolriVex.DMS.Tools;
+using SolriVex.DocumentManagement.Helpers;
 using SolriVex.DocumentManagement.Models;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
 using SolriVex.PracticeManagement.ApplicationService.Security;
@@ -18,8 +19,9 @@ using SolriVex.PracticeManagement.DataSets;
 namespace SolriVex.DMS.Controllers
 {
     /// <summary>
-    /// Folios and their stored files (DmsClient's and DmsClientUI's folio calls). An upload is taken whole: its
-    /// metadata and its one file (FileUpload), the file in App_Data until it is stored.
+    /// Folios and their stored files (DmsClient's and DmsClientUI's folio calls). An upload comes as its metadata and
+    /// its one file (FileUpload), the file in App_Data until it is stored; above 2 GiB the clients send it in chunks,
+    /// which are joined (Join) and stored with the last.
     /// </summary>
     [RoutePrefix("api/folios")]
     public class FoliosController : ApiController
@@ -33,13 +35,15 @@ namespace SolriVex.DMS.Controllers
         /// <summary>
         /// A new folio, with its attachment when a file comes with it; a folio that has a number already (Id) gets
         /// the file as its attachment. Answers the folio's address; 403 when the user may not file on the folio's file
-        /// (a client web user only on the matters it sees).
+        /// (a client web user only on the matters it sees). In chunks, each is answered with the folio's address: a
+        /// new folio's chunks carry no number (the clients send the model of the first again, its number 0 and its
+        /// change date stamped once for the upload), so they are joined on the user and that change date; the folio is
+        /// made with the first chunk and given its file with the last.
         /// </summary>
         [HttpPost, Route("")]
         public HttpResponseMessage Post(FileUpload<Folio> upload)
         {
             var folio = upload.MetaData;
-            RefuseChunks(folio.FileChunkNo, folio.FileChunkLast);
             folio.HasAttachment = upload.FileList.Count > 0;
             if (folio.HasAttachment && string.IsNullOrWhiteSpace(folio.AttachmentFileExtension))
             {
@@ -52,15 +56,37 @@ namespace SolriVex.DMS.Controllers
             {
                 return Request.CreateErrorResponse(HttpStatusCode.Forbidden, "You do not have permission to perform this operation");
             }
-            if (folioNo > 0)
+            string file = upload.FileList.FirstOrDefault();
+            if (folioNo == 0 && folio.FileChunkNo > 0)
             {
-                var refused = Attach(folioNo, upload.FileList.Single(), folio.AttachmentFileExtension, folio.OverrideFileName,
+                string sender = Uri.EscapeDataString(UserId) + "_" + folio.ChangeDate.Ticks + "_";
+                if (folio.FileChunkNo > 1)
+                {
+                    string buffer = Directory.GetFiles(Chunks, sender + "Fno_*__" + (folio.FileChunkNo - 1)).SingleOrDefault() ?? MissingChunk(folio.FileChunkNo);
+                    folioNo = int.Parse(Path.GetFileName(buffer).Substring(sender.Length + 4).Split('_')[0]);
+                }
+                else
+                {
+                    folio.HasAttachment = false;
+                    folioNo = _repository.AddFolioSkippingConstraintChecks(folio, UserId, null);
+                }
+                file = Join(sender + "Fno_" + folioNo, file, folio.FileChunkNo, folio.FileChunkLast);
+                if (file != null)
+                {
+                    _repository.AddAttachment(folioNo, file, folio.AttachmentFileExtension, folio.AttachmentFileName ?? folio.OverrideFileName,
+                        folio.AttachmentClientWebAccessVisible, folio.AttachmentCheckSum, folio.AttachmentMailSentOn, null, UserId);
+                }
+            }
+            else if (folioNo > 0)
+            {
+                file = Join("Fno_" + folioNo, file, folio.FileChunkNo, folio.FileChunkLast);
+                var refused = file == null ? null : Attach(folioNo, file, folio.AttachmentFileExtension, folio.OverrideFileName,
                     folio.AttachmentClientWebAccessVisible, folio.AttachmentCheckSum, folio.AttachmentMailSentOn);
                 if (refused != null) return refused;
             }
             else
             {
-                folioNo = _repository.AddFolioSkippingConstraintChecks(folio, UserId, upload.FileList.FirstOrDefault());
+                folioNo = _repository.AddFolioSkippingConstraintChecks(folio, UserId, file);
             }
             var response = Request.CreateResponse(HttpStatusCode.Created, new FolioCreated(folioNo));
             response.Headers.Location = new Uri(Request.RequestUri, RequestContext.VirtualPathRoot.TrimEnd('/') + "/api/folios/" + folioNo);
@@ -89,14 +115,14 @@ namespace SolriVex.DMS.Controllers
             return FileTransferHelper.CreateFileTransferResponse(info.AttachmentFileLocation, id, chunk, info.AttachmentFileName, false, IfNoneMatch);
         }
 
-        /// <summary>Gives a folio without one its attachment.</summary>
+        /// <summary>Gives a folio without one its attachment (in chunks: with the last).</summary>
         [HttpPost, Route("{id:int}/attachment")]
         public HttpResponseMessage AddAttachment(int id, FileUpload<AddAttachmentRequest> upload)
         {
             var request = upload.MetaData;
-            RefuseChunks(request.FileChunkNo, request.FileChunkLast);
-            return Attach(id, upload.FileList.Single(), request.AttachmentFileExtension, request.AttachmentFileName,
-                request.AttachmentClientWebAccessVisible, request.AttachmenCheckSum, request.AttachmentMailSentOn) ?? Request.CreateResponse(HttpStatusCode.OK);
+            string file = Join("Fno_" + id, upload.FileList.Single(), request.FileChunkNo, request.FileChunkLast);
+            return (file == null ? null : Attach(id, file, request.AttachmentFileExtension, request.AttachmentFileName,
+                request.AttachmentClientWebAccessVisible, request.AttachmenCheckSum, request.AttachmentMailSentOn)) ?? Request.CreateResponse(HttpStatusCode.OK);
         }
 
         /// <summary>Stores the file as the attachment of a folio that has none; else the refusal.</summary>
@@ -157,12 +183,11 @@ namespace SolriVex.DMS.Controllers
             return FileTransferHelper.CreateFileTransferResponse(attachment.fs_locator, id, 0, fileName, !request.DownloadAttachment, IfNoneMatch);
         }
 
-        /// <summary>Replaces the checked-out attachment with the caller's file and checks it in, as last read.</summary>
+        /// <summary>Replaces the checked-out attachment with the caller's file and checks it in, as last read (in chunks: with the last).</summary>
         [HttpPut, Route("{id:int}/CheckInAttachment")]
         public HttpResponseMessage CheckIn(int id, FileUpload<CheckInAttachmentRequest> upload)
         {
             var request = upload.MetaData;
-            RefuseChunks(request.FileChunkNo, request.FileChunkLast || request.FileChunkNo == 0);
             var attachment = FoliosRepository.GetAttachment(id);
             if (attachment == null)
             {
@@ -172,7 +197,11 @@ namespace SolriVex.DMS.Controllers
             {
                 return Request.CreateErrorResponse(HttpStatusCode.PreconditionFailed, "The folio attachment was changed by another user.");
             }
-            string file = upload.FileList.Single();
+            string file = Join("Fno_" + id, upload.FileList.Single(), request.FileChunkNo, request.FileChunkLast);
+            if (file == null)
+            {
+                return Request.CreateResponse(HttpStatusCode.OK);
+            }
             new FoliosStorageManager().Checkin(attachment.fs_id, UserId, DateTime.Now, new FileInfo(file).Length, null);
             File.Copy(file, attachment.fs_locator, true);
             File.Delete(file);
@@ -280,12 +309,45 @@ namespace SolriVex.DMS.Controllers
             return ifMatch == null || ifMatch == ETagHelper.CreateETag(changeDate);
         }
 
-        private void RefuseChunks(int chunkNo, bool last)
+        /// <summary>Where the chunks of uploads are joined: the docs directory.</summary>
+        private static string Chunks => Directory.CreateDirectory(DmsConfig.DocsDirectory).FullName;
+
+        /// <summary>
+        /// Joins a chunk (numbered from 1) to the upload's buffer, named as the clients name theirs: {name}__{n} once
+        /// chunk n is in. Answers the joined file with the last chunk, else null; the file itself when the upload is
+        /// not in chunks (number 0).
+        /// </summary>
+        private string Join(string name, string file, int chunkNo, bool last)
         {
-            if (chunkNo > 1 || !last)
+            if (chunkNo < 1)
             {
-                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Uploads in chunks are not taken."));
+                return file;
             }
+            string buffer = Path.Combine(Chunks, name + "__" + chunkNo);
+            if (chunkNo == 1)
+            {
+                File.Delete(buffer);
+                File.Move(file, buffer);
+            }
+            else
+            {
+                string previous = Path.Combine(Chunks, name + "__" + (chunkNo - 1));
+                if (!File.Exists(previous)) MissingChunk(chunkNo);
+                using (var joined = new FileStream(previous, FileMode.Append))
+                using (var chunk = File.OpenRead(file))
+                {
+                    chunk.CopyTo(joined);
+                }
+                File.Delete(file);
+                File.Delete(buffer);
+                File.Move(previous, buffer);
+            }
+            return last ? buffer : null;
+        }
+
+        private string MissingChunk(int chunkNo)
+        {
+            throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.BadRequest, $"Chunk {chunkNo - 1} of the upload is missing."));
         }
 
         private static bool IsZip(string path)
