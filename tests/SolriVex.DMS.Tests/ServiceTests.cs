@@ -109,6 +109,29 @@ namespace SolriVex.DMS.Tests
             }
         }
 
+        /// <summary>A new folio in chunks, as DmsClient sends one above 2 GiB: the folio's model again with each chunk.</summary>
+        [Fact]
+        public void ANewFoliosChunksAreJoinedAndStoredWithTheLast()
+        {
+            var folio = new Folio("APPSERVER", "APPSERVER", "M", 21100) { Precis = "Deed in chunks", AttachmentFileExtension = "txt", OverrideFileName = "Deed", ChangeDate = DateTime.Now };
+            Func<int, bool, string, int> chunk = (no, last, text) =>
+            {
+                folio.FileChunkNo = no;
+                folio.FileChunkLast = last;
+                using (var content = new MultipartContent())
+                {
+                    content.Add(Client.ConvertObjectToStreamContent(folio));
+                    content.Add(new StringContent(text));
+                    return Client.AddFolioContinuation(Client.InnerClient.PostAsync("api/folios", content).Result);
+                }
+            };
+            int id = chunk(1, false, "Part one. ");
+            Assert.Null(Stored(id));
+            Assert.Equal(id, chunk(2, true, "Part two."));
+            Assert.Equal("Part one. Part two.", File.ReadAllText(Wait(Client.DownloadFolioAttachment(id, None))));
+            Assert.Contains("Chunk 2 of the upload is missing", Assert.Throws<DmsClientException>(() => chunk(3, true, "Stray.")).Message);
+        }
+
         [Fact]
         public void APrecedentAndItsBrandedVariantAreUploadedDownloadedAndDeletedAsLastRead()
         {
