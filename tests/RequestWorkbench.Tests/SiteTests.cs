@@ -4,10 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
+using SolriVex.PracticeManagement.ApplicationService.Security;
 using Xunit;
 
 namespace RequestWorkbench.Tests
@@ -91,6 +93,29 @@ namespace RequestWorkbench.Tests
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
                 Assert.EndsWith("default.aspx", response.Headers["Location"]);
             }
+        }
+
+        /// <summary>
+        /// The members site's link (query key k): its login with the user's password hands the user a key, which it
+        /// sends encrypted as SerializeForMembersSite does (parameters 00/PUBKEY and 00/PRVKEY hold the key pair).
+        /// </summary>
+        [Fact]
+        public void AMembersSiteKeySignsItsUserInAndAnUnknownKeyDoesNot()
+        {
+            using (var rsa = new RSACryptoServiceProvider(1024))
+                _site.Db.Execute("DELETE FROM Parameters WHERE Par_Type = '00' AND Par_Code IN ('PUBKEY', 'PRVKEY');"
+                    + " INSERT INTO Parameters (Par_Type, Par_Code, par_details7) VALUES ('00', 'PUBKEY', @pub), ('00', 'PRVKEY', @prv)", ("@pub", rsa.ToXmlString(false)), ("@prv", rsa.ToXmlString(true)));
+            var members = new SecurityManager().MembersSiteLogin("Members site", "", "", "", "I22B", "pw");
+            Assert.True(members.LoginOK, members.Error?.Message);
+            string key = members.SerializeForMembersSite().Split(new[] { "||" }, StringSplitOptions.None).Last().Substring("Key|".Length);
+
+            var cookies = new CookieContainer();
+            using (var response = _site.Send("default.aspx?k=" + key, cookies)) Assert.EndsWith("Workbench.aspx", response.Headers["Location"]);
+            using (var response = _site.Send("Workbench.aspx", cookies)) Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+
+            cookies = new CookieContainer();
+            Assert.Contains("UserIDTextBox", _site.Get("default.aspx?k=" + Cryptography.EncryptForUrl("no such key|" + DateTime.Now), cookies));
+            using (var response = _site.Send("Workbench.aspx", cookies)) Assert.EndsWith("default.aspx", response.Headers["Location"]);
         }
 
         [Fact]
