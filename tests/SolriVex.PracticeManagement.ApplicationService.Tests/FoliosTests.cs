@@ -132,6 +132,59 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Assert.Throws<ServiceException>(() => _manager.GetSignedURLFolio("https://files/310340?signature=none"));
             Assert.Throws<ServiceException>(() => _manager.CreateSignedURL(319998, "https://files/x", 1, "I31F1"));
         }
+
+        [Fact]
+        public void File_notes_are_printed_from_an_entry_and_from_a_list_of_folios()
+        {
+            _db.Execute("INSERT INTO Client (cm_client_no, cm_name) VALUES ('G4C1', 'Green Pty Ltd')");
+            _db.Execute("INSERT INTO Matter (cma_matter, cma_client, cma_desc) VALUES (44110, 'G4C1', 'Green lease')");
+            _db.Execute("INSERT INTO Resources (re_res_no, re_descript) VALUES ('G4A', 'Author Ann')");
+            var entry = _manager.GetFileNoteForPrinting(44110, "09:00", "G4A", DateTime.Today, "Called", "G4ATT", 1, "Attend", 300, "G4PH", 2, "Copies", 5, 0).FormData.Rows[0];
+            Assert.Equal("Green lease Green Pty Ltd Author Ann Called 305", $"{entry["matter_desc"]} {entry["client_name"]} {entry["author_name"]} {entry["note_text"]} {entry["total"]:0}");
+            Assert.Throws<ServiceException>(() => _manager.GetFileNoteForPrinting(44999, "", "G4A", DateTime.Today, "", "", 0, "", 0, "", 0, "", 0, 0));
+
+            AddFolio(44110, 44110, "First note", author: "G4A", reg: "X");
+            AddFolio(44111, 44110, "Second note", author: "G4A", reg: "X");
+            var list = _manager.GetFileNotesForPrinting("44111,44110").FormData.Rows.Cast<DataRow>();
+            Assert.Equal(new[] { "44110 First note Author Ann", "44111 Second note Author Ann" }, list.Select(r => $"{r["folio_no"]} {r["note_text"]} {r["author_name"]}"));
+        }
+
+        [Fact]
+        public void A_mobile_workbench_entry_saves_its_note_and_charges_its_time_at_the_matters_scale()
+        {
+            _db.Execute("INSERT INTO Matter (cma_matter, cma_desc, cma_scale, cma_date_cl) VALUES (44100, 'Mobile', 'G4S', NULL), (44101, 'Closed', 'G4S', '2024-01-01 00:00:00.000')");
+            _db.Execute("INSERT INTO ChargeRates (mrc_scale, mrc_act_code, mrc_rate, mrc_scale_rate) VALUES ('G4S', 'G4ATT', 300, 10)");
+            _manager.UpdateMobileTimeEntryTables("G4U", "G4L", 44100, "G4J", 0, DateTime.Today, DateTime.Today, 900, 930, "Met the client", "", false, false, true,
+                "G4ATT", "Attend", 0.5m, 2, "G4PH", "Copies", 1, 12.5m);
+
+            var note = Assert.Single(_manager.SearchByFileNo("M", 44100).Folios);
+            Assert.Equal(new[] { "X", "Met the client" }, new[] { note.mfo_reg_type, note.wt_text });
+            var lines = I28.Query(_db, "select mc_tr_type, mc_amount, mc_ref_no from Cost_History where mc_matter = 44100 order by mc_tr_type desc");
+            Assert.Equal(new[] { $"T 170 {note.Folio_No}", $"D 12.5 {note.Folio_No}" }, lines.Select(r => $"{r[0]} {Convert.ToDecimal(r[1]):0.##} {r[2]}"));
+            Assert.Throws<ServiceException>(() => _manager.UpdateMobileTimeEntryTables("G4U", "G4L", 44101, "G4J", 0, DateTime.Today, DateTime.Today, 900, 930, "Late", "",
+                false, false, true, "G4ATT", "Attend", 1, 0, "", "", 0, 0));
+        }
+
+        [Fact]
+        public void Retention_bring_ups_are_made_for_each_folio_and_an_unknown_folio_is_refused()
+        {
+            _db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_matter) VALUES (44120, 44120), (44121, 44120), (44122, 44120)");
+            _manager.CreateRetentionBringups("G4D", "G4R7", "Review for destruction", "G4U", "44120,44121");
+
+            var bringUps = I28.Query(_db, "select tdl_ref_no, tdl_officer, tdl_details from To_Do_List where tdl_ref_ind = 'F' and tdl_ref_no like '4412%' order by tdl_item_no");
+            Assert.Equal(new[] { "44120 G4D Review for destruction", "44121 G4D Review for destruction" }, bringUps.Select(r => $"{r[0]} {r[1]} {r[2]}"));
+            Assert.Equal("G4R7", _manager.GetFoliosRecord(44121).Folios[0].mfo_retention_type);
+            Assert.Throws<ServiceException>(() => _manager.CreateRetentionBringups("G4D", "G4R7", "", "G4U", "44122,44999"));
+            Assert.Null(_manager.GetFoliosRecord(44122).Folios[0]["mfo_retention_type"] as string);
+        }
+
+        [Fact]
+        public void A_forms_information_type_finds_the_matters_folios_of_that_type()
+        {
+            _db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_matter, mfo_info_type, mfo_date_crt) VALUES (44130, 44130, 'G4W', '2024-01-01'), (44131, 44130, 'G4W', '2024-02-01'), (44132, 44130, 'G4X', '2024-03-01')");
+            Assert.Equal(new[] { 44130, 44131 }, _manager.GetInfoTypeDetails(44130, "G4W").FormData.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["Folio_No"])));
+            Assert.Empty(_manager.GetInfoTypeDetails(44130, "G4Z").FormData.Rows);
+        }
     }
 
     /// <summary>FoliosStorageManager over the SQL stand-in: stored files, check-out and in, the DMS server choice, archiving.</summary>
