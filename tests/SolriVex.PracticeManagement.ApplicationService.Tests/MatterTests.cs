@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using SolriVex.PracticeManagement.ApplicationService.Accounting;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.PracticeManagement.ApplicationService.General;
 using SolriVex.PracticeManagement.ApplicationService.Matter;
+using SolriVex.PracticeManagement.ApplicationService.MatterArchive;
 using SolriVex.PracticeManagement.DataSets;
 using Xunit;
 
@@ -360,5 +362,70 @@ public class MatterTests
         var recent = _manager.GetRecentMatters("I29L", "N", "Y", "N", 0).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["Matter No"])).ToList();
         Assert.Contains(29951, recent);
         Assert.DoesNotContain(29953, recent);
+    }
+
+    [Fact]
+    public void A_matters_file_notes_print_by_author_and_dates_with_emails_only_when_asked()
+    {
+        _db.Execute("INSERT INTO Matter (cma_matter, cma_desc) VALUES (44200, 'Notes matter')");
+        _db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_matter, mfo_author, mfo_reg_type, mfo_date_crt, mfo_text_word7) VALUES " +
+            "(44200, 44200, 'G4A', 'X', '2024-05-02 00:00:00.000', 'Second'), (44201, 44200, 'G4A', 'X', '2024-05-01 00:00:00.000', 'First'), " +
+            "(44202, 44200, 'G4B', 'X', '2024-05-01 00:00:00.000', 'Other author'), (44203, 44200, 'G4A', 'I', '2024-05-03 00:00:00.000', 'Mail'), " +
+            "(44204, 44200, 'G4A', 'X', '2024-07-01 00:00:00.000', 'Later')");
+        _db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_mail_sent_on) VALUES (44203, '2024-05-03 09:00:00.000')");
+        Func<string, bool, IEnumerable<object>> print = (author, mail) => _manager.GetMatterPrintFileNoteData(44200, author, new DateTime(2024, 5, 1),
+            new DateTime(2024, 5, 31), "2", mail).FormData.Rows.Cast<DataRow>().Select(r => r["note_text"]);
+
+        Assert.Equal(new[] { "First", "Second" }, print("G4A", false));
+        Assert.Equal(new[] { "First", "Second", "Mail" }, print("G4A", true));
+        Assert.Equal(3, print("", false).Count());
+    }
+
+    [Fact]
+    public void The_workbench_flags_an_authors_bring_ups_of_the_matter()
+    {
+        _db.Execute("INSERT INTO To_Do_List (tdl_item_no, tdl_ref_ind, tdl_ref_no, tdl_officer, tdl_limit_date, tdl_details) VALUES " +
+            "(44210, 'M', '44210', 'G4A', '2024-05-09 00:00:00.000', 'Later'), (44211, 'M', '44210', 'G4A', '2024-05-02 00:00:00.000', 'Next'), " +
+            "(44212, 'M', '44210', 'G4B', '2024-05-01 00:00:00.000', 'Other')");
+        var flags = _manager.GetFolioBringUpFlags(44210, "G4A").Tables[0].Rows[0];
+        Assert.Equal("Y 2 Next", $"{flags["bup_flag"]} {flags["bup_count"]} {flags["tdl_details"]}");
+        Assert.Equal("N", _manager.GetFolioBringUpFlags(44210, "G4C").Tables[0].Rows[0]["bup_flag"]);
+    }
+
+    [Fact]
+    public void An_approved_deposit_institution_gives_its_default_deposit_code()
+    {
+        _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Acct1) VALUES ('AD', 'G4BANK', 'G4 Bank', 'G4DD'), ('AD', 'G4CU', 'G4 Union', 'G4EFT')");
+        Assert.Equal("G4DD", _manager.GetAdiDefaultPaymentMethod("G4BANK"));
+        Assert.Equal("", _manager.GetAdiDefaultPaymentMethod("G4NONE"));
+    }
+
+    [Fact]
+    public void An_instalment_arrangements_saves_and_delete_show_in_the_matters_audit_history()
+    {
+        _db.Execute("INSERT INTO OpenItem (moi_matter, moi_ref_no, moi_balance) VALUES (44220, 'G4-B1', 300)");
+        var debtors = new DebtorsManager();
+        var ds = new MatterInvoicesDataSet();
+        ds.Installment.AddInstallmentRow(0, DateTime.Now, "DD", 50, 0, 50, DateTime.Today, 44220, "G4-B1", "", 6, DateTime.Today);
+        debtors.UpdateInstallmentStatus(ds, "G4U");
+        var saved = debtors.GetInstallment(44220, "G4-B1").Installment.Single();
+        debtors.DeleteInstallment(GeneralManager.GetDeleteDataSet(saved.ins_ID, saved.ins_act_date, "G4V"));
+
+        var audit = _manager.GetInstallmentAuditHistory(44220, "G4U").Tables[0].Rows.Cast<DataRow>();
+        Assert.Equal(new[] { "Delete G4V", "ADD G4U" }, audit.Select(r => $"{r["at_action"]} {r["at_user"]}"));
+        Assert.Empty(_manager.GetInstallmentAuditHistory(44221, "G4U").Tables[0].Rows);
+    }
+
+    [Fact]
+    public void An_archived_matter_shows_its_trust_up_to_the_limit_and_its_bill_history()
+    {
+        _db.Execute("INSERT INTO Trust_History (mt_matter, mt_date, mt_amount, mt_nar) VALUES (44230, '2024-01-01 00:00:00.000', -500, 'Deposit'), " +
+            "(44230, '2024-02-01 00:00:00.000', 100, 'Fee'), (44230, '2024-03-01 00:00:00.000', 50, 'Search')");
+        _db.Execute("INSERT INTO Bill_History (mb_matter, mb_date, mb_ref_no, mb_amount) VALUES (44230, '2024-02-01 00:00:00.000', 'G4-A1', 100), (44230, '2024-03-01 00:00:00.000', 'G4-A1', -100)");
+        var manager = new MatterArchiveManager();
+
+        Assert.Equal(new[] { "Search", "Fee" }, manager.GetArchivedTrust(44230, 2).ArchiveTrust.Rows.Cast<DataRow>().Select(r => r["mt_nar"]));
+        Assert.Equal(new[] { 100m, -100m }, manager.GetArchivedBillHistory(44230).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["mb_amount"])));
+        Assert.Empty(manager.GetArchivedBillHistory(44231).Tables[0].Rows);
     }
 }
