@@ -157,5 +157,18 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Assert.Equal(new[] { "I31PPL", "I31PPL", "Y" }, new[] { raised.tdl_officer, raised.tdl_owner, raised.tdl_reminder_flag });
             Assert.Equal(DateTime.Today, raised.tdl_limit_date);
         }
+
+        [Fact]
+        public void A_users_order_of_bring_ups_is_saved_and_an_unknown_bring_up_is_refused()
+        {
+            int a = Add("M", "44400", "G4S", 1), b = Add("M", "44400", "G4S", 2), c = Add("M", "44400", "G4S", 3);
+            _manager.UpdateSequence($"{c},{a},{b}", "G4S");
+            _manager.UpdateSequence($"{b},{c}", "G4S");
+            Func<string> order = () => string.Join(",", I28.Query(_db, "select tdo_item_no from To_Do_Order where tdo_user = 'G4S' order by tdo_seq").Select(r => r[0]));
+
+            Assert.Equal($"{b},{c}", order());
+            Assert.Throws<ServiceException>(() => _manager.UpdateSequence($"{a},999999", "G4S"));
+            Assert.Equal($"{b},{c}", order());
+        }
     }
 }

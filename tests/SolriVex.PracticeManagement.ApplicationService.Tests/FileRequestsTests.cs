@@ -219,4 +219,27 @@ public class FileRequestsTests
         Assert.Contains("changed or deleted",
             Assert.ThrowsAny<System.Exception>(() => manager.UpdateCurrentReleaseDetails(32441, "I32", deedDate.AddMinutes(-1), movementDate, "x", "", DateTime.Today, "", "", "", "", "")).Message);
     }
+
+    [Fact]
+    public void A_files_referral_audit_trail_shows_each_save_and_delete_newest_first()
+    {
+        var manager = new FileReferralsManager();
+        var table = new FileReferralsDataSet.File_ReferralsDataTable();
+        var row = table.NewFile_ReferralsRow();
+        row.ref_ins_date = row.ref_act_date = row.ref_last_referred_date = DateTime.Now;
+        row.ref_ins_user = row.ref_last_referred_by = row.ref_act_user = "G4U";
+        row.ref_file_ind = "M";
+        row.ref_file_no = "44500";
+        row.wt_referred_to = "G4A";
+        row.ref_priority = 1;
+        row.ref_reason = row.ref_remarks = row.ref_issue_type = row.ref_letter_of_instruction = "";
+        table.AddFile_ReferralsRow(row);
+        var id = manager.UpdateFileReferral(table, "G4U")[0];
+        var saved = manager.GetById(id).Single();
+        manager.DeleteFileReferral(GeneralManager.GetDeleteDataSet(saved.ref_id, saved.ref_act_date, "G4V"));
+
+        var trail = manager.GetAuditTrail("M", "44500", "G4U").AuditTrail.Rows.Cast<DataRow>();
+        Assert.Equal(new[] { "Delete G4V G4A", "Add G4U " }, trail.Select(r => $"{r["at_action"]} {r["at_user"]} {r["at_old_value"]}"));
+        Assert.Empty(manager.GetAuditTrail("M", "44501", "G4U").AuditTrail.Rows);
+    }
 }

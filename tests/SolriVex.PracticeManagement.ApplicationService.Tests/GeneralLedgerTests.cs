@@ -299,4 +299,25 @@ public class GeneralLedgerTests
         Assert.Equal(new object[] { -120m, 5, original }, reversed.ItemArray);
         Assert.Contains("already been reversed", Assert.Throws<ServiceException>(() => journals.ReverseAssetDepreciation(original, "I28")).InnerException.Message);
     }
+
+    [Fact]
+    public void A_credit_card_surcharge_is_added_to_the_bill_with_its_gst_and_an_unknown_bill_is_refused()
+    {
+        _db.Execute("insert into OpenItem (moi_matter, moi_ref_no, moi_balance, moi_total_debits, moi_gst_amount) values (44300, 'G4-S1', 1000, 1000, 0)");
+        var journals = new JournalManager();
+
+        Assert.Equal(2m, journals.AddCreditCardSurcharge("G4U", 44300, "G4-S1", "VISA", 22m, 1000m));
+        var bill = I28.Query(_db, "select moi_balance, moi_gst_amount from OpenItem where moi_ref_no = 'G4-S1'").Single();
+        Assert.Equal(new[] { 1022m, 2m }, bill.ItemArray.Select(Convert.ToDecimal));
+        Assert.Equal("SC 22", I28.Query(_db, "select mb_tr_type || ' ' || mb_amount from Bill_History where mb_apply_inv = 'G4-S1'").Single()[0]);
+        Assert.Throws<ServiceException>(() => journals.AddCreditCardSurcharge("G4U", 44300, "G4-NONE", "VISA", 22m, 1000m));
+    }
+
+    [Fact]
+    public void Link_records_are_the_gl_transactions_posted_from_a_source()
+    {
+        _db.Execute("insert into gl_history (glf_acct_no, glf_amount, glf_type, glf_source_no) values ('G4-1', 10, 'G4T', 44310), ('G4-2', -10, 'G4T', 44310), ('G4-1', 5, 'G4T', 44311), ('G4-1', 7, 'G4O', 44310)");
+        var links = new GLManager().GetLinkRecordsBySource("G4T", 44310).Tables[0].Rows.Cast<DataRow>();
+        Assert.Equal(new[] { "G4-1", "G4-2" }, links.Select(r => r["glf_acct_no"]));
+    }
 }

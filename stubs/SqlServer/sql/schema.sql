@@ -3593,3 +3593,13 @@ CREATE TABLE IF NOT EXISTS Folios_Outlook_Sync (
   fos_ins_user varchar,
   fos_ins_date datetime
 );
+
+-- Folios, matters, general ledger and bring-ups (round 2, g4): each user's own order of the bring-ups
+-- (BringUpsManager.UpdateSequence, usp_cm_tdo_order): place tdo_seq of bring-up tdo_item_no in user tdo_user's list.
+CREATE TABLE IF NOT EXISTS To_Do_Order (
+  tdo_user varchar NOT NULL,
+  tdo_item_no int NOT NULL,
+  tdo_seq int,
+  tdo_act_date datetime,
+  PRIMARY KEY (tdo_user, tdo_item_no)
+);

@@ -1,7 +1,8 @@
 -- Stand-in for the database procedure: saves one file referral. p_action 'Add' inserts it (insert date and user
 -- as the action's) and returns its id in p_ref_id; 'Modify' updates it if its action date is still the one read
 -- (error 50000 if not). Both stamp a new action date, take the reason's description from parameter type RF and
--- mark the referral unread for each resource of p_wt_referred_to (comma-separated) that did not have it before.
+-- mark the referral unread for each resource of p_wt_referred_to (comma-separated) that did not have it before, and
+-- record the save in the audit trail (AuditTrail, table File_Referrals, keyed by file as usp_rm_ref_AuditByFile reads it).
 -- @p_action varchar
 -- @p_ref_act_date datetime
 -- @p_ref_act_user varchar
@@ -39,3 +40,5 @@ WITH RECURSIVE split(res, rest) AS (
 )
 INSERT OR IGNORE INTO File_Referrals_Unread (refu_ref_id, refu_res_no)
 SELECT @p_ref_id, res FROM split WHERE res <> '' AND instr(',' || replace(@before, ' ', '') || ',', ',' || res || ',') = 0;
+INSERT INTO AuditTrail (at_table, at_id, at_key, at_date, at_user, at_action, at_field, at_old_value, at_new_value)
+VALUES ('File_Referrals', @p_ref_id, @p_ref_file_ind || '/' || @p_ref_file_no, @now, @p_ref_act_user, @p_action, 'wt_referred_to', @before, @p_wt_referred_to);
