@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using OtpNet;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
@@ -14,7 +15,8 @@ using Xunit;
 namespace SolriVex.PracticeManagement.ApplicationService.Tests
 {
     /// <summary>The resources manager's purposes (records, security, favourites, targets, unavailability, prior
-    /// passwords, saved search logins, two-factor secrets) and the resource contact lists, on resources I33...</summary>
+    /// passwords, saved search logins, two-factor secrets) and the resource contact lists, on resources I33...; an
+    /// author's reports, transfers, rates, work days and mail sync options on resources and matters G1... and 41xxx.</summary>
     [Collection("database")]
     public class ResourcesTests
     {
@@ -198,6 +200,115 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             _manager.Clear2FASecrets();
             Assert.False(twoFactor.Is2faEnabledForResource("I33TF"));
             Assert.Throws<ServiceException>(() => twoFactor.Create(33999, "I33TF", out secret, out qrCode));
+        }
+
+        private static readonly DateTime G1Ybd = new DateTime(2041, 7, 1);
+
+        /// <summary>Author G1A's matters 41001-41002: time and a disbursement, bill G1B1 of period 1 and bills owing.</summary>
+        private static bool _g1Costs;
+
+        private void AddG1Costs()
+        {
+            if (_g1Costs) return;
+            _g1Costs = true;
+            _db.Execute("INSERT OR IGNORE INTO Matter (cma_matter, cma_desc, cma_client, cma_ppl) VALUES (41001, 'G1 one', 'G1C', 'G1A'), (41002, 'G1 two', 'G1C', 'G1A')");
+            _db.Execute("INSERT INTO Cost_History (mc_ppl, mc_matter, mc_tr_type, mc_date, mc_units, mc_amount, mc_bill_flag, mc_binv, mc_ybd, mc_pno, mc_work_unit) VALUES "
+                + "('G1A', 41001, 'T', '2041-07-02 00:00:00.000', 2, 200, 'B', 'G1B1', '2041-07-01 00:00:00.000', 1, 'G1W'), "
+                + "('G1A', 41001, 'T', '2041-07-05 00:00:00.000', 1, 100, '', '', '2041-07-01 00:00:00.000', 1, 'G1W'), "
+                + "('G1A', 41001, 'D', '2041-07-10 00:00:00.000', 0, 50, 'B', 'G1B1', '2041-07-01 00:00:00.000', 1, 'G1W'), "
+                + "('G1A', 41002, 'T', '2041-08-03 00:00:00.000', 3, 300, '', '', '2041-07-01 00:00:00.000', 2, 'G1X')");
+            _db.Execute("INSERT INTO Bill_History (mb_matter, mb_ref_no, mb_tr_type, mb_amount, mb_date, mb_ybd, mb_pno) VALUES (41001, 'G1B1', 'B', 250, '2041-07-31 00:00:00.000', '2041-07-01 00:00:00.000', 1)");
+            _db.Execute("INSERT INTO OpenItem (moi_matter, moi_ref_no, moi_date, moi_balance) VALUES (41001, 'G1B1', '2041-07-31 00:00:00.000', 250), (41002, 'G1B2', '2041-06-01 00:00:00.000', 80)");
+        }
+
+        [Fact]
+        public void AnAuthorsTimeCostsAndPerformanceAreReported()
+        {
+            AddG1Costs();
+            var costs = _manager.GetResourceCosts("", "G1A", G1Ybd, new DateTime(2041, 8, 31), "T", "", "", 0).CostHistory;
+            Assert.Equal(new[] { 200m, 100m, 300m }, costs.Select(r => (decimal)r["mc_amount"]));
+            Assert.Single(_manager.GetResourceCosts("U", "G1A", G1Ybd, new DateTime(2041, 8, 31), "T,D", "", "", 1).CostHistory);
+            Assert.Empty(_manager.GetResourceCosts("", "G1NONE", G1Ybd, new DateTime(2041, 8, 31), "", "", "", 0).CostHistory);
+
+            var summary = _manager.GetResourceSummary("G1A", new DateTime(2041, 7, 31)).Summary.Single();
+            Assert.Equal("41001:3:100", $"{summary["mc_matter"]}:{summary["units"]}:{summary["unbilled_amount"]}");
+            Assert.Equal(2, _manager.GetAuthorTime("G1A", G1Ybd, 1).Tables[0].Rows.Count);
+            var performance = _manager.SearchPerformanceByAuthor("G1A").VRes_Performance;
+            Assert.Equal(new[] { "1:300:250", "2:300:0" }, performance.Select(r => $"{r["rep_pno"]}:{r["rep_value"]}:{r["rep_billed"]}"));
+        }
+
+        [Fact]
+        public void AnAuthorsBillsAndAgedBalancesAreReported()
+        {
+            AddG1Costs();
+            var bill = _manager.GetBillAnalysis("G1A", G1Ybd, 1, 2).Tables[0].AsEnumerable().Single();
+            Assert.Equal("G1B1:250.00:200:50", $"{bill["mb_ref_no"]}:{bill["mb_amount"]}:{bill["fees"]}:{bill["disbursements"]}");
+            var history = _manager.SearchBillHistoryByResource("G1A", G1Ybd, 1).VRes_Bill_History.Single();
+            Assert.Equal("G1B1:200:50", $"{history["rbh_ref_no"]}:{history["rbh_fees"]}:{history["rbh_disbursements"]}");
+            Assert.Empty(_manager.SearchBillHistoryByResource("G1A", G1Ybd, 2).VRes_Bill_History);
+
+            var aged = _manager.GetAuthorAgedBalances("G1A", G1Ybd, 2).Tables[0].AsEnumerable();
+            Assert.Equal(new[] { "41001:250:0", "41002:0:80" }, aged.Select(r => $"{r["cma_matter"]}:{r["days_30"]}:{r["days_90"]}"));
+            var wip = _manager.GetAuthorAgedWIP("G1A").Tables[0].AsEnumerable();
+            Assert.Equal(new[] { "41001:100", "41002:300" }, wip.Select(r => $"{r["mc_matter"]}:{r["total"]}"));
+        }
+
+        [Fact]
+        public void WorkIsTransferredAndResourcesCombined()
+        {
+            Add("G1T1");
+            Add("G1T2");
+            _db.Execute("INSERT INTO Matter (cma_matter, cma_ppl) VALUES (41010, 'G1T1')");
+            _db.Execute("INSERT INTO To_Do_List (tdl_officer, tdl_details) VALUES ('G1T1', 'G1 bring-up')");
+            _db.Execute("INSERT INTO Diary (di_officer, di_matter) VALUES ('G1T1', 41010)");
+            _manager.TransferUser("G1T1", "G1T2", "G1T1", true, false, false, true);
+            string Owners() => string.Join(",", I28.Query(_db, "SELECT (SELECT cma_ppl FROM Matter WHERE cma_matter = 41010), "
+                + "(SELECT tdl_officer FROM To_Do_List WHERE tdl_details = 'G1 bring-up'), (SELECT di_officer FROM Diary WHERE di_matter = 41010)")[0].ItemArray);
+            Assert.Equal("G1T2,G1T2,G1T1", Owners());
+            Assert.Throws<ServiceException>(() => _manager.TransferUser("G1T1", "G1NONE", "G1T1", true, true, true, true));
+
+            _manager.CombineUser("G1T1", "G1T2", "G1T1");
+            Assert.Equal("G1T2,G1T2,G1T2", Owners());
+            Assert.Empty(_manager.GetResourceByResourceNo("G1T1").Resources);
+            Assert.Throws<ServiceException>(() => _manager.CombineUser("G1T2", "G1T2", "G1T2"));
+        }
+
+        [Fact]
+        public void AnAuthorMovesToANewWorkUnit()
+        {
+            Add("G1W1", "G1OLD");
+            Add("G1W2", "G1OLD");
+            _manager.TransferWorkUnit("G1W1", "G1NEW", "555", "12", "0400", "Level 2", "Senior", "G1P", new DateTime(2041, 1, 1), "G1W1N", "G1W1");
+            _manager.TransferWorkUnit("G1W2", "G1NEW", "556", "13", "0401", "Level 3", "Partner", "G1P", new DateTime(2041, 1, 1), "G1W2", "G1W2");
+            Assert.Equal(new[] { "G1W1N", "G1W2" }, _manager.SearchByWorkUnit("G1NEW", 10).Resources.Select(r => r.re_res_no));
+            var moved = _manager.GetResourceByResourceNo("G1W1N").Resources[0];
+            Assert.Equal("G1OLD:Senior:Resource G1W1", $"{moved.re_old_office}:{moved.re_position}:{moved.re_descript}");
+            Assert.Equal(new DateTime(2041, 1, 1), _manager.GetResourceByResourceNo("G1W1").Resources[0].re_date_terminated);
+            Assert.Throws<ServiceException>(() => _manager.TransferWorkUnit("G1NONE", "G1NEW", "", "", "", "", "", "", DateTime.Today, "G1X", "G1W1"));
+        }
+
+        [Fact]
+        public void LawyersRatesWorkDaysAndMailSyncOptions()
+        {
+            Add("G1R1");
+            _db.Execute("UPDATE Resources SET re_type = 'P', re_chg_rate = 300 WHERE re_res_no = 'G1R1'");
+            _db.Execute("INSERT INTO Resources (re_res_no, re_type, re_chg_rate) VALUES ('G1R2', 'S', 150)");
+            _db.Execute("INSERT INTO ChargeRates (mrc_scale, mrc_act_code, mrc_res_type, mrc_rate, mrc_scale_rate) VALUES ('G1S', 'G1T', 'P', 420, 10)");
+            var rates = _manager.GetLawyerRates("G1T", "G1S").FormData.Where(r => ((string)r["re_res_no"]).StartsWith("G1R"));
+            Assert.Equal(new[] { "G1R1:420", "G1R2:150" }, rates.Select(r => $"{r["re_res_no"]}:{r["rate"]}"));
+
+            var today = DateTime.Today;
+            var weekdays = Enumerable.Range(1, today.Day).Select(d => new DateTime(today.Year, today.Month, d).DayOfWeek)
+                .Count(d => d != DayOfWeek.Saturday && d != DayOfWeek.Sunday);
+            Assert.Equal(weekdays, _manager.GetWorkDays());
+
+            _db.Execute("UPDATE Resources SET re_sync_emails = 'I' WHERE re_res_no = 'G1R1'");
+            _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Flag) VALUES ('00', 'EMAILSYNC', 'N')");
+            _manager.UpdateResourceEmailSyncOptions("G1R1");
+            Assert.True(_manager.GetResourceByResourceNo("G1R2").Resources[0].Isre_sync_emailsNull());
+            _db.Execute("UPDATE Parameters SET Par_Flag = 'Y' WHERE Par_Type = '00' AND Par_Code = 'EMAILSYNC'");
+            _manager.UpdateResourceEmailSyncOptions("G1R1");
+            Assert.Equal("I,B", string.Join(",", new[] { "G1R1", "G1R2" }.Select(r => _manager.GetResourceByResourceNo(r).Resources[0].re_sync_emails)));
         }
 
         [Fact]
