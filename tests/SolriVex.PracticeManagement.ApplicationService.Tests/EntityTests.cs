@@ -266,4 +266,147 @@ public class EntityTests
         Assert.Contains("does not exist", Refusal(() => entities.ChangeAttributeForEntities(new List<string> { "I32AT", "I32NONE" }, AttributeChangeType.Amend, "MK", "XMAS", "NEWS", "I32")));
         Assert.Equal("NEWS", manager.GetClientAttributes("I32AT").EntityAttributes.Single().cl_attr);
     }
+
+    // Entity searches, summaries and salutations (g2): client codes G2, matter numbers 42000-42999.
+    private static IEnumerable<string> Ids(EntitySearchDataSet ds, string prefix) => ds.Clients.Select(c => c.cm_client_no).Where(n => n.StartsWith(prefix));
+
+    private static IEnumerable<string> Rows(System.Data.DataTable table, params string[] columns) =>
+        table.Rows.Cast<System.Data.DataRow>().Select(r => string.Join(" ", columns.Select(c => r[c])));
+
+    [Fact]
+    public void Top_clients_rank_by_fees_or_matters_billed_in_the_period_crediting_the_client_or_the_billing_entity()
+    {
+        Entity("G2TA", "G2 Alpha");
+        Entity("G2TB", "G2 Beta");
+        Entity("G2TD", "G2 Debtor");
+        _db.Execute("INSERT INTO Matter (cma_matter, cma_client) VALUES (42001, 'G2TA'), (42002, 'G2TB'), (42003, 'G2TB')");
+        _db.Execute("INSERT INTO OpenItem (moi_matter, moi_billing_entity, moi_date, moi_amounts_1) VALUES (42001, 'G2TD', '2042-03-01 00:00:00.000', 900), " +
+            "(42002, 'G2TB', '2042-03-02 00:00:00.000', 300), (42003, 'G2TB', '2042-03-03 00:00:00.000', 200), (42001, 'G2TA', '2041-01-01 00:00:00.000', 5000)");
+        var manager = new EntityManager();
+        Func<TopClientType, bool, IEnumerable<string>> top = (type, creditControl) =>
+            Ids(manager.SearchByTopClients(new DateTime(2042, 1, 1), new DateTime(2042, 12, 31), type, 0, creditControl), "G2T");
+
+        Assert.Equal(new[] { "G2TA", "G2TB" }, top(TopClientType.Value, false));
+        Assert.Equal(new[] { "G2TB", "G2TA" }, top(TopClientType.Number, false));
+        Assert.Equal(new[] { "G2TD", "G2TB" }, top(TopClientType.Value, true));
+    }
+
+    [Fact]
+    public void Expert_witnesses_are_found_by_their_kind_and_location()
+    {
+        Entity("G2EA", "G2 Expert A");
+        Entity("G2EB", "G2 Expert B");
+        Entity("G2EC", "G2 Layman");
+        _db.Execute("UPDATE Client SET cm_msuburb = CASE cm_client_no WHEN 'G2EA' THEN 'Toowong' ELSE 'Ascot' END, cm_mstate = 'QLD' WHERE cm_client_no LIKE 'G2E_'");
+        _db.Execute("INSERT INTO EntityAttributes (cl_client_no, cl_type, cl_attr) VALUES ('G2EA', 'EX', 'G2ENG'), ('G2EB', 'EX', 'G2ENG'), ('G2EC', 'EX', 'G2X')");
+        var manager = new EntityManager();
+
+        Assert.Equal(new[] { "Ascot 1", "Toowong 1" }, Rows(manager.GetExpertWitnessLocations("G2ENG", "T").Tables[0], "location", "experts"));
+        Assert.Equal(new[] { "QLD 2" }, Rows(manager.GetExpertWitnessLocations("G2ENG", "S").Tables[0], "location", "experts"));
+        Assert.Equal(new[] { "G2EA", "G2EB" }, Ids(manager.SearchByExpertWitness("G2ENG", "", 0), "G2"));
+        Assert.Equal(new[] { "G2EB" }, Ids(manager.SearchByExpertWitness("G2ENG", "ascot", 0), "G2"));
+        Assert.Empty(manager.SearchByExpertWitness("G2NONE", "", 0).Clients);
+    }
+
+    [Fact]
+    public void Marketing_search_joins_attribute_conditions_left_to_right_with_the_other_searches_switched_on()
+    {
+        Entity("G2MA", "G2 Market A");
+        Entity("G2MB", "G2 Market B");
+        Entity("G2MC", "G2 Market C");
+        _db.Execute("INSERT INTO EntityAttributes (cl_client_no, cl_type, cl_attr) VALUES ('G2MA', 'MK', 'G2NEWS'), ('G2MB', 'MK', 'G2NEWS'), ('G2MB', 'MK', 'G2XMAS'), ('G2MC', 'MK', 'G2XMAS')");
+        _db.Execute("INSERT INTO Matter (cma_matter, cma_client, cma_work_typ, cma_date_op) VALUES (42101, 'G2MA', 'G2WT', '2042-02-01 00:00:00.000')");
+        _db.Execute("INSERT INTO OpenItem (moi_matter, moi_date, moi_amounts_1) VALUES (42101, '2042-03-01 00:00:00.000', 100)");
+        _db.Execute("INSERT INTO RelatedEntities (cmre_parent, cmre_child, cmre_reason) VALUES ('G2MC', 'G2MB', 'G2REL')");
+        var manager = new EntityManager();
+        var ht = new System.Collections.Hashtable { ["p_search_attr"] = "Y", ["p_attr1"] = "G2NEWS", ["p_condition2"] = "AND", ["p_not2"] = "Y", ["p_attr2"] = "G2XMAS" };
+
+        Assert.Equal(new[] { "G2MA" }, Ids(manager.SearchByMarketing(ht, 0), "G2M"));
+        ht["p_condition2"] = "OR";
+        ht["p_not2"] = "N";
+        Assert.Equal(new[] { "G2MA", "G2MB", "G2MC" }, Ids(manager.SearchByMarketing(ht, 0), "G2M"));
+        ht["p_search_entity_relationship"] = "Y";
+        ht["p_entity_relationship"] = "G2REL";
+        Assert.Equal(new[] { "G2MB", "G2MC" }, Ids(manager.SearchByMarketing(ht, 0), "G2M"));
+        var fees = new System.Collections.Hashtable { ["p_search_fees"] = "Y", ["p_last_year_from"] = new DateTime(2041, 1, 1), ["p_last_year_to"] = new DateTime(2041, 12, 31),
+            ["p_this_year_from"] = new DateTime(2042, 1, 1), ["p_this_year_to"] = new DateTime(2042, 12, 31), ["p_search_work_types"] = "Y", ["p_work_type1"] = "G2WT" };
+        Assert.Equal(new[] { "G2MA" }, Ids(manager.SearchByMarketing(fees, 0), "G2"));
+    }
+
+    [Fact]
+    public void Financial_summary_of_an_entity_gives_each_of_its_matters_unbilled_billed_debtors_and_trust()
+    {
+        Entity("G2FS", "G2 Summary");
+        _db.Execute("INSERT INTO Matter (cma_matter, cma_client) VALUES (42201, 'G2FS'), (42202, 'G2FS')");
+        _db.Execute("INSERT INTO Cost_History (mc_matter, mc_amount, mc_tr_type, mc_bill_flag) VALUES (42201, 300, 'T', NULL), (42201, 50, 'D', ''), (42202, 100, 'T', 'B')");
+        _db.Execute("INSERT INTO OpenItem (moi_matter, moi_balance) VALUES (42202, 110)");
+        _db.Execute("INSERT INTO Trust_History (mt_matter, mt_amount) VALUES (42201, -500)");
+        var manager = new EntityManager();
+
+        Assert.Equal(new[] { "42201 300 50 0 0 500", "42202 0 0 100 110 0" }, Rows(manager.GetFinancialSummary("G2FS").Tables[0],
+            "cma_matter", "unbilled_fees", "unbilled_disbursements", "billed_fees", "debtors_balance", "trust_balance"));
+        Assert.Empty(manager.GetFinancialSummary("G2NONE").Tables[0].Rows);
+    }
+
+    [Fact]
+    public void Saving_a_changed_address_keeps_the_former_one_in_the_address_changes()
+    {
+        var manager = new EntityManager();
+        var ds = NewEntity(manager, "G2Moved", "P");
+        ds.Entity[0].cm_msuburb = "Oldtown";
+        var clientNo = manager.AddEntityDetails(ds, "G2");
+        ds = manager.GetEntityDetails(clientNo);
+        ds.Entity[0].cm_msuburb = "Newtown";
+        manager.UpdateEntityDetails(ds, "G2");
+        ds = manager.GetEntityDetails(clientNo);
+        ds.Entity[0].cm_remarks = "not an address";
+        manager.UpdateEntityDetails(ds, "G2");
+
+        Assert.Equal(new[] { "Oldtown G2" }, Rows(manager.GetAddressChanges(clientNo).Tables[0], "cmna_msuburb", "cmna_user"));
+        Assert.Empty(manager.GetAddressChanges("G2NONE").Tables[0].Rows);
+    }
+
+    [Fact]
+    public void Non_chargeable_matters_of_each_entity_are_costed_at_the_scale_rate_of_the_authors_type()
+    {
+        Entity("G2NC", "G2 Pro bono");
+        _db.Execute("INSERT INTO Matter (cma_matter, cma_client, cma_chg_type) VALUES (42301, 'G2NC', 'N'), (42302, 'G2NC', 'N'), (42303, 'G2NC', 'T')");
+        _db.Execute("INSERT OR IGNORE INTO Resources (re_res_no, re_type) VALUES ('G2R', 'G2L')");
+        _db.Execute("INSERT INTO ChargeRates (mrc_scale, mrc_act_code, mrc_res_type, mrc_rate, mrc_scale_rate) VALUES ('G2S', 'G2AT', 'G2L', 100, 10), ('G2S', 'G2AT', '', 50, 5)");
+        _db.Execute("INSERT INTO Cost_History (mc_matter, mc_ppl, mc_exp_type, mc_units, mc_scale_units, mc_amount, mc_tr_type, mc_date) VALUES " +
+            "(42301, 'G2R', 'G2AT', 2, 1, 0, 'T', '2042-05-01 00:00:00.000'), (42302, 'G2X', 'G2AT', 1, 0, 0, 'T', '2042-05-02 00:00:00.000'), " +
+            "(42303, 'G2R', 'G2AT', 9, 0, 900, 'T', '2042-05-01 00:00:00.000'), (42301, 'G2R', 'G2AT', 9, 0, 0, 'T', '2041-05-01 00:00:00.000')");
+
+        var costed = new EntityManager().GetCostNonChargeableMatters(new List<string> { "G2NC", "G2NONE" }, "N", new DateTime(2042, 1, 1), new DateTime(2042, 12, 31), "G2S");
+
+        Assert.Equal(new[] { "42301 2 210", "42302 1 50" }, Rows(costed.CNCM, "cma_matter", "units", "value"));
+    }
+
+    [Fact]
+    public void Salutations_are_the_entitys_own_else_made_from_its_names()
+    {
+        Entity("G2SP", "Ms Ann Smith");
+        Entity("G2SC", "G2 Pty Ltd", "C");
+        _db.Execute("UPDATE Client SET cm_title1 = 'Ms', cm_ch_name1 = 'Ann', cm_surname1 = 'Smith', cm_salutatn1 = 'Hi Annie' WHERE cm_client_no = 'G2SP'");
+        var manager = new EntityManager();
+
+        Assert.Equal(new[] { "F Dear Ms Smith", "P Hi Annie", "I Dear Sir/Madam" }, Rows(manager.GetSalutations("", "G2SP"), "salutation_type", "salutation"));
+        Assert.Equal(new[] { "Dear Sir/Madam" }, Rows(manager.GetSalutations("F", "G2SC"), "salutation"));
+    }
+
+    [Fact]
+    public void Entity_control_tells_whether_an_entity_has_a_web_login_and_when_it_last_logged_in()
+    {
+        Entity("G2WC", "G2 Web client");
+        Entity("G2WN", "G2 No web");
+        _db.Execute("INSERT OR IGNORE INTO Resources (re_res_no, re_email_address) VALUES ('G2WC', 'g2@example.com')");
+        _db.Execute("INSERT INTO Client_Access (ca_entity_no, ca_filter_type) VALUES ('G2WC', 'CL')");
+        _db.Execute("INSERT INTO LoginHistory (lh_userid, lh_login_system, lh_date) VALUES ('G2WC', 'WEB', '2042-01-02 09:00:00.000'), ('G2WC', 'WEB', '2042-01-01 09:00:00.000')");
+        var manager = new EntityManager();
+
+        var control = manager.SearchControlByEntityID("G2WC").EntityControl;
+        Assert.Equal(new[] { "Y g2@example.com CL " + new DateTime(2042, 1, 2, 9, 0, 0) }, Rows(control, "cmc_web_login", "cmc_email_address", "ca_filter_type", "cmc_last_login"));
+        Assert.Equal(new[] { "N" }, Rows(manager.SearchControlByEntityID("G2WN").EntityControl, "cmc_web_login"));
+        Assert.Empty(manager.SearchControlByEntityID("G2NONE").EntityControl);
+    }
 }

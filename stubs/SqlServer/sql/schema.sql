@@ -3593,3 +3593,24 @@ CREATE TABLE IF NOT EXISTS Folios_Outlook_Sync (
   fos_ins_user varchar,
   fos_ins_date datetime
 );
+
+-- Entity and general procedures (g2): the former addresses of entities, one row for each
+-- save that changed an entity's mailing or street address (gsp_en_cm_Update; usp_cm_cmna_GetAddressChanges).
+CREATE TABLE IF NOT EXISTS AddressChanges (
+  cmna_id integer PRIMARY KEY AUTOINCREMENT,
+  cmna_client_no varchar NOT NULL,
+  cmna_date datetime,
+  cmna_user varchar,
+  cmna_mstreet_name1 varchar,
+  cmna_mstreet_name2 varchar,
+  cmna_msuburb varchar,
+  cmna_mstate varchar,
+  cmna_mpost_code varchar,
+  cmna_mcountry varchar,
+  cmna_rstreet_name1 varchar,
+  cmna_rstreet_name2 varchar,
+  cmna_rsuburb varchar,
+  cmna_rstate varchar,
+  cmna_rpost_code varchar,
+  cmna_rcountry varchar
+);

@@ -152,6 +152,22 @@ SELECT @p_cm_client_no, @p_cm_id, @p_cm_file_no, @now, @p_cm_act_user, @now, @p_
   @p_cm_pref_doc, @p_cm_db_particulars, @p_cm_db_analysis, @p_cm_db_reference, @p_cm_global_intermediary_id_no,
   @p_cm_tax_country2, @p_cm_tax_file_no2, @p_cm_abn2, @p_cm_acn2
 WHERE @p_action = 'Add';
+-- A changed mailing or street address is kept in AddressChanges (usp_cm_cmna_GetAddressChanges).
+INSERT INTO AddressChanges (cmna_client_no, cmna_date, cmna_user, cmna_mstreet_name1, cmna_mstreet_name2,
+  cmna_msuburb, cmna_mstate, cmna_mpost_code, cmna_mcountry, cmna_rstreet_name1, cmna_rstreet_name2,
+  cmna_rsuburb, cmna_rstate, cmna_rpost_code, cmna_rcountry)
+SELECT cm_client_no, @now, @p_cm_act_user, cm_mstreet_name1, cm_mstreet_name2, cm_msuburb, cm_mstate,
+  cm_mpost_code, cm_mcountry, cm_rstreet_name1, cm_rstreet_name2, cm_rsuburb, cm_rstate, cm_rpost_code,
+  cm_rcountry
+FROM Client WHERE @p_action = 'Update' AND cm_client_no = @p_cm_client_no
+  AND (nullif(cm_mstreet_name1, ''), nullif(cm_mstreet_name2, ''), nullif(cm_msuburb, ''),
+    nullif(cm_mstate, ''), nullif(cm_mpost_code, ''), nullif(cm_mcountry, ''), nullif(cm_rstreet_name1, ''),
+    nullif(cm_rstreet_name2, ''), nullif(cm_rsuburb, ''), nullif(cm_rstate, ''), nullif(cm_rpost_code, ''),
+    nullif(cm_rcountry, ''))
+  IS NOT (nullif(@p_cm_mstreet_name1, ''), nullif(@p_cm_mstreet_name2, ''), nullif(@p_cm_msuburb, ''),
+    nullif(@p_cm_mstate, ''), nullif(@p_cm_mpost_code, ''), nullif(@p_cm_mcountry, ''),
+    nullif(@p_cm_rstreet_name1, ''), nullif(@p_cm_rstreet_name2, ''), nullif(@p_cm_rsuburb, ''),
+    nullif(@p_cm_rstate, ''), nullif(@p_cm_rpost_code, ''), nullif(@p_cm_rcountry, ''));
 UPDATE Client SET cm_act_date = @now, cm_act_user = @p_cm_act_user, cm_file_no = @p_cm_file_no,
   cm_abn = @p_cm_abn, cm_acn = @p_cm_acn, cm_address1 = @p_cm_address1, cm_alert_flag = @p_cm_alert_flag,
   cm_alias = @p_cm_alias, cm_allow_matters = @p_cm_allow_matters, cm_bus_phone = @p_cm_bus_phone,
