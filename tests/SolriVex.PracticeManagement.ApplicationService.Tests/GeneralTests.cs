@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.PracticeManagement.ApplicationService.General;
+using SolriVex.PracticeManagement.ApplicationService.Query;
 using SolriVex.PracticeManagement.ApplicationService.Resources;
 using Xunit;
 
@@ -122,6 +123,43 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             var productivity = reports.GetReportResourceProductivity(new DateTime(2033, 7, 1), new DateTime(2033, 8, 31), "I33O", "I33O").Tables[0].Rows;
             Assert.Equal(new object[] { "I33RL 2033-07", "I33RP 2033-08" }, productivity.Cast<DataRow>().Select(r => r["re_res_no"] + " " + r["month"]));
             Assert.Equal(2, reports.GetReportMatterValues(new DateTime(2033, 7, 1), "I33O", "I33O").Tables[0].Rows.Count);
+        }
+    
+
+        // Documents, merge fields, attributes and locations (g2): codes G2, numbers 42000-42999.
+        private static IEnumerable<string> Rows(DataTable table, params string[] columns) =>
+            table.Rows.Cast<DataRow>().Select(r => string.Join(" ", columns.Select(c => r[c]))).Where(r => r.StartsWith("G2"));
+
+        [Fact]
+        public void DocumentsAreMovedGloballyToAnotherServerAndFolder()
+        {
+            _db.Execute("INSERT OR IGNORE INTO Parameters (Par_Type, Par_Code, Par_Descript) VALUES ('DS', 'G2DS2', 'New server')");
+            _db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_server, fs_locator) VALUES (42401, 'G2DS1', 'G2/old/a.doc'), (42401, 'G2DS1', 'G2/old/sub/b.pdf'), (42402, 'G2DS1', 'G2/other/c.doc')");
+            _db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_archive_directory) VALUES (42401, 'G2arch/old/x'), (42402, 'G2arch/keep')");
+
+            Assert.Equal("2 document(s) moved from G2DS1 to G2DS2.", _manager.GloballyMoveDocuments("G2/old/", "G2/new/", "G2arch/old/", "G2arch/new/", "G2DS1", "G2DS2", "G2"));
+            var moved = new QueryManager().RunQuery("SELECT fs_locator, fs_server FROM Folios_Storage WHERE fs_folio_no IN (42401, 42402) ORDER BY fs_id").Tables[0];
+            Assert.Equal(new[] { "G2/new/a.doc G2DS2", "G2/new/sub/b.pdf G2DS2", "G2/other/c.doc G2DS1" }, Rows(moved, "fs_locator", "fs_server"));
+            var archives = new QueryManager().RunQuery("SELECT mfo_archive_directory FROM Matter_Folios WHERE Folio_No IN (42401, 42402) ORDER BY Folio_No").Tables[0];
+            Assert.Equal(new[] { "G2arch/new/x", "G2arch/keep" }, Rows(archives, "mfo_archive_directory"));
+            Assert.Throws<ServiceException>(() => _manager.GloballyMoveDocuments("G2/other/", "G2/x/", "", "", "G2DS1", "G2NONE", "G2"));
+        }
+
+        [Fact]
+        public void ReverseMergeFieldsAttributesAndLocationsAreListed()
+        {
+            _db.Execute("INSERT INTO ZLM_Properties (lm_name, lm_merge) VALUES ('G2F1', 'Y'), ('G2F2', 'N'), ('G2F3', 'Y')");
+            Assert.Equal(new[] { "G2F1", "G2F3" }, Rows(_manager.GetReverseMergeFields(), "lm_name"));
+
+            _db.Execute("INSERT OR IGNORE INTO Client (cm_client_no) VALUES ('G2GA'), ('G2GB')");
+            _db.Execute("INSERT OR IGNORE INTO Parameters (Par_Type, Par_Code, Par_Descript) VALUES ('MK', 'G2GNEWS', 'Newsletter')");
+            _db.Execute("INSERT INTO EntityAttributes (cl_client_no, cl_type, cl_attr) VALUES ('G2GA', 'MK', 'G2GNEWS'), ('G2GB', 'MK', 'G2GNEWS'), ('G2GB', 'MK', 'G2GXMAS')");
+            Assert.Equal(new[] { "G2GNEWS Newsletter 2", "G2GXMAS  1" },
+                Rows(_manager.GetAttributes().Attributes, "cl_attr", "par_descript", "entities").Where(r => r.StartsWith("G2G")));
+
+            _db.Execute("INSERT OR IGNORE INTO Resources (re_res_no, re_location) VALUES ('G2U1', 'G2L1'), ('G2U2', 'G2L1'), ('G2U3', 'G2L2')");
+            Assert.Equal(new[] { "G2L1 2 Y", "G2L2 1 N" }, Rows(_manager.ChangeLocations("G2U1").ChangeLocations, "location", "resources", "current"));
+            Assert.Equal(new[] { "G2L1 2 N", "G2L2 1 N" }, Rows(_manager.ChangeLocations("G2NONE").ChangeLocations, "location", "resources", "current"));
         }
     }
 }
