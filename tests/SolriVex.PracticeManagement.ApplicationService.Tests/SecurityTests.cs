@@ -150,5 +150,21 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Assert.False(_manager.CheckPassword("wrong", "A"));
             Assert.True(_manager.CheckPassword(ProtectLibrary.HashPasswordForStoringInConfigFile("ADMIN" + _manager.Password), "A"));
         }
+    
+
+        [Fact]
+        public void ProgramsAreFoundByTitlesLikeTheNameMostSimilarFirst()
+        {
+            _db.Execute("INSERT OR IGNORE INTO Resources (re_res_no, re_system_access) VALUES ('G2ADM', 'P|A'), ('G2USR', 'P')");
+            _db.Execute("INSERT OR IGNORE INTO Programs (prg_code, prg_title) VALUES ('G2P1', 'G2 Trust Ledger'), ('G2P2', 'G2 Trust Listing'), "
+                + "('G2P3', 'G2 Bank Reconciliation'), ('G2P4', 'G2 Ledger')");
+            AddSecurity("G2USR", "P", "G2P2");
+            Func<string, string, float, object[]> find = (user, name, threshold) => _manager.FindProgramEx(user, name, threshold).Tables[0].Rows
+                .Cast<DataRow>().Select(r => r["prg_code"]).Where(c => c.ToString().StartsWith("G2")).ToArray();
+
+            Assert.Equal(new object[] { "G2P1", "G2P2", "G2P4" }, find("G2ADM", "g2 trust ledgr", 0.7f));
+            Assert.Equal(new object[] { "G2P4", "G2P1" }, find("G2ADM", "Ledger", 0.9f));
+            Assert.Equal(new object[] { "G2P2" }, find("G2USR", "G2 Trust Ledgr", 0.7f));
+        }
     }
 }
