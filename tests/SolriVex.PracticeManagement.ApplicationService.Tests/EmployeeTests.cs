@@ -247,5 +247,71 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             var checkedEmployees = _manager.GetEmployeesForStpHealthCheck().Employee.Select(e => e.em_emp_no).Where(n => n.StartsWith("I35T"));
             Assert.Equal(new[] { "I35T1", "I35T2" }, checkedEmployees);
         }
+
+        [Fact]
+        public void Periodic_payments_are_added_changed_from_their_action_date_and_deleted()
+        {
+            foreach (var amount in new[] { 100m, 250m })
+            {
+                var added = _manager.GetNewPerPayRecord();
+                added.Per_Pay[0].cpp_person = "G3P1";
+                added.Per_Pay[0].cpp_amount = amount;
+                _manager.UpdatePerPay(added);
+            }
+            var found = _manager.SearchPerPayByPerson("G3P1").VPer_Pay1;
+            Assert.Equal(new[] { 100m, 250m }, found.Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["cpp_amount"])));
+            int id = Convert.ToInt32(found.Rows[1]["cpp_ID"]);
+            var read = _manager.GetPerPayRecord(id);
+            read.Per_Pay[0].cpp_amount = 300m;
+            read.Per_Pay[0].cpp_date_lc = new DateTime(2026, 1, 31);
+            _manager.UpdatePerPay(read);
+            Assert.Throws<ServiceException>(() => _manager.UpdatePerPay(read));
+            var changed = _manager.GetPerPayRecord(id).Per_Pay[0];
+            Assert.Equal((300m, new DateTime(2026, 1, 31)), (changed.cpp_amount, changed.cpp_date_lc));
+
+            var delete = new DeleteDataSet();
+            delete.Delete.AddDeleteRow(id, read.Per_Pay[0].cpp_act_date, "G3");
+            Assert.Throws<ServiceException>(() => _manager.DeletePerPay(delete));
+            delete.Delete[0].act_date = changed.cpp_act_date;
+            _manager.DeletePerPay(delete);
+            Assert.Single(_manager.SearchPerPayByPerson("G3P1").VPer_Pay1.Rows);
+            Assert.Throws<ServiceException>(() => _manager.GetPerPayRecord(id));
+        }
+
+        private void Pay(string employee, int payNo, decimal gross, string etp, string year = "(SELECT Par_Date FROM Parameters WHERE Par_Type = 'PP' AND Par_Code = 'YB')") =>
+            _db.Execute("INSERT INTO Earn_Hist (ehp_bank, ehp_pay_no, ehp_emp_no, ehp_gross, ehp_tax, ehp_ded, ehp_nett, ehp_etp, ehp_ybd) "
+                + $"VALUES ('G3', @no, @emp, @gross, 10, 0, @gross - 10, @etp, {year})", ("@no", payNo), ("@emp", employee), ("@gross", gross), ("@etp", etp));
+
+        [Fact]
+        public void Earnings_summary_gives_each_payroll_year_with_its_fringe_benefits()
+        {
+            Employee("G3E1", "Gale");
+            Pay("G3E1", 43001, 1000m, "N");
+            Pay("G3E1", 43002, 500m, "N");
+            Pay("G3E1", 43003, 700m, "N", "(SELECT strftime('%Y-%m-%d %H:%M:%S.000', Par_Date, '-1 year') FROM Parameters WHERE Par_Type = 'PP' AND Par_Code = 'YB')");
+            _manager.UpdateEmployeeFBT("G3E1", 120m, 80m);
+            Assert.Equal((120m, 80m), (_manager.GetEmployeeFBT("G3E1", "C"), _manager.GetEmployeeFBT("G3E1", "P")));
+
+            var years = _manager.SearchEarnSumByEmployee("G3E1", 0).EarningsSummary.Rows.Cast<DataRow>()
+                .Select(r => $"{r["ees_year"]} {r["ees_pays"]} {Convert.ToDecimal(r["ees_gross"]):F2} {Convert.ToDecimal(r["ees_fbt"]):F2}");
+            Assert.Equal(new[] { "C 2 1500.00 120.00", "P 1 700.00 80.00" }, years);
+            Assert.Single(_manager.SearchEarnSumByEmployee("G3E1", 1).EarningsSummary.Rows);
+            Assert.Throws<ServiceException>(() => _manager.GetEmployeeFBT("G3NONE", "C"));
+        }
+
+        [Fact]
+        public void A_non_employee_payee_may_have_termination_payments_only()
+        {
+            Employee("G3N1", "Nash");
+            Employee("G3N2", "Noble");
+            Pay("G3N1", 43011, 900m, "Y");
+            Pay("G3N2", 43012, 900m, "Y");
+            Pay("G3N2", 43013, 400m, "N");
+            Assert.False(_manager.NonEmployeeValidations("G3N1", out var message));
+            Assert.True(_manager.NonEmployeeValidations("G3N2", out message));
+            Assert.Equal("Employee G3N2 has pays this payroll year other than termination payments.", message);
+            Assert.True(_manager.NonEmployeeValidations("G3NONE", out message));
+            Assert.Equal("Employee G3NONE was not found.", message);
+        }
     }
 }

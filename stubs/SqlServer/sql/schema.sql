@@ -3593,3 +3593,41 @@ CREATE TABLE IF NOT EXISTS Folios_Outlook_Sync (
   fos_ins_user varchar,
   fos_ins_date datetime
 );
+
+-- Employees' periodic payments, earnings summary and STP phase 2 review (round 2, g3): Per_Pay holds the periodic
+-- payments to a person (PerPayDataSet.Per_Pay); EarningsSummary an employee's reportable fringe benefits of the
+-- current ('C') and prior ('P') payroll year (usp_pp_fbt); STPPhase2ReviewedParams the payment and deduction codes
+-- (Parameters) marked as reviewed for single touch payroll phase 2, by whom and when.
+CREATE TABLE IF NOT EXISTS Per_Pay (
+  cpp_ID integer PRIMARY KEY AUTOINCREMENT,
+  cpp_act_date datetime,
+  cpp_act_user varchar,
+  cpp_amount decimal(15,2),
+  cpp_bank_no varchar,
+  cpp_date_fi datetime,
+  cpp_date_lc datetime,
+  cpp_date_re datetime,
+  cpp_date_st datetime,
+  cpp_details varchar,
+  cpp_freq int,
+  cpp_freq_ind varchar,
+  cpp_gl_account varchar,
+  cpp_gst_flag varchar,
+  cpp_gst_override decimal(15,2),
+  cpp_pay_type varchar,
+  cpp_person varchar,
+  cpp_remarks_1 varchar
+);
+CREATE TABLE IF NOT EXISTS EarningsSummary (
+  ees_emp_no varchar NOT NULL,
+  ees_year varchar NOT NULL,
+  ees_fbt money,
+  PRIMARY KEY (ees_emp_no, ees_year)
+);
+CREATE TABLE IF NOT EXISTS STPPhase2ReviewedParams (
+  par_type varchar NOT NULL,
+  par_code varchar NOT NULL,
+  reviewed_by varchar,
+  reviewed_date datetime,
+  PRIMARY KEY (par_type, par_code)
+);
