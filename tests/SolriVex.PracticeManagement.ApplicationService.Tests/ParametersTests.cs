@@ -13,6 +13,18 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
     public class ParametersTests
     {
         private readonly ParametersManager _manager = new ParametersManager();
+        private readonly SqlServerFixture _db;
+
+        public ParametersTests(SqlServerFixture db) => _db = db;
+
+        private void Parameter(string type, string code, int num2 = 0)
+        {
+            var ds = _manager.GetNewParameterRecord();
+            ds.Parameters[0].Par_Type = type;
+            ds.Parameters[0].Par_Code = code;
+            ds.Parameters[0].Par_Num2 = num2;
+            _manager.UpdateParameters(ds);
+        }
 
         [Fact]
         public void ProcessingOptionsAreReadBackAsSaved()
@@ -121,6 +133,43 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Assert.Throws<ServiceException>(() => _manager.UpdateParameters(record));
             Assert.Equal(new[] { "A", "B" }, _manager.DumpParCodes("I3", "A", "C").Parameters.Select(p => p.Par_Code));
             Assert.Throws<ServiceException>(() => _manager.GetParameterRecord(-33));
+        }
+
+        [Fact]
+        public void Parameters_are_found_by_their_request_type()
+        {
+            Parameter("G3R", "A", 1);
+            Parameter("G3R", "B", 2);
+            Parameter("G3R", "C", 1);
+            Assert.Equal(new[] { "A", "C" }, _manager.SearchByParTypeAndRequestType("G3R", 1).Parameters.Select(p => p.Par_Code));
+        }
+
+        [Fact]
+        public void Stp_phase_2_health_check_lists_payment_and_deduction_codes_with_their_review()
+        {
+            Parameter("PA", "G3A");
+            Parameter("PA", "G3B");
+            Parameter("PD", "G3D");
+            _manager.UpdateSTPPhase2ReviewedParams("PA", "G3A", "Add", "G3U");
+            _manager.UpdateSTPPhase2ReviewedParams("PD", "G3D", "Add", "G3U");
+            _manager.UpdateSTPPhase2ReviewedParams("PD", "G3D", "Delete", "G3U");
+            string Listed(System.Data.DataSet ds) => string.Join(",", ds.Tables[0].Rows.Cast<System.Data.DataRow>()
+                .Where(r => ((string)r["Par_Code"]).StartsWith("G3")).Select(r => $"{r["Par_Code"]} {r["stp2_reviewed"]}"));
+            Assert.Equal("G3A Y,G3B N", Listed(_manager.GetListForSTP2HeathCheckPayments()));
+            Assert.Equal("G3D N", Listed(_manager.GetListForSTP2HeathCheckDeductions()));
+            Assert.Throws<ServiceException>(() => _manager.UpdateSTPPhase2ReviewedParams("PA", "G3NONE", "Add", "G3U"));
+        }
+
+        [Fact]
+        public void Docx_retry_items_are_counted_by_server_and_orphans_cleared()
+        {
+            _db.Execute("INSERT INTO Folios_Storage (fs_id, fs_server, fs_storage) VALUES (43001, 'G3S', 'docx'), (43002, 'G3S', 'docx'), (43003, 'G3T', 'docx')");
+            foreach (var id in new[] { "43001", "43002", "43003", "43009" }) Parameter("DX", id);
+            Assert.Equal(2, _manager.CountDocxRetryItems(43000, 43999, "G3S"));
+            Assert.Equal(1, _manager.CountDocxRetryItems(43002, 43999, "G3S"));
+            _manager.ClearOrphanDocxIntegrityItems();
+            Assert.Empty(_manager.SearchByParTypeAndCode("DX", "43009").Parameters);
+            Assert.Single(_manager.SearchByParTypeAndCode("DX", "43001").Parameters);
         }
     }
 }
