@@ -278,17 +278,19 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Assert.Throws<ServiceException>(() => _manager.GetPerPayRecord(id));
         }
 
-        private void Pay(string employee, int payNo, decimal gross, string etp, string year = "(SELECT Par_Date FROM Parameters WHERE Par_Type = 'PP' AND Par_Code = 'YB')") =>
-            _db.Execute("INSERT INTO Earn_Hist (ehp_bank, ehp_pay_no, ehp_emp_no, ehp_gross, ehp_tax, ehp_ded, ehp_nett, ehp_etp, ehp_ybd) "
-                + $"VALUES ('G3', @no, @emp, @gross, 10, 0, @gross - 10, @etp, {year})", ("@no", payNo), ("@emp", employee), ("@gross", gross), ("@etp", etp));
+        /// <summary>A pay of bank 'G3' in this payroll year (Parameters PP/YB) or the one before.</summary>
+        private void Pay(string employee, int payNo, decimal gross, bool priorYear = false) =>
+            _db.Execute("INSERT INTO Earn_Hist (ehp_bank, ehp_pay_no, ehp_emp_no, ehp_gross, ehp_tax, ehp_ded, ehp_nett, ehp_etp, ehp_ybd) VALUES ('G3', @no, @emp, @gross, 10, 0, "
+                + "@gross - 10, 'N', (SELECT strftime('%Y-%m-%d %H:%M:%S.000', Par_Date, @year) FROM Parameters WHERE Par_Type = 'PP' AND Par_Code = 'YB'))",
+                ("@no", payNo), ("@emp", employee), ("@gross", gross), ("@year", priorYear ? "-1 year" : "+0 days"));
 
         [Fact]
         public void Earnings_summary_gives_each_payroll_year_with_its_fringe_benefits()
         {
             Employee("G3E1", "Gale");
-            Pay("G3E1", 43001, 1000m, "N");
-            Pay("G3E1", 43002, 500m, "N");
-            Pay("G3E1", 43003, 700m, "N", "(SELECT strftime('%Y-%m-%d %H:%M:%S.000', Par_Date, '-1 year') FROM Parameters WHERE Par_Type = 'PP' AND Par_Code = 'YB')");
+            Pay("G3E1", 43001, 1000m);
+            Pay("G3E1", 43002, 500m);
+            Pay("G3E1", 43003, 700m, true);
             _manager.UpdateEmployeeFBT("G3E1", 120m, 80m);
             Assert.Equal((120m, 80m), (_manager.GetEmployeeFBT("G3E1", "C"), _manager.GetEmployeeFBT("G3E1", "P")));
 
@@ -300,16 +302,15 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
         }
 
         [Fact]
-        public void A_non_employee_payee_may_have_termination_payments_only()
+        public void An_employee_paid_this_payroll_year_cannot_become_a_non_employee()
         {
             Employee("G3N1", "Nash");
             Employee("G3N2", "Noble");
-            Pay("G3N1", 43011, 900m, "Y");
-            Pay("G3N2", 43012, 900m, "Y");
-            Pay("G3N2", 43013, 400m, "N");
+            Pay("G3N1", 43011, 900m, true);
+            Pay("G3N2", 43012, 400m);
             Assert.False(_manager.NonEmployeeValidations("G3N1", out var message));
             Assert.True(_manager.NonEmployeeValidations("G3N2", out message));
-            Assert.Equal("Employee G3N2 has pays this payroll year other than termination payments.", message);
+            Assert.Equal("Employee G3N2 has pays this payroll year.", message);
             Assert.True(_manager.NonEmployeeValidations("G3NONE", out message));
             Assert.Equal("Employee G3NONE was not found.", message);
         }

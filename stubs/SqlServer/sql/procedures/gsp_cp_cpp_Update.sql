@@ -19,7 +19,7 @@
 -- @p_cpp_pay_type varchar
 -- @p_cpp_person varchar
 -- @p_cpp_remarks_1 varchar
-SELECT strftime('%Y-%m-%d %H:%M:%S.000', 'now', 'localtime') AS "@now";
+SELECT strftime('%Y-%m-%d %H:%M:', 'now', 'localtime') || substr(strftime('%f', 'now', 'localtime'), 1, 5) || '0' AS "@now";
 SELECT 'The periodic payment was changed or deleted by another user.' AS "@error"
 WHERE @p_action = 'Modify' AND NOT EXISTS (SELECT 1 FROM Per_Pay WHERE cpp_ID = @p_cpp_id AND cpp_act_date = @p_cpp_act_date);
 INSERT INTO Per_Pay (cpp_act_date, cpp_act_user, cpp_amount, cpp_bank_no, cpp_date_fi, cpp_date_lc, cpp_date_re, cpp_date_st, cpp_details,
