@@ -73,8 +73,7 @@ namespace SolriVex.DMS.Controllers
                 file = Join(sender + "Fno_" + folioNo, file, folio.FileChunkNo, folio.FileChunkLast);
                 if (file != null)
                 {
-                    _repository.AddAttachment(folioNo, file, folio.AttachmentFileExtension, folio.AttachmentFileName ?? folio.OverrideFileName,
-                        folio.AttachmentClientWebAccessVisible, folio.AttachmentCheckSum, folio.AttachmentMailSentOn, null, UserId);
+                    _repository.AddAttachment(folioNo, folio, file, UserId);
                 }
             }
             else if (folioNo > 0)

@@ -35,11 +35,17 @@ namespace SolriVex.DMS.Models
 
             if (folio.HasAttachment)
             {
-                AddAttachment(folioNo, tempFilePath, folio.AttachmentFileExtension, folio.AttachmentFileName ?? folio.OverrideFileName,
-                    folio.AttachmentClientWebAccessVisible, folio.AttachmentCheckSum, folio.AttachmentMailSentOn, null, user);
+                AddAttachment(folioNo, folio, tempFilePath, user);
             }
 
             return folioNo;
+        }
+
+        /// <summary>Gives the new folio the file uploaded with its model, named as the model names it.</summary>
+        public void AddAttachment(int folioNo, Folio folio, string file, string user)
+        {
+            AddAttachment(folioNo, file, folio.AttachmentFileExtension, folio.AttachmentFileName ?? folio.OverrideFileName,
+                folio.AttachmentClientWebAccessVisible, folio.AttachmentCheckSum, folio.AttachmentMailSentOn, null, user);
         }
 
         /// <summary>Saves the model over the folio's record, as read at the model's change date.</summary>
