@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -47,6 +48,16 @@ namespace SolriVex.Admin.Core.Tests
             Assert.Equal("Admin", admin.Name);
             Assert.Equal(typeof(IisManager).Assembly.GetName().Version.ToString(3), admin.SolriVexAppVersion);
             Assert.True(admin.RequireSsl);
+        }
+
+        [Fact]
+        public void RenrorioInstallsItsPackageWithThePlugInAndUpgradesByTheToolsVersion()
+        {
+            Assert.Equal("Added 'Default Web Site\\Admin'", Renrorio("-add Admin"));
+            Assert.True(File.Exists(Path.Combine(_root, "inetpub", "wwwroot", "Admin", "bin", "SolriVex.Admin.Extensibility.dll")));
+
+            // 014 reads the app's version from the first SolriVex DLL its bin lists, the engine's or the plug-in's.
+            Assert.Equal("Application 'Default Web Site\\Admin' was not upgraded as it is already on current version '10.7.5263'", Renrorio("-upgrade Admin"));
         }
 
         [Fact]
@@ -151,6 +162,20 @@ public class Plugin : System.MarshalByRefObject, SolriVex.Admin.Common.IAdminExt
             File.WriteAllText(Path.Combine(dir, version + ".txt"), version);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SolriVex.Admin.Extensibility.dll"), Path.Combine(bin, "SolriVex.Admin.Extensibility.dll"));
             return bin;
+        }
+
+        /// <summary>Runs 032's renrorio.exe in its build folder, beside SyvoNoService.zip, as the README starts it.</summary>
+        private static string Renrorio(string args)
+        {
+            var bin = Path.GetDirectoryName(new Uri(typeof(AdminCoreTests).Assembly.CodeBase).LocalPath);
+            var start = new ProcessStartInfo("mono", "renrorio.exe " + args + " -nopause")
+            {
+                WorkingDirectory = Path.GetFullPath(Path.Combine(bin, "../../../..", "032_SolriVexAdminSetupCmd", "bin", "Debug")),
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            using (var p = Process.Start(start))
+                return p.StandardOutput.ReadToEnd().Trim();
         }
 
         private static string Config(string package, string settings = "")
