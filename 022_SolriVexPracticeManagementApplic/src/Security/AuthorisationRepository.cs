@@ -62,6 +62,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Security
             new AuthorizedWebOperation(WebService.Integration, "api/V4/matters.*", @".*", new[] { default(UserRoles) }),
             new AuthorizedWebOperation(WebService.Integration, "api/folios/{folioNo}/attachment", @"GET", new[] { default(UserRoles) }),
             new AuthorizedWebOperation(WebService.Integration, @"api/log(in|out)", @".*", new[] { default(UserRoles) }),
+            // A signed URL is taken from whoever holds it, signed in or not.
+            new AuthorizedWebOperation(WebService.Integration, "api/signedurl/.*", @".*", new[] { UserRoles.Client, UserRoles.Staff }),
 
             new AuthorizedWebOperation(WebService.DMS, @".*", @".*", new[] { UserRoles.Staff, UserRoles.Service }),
             // Clients file a new folio and download an attachment (Web API's route templates hold no inline constraints).

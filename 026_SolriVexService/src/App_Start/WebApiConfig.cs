@@ -23,6 +23,8 @@ namespace SolriVex.Service
             config.Services.Replace(typeof(IAssembliesResolver), new ServiceAssemblies());
             config.MapHttpAttributeRoutes();
             config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
+            // A folio posted to a signed upload URL comes as the DMS service's uploads do (metadata and file, FileUpload<T>).
+            config.Formatters.Insert(0, new SolriVex.DMS.FileUpload.FileUploadMediaTypeFormatter());
 
             // Every action needs a signed-in user unless it allows anonymous callers.
             config.Filters.Add(new AuthorizeAttribute());

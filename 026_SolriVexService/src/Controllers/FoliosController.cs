@@ -68,14 +68,21 @@ namespace SolriVex.Service.Controllers
         [HttpGet]
         public HttpResponseMessage GetFolioAttachment(int folioNo)
         {
-            var attachment = _folioRepo.Get(folioNo, User.Identity.Name, Constants.UrlAuthorizeTime) == null ? null : _folioRepo.GetAttachment(folioNo);
+            return AttachmentResponse(Request, _folioRepo.Get(folioNo, User.Identity.Name, Constants.UrlAuthorizeTime) == null ? null : _folioRepo.GetAttachment(folioNo), folioNo);
+        }
+
+        /// <summary>
+        /// The folio's stored file (404 without one, 500 when it was not stored under this database's docs folder).
+        /// </summary>
+        internal static HttpResponseMessage AttachmentResponse(HttpRequestMessage request, PracticeManagement.DataSets.DmsDataSet.FolioDocumentRow attachment, int folioNo)
+        {
             if (attachment == null)
             {
-                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} attachment not found", folioNo)));
+                throw new HttpResponseException(request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} attachment not found", folioNo)));
             }
             if (!PathHelper.IsFolioPathForThisDatabase(attachment.fs_locator, attachment.Isfs_statusNull() ? "" : attachment.fs_status))
             {
-                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, PathHelper.FormatInvalidDatabaseErrorMessage(folioNo)));
+                throw new HttpResponseException(request.CreateErrorResponse(HttpStatusCode.InternalServerError, PathHelper.FormatInvalidDatabaseErrorMessage(folioNo)));
             }
             return FileTransferHelper.CreateFileTransferResponse(attachment.fs_locator, folioNo, 0, attachment.fs_file_name);
         }

@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Web;
 using SolriVex.Common.Enums;
 using SolriVex.Models.Folio;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
+using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.PracticeManagement.DataSets;
+using SolriVex.Service.Controllers;
 using SolriVex.Web.Helpers;
 
 namespace SolriVex.Service.Models.Repositories
@@ -32,11 +35,27 @@ namespace SolriVex.Service.Models.Repositories
         }
 
         /// <summary>
-        /// The request URL, signed for the folio and the user for the service's authorisation time.
+        /// The address of SignedURLController's folio attachment at the host the request came to, signed for the folio
+        /// and the user for the service's authorisation time.
         /// </summary>
         public string GetFolioSignedURL(string requestUri, int folioNo, string user)
         {
-            return Sign(new Uri(requestUri), folioNo, user, Constants.UrlAuthorizeTime).AbsoluteUri;
+            return Sign(Route(new Uri(requestUri), SignedURLController.AttachmentRoute), folioNo, user, Constants.UrlAuthorizeTime).AbsoluteUri;
+        }
+
+        /// <summary>
+        /// The folio that the signed URL was handed out for (0: an upload URL), while its record holds; else null.
+        /// </summary>
+        public int? GetSignedURLFolio(Uri signedUrl)
+        {
+            try
+            {
+                return new FoliosManager().GetSignedURLFolio(signedUrl.AbsoluteUri);
+            }
+            catch (ServiceException)
+            {
+                return null;
+            }
         }
 
         /// <summary>
@@ -53,17 +72,20 @@ namespace SolriVex.Service.Models.Repositories
 
         /// <summary>
         /// The address at which the user may upload folios into the container until the authorisation
-        /// time passes: the folio upload route of the DMS service that keeps the container's files,
-        /// naming the container, signed as a folio's signed URL is (for no folio yet, number 0).
+        /// time passes: SignedURLController's upload at the host the request came to, naming the container
+        /// and the user, signed as a folio's signed URL is (for no folio yet, number 0).
         /// </summary>
         public Uri GetUploadUrl(FolioContainerType containerType, int containerId, string user, TimeSpan authorizeTime)
         {
-            string fileInd = containerType.GetCode();
-            var dms = new FoliosStorageManager().DmsGetClientByFileAssociation(fileInd, containerId)
-                ?? throw new InvalidOperationException($"No DMS service keeps the files of {containerType} {containerId}");
-            var upload = new Uri(new Uri(dms.ServiceUrl), "api/folios")
-                .AddQueryParam("fileInd", fileInd).AddQueryParam("fileNo", containerId.ToString());
+            var upload = Route(HttpContext.Current.Request.Url, SignedURLController.UploadRoute)
+                .AddQueryParam("fileInd", containerType.GetCode()).AddQueryParam("fileNo", containerId.ToString()).AddQueryParam("user", user);
             return Sign(upload, 0, user, authorizeTime);
+        }
+
+        /// <summary>The service's route at the scheme, host and port of the request.</summary>
+        private static Uri Route(Uri request, string route)
+        {
+            return new Uri(request, VirtualPathUtility.ToAbsolute("~/" + route));
         }
 
         /// <summary>
