@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -70,9 +69,6 @@ public sealed class HostedServiceFixture : IDisposable
             + " VALUES ('I23LAW', 'Lee Lawyer', 'P', 'Partner', '0711', 'lee@example.com', @d, 0, 0, 250, '', @d, '', 0, '', '', 'BNE', 0, 0, '', '', '', '', 0, 'Lee', 'L', 1, '', '', '')",
             ("@d", new DateTime(2026, 1, 1)));
         Parameter("WT", "I23W", "Conveyancing", "");
-        // The DMS service that keeps the files (DS) and the default one (DM).
-        Parameter("DS", "I23DMS", "DMS", "http://dms.example/");
-        Parameter("DM", "DEFAULT", "I23DMS", "");
 
         int fastCgiPort = FreePort(), port = FreePort();
         string conf = Path.Combine(_work, "nginx.conf");
@@ -113,16 +109,6 @@ http {{ access_log off; client_body_temp_path {_work}; fastcgi_temp_path {_work}
         Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_parent, par_details7, Par_Acct1, Par_Num1, Par_Num2, Par_Num3, Par_Flag,"
             + " par_details_1, par_details_2, par_details_3, par_details_4, par_visible, par_tree_parent) VALUES (@t, @c, @d, @p, @s, '', 0, 0, 0, 'Y', '', '', '', '', 'Y', '')",
             ("@t", type), ("@c", code), ("@d", description), ("@p", parent), ("@s", details7));
-    }
-
-    public object Scalar(string sql)
-    {
-        using (var conn = new SqlConnection(Db.ConnectionString))
-        using (var cmd = new SqlCommand(sql, conn))
-        {
-            conn.Open();
-            return cmd.ExecuteScalar();
-        }
     }
 
     /// <summary>Sends a request as the user (null: no ticket), with a JSON body when one is given.</summary>

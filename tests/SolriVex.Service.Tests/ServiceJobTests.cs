@@ -128,17 +128,13 @@ public class ServiceJobTests : IClassFixture<HostedServiceFixture>
     }
 
     [Fact]
-    public void FoliosAreReadSearchedSignedAndTheirAttachmentDownloaded()
+    public void FoliosAreReadSearchedAndTheirAttachmentDownloaded()
     {
         Folios();
 
         Assert.Equal("LTR", (string)_host.Get(Svc, "api/folios/231011")["DocumentTemplate"]);
         Assert.Equal(new[] { 231013, 231012, 231011 }, _host.Get(Svc, "api/folios?fileInd=M&fileNo=23101").Select(f => (int)f["FolioNo"]));
         _host.Read(_host.Send(Svc, HttpMethod.Get, "api/folios/239999"), HttpStatusCode.NotFound);
-
-        string signed = (string)_host.Get(Svc, "api/folios/231011/signedurl");
-        Assert.Contains("/api/folios/231011/signedurl?signature=", signed);
-        Assert.Equal(231011, _host.Scalar($"EXEC usp_sys_mfs_GetSignedURLFolio @p_signedURL = '{signed}'"));
 
         var download = _host.Send(Svc, HttpMethod.Get, "api/folios/231011/attachment");
         Assert.Equal("Letter to the client", _host.Read(download, HttpStatusCode.OK));
@@ -147,7 +143,7 @@ public class ServiceJobTests : IClassFixture<HostedServiceFixture>
     }
 
     [Fact]
-    public void ClientWebUserReadsItsMattersFoliosTasksAndContactAndGetsASignedUploadUrl()
+    public void ClientWebUserReadsItsMattersFoliosTasksAndContact()
     {
         Matters(23201, 23202);
         _host.Db.Execute("INSERT INTO Resource_CWA_Matters (cwam_res_no, cwam_matter) VALUES ('I23CLI', 23201), ('I23CLI', 23202)");
@@ -172,10 +168,40 @@ public class ServiceJobTests : IClassFixture<HostedServiceFixture>
         Assert.Equal(new[] { "Lee Lawyer", "lee@example.com", "True" }, new[] { (string)contact["Lawyer"]["Name"], (string)contact["Lawyer"]["Email"], (string)contact["IsFileUploadEnabled"] });
         Assert.False((bool)_host.Get(Cli, "api/V4/matters/23202/Contact")["IsFileUploadEnabled"]);
         Assert.Equal(JTokenType.Null, _host.Get(Cli, "api/V4/matters/23999/Contact")["Lawyer"].Type);
+    }
 
-        string upload = (string)_host.Get(Cli, "api/V4/matters/23201/foliouploadurl");
-        Assert.StartsWith("http://dms.example/api/folios?fileInd=M&fileNo=23201&signature=", upload);
-        Assert.Equal(0, _host.Scalar($"EXEC usp_sys_mfs_GetSignedURLFolio @p_signedURL = '{upload}'"));
+    [Fact]
+    public void FoliosSignedUrlGivesItsAttachmentWithoutALoginUntilItsHoursHavePassed()
+    {
+        _host.Db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_file_ind, mfo_matter, mfo_author, mfo_date_crt, mfo_act_date) VALUES (235011, 'M', 23501, 'I23LAW', @d, @d)",
+            ("@d", new DateTime(2026, 2, 1)));
+        File.WriteAllText(Path.Combine(_host.Docs, "235011.txt"), "Signed letter");
+        _host.Db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_file_name, fs_locator, fs_status) VALUES (235011, '235011.txt', @p, 'Z')", ("@p", Path.Combine(_host.Docs, "235011.txt")));
+
+        string signed = (string)_host.Get(Svc, "api/folios/235011/signedurl");
+        Assert.Equal("Signed letter", _host.Read(_host.Send(null, HttpMethod.Get, signed), HttpStatusCode.OK));
+        Assert.Equal(HttpStatusCode.OK, _host.Send(Cli, HttpMethod.Get, signed).StatusCode);
+        _host.Db.Execute("UPDATE Matter_Folios_Signed SET mfs_act_date = @d WHERE mfs_folio_no = 235011", ("@d", DateTime.Now.AddHours(-2)));
+        _host.Read(_host.Send(null, HttpMethod.Get, signed), HttpStatusCode.NotFound);
+    }
+
+    [Fact]
+    public void UploadUrlFilesAPostedFileAsAFolioOfItsMatterUnderItsUser()
+    {
+        _host.Db.Execute("INSERT INTO Resource_CWA_Matters (cwam_res_no, cwam_matter) VALUES ('I23CLI', 23601)");
+        string upload = (string)_host.Get(Cli, "api/V4/matters/23601/foliouploadurl");
+        Func<string, HttpResponseMessage> post = url => _host.Client.PostAsync(url, new MultipartFormDataContent
+        {
+            { new StringContent("{ \"AttachmentFileExtension\": \"txt\" }", System.Text.Encoding.UTF8, "application/json"), "folio" },
+            { new StringContent("Signed contract"), "file", "contract.txt" }
+        }).Result;
+
+        var created = post(upload);
+        _host.Read(created, HttpStatusCode.Created);
+        var folio = _host.Get(Svc, created.Headers.Location.AbsolutePath);
+        Assert.Equal(new[] { "23601", "I23CLI" }, new[] { (string)folio["FileNo"], (string)folio["ChangeUser"] });
+        Assert.Equal("Signed contract", _host.Read(_host.Send(Svc, HttpMethod.Get, created.Headers.Location.AbsolutePath + "/attachment"), HttpStatusCode.OK));
+        _host.Read(post(upload.Replace("signature=", "signature=x")), HttpStatusCode.Forbidden);
     }
 
     [Fact]
