@@ -1,6 +1,6 @@
 // Example for 021 (README): Outlook's part, played over the Outlook stand-in. The VSTO runtime starts the add-in,
-// windows open on mails, an appointment and a task, ribbon buttons are clicked, a mail is sent, a task is saved and
-// the add-in is shut down. No SolriVex client is installed here, so nothing reaches one.
+// windows open on mails, an appointment and a task, ribbon buttons are clicked, a mail is sent and one received, a
+// task is saved and the add-in is shut down. No SolriVex client is installed here, so nothing reaches one.
 using System.IO;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Tools.Outlook;
@@ -59,12 +59,18 @@ compose.Activate();
 Console.WriteLine("compose: " + ribbon.LabelControl_GetLabel(new Control("labelDisabledMessage", compose))
     + "; file group shown " + ribbon.Group_GetVisible(new Control("groupFile", compose)));
 
-// Sending it files it in Sent Items; it then opens in a read window.
+// Sending it files it in Sent Items. A mail arrives in the Inbox (Outlook's part delivers it: the stand-in has no mail
+// server) and opens in a read window.
 mail.Send();
 compose.Close(OlInspectorClose.olDiscard);
 var sentItems = outlook.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderSentMail).Items;
-Console.WriteLine("sent: " + mail.Sent + ", in Sent Items " + sentItems.Count);
-var read = outlook.Inspectors.Add(mail);
+var received = (MailItem)outlook.CreateItem(OlItemType.olMailItem);
+received.Subject = "Your offer";
+received.SenderName = "Jones Legal";
+received.Deliver();
+Console.WriteLine("sent: " + mail.Sent + ", in Sent Items " + sentItems.Count + "; received in the Inbox "
+    + outlook.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderInbox).Items.Count);
+var read = outlook.Inspectors.Add(received);
 read.Activate();
 Console.WriteLine("read: server " + ribbon.DropDown_GetItemLabel(new Control("serverComboBox", read), ribbon.DropDown_GetSelectedItemIndex(new Control("serverComboBox", read)))
     + ", " + ribbon.Button_GetLabel(new Control("connectToFileButton", read)) + " " + ribbon.EditBox_GetText(new Control("fileNoEditBox", read))
@@ -101,4 +107,5 @@ Console.WriteLine("task saved " + task.Saved + ", in Tasks " + outlook.GetNamesp
 
 // Outlook closes.
 addIn.OnShutdown();
+outlook.Quit();
 Console.WriteLine("shut down");

@@ -2,7 +2,8 @@
 // explorers (with their selection) and inspectors (with the item they show and their form regions), kept in memory
 // by the application. Opening one raises NewExplorer or NewInspector; Activate and Close raise the window's events
 // (the other window events are there to be connected to; the stand-in draws no windows, so nothing raises them).
-// Only the members the callers use.
+// As in Outlook, a mail's inspector edits the mail with Word: its editor is a document of the Word stand-in over the
+// mail's body. Only the members the callers use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,7 +32,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public delegate void FormRegionEvents_CloseEventHandler();
 
-    public class Explorers : IEnumerable
+    public class Explorers : MarshalByRefObject, IEnumerable
     {
         private readonly Application _application;
         private readonly List<Explorer> _explorers = new List<Explorer>();
@@ -75,7 +76,7 @@ namespace Microsoft.Office.Interop.Outlook
         event ExplorerEvents_10_BeforeItemPasteEventHandler BeforeItemPaste;
     }
 
-    public class Explorer : ExplorerEvents_10_Event
+    public class Explorer : MarshalByRefObject, ExplorerEvents_10_Event
     {
         private readonly Application _application;
         private readonly Explorers _owner;
@@ -133,7 +134,7 @@ namespace Microsoft.Office.Interop.Outlook
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
     }
 
-    public class Inspectors : IEnumerable
+    public class Inspectors : MarshalByRefObject, IEnumerable
     {
         private readonly Application _application;
         private readonly List<Inspector> _inspectors = new List<Inspector>();
@@ -171,10 +172,11 @@ namespace Microsoft.Office.Interop.Outlook
         event WindowCancelEventHandler BeforeSize;
     }
 
-    public class Inspector : InspectorEvents_10_Event
+    public class Inspector : MarshalByRefObject, InspectorEvents_10_Event
     {
         private readonly Inspectors _owner;
         private WindowEventHandler _activate, _close;
+        private Word.Document _editor;
 
         internal Inspector(Inspectors owner, object item)
         {
@@ -193,11 +195,11 @@ namespace Microsoft.Office.Interop.Outlook
         public event InspectorEvents_10_PageChangeEventHandler PageChange;
         public event WindowCancelEventHandler BeforeMaximize, BeforeMinimize, BeforeMove, BeforeSize;
 
-        /// <summary>The stand-in's inspectors edit with Outlook's own editor, not Word.</summary>
-        public bool IsWordMail() => false;
+        /// <summary>Whether Word edits the item: a mail's, as Outlook edits mail.</summary>
+        public bool IsWordMail() => CurrentItem is MailItem;
 
-        /// <summary>The Word document being edited: none, as IsWordMail says.</summary>
-        public object WordEditor => null;
+        /// <summary>The Word document being edited: the mail's body; none for other items.</summary>
+        public object WordEditor => CurrentItem is MailItem mail ? _editor ?? (_editor = new Word.Document(() => mail.Body, text => mail.Body = text)) : null;
 
         public void SetCurrentFormPage(string PageName)
         {
