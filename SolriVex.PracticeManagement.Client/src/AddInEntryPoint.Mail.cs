@@ -1,13 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Office.Interop.Outlook;
+using SolriVex.Common;
+using SolriVex.DocumentManagement.Client.Http;
+using SolriVex.PracticeManagement.ApplicationService.DMS;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
 using SolriVex.PracticeManagement.ApplicationService.Resources;
+using SolriVex.PracticeManagement.DataSets;
+using SolriVex.PracticeManagement.DataSets.ModelConverters;
 using SolriVex.PracticeManagement.OutlookAddIn.Common;
 using SolriVex.PracticeManagement.OutlookAddIn.Common.Exceptions;
 
@@ -63,7 +69,10 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Client
             FileMail(mail, fileInd, number, "I", mail.SenderName, false, false);
         }
 
-        /// <summary>The folio of the mail (its subject the text), and the filing recorded for the sync.</summary>
+        /// <summary>
+        /// The folio of the mail (its subject the text) with the mail as its document, and the filing recorded for the
+        /// sync.
+        /// </summary>
         private int FileMail(MailItem mail, string fileInd, int fileNo, string regType, string toFrom, bool important, bool discoverable)
         {
             string description = "", workflowTemplate = "";
@@ -71,6 +80,11 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Client
             if (!ValidateFile(fileInd, fileNo.ToString(), ref description, ref canConnect, ref workflowTemplate))
             {
                 throw new SolriVexAddInException("The mail '" + mail.Subject + "' was not filed: its file " + fileInd + fileNo + " was not found.");
+            }
+            var dms = DmsClientInstancesManager.GetClientForFileAssociation(fileInd, fileNo);
+            if (dms == null)
+            {
+                throw new SolriVexAddInException("The mail '" + mail.Subject + "' was not filed: no DMS service is set up for file " + fileInd + fileNo + ".");
             }
 
             var manager = new FoliosManager();
@@ -87,8 +101,34 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Client
             folio.mfo_date_sr = mail.ReceivedTime;
             folio.wt_text = mail.Subject ?? "";
             var folioNo = manager.UpdateFolios(folios, Username);
+            StoreMail(dms, mail, folio, folioNo);
             manager.UpdateFolioForOutlookSync("I", Username, GetMessageHash(mail), folioNo, mail.ReceivedTime);
             return folioNo;
+        }
+
+        /// <summary>
+        /// Gives the folio the mail as its document: saved as Outlook saves a mail (.msg, named by its subject) and
+        /// stored by the DMS service, its checksum the mail's hash, by which the sync finds the folio of a mail.
+        /// </summary>
+        private void StoreMail(DmsClient dms, MailItem mail, FoliosDataSet.FoliosRow folio, int folioNo)
+        {
+            var saved = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".msg");
+            mail.SaveAs(saved, OlSaveAsType.olMSG);
+            try
+            {
+                var model = FolioModelConverter.FromDataRow(folio);
+                model.Id = folioNo;
+                model.AttachmentFileExtension = "msg";
+                var name = new string((mail.Subject ?? "").Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray()).Trim();
+                model.OverrideFileName = name.Length == 0 ? "Mail" : name.Substring(0, Math.Min(name.Length, 64));
+                model.AttachmentCheckSum = GetMessageHash(mail);
+                model.AttachmentMailSentOn = mail.ReceivedTime;
+                TaskHelper.ExecuteSync(() => dms.UploadNewFolioWithAttachment(model, saved));
+            }
+            finally
+            {
+                File.Delete(saved);
+            }
         }
 
         /// <summary>What identifies a mail in every folder it is in: a hash of its subject, recipients and sending time.</summary>

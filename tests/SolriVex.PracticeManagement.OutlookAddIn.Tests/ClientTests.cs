@@ -22,20 +22,23 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
     /// <summary>
     /// The add-in's jobs through its client: the add-in started as the VSTO runtime starts it over the stand-in
     /// Outlook, its client loaded from this folder as ClientInstanceBroker loads it (in an application domain of its
-    /// own) over the SQL stand-in, the session begun with a login token the application service made.
+    /// own) over the SQL stand-in, the session begun with a login token the application service made; documents go
+    /// to the served DMS service (the server's default).
     /// </summary>
     [Collection("Outlook")]
-    public class ClientTests : IClassFixture<SqlServerFixture>, IDisposable
+    public class ClientTests : IClassFixture<DmsServiceFixture>, IDisposable
     {
         private const string Server = "PracticeManagement Production";
         private const string User = "I38U";
         private static readonly string Bin = Path.GetDirectoryName(new Uri(typeof(ClientTests).Assembly.CodeBase).LocalPath);
         private readonly SqlServerFixture _db;
+        private readonly DmsServiceFixture _dms;
         private readonly string _appData = Environment.GetEnvironmentVariable("APPDATA");
 
-        public ClientTests(SqlServerFixture db)
+        public ClientTests(DmsServiceFixture dms)
         {
-            _db = db;
+            _dms = dms;
+            _db = dms.Db;
             // The client's application domain reads ApplicationService.config beside its own SolriVex.Sql.dll.
             var config = Path.Combine(Path.GetDirectoryName(typeof(SolriVex.Sql.SqlManager).Assembly.Location), "ApplicationService.config");
             if (config != Path.Combine(Bin, "ApplicationService.config"))
@@ -62,6 +65,8 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             _db.Execute("INSERT OR IGNORE INTO Matter_Event_Tasks (met_ID, met_type, met_event, met_task, met_desc) VALUES (38001, 'L38', 'E1', 'T1', 'Draft defence'), (38002, 'L38', 'E2', 'T2', 'List documents')");
             _db.Execute("INSERT OR IGNORE INTO ChargeRates (mrc_id, mrc_scale, mrc_act_code, mrc_rate, mrc_scale_rate) VALUES (38001, 'S38', 'EML', 25, 10)");
             _db.Execute("INSERT OR IGNORE INTO NewClient (nce_enq_no, nce_first_names, nce_surname, nce_type) VALUES (38501, 'Ann', 'Brown', 'L38')");
+            _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, Par_parent) VALUES ('DS', @s, '', 'Y', @u), ('DM', 'DEFAULT', @s, '', '')",
+                ("@s", Environment.MachineName), ("@u", dms.Url));
             _db.Execute("INSERT OR IGNORE INTO Hotdocs_Variables (hdv_id, hdv_template, hdv_app_variable, hdv_app_variable_description) VALUES (38001, 'L38', 'CLIENT_NAME', 'Client name')");
         }
 
@@ -129,6 +134,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             public void Dispose()
             {
                 ((IEntryPoint)AddIn).OnShutdown();
+                App.Quit();
                 _dialogs.Dispose();
             }
         }
@@ -154,14 +160,24 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             return mail;
         }
 
-        // A sent SolriVex mail is filed in Sent Items as an outgoing folio of its matter, its filing recorded by the
-        // mail's hash; a mail to a file that does not exist is not sent.
+        /// <summary>The folio's stored mail as the DMS service's e-mail info reads it: its file name and attached files.</summary>
+        private string StoredMail(object folio)
+        {
+            var info = _dms.Client.GetFolioEmailInfo((int)folio);
+            return string.Join("|", new[] { info.FileName }.Concat(info.Attachments.Select(a => a.FileName)));
+        }
+
+        // A sent SolriVex mail is filed in Sent Items as an outgoing folio of its matter, the mail (.msg) its document,
+        // its filing recorded by the mail's hash; a mail to a file that does not exist is not sent.
         [Fact]
         public void SentMailIsFiledAsAFolioOfItsMatter()
         {
             using (var outlook = new Outlook())
             {
                 var mail = Mail(outlook.App, "Contract for Smith", "M", 38001);
+                var contract = Path.Combine(Path.GetTempPath(), "i38-contract.txt");
+                File.WriteAllText(contract, "Contract of sale");
+                mail.Attachments.Add(contract);
                 mail.Send();
                 var unknown = Mail(outlook.App, "Nobody's contract", "M", 38999);
                 outlook.Answer();
@@ -173,6 +189,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
                     Rows("SELECT mfo_reg_type || '|' || mfo_to_from || '|' || mfo_text_word7 || '|' || mfo_author FROM Matter_Folios WHERE mfo_matter = 38001"));
                 Assert.Equal(new object[] { outlook.Client.AddInEntryPoint.GetMessageHash(mail) },
                     Rows("SELECT fos_checksum FROM Folios_Outlook_Sync WHERE fos_folio_no = (SELECT Folio_No FROM Matter_Folios WHERE mfo_matter = 38001)"));
+                Assert.Equal("Contract for Smith.msg|i38-contract.txt", StoredMail(Rows("SELECT Folio_No FROM Matter_Folios WHERE mfo_matter = 38001")[0]));
                 Assert.Single(outlook.ClientShown);
             }
         }
@@ -230,7 +247,8 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
         }
 
         // In a received mail's window the file number typed is checked (a matter the user may not see is not
-        // found), a matter is looked up among those the user may see, and the mail is filed as an incoming folio.
+        // found), a matter is looked up among those the user may see, and the mail is filed as an incoming folio with
+        // the mail its document.
         [Fact]
         public void ReadWindowChecksLooksUpAndFilesTheFile()
         {
@@ -239,7 +257,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
                 var mail = (MailItem)outlook.App.CreateItem(OlItemType.olMailItem);
                 mail.Subject = "Your offer";
                 mail.SenderName = "Jones Legal";
-                mail.Send();
+                mail.Deliver();
                 var read = outlook.App.Inspectors.Add(mail);
                 read.Activate();
                 Assert.Equal(1, outlook.Ribbon.DropDown_GetSelectedItemIndex(new Control("serverComboBox", read)));
@@ -257,6 +275,10 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
                 Assert.Equal(new[] { "Files: 38001,38002" }, outlook.ClientShown);
                 Assert.Equal(new object[] { "I|Jones Legal|Your offer" },
                     Rows("SELECT mfo_reg_type || '|' || mfo_to_from || '|' || mfo_text_word7 FROM Matter_Folios WHERE mfo_matter = 38001 AND mfo_reg_type = 'I'"));
+                var folio = Rows("SELECT Folio_No FROM Matter_Folios WHERE mfo_matter = 38001 AND mfo_reg_type = 'I'")[0];
+                Assert.Equal("Your offer.msg", StoredMail(folio));
+                var stored = new Independentsoft.Msg.Message((string)Rows("SELECT fs_locator FROM Folios_Storage WHERE fs_folio_no = " + folio)[0]);
+                Assert.Equal("Jones Legal|Your offer", stored.SenderName + "|" + stored.Subject);
             }
         }
 
@@ -294,7 +316,8 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             }
         }
 
-        // An appointment's matter and location are looked up; the new-mail button offers the user's matters.
+        // An appointment's matter and location are looked up; the new-mail button offers the user's matters and opens
+        // a mail of the one picked in the user's Outlook.
         [Fact]
         public void AppointmentAndNewMailLookUpMattersAndLocations()
         {
@@ -306,7 +329,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
                 outlook.Ribbon.DropDown_OnAction(new Control("serverDropDown", window), "", 1);
                 outlook.Ribbon.Button_OnAction(new Control("serverAssociateButton", window));
                 outlook.Ribbon.DropDown_OnAction(new Control("fileIndDropDown", window), "", 1);
-                outlook.Answer("38002", "SC1", "");
+                outlook.Answer("38002", "SC1", "38001");
                 outlook.Ribbon.Button_OnAction(new Control("fileLookupButton", window));
                 outlook.Ribbon.Button_OnAction(new Control("locationLookupButton", window));
                 var explorer = outlook.App.Explorers.Add(outlook.App.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderInbox));
@@ -316,6 +339,8 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
                 Assert.Equal("Jones lease", outlook.Ribbon.EditBox_GetText(new Control("fileNoDescEditBox", window)));
                 Assert.Equal("Supreme Court", appointment.Location);
                 Assert.Equal(new[] { "Matter: 38001,38002", "Locations: SC1", "Matter: 38001,38002" }, outlook.ClientShown);
+                var opened = outlook.App.Inspectors.Cast<Inspector>().Single(i => i.CurrentItem is MailItem);
+                Assert.Equal("Smith purchase|38001", ((MailItem)opened.CurrentItem).Subject + "|" + outlook.Ribbon.EditBox_GetText(new Control("editBoxFileNo", opened)));
             }
         }
 
@@ -324,13 +349,11 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
         [Fact]
         public void ComposeWindowAddsBringUpAddressAndAttachment()
         {
-            using (var dms = new DmsServiceFixture(_db))
             using (var outlook = new Outlook())
             {
-                _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Flag, Par_parent) VALUES ('DS', @s, 'Y', @u)", ("@s", Environment.MachineName), ("@u", dms.Url));
                 var document = Path.Combine(Path.GetTempPath(), "i38-lease.txt");
                 File.WriteAllText(document, "Lease of 1 Jones Street");
-                var folio = dms.Client.UploadNewFolioWithAttachment(new Folio("APPSERVER", "APPSERVER", "M", 38002) { Precis = "Signed lease", AttachmentFileExtension = "txt" }, document).Result;
+                var folio = _dms.Client.UploadNewFolioWithAttachment(new Folio("APPSERVER", "APPSERVER", "M", 38002) { Precis = "Signed lease", AttachmentFileExtension = "txt" }, document).Result;
                 var mail = Mail(outlook.App, "Lease renewal", "M", 38002);
                 var window = outlook.App.Inspectors.Add(mail);
                 outlook.Answer("jones@example.com", folio.ToString());
@@ -340,7 +363,8 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
                 Assert.Equal(new object[] { "I38U" }, Rows("SELECT tdl_officer FROM To_Do_List WHERE tdl_ref_ind = 'M' AND tdl_ref_no = '38002'"));
                 Assert.Equal("Smith Pty Ltd; jones@example.com", mail.To);
                 Assert.Equal(38101, new MailItemWrapper(mail).GetEntities().Single().FileNo);
-                Assert.Equal(new[] { "Addresses: jones@example.com", "Folios of M38002: " + folio }, outlook.ClientShown);
+                Assert.Equal("Addresses: jones@example.com", outlook.ClientShown[0]);
+                Assert.Contains(folio.ToString(), outlook.ClientShown[1].Substring("Folios of M38002: ".Length).Split(','));
                 Assert.Equal(1, mail.Attachments.Count);
                 Assert.Empty(outlook.Shown);
             }
@@ -389,7 +413,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
                 Assert.Equal(new object[] { filing.FolioNo }, Rows("SELECT Folio_No FROM Matter_Folios WHERE mfo_matter = 38002 AND mfo_text_word7 = 'Sync me'"));
                 Assert.Equal(filing.FolioNo.ToString(), mail.UserProperties.Find("LM Folio No", null).Value);
                 Assert.Empty(client.GetFoliosToBeSynced(ref fetched));
-                Assert.Equal(0, client.GetFolioNoByEmailCheckSum(new List<string> { filing.FolioHash })[filing.FolioHash]);
+                Assert.Equal(filing.FolioNo, client.GetFolioNoByEmailCheckSum(new List<string> { filing.FolioHash })[filing.FolioHash]);
             }
         }
 
@@ -410,16 +434,24 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             }
         }
 
-        // A standard clause's text and a template's variable, as the mail's editor inserts them.
+        // In a mail being written, the standard clause and the variable of the mail's template picked go into the
+        // mail's text where its editor's cursor is.
         [Fact]
-        public void ClauseAndVariableArePicked()
+        public void ComposeWindowInsertsClauseAndVariableIntoTheMail()
         {
             using (var outlook = new Outlook())
             {
-                outlook.Answer("WP", "CLIENT_NAME", "");
-                var client = outlook.Client.AddInEntryPoint;
-                Assert.Equal(new[] { "This letter is written without prejudice.", "[CLIENT_NAME]", "" },
-                    new[] { client.StandardClause(), client.InsertVariable("L38"), client.StandardClause() });
+                var mail = Mail(outlook.App, "Settlement", "M", 38001);
+                new MailItemWrapper(mail).Template = "L38";
+                mail.Body = " Regards";
+                var window = outlook.App.Inspectors.Add(mail);
+                outlook.Answer("WP", "CLIENT_NAME");
+                foreach (var button in new[] { "buttonInsertClause", "buttonInsertVariable" })
+                    outlook.Ribbon.Button_OnAction(new Control(button, window));
+
+                Assert.Equal("This letter is written without prejudice.[CLIENT_NAME] Regards", mail.Body);
+                Assert.Equal(new[] { "Standard clauses: WP", "Variables of L38: CLIENT_NAME" }, outlook.ClientShown);
+                Assert.Empty(outlook.Shown);
             }
         }
     }

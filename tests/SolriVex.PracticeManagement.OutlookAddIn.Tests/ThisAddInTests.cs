@@ -90,6 +90,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             Assert.True(ribbon.Group_GetVisible(new Control { Id = "detailsGroup", Context = window }));
             Assert.True(bringUp.ReminderFlagSet);
             dialogs.Dispose();
+            host.Outlook.Quit();
             Assert.Empty(shown);
         }
     }
