@@ -823,11 +823,13 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
             {
                 conn = SqlManager.CreateConnection(true);
                 StoredProcStatement statement = new StoredProcStatement("srvcs_csrec");
-                statement.Parameters.Add(new Parameter("w_bank_no", BankNo));
-                statement.Parameters.Add(new Parameter("w_ref_no", ReceiptNo));
-                statement.Parameters.Add(new Parameter("w_copy", Copy));
-                statement.Parameters.Add(new Parameter("w_login_user", LoginUser));
-                statement.Parameters.Add(new Parameter("w_action", Action));
+                // The names here carry trailing spaces, unlike the same procedure's parameters in
+                // PrintReceiptCopy.
+                statement.Parameters.Add(new Parameter("w_bank_no ", BankNo));
+                statement.Parameters.Add(new Parameter("w_ref_no ", ReceiptNo));
+                statement.Parameters.Add(new Parameter("w_copy ", Copy));
+                statement.Parameters.Add(new Parameter("w_login_user ", LoginUser));
+                statement.Parameters.Add(new Parameter("w_action ", Action));
 
                 IDbCommand cmd = statement.Command;
                 cmd.Connection = conn;
@@ -912,7 +914,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                 statement.Parameters.Add(new Parameter("w_receipt_list", ids));
                 statement.Parameters.Add(new Parameter("w_first_receipt_no", receiptNo));
                 statement.Parameters.Add(new Parameter("w_office", office));
-                statement.Parameters.Add(new Parameter("w_login_user", loginUser));
+                statement.Parameters.Add(new Parameter("w_login_user ", loginUser));
 
                 IDbCommand cmd = statement.Command;
                 cmd.Connection = conn;

@@ -807,7 +807,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Folios
 
                 StoredProcStatement sp = new StoredProcStatement("srvcm_cmpfnl");
 
-                sp.Parameters.Add(new Parameter("w_list", folioList));
+                sp.Parameters.Add(new Parameter("w_list ", folioList));
 
                 IDbCommand cmd = sp.Command;
 

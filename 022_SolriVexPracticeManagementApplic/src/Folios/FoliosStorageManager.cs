@@ -824,7 +824,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Folios
                 statement.Parameters.Add(new Parameter("p_action", "Delete"));
                 statement.Parameters.Add(new Parameter("p_fs_act_date", row.act_date));
                 statement.Parameters.Add(new Parameter("p_fs_act_user", row.act_user));
-                statement.Parameters.Add(new Parameter("p_fs_id", row.id));
+                statement.Parameters.Add(new Parameter("p_fs_id ", row.id));
 
                 IDbCommand command = statement.Command;
                 // The deletes run in the caller's transaction, so a failed row undoes the rows

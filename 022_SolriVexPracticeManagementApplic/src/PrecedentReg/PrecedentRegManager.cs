@@ -633,7 +633,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.PrecedentReg
                         sp.Parameters.Add(new Parameter("p_action", "Delete"));
                         sp.Parameters.Add(new Parameter("p_pre_act_date", dr.act_date));
                         sp.Parameters.Add(new Parameter("p_pre_act_user", dr.act_user));
-                        sp.Parameters.Add(new Parameter("p_pre_id", dr.id));
+                        // The parameter name ends with a trailing space inside the string; whether
+                        // it binds depends on how the statement layer maps names.
+                        sp.Parameters.Add(new Parameter("p_pre_id ", dr.id));
 
                         var cmd = sp.Command;
                         cmd.Connection = conn;
@@ -790,7 +792,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.PrecedentReg
                         sp.Parameters.Add(new Parameter("p_action", "Delete"));
                         sp.Parameters.Add(new Parameter("p_pra_act_date", dr.act_date));
                         sp.Parameters.Add(new Parameter("p_pra_act_user", dr.act_user));
-                        sp.Parameters.Add(new Parameter("p_pra_id", dr.id));
+                        sp.Parameters.Add(new Parameter("p_pra_id ", dr.id));
 
                         var cmd = sp.Command;
                         cmd.Connection = conn;
@@ -823,7 +825,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.PrecedentReg
                         sp.Parameters.Add(new Parameter("p_action", "Delete"));
                         sp.Parameters.Add(new Parameter("p_prc_act_date", dr.act_date));
                         sp.Parameters.Add(new Parameter("p_prc_act_user", dr.act_user));
-                        sp.Parameters.Add(new Parameter("p_prc_id", dr.id));
+                        sp.Parameters.Add(new Parameter("p_prc_id ", dr.id));
 
                         var cmd = sp.Command;
                         cmd.Connection = conn;

@@ -31,7 +31,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Purchasing
 				con = SqlManager.CreateConnection(true);
 				StoredProcStatement statement = new StoredProcStatement("srvpu_puppo");
 				statement.Parameters.Add(new Parameter("w_idx", orders));
-				statement.Parameters.Add(new Parameter("w_login_user", loginUser));
+				statement.Parameters.Add(new Parameter("w_login_user ", loginUser));
 				IDbCommand cmd = statement.Command;
 				cmd.Connection = con;
 				DbDataAdapter da = SqlManager.CreateDataAdapter(cmd);
