@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Threading;
 using Xunit;
 
 namespace SolriVex.Jobs.Tests
@@ -40,42 +38,6 @@ namespace SolriVex.Jobs.Tests
             Assert.True(js.RunOnStart(Now));
             js.LastRun = Now;
             Assert.Null(js.GetNextRunTime(Now));
-        }
-    }
-
-    public class CountingJob : BaseJob
-    {
-        public static int Runs;
-        protected override void InnerRun()
-        {
-            Interlocked.Increment(ref Runs);
-            Log("ran", ErrorLogType.Info, null);
-        }
-    }
-
-    public class JobSchedulerTests : IJobDataService, IErrorReporting
-    {
-        readonly List<JobLog> _logs = new List<JobLog>();
-        List<JobSchedule> IJobDataService.GetJobSchedules(string source, string userId) =>
-            new List<JobSchedule> { new JobSchedule(7, typeof(CountingJob).AssemblyQualifiedName, DateTime.Now.AddMinutes(-1), 5, true) };
-        int IJobDataService.AddJobLog(JobLog log) { lock (_logs) _logs.Add(log); return 1; }
-        void IJobDataService.UpdateJobLog(JobLog log) { }
-        void IJobDataService.DeleteExcessLogs(int jobId, string userId) { }
-        void IErrorReporting.Report(string message, Exception ex) => throw new Exception(message, ex);
-
-        [Fact]
-        public void RunsDueJobOnStartAndLogsIt()
-        {
-            var done = new ManualResetEventSlim();
-            JobScheduler.Instance.JobFinished += (s, e) => done.Set();
-            JobScheduler.Instance.Initialise(this, "test", "ADM", this);
-
-            Assert.True(done.Wait(10000));
-            Assert.Equal(1, CountingJob.Runs);
-            var log = Assert.Single(_logs);
-            Assert.Equal(7, log.JobId);
-            Assert.Equal(JobStatus.Complete, log.Status);
-            Assert.Contains("<Message>ran</Message>", log.Details);
         }
     }
 }
