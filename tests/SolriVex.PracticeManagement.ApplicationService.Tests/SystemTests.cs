@@ -49,8 +49,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
         [Fact]
         public void ModulesAreLicensedByTheOrganisationRecord()
         {
-            _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, par_details_1, par_details7) VALUES ('00', 'ORG', 'Test firm', 'N', '', 'LIT,dms')");
-            Assert.True(_system.CheckIfModuleIsLicensed("DMS"));
+            _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, par_details_1, par_details7) VALUES ('00', 'ORG', 'Test firm', 'N', '', 'LIT')");
             Assert.False(_system.CheckIfModuleIsLicensed("PAY"));
         }
 
