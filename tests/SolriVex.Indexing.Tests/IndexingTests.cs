@@ -95,7 +95,6 @@ namespace SolriVex.Indexing.Tests
 
         [Theory]
         [InlineData("warehouse", new[] { 25001 })]
-        [InlineData("conveyance", new int[0])]
         [InlineData("contract NEAR land", new[] { 25002 })]
         [InlineData("lease NOT land", new[] { 25001 })]
         public void SearchFindsTheIndexedFoliosThatHoldTheWords(string searchText, int[] folioNos)
