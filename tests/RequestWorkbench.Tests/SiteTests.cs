@@ -96,14 +96,14 @@ namespace RequestWorkbench.Tests
         }
 
         /// <summary>
-        /// The members site's link (query key k): its login with the user's password hands the user a key, which it
-        /// sends encrypted as SerializeForMembersSite does (parameters 00/PUBKEY and 00/PRVKEY hold the key pair).
+        /// The members site's link (query key k): its login with the user's password hands on the user's authorisation key
+        /// (its row holds it), which it sends encrypted as SerializeForMembersSite does (00/PUBKEY and 00/PRVKEY hold the key pair).
         /// </summary>
         [Fact]
         public void AMembersSiteKeySignsItsUserInAndAnUnknownKeyDoesNot()
         {
             using (var rsa = new RSACryptoServiceProvider(1024))
-                _site.Db.Execute("DELETE FROM Parameters WHERE Par_Type = '00' AND Par_Code IN ('PUBKEY', 'PRVKEY');"
+                _site.Db.Execute("UPDATE Resources SET re_members_key = 'I22B-KEY' WHERE re_res_no = 'I22B'; DELETE FROM Parameters WHERE Par_Type = '00' AND Par_Code IN ('PUBKEY', 'PRVKEY');"
                     + " INSERT INTO Parameters (Par_Type, Par_Code, par_details7) VALUES ('00', 'PUBKEY', @pub), ('00', 'PRVKEY', @prv)", ("@pub", rsa.ToXmlString(false)), ("@prv", rsa.ToXmlString(true)));
             var members = new SecurityManager().MembersSiteLogin("Members site", "", "", "", "I22B", "pw");
             Assert.True(members.LoginOK, members.Error?.Message);

@@ -75,7 +75,7 @@ CREATE TABLE IF NOT EXISTS Resources (
   re_scan_op_no int,
   re_sync_emails varchar,
   re_outlook_sync_date datetime, -- when the user's Outlook mail was last kept in step with the folios (FoliosManager.UpdateOutlookSyncTime)
-  re_members_key varchar -- the key a members-site login hands the user, with which it signs in to the request workbench (srvsys_login_members_site)
+  re_members_key varchar -- the user's authorisation key, which a members-site login hands on and with which it signs in to the request workbench (srvsys_login_members_site)
 );
 
 -- Banks: number, title, type (0 general, 1 trust, as BankBalanceDetails.Types) and the balances on the cash
