@@ -211,7 +211,7 @@ namespace AtoGateway
                     var number = payeeElements[i].Descendants().FirstOrDefault(e => e.Name.LocalName == "EmploymentPayrollNumberId")?.Value ?? "";
                     if (!ValidTfn(tfn)) error("PAYEE.TFN", "The tax file number of payee " + number + " is not valid.", "PAYEVNTEMP[" + (i + 1) + "]/Payee/Identifiers/TaxFileNumberId");
                     gross += Amounts(payeeElements[i], "GrossA");
-                    withheld += Amounts(payeeElements[i], "TaxWithheldA");
+                    withheld += Amounts(payeeElements[i], "TaxWithheldA", "IncomeTaxPayAsYouGoWithholdingTaxWithheldA", "IncomePayAsYouGoWithholdingA");
                 }
                 var count = payer?.Descendants().FirstOrDefault(e => e.Name.LocalName == "InteractionRecordCt")?.Value;
                 if (count != payees.ToString()) error("PAYER.RECORD.COUNT", "The payer reports " + count + " payees but the message holds " + payees + ".", "PAYEVNT/Rp/Payroll/InteractionRecordCt");
@@ -230,8 +230,8 @@ namespace AtoGateway
                 new XElement("Events", events)).ToString();
         }
 
-        private static decimal Amounts(XElement payee, string name) =>
-            payee.Descendants().Where(e => e.Name.LocalName == name && !e.HasElements)
+        private static decimal Amounts(XElement payee, params string[] names) =>
+            payee.Descendants().Where(e => names.Contains(e.Name.LocalName) && !e.HasElements)
                 .Sum(e => decimal.TryParse(e.Value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var a) ? a : 0);
 
         /// <summary>An ABN's check: 11 digits, one taken from the first, weighted 10,1,3,..,19, a sum divisible by 89.</summary>
