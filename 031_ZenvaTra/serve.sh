@@ -23,7 +23,9 @@ case "${1:-}" in
     echo "<ServerRecord><BusinessLayerInfo><Service_Name>SolriVex</Service_Name><Database_Connection>$connection</Database_Connection></BusinessLayerInfo></ServerRecord>" >"$site/bin/ApplicationService.config"
     [ -n "$plain" ] || [ -f "$run/site.key" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj /CN=127.0.0.1 \
       -keyout "$run/site.key" -out "$run/site.crt" >/dev/null 2>&1
-    fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fport >"$run/fastcgi.log" 2>&1 &
+    # as .ci/test runs the tests (MONO_IOMAP=all: the code's Windows paths), under the firm's culture (Australian dates and
+    # money; Mono takes it from LANG, which LC_ALL would override, and needs no system locale for it)
+    env -u LC_ALL MONO_IOMAP=all LANG=en_AU.UTF-8 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fport >"$run/fastcgi.log" 2>&1 &
     echo $! >"$run/fastcgi.pid"
     cat >"$run/nginx.conf" <<CONF
 worker_processes 1;

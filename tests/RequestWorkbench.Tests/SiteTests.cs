@@ -25,6 +25,8 @@ namespace RequestWorkbench.Tests
         public SiteFixture() : base("010_part", "RWB", "default.aspx")
         {
             Dms = new SolriVex.DMS.Tests.DmsServiceFixture(Db);
+            // The firm's culture, which serve.sh serves the site under: the members-site key carries a time written and read in it.
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("en-AU");
             Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Acct1, Par_parent, par_act_date, par_act_usr, par_details_1, par_details_2, par_details_3, par_details_4)"
                 + " VALUES ('DS', 'REQ', 'Requests', '', @url, '2024-07-01 09:00:00', 'ADM', '', '', '', '')", ("@url", Dms.Url));
             // The versions the site's version check reads (client and service as the site's own).
