@@ -1,17 +1,12 @@
 using System;
-using System.Collections;
-using System.Net;
-using System.Net.Sockets;
+using System.IO;
 using System.Runtime.Remoting;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Tcp;
 using OtpNet;
 using SolriVex.PracticeManagement.ApplicationService;
 using SolriVex.PracticeManagement.ApplicationService.Parameters;
 using SolriVex.PracticeManagement.ApplicationService.Resources;
 using SolriVex.PracticeManagement.ApplicationService.Security;
 using SolriVex.Protect;
-using SolriVex.Sinks.CredentialsSinks;
 using SolriVex.Sinks.CustomSinks;
 using Xunit;
 
@@ -68,60 +63,45 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
     }
 
     /// <summary>
-    /// The application service's remoting security as its host and a web site set it up: a TCP channel on a
-    /// free loopback port with the credentials sinks, SecurityManager.InitializeRemotingSecurity on the server
-    /// and RemotingHelper.ConfigureLoginTokensForAppService on the client.
+    /// The application service's remoting security as its host program serves it (AppServiceHost), called from a domain set
+    /// up as ASP.NET sets up a site's (031's folder: the machine key of its web.config, which the host's configuration
+    /// shares), with bin/TcpClient.config and RemotingHelper.ConfigureLoginTokensForAppService.
     /// </summary>
     [Collection("database")]
-    public class RemotingSecurityTests : IDisposable
+    public class RemotingSecurityTests
     {
-        private readonly TcpServerChannel _server;
-        private readonly TcpClientChannel _client;
-        private readonly ParametersManager _proxy;
-
-        public RemotingSecurityTests()
-        {
-            // Mono's FormsAuthentication (the login tokens) needs the application's virtual path, which
-            // only ASP.NET sets; the service host is no web site.
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _server = new TcpServerChannel(new Hashtable { ["name"] = "appServer", ["port"] = port, ["bindTo"] = "127.0.0.1" },
-                new BinaryServerFormatterSinkProvider { Next = new CredentialsServerSinkProvider() });
-            _client = new TcpClientChannel(new Hashtable { ["name"] = "appClient" },
-                new BinaryClientFormatterSinkProvider { Next = new CredentialsClientSinkProvider() });
-            ChannelServices.RegisterChannel(_server, false);
-            ChannelServices.RegisterChannel(_client, false);
-            RemotingConfiguration.RegisterWellKnownServiceType(typeof(ParametersManager), "ParametersManager.rem", WellKnownObjectMode.SingleCall);
-            _proxy = (ParametersManager)Activator.GetObject(typeof(ParametersManager), $"tcp://127.0.0.1:{port}/ParametersManager.rem");
-        }
+        private readonly SqlServerFixture _db;
+        public RemotingSecurityTests(SqlServerFixture db) { _db = db; }
 
         [Fact]
-        public void CallsNeedACurrentLoginToken()
+        public void CallsNeedACurrentLoginTokenAndTheHostStopsCleanly()
         {
-            SecurityManager.InitializeRemotingSecurity();
-            RemotingHelper.ConfigureLoginTokensForAppService("TestApp");
-            Assert.NotNull(_proxy.SearchByParType("00"));
-            Assert.Single(_proxy.GetNewParameterRecord().Parameters);
+            using (var host = new AppServiceHost(_db.ConnectionString))
+            {
+                var bin = Path.GetDirectoryName(new Uri(typeof(RemotingSecurityTests).Assembly.CodeBase).LocalPath);
+                var site = AppDomain.CreateDomain("site", null, new AppDomainSetup { ApplicationBase = bin });
+                site.SetData(".appPath", Path.GetFullPath(Path.Combine(bin, "../../../..", "031_ZenvaTra/src")));
+                site.SetData(".appVPath", "/");
+                site.SetData(".:!MonoAspNetHostedApp!:.", "yes");
+                site.SetData("url", host.Url);
+                site.DoCallBack(CallTheHost);
+                var (without, with) = ((string)site.GetData("without"), (int)site.GetData("with"));
+                AppDomain.Unload(site);
 
-            var earlierToken = new LoginTokens().Create("JS");
-            CredentialsClientSink.AppServerLoginTokenFactory = () => earlierToken;
-            Assert.Single(_proxy.GetNewParameterRecord().Parameters);
-            CredentialsServerSink.AuthSessionManager.InvalidateExistingSessions("someone else");
-            Assert.Throws<CustomSinkConnectionResetException>(() => _proxy.GetNewParameterRecord());
-
-            CredentialsClientSink.AppServerLoginTokenFactory = () => "not a token";
-            Assert.Throws<CustomSinkConnectionResetException>(() => _proxy.GetNewParameterRecord());
+                Assert.Equal("The application service refused the call (InvalidToken): please log in again.", without);
+                Assert.Equal(1, with);
+                Assert.Equal(0, host.Stop());
+            }
         }
 
-        public void Dispose()
+        private static void CallTheHost()
         {
-            ChannelServices.UnregisterChannel(_client);
-            ChannelServices.UnregisterChannel(_server);
-            CredentialsServerSink.AuthSessionManager = null;
-            CredentialsClientSink.AppServerLoginTokenFactory = null;
+            var domain = AppDomain.CurrentDomain;
+            RemotingConfiguration.Configure(Path.Combine(domain.BaseDirectory, "TcpClient.config"), false);
+            var proxy = (ParametersManager)Activator.GetObject(typeof(ParametersManager), domain.GetData("url") + "/ParametersManager.rem");
+            domain.SetData("without", Assert.Throws<CustomSinkConnectionResetException>(() => proxy.GetNewParameterRecord()).Message);
+            RemotingHelper.ConfigureLoginTokensForAppService("TestApp");
+            domain.SetData("with", proxy.GetNewParameterRecord().Parameters.Count);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace SolriVex.Tests
     /// (016) served over the same database (DmsServiceFixture) as the site's DMS (parameter DS/the machine's name). A signed-in user has
     /// the cookies the login gives: the forms ticket, made as FormsAuthentication.SetAuthCookie makes it in the site, and the
     /// DMS ticket, made as the login makes it (LoginTokens); both in an application domain set up as the hosting one is over the
-    /// served site's web.config (its machineKey, which the document service shares).
+    /// served site's web.config (its machineKey, which the document service shares). Without a DMS cookie name, no document service.
     /// </summary>
     public abstract class SignedInSiteFixture : ServedSiteFixture, IDisposable
     {
@@ -25,13 +25,14 @@ namespace SolriVex.Tests
             : base(part, envPrefix, loginPage, prepareSite)
         {
             _dmsCookie = dmsCookie;
+            if (dmsCookie == null) return;
             Dms = new SolriVex.DMS.Tests.DmsServiceFixture(Db);
             Db.Execute("INSERT INTO Parameters (Par_Type, Par_Code, Par_parent, Par_Flag) VALUES ('DS', @name, @url, 'Y')", ("@name", Environment.MachineName), ("@url", Dms.Url));
         }
 
         public new void Dispose()
         {
-            Dms.Dispose();
+            Dms?.Dispose();
             base.Dispose();
         }
 
