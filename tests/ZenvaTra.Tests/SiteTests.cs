@@ -10,6 +10,9 @@ using SolriVex.DocumentManagement.Models;
 using SolriVex.Protect;
 using Xunit;
 
+// The site and the remoting tests each point SqlManager at a stand-in of their own.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ZenvaTra.Tests
 {
     /// <summary>
