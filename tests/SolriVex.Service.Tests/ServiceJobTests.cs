@@ -116,15 +116,19 @@ public class ServiceJobTests : IClassFixture<HostedServiceFixture>
         _host.Read(_host.Send(Svc, HttpMethod.Delete, second), HttpStatusCode.NotFound);
     }
 
-    /// <summary>Folios of matter 23101 open to client web access: 231011 with a stored file, 231012 without; 231013 not open.</summary>
+    /// <summary>
+    /// Folios of matter 23101 open to client web access: 231011 with a stored file, 231012 without; 231013 not open, its file stored
+    /// without a name. The files are recorded as the DMS service stores them: the name given without its extension, which is fs_storage.
+    /// </summary>
     private void Folios()
     {
         foreach (var (folio, access) in new[] { (231011, "Y"), (231012, "Y"), (231013, "N") })
             _host.Db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_file_ind, mfo_matter, mfo_client_web_access, mfo_author, mfo_type, mfo_date_crt, mfo_act_date, mfo_act_user)"
                 + " VALUES (@f, 'M', 23101, @a, 'I23LAW', 'LTR', @d, @d, 'I23LAW')", ("@f", folio), ("@a", access), ("@d", new DateTime(2026, 2, 1).AddDays(folio % 10)));
         File.WriteAllText(Path.Combine(_host.Docs, "231011.txt"), "Letter to the client");
-        _host.Db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_file_name, fs_locator, fs_status, fs_server, fs_storage) VALUES (231011, '231011.txt', @p, 'Z', 'I23DMS', 'txt')",
-            ("@p", Path.Combine(_host.Docs, "231011.txt")));
+        File.WriteAllBytes(Path.Combine(_host.Docs, "231013.pdf"), Enumerable.Range(0, 2048).Select(i => (byte)i).ToArray());
+        _host.Db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_file_name, fs_locator, fs_status, fs_server, fs_storage) VALUES (231011, '231011', @p, 'Z', 'I23DMS', 'txt'),"
+            + " (231013, '', @q, '', 'I23DMS', 'pdf')", ("@p", Path.Combine(_host.Docs, "231011.txt")), ("@q", Path.Combine(_host.Docs, "231013.pdf")));
     }
 
     [Fact]
@@ -134,12 +138,18 @@ public class ServiceJobTests : IClassFixture<HostedServiceFixture>
 
         Assert.Equal("LTR", (string)_host.Get(Svc, "api/folios/231011")["DocumentTemplate"]);
         Assert.Equal(new[] { 231013, 231012, 231011 }, _host.Get(Svc, "api/folios?fileInd=M&fileNo=23101").Select(f => (int)f["FolioNo"]));
+        Assert.Equal(new[] { "pdf:True", ":False", "txt:True" }, _host.Get(Svc, "api/folios?fileInd=M&fileNo=23101")
+            .Select(f => f["DerivedValues"]["AttachmentFileExtension"] + ":" + f["DerivedValues"]["HasAttachment"]));
         _host.Read(_host.Send(Svc, HttpMethod.Get, "api/folios/239999"), HttpStatusCode.NotFound);
 
         var download = _host.Send(Svc, HttpMethod.Get, "api/folios/231011/attachment");
         Assert.Equal("Letter to the client", _host.Read(download, HttpStatusCode.OK));
         Assert.Equal("\"231011.txt\"", download.Content.Headers.ContentDisposition.FileName);
         _host.Read(_host.Send(Svc, HttpMethod.Get, "api/folios/231012/attachment"), HttpStatusCode.NotFound);
+        var unnamed = _host.Send(Svc, HttpMethod.Get, "api/folios/231013/attachment");
+        Assert.Equal(HttpStatusCode.OK, unnamed.StatusCode);
+        Assert.Equal("\"M00023101F00231013.pdf\"", unnamed.Content.Headers.ContentDisposition.FileName);
+        Assert.Equal(File.ReadAllBytes(Path.Combine(_host.Docs, "231013.pdf")), unnamed.Content.ReadAsByteArrayAsync().Result);
     }
 
     [Fact]

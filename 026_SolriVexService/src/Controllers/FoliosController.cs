@@ -5,6 +5,7 @@ using System.Web.Http;
 using System.Web.Http.Description;
 using SolriVex.DMS.Tools;
 using SolriVex.Models;
+using SolriVex.PracticeManagement.ApplicationService.Folios;
 using SolriVex.Service.Filters;
 using System.Collections.Generic;
 using SolriVex.Service.Models;
@@ -84,7 +85,8 @@ namespace SolriVex.Service.Controllers
             {
                 throw new HttpResponseException(request.CreateErrorResponse(HttpStatusCode.InternalServerError, PathHelper.FormatInvalidDatabaseErrorMessage(folioNo)));
             }
-            return FileTransferHelper.CreateFileTransferResponse(attachment.fs_locator, folioNo, 0, attachment.fs_file_name);
+            return FileTransferHelper.CreateFileTransferResponse(attachment.fs_locator, folioNo, 0,
+                FolioHelper.GetFileName(FolioHelper.ParamCode.FOLIO_ATT, folioNo, new FoliosManager().GetByFolioNo(folioNo), null, true, true, true));
         }
 
         [Route("")]

@@ -112,7 +112,6 @@ namespace SolriVex.Service.Models.Repositories
 
         private static Folio ToModel(DataRow r)
         {
-            string fileName = r.Field<string>("fs_file_name");
             return new Folio
             {
                 FolioNo = r.Field<int>("Folio_No"),
@@ -129,8 +128,8 @@ namespace SolriVex.Service.Models.Repositories
                 {
                     VersionNo = r.Field<int?>("mfo_ver_no") ?? 0,
                     OriginalVersionNo = r.Field<int?>("mfo_orig_fol_no") ?? 0,
-                    HasAttachment = !string.IsNullOrEmpty(fileName),
-                    AttachmentFileExtension = System.IO.Path.GetExtension(fileName ?? ""),
+                    HasAttachment = r.Field<string>("wt_attachments") == "Y",
+                    AttachmentFileExtension = r.Field<string>("fs_storage"),
                     AttachmentServer = r.Field<string>("fs_server")
                 }
             };
