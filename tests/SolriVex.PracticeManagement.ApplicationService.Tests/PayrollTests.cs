@@ -149,7 +149,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
                 "TotalGrossPaymentsWithholdingA, IntSignatureD, IntStatementAcceptedI) VALUES (@id, '51824753556', 'Firm', '2000', 'au', 300.50, 2000.50, '2024-07-14 00:00:00.000', '1')", ("@id", id));
             for (int i = 0; i < taxFileNumbers.Length; i++)
                 _db.Execute("INSERT INTO pp_stp_payevent_emp (stp_id, TaxFileNumberId, EmploymentPayrollNumberId, FamilyNameT, Line1T, PayrollEventFinalI, GrossA, TaxWithheldA, " +
-                    "EmploymentBasisCode, TaxTreatmentC) VALUES (@id, @tfn, @no, 'Smith', '1 High St', 'N', 1000.25, 150.25, 'F', 'RT')", ("@id", id), ("@tfn", taxFileNumbers[i]), ("@no", "I35E" + i));
+                    "EmploymentBasisCode, TaxTreatmentC) VALUES (@id, @tfn, @no, 'Smith', '1 High St', 'N', @gross, @withheld, 'F', 'RT')", ("@id", id), ("@tfn", taxFileNumbers[i]), ("@no", "I35E" + i),
+                    ("@gross", i == 0 ? 1850.00m : 1275.40m), ("@withheld", i == 0 ? 300.00m : 145.55m));
             _db.Execute("INSERT INTO pp_stp_auditno (stp_id, SignatoryId, UpdateEventIndicator) VALUES (@id, 'PAYROLL', 0)", ("@id", id));
             _db.Execute("INSERT INTO pp_stp_paidleave (stp_id, EmpNo, PaymentA, TypeC) VALUES (@id, 'I35E0', 120, 'O')", ("@id", id));
         }
@@ -204,7 +205,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
 
             var accepted = Status(35011);
             Assert.Equal("Success", accepted[0]);
-            Assert.Contains("2 payees, gross 2000.50", accepted[2]);
+            Assert.Contains("2 payees, gross 3125.40, withheld 445.55", accepted[2]);
             var rejected = Status(35012);
             Assert.Equal("ErrorReportedByATO", rejected[0]);
             Assert.Contains("The tax file number of payee I35E1 is not valid.", rejected[2]);

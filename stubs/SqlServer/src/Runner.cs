@@ -271,6 +271,7 @@ namespace SqlServerStandIn
         d.Contains("date") || d.Contains("time") ? SqlType.DateTime :
         d.Contains("char") || d.Contains("text") || d.Contains("xml") ? SqlType.NVarChar :
         d.Contains("binary") || d.Contains("blob") || d.Contains("image") ? SqlType.VarBinaryMax :
+        first is long && values.Any(v => v is double) ? SqlType.Float :
         first is long ? (values.All(v => !(v is long l) || l >= int.MinValue && l <= int.MaxValue) ? SqlType.Int : SqlType.BigInt) :
         first is int || first is short || first is byte ? SqlType.Int :
         first is double || first is float ? SqlType.Float :
