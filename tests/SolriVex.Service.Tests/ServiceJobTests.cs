@@ -160,7 +160,8 @@ public class ServiceJobTests : IClassFixture<HostedServiceFixture>
         _host.Db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_file_ind, mfo_matter, mfo_client_web_access, mfo_author, mfo_date_crt, mfo_act_date) VALUES"
             + " (232011, 'M', 23201, 'Y', 'I23LAW', @d, @d), (232012, 'M', 23201, 'N', 'I23LAW', @d, @d), (232021, 'M', 23999, 'Y', 'I23LAW', @d, @d)", ("@d", new DateTime(2026, 2, 1)));
         File.WriteAllText(Path.Combine(_host.Docs, "232011.pdf"), "%PDF");
-        _host.Db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_file_name, fs_locator, fs_status) VALUES (232011, '232011.pdf', @p, 'Z')", ("@p", Path.Combine(_host.Docs, "232011.pdf")));
+        _host.Db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_file_name, fs_locator, fs_status, fs_storage) VALUES (232011, '232011', @p, 'Z', 'pdf'), (232012, '232012', @p, 'Z', 'pdf')",
+            ("@p", Path.Combine(_host.Docs, "232011.pdf")));
         _host.Db.Execute("INSERT INTO To_Do_List (tdl_ref_ind, tdl_ref_no, tdl_client_web_access, tdl_nxt_task, tdl_details, tdl_limit_date) VALUES"
             + " ('M', '23201', 'Y', 'Sign', 'the contract', @d), ('M', '23201', 'Y', 'Pay', NULL, NULL), ('M', '23201', 'N', 'Hidden', NULL, NULL)", ("@d", new DateTime(2026, 3, 1)));
         _host.Db.Execute("INSERT INTO To_Do_List_Audit (tdl_item_no, tdl_ref_ind, tdl_ref_no, tdl_client_web_access, tdl_nxt_task, tdl_limit_date, tdl_audit_action)"
@@ -168,8 +169,9 @@ public class ServiceJobTests : IClassFixture<HostedServiceFixture>
 
         Assert.Equal(new[] { 23201, 23202 }, _host.Get(Cli, "api/V4/matters/CwaMatters").Select(m => (int)m["MatterNo"]));
         var folio = _host.Get(Cli, "api/V4/matters/23201/Folios").Single();
-        Assert.Equal(232011, (int)folio["Id"]);
+        Assert.Equal("232011:pdf", folio["Id"] + ":" + folio["FileExtension"]);
         Assert.Equal("%PDF", _host.Read(_host.Send(Cli, HttpMethod.Get, new Uri((string)folio["Url"]).PathAndQuery), HttpStatusCode.OK));
+        _host.Read(_host.Send(Cli, HttpMethod.Get, "api/folios/232012/attachment"), HttpStatusCode.NotFound);
         Assert.Equal(new[] { "Searches:True", "Sign the contract:False", "Pay:False" },
             _host.Get(Cli, "api/V4/matters/23201/Tasks").Select(t => t["Description"] + ":" + t["Done"]));
         Assert.Empty(_host.Get(Cli, "api/V4/matters/23999/Tasks"));

@@ -66,8 +66,8 @@ namespace SolriVex.Service.Models.Repositories
         {
             return new FoliosManager().SearchByVarious(null, "M", matterNo, null, 0, null, user).AsEnumerable()
                 .Select(r => new FolioDTO(r.Field<int>("Folio_No"), r.Field<string>("wt_summary"), r.Field<DateTime>("mfo_date_crt"),
-                    System.IO.Path.GetExtension(r.Field<string>("fs_file_name") ?? ""), r.Field<string>("mfo_author"),
-                    string.IsNullOrEmpty(r.Field<string>("fs_file_name")) ? null : r.Field<int>("Folio_No").ToString()));
+                    r.Field<string>("fs_storage") ?? "", r.Field<string>("mfo_author"),
+                    r.Field<string>("wt_attachments") == "Y" ? r.Field<int>("Folio_No").ToString() : null));
         }
 
         /// <summary>
