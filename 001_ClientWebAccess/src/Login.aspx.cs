@@ -90,12 +90,12 @@ namespace ClientWebAccess
                     if (Request.QueryString.AllKeys.Contains("UserNameLabel"))
                     {
                         Label UserNameLabel = (Label)EmbeddedLogin.FindControl("UserNameLabel");
-                        UserNameLabel.Text = Request.QueryString["UserNameLabel"];
+                        UserNameLabel.Text = Server.HtmlEncode(Request.QueryString["UserNameLabel"]);
                     }
                     if (Request.QueryString.AllKeys.Contains("PasswordLabel"))
                     {
                         Label PasswordLabel = (Label)EmbeddedLogin.FindControl("PasswordLabel");
-                        PasswordLabel.Text = Request.QueryString["PasswordLabel"];
+                        PasswordLabel.Text = Server.HtmlEncode(Request.QueryString["PasswordLabel"]);
                     }
                     if (Request.QueryString.AllKeys.Contains("LoginButtonText"))
                     {
@@ -104,7 +104,7 @@ namespace ClientWebAccess
                     }
                     if (Request.QueryString.AllKeys.Contains("FailureText"))
                     {
-                        EmbeddedLogin.FailureText = Request.QueryString["FailureText"];
+                        EmbeddedLogin.FailureText = Server.HtmlEncode(Request.QueryString["FailureText"]);
                     }                
                 }
                 else
@@ -112,12 +112,12 @@ namespace ClientWebAccess
                     if (Request.QueryString.AllKeys.Contains("LoggedInText"))
                     {
                         Label LoggedInLabel = (Label)LoginView1.FindControl("LoggedInLabel");
-                        LoggedInLabel.Text = Request.QueryString["LoggedInText"];
+                        LoggedInLabel.Text = Server.HtmlEncode(Request.QueryString["LoggedInText"]);
                     }
                     if (Request.QueryString.AllKeys.Contains("LoggedInLink"))
                     {
                         HyperLink CWALink = (HyperLink)LoginView1.FindControl("CWALink");
-                        CWALink.Text = Request.QueryString["LoggedInLink"];
+                        CWALink.Text = Server.HtmlEncode(Request.QueryString["LoggedInLink"]);
                     }
                 }
             }
