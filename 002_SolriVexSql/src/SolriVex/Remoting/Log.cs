@@ -36,7 +36,7 @@ namespace SolriVex.Remoting
           var StrWebAppDir = HttpRuntime.AppDomainAppVirtualPath;
           // Dots become separators too, so a virtual path "/a.b" yields the parts "", "a", "b" and
           // maps to folder a\b.
-          string[] ArrayWebAppDir = StrWebAppDir.Replace('.', '\\').Split(delimiter);
+          string[] ArrayWebAppDir = StrWebAppDir.Replace('.', '/').Split('/');
 
           int AppNameLength = ArrayWebAppDir.GetLength(0);
           switch (AppNameLength)
