@@ -31,7 +31,7 @@ namespace SolriVex.Common.GlobalParameters
         public FinancialPeriod GetFinancialPeriodForCurrentYbd(DateTime date)
         {
             DateTime beginningDate;
-            if (YearBeginningDate <= date)
+            if (YearBeginningDate <= date && date < YearBeginningDate.AddYears(1))
             {
                 beginningDate = YearBeginningDate;
             }
