@@ -106,7 +106,7 @@ namespace BringUpWebBench
         {
             if (e.Column.FieldName == "tdl_details")
             {
-                e.DisplayText = e.Value.ToString().Replace(Environment.NewLine, "<br />");
+                e.DisplayText = HttpUtility.HtmlEncode(e.Value.ToString()).Replace(Environment.NewLine, "<br />");
             }
         }
         private string GetDocumentIcon(string documentExtension)
