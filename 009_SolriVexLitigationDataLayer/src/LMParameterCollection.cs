@@ -123,7 +123,10 @@ namespace SolriVex.Litigation.DataLayer
 
 		public void CopyTo(string[] array, int index)
 		{
-			((ICollection) this).CopyTo(array, index);
+			for (int i = 0; i < this.innerList.Count; i++)
+			{
+				array[index + i] = this.innerList[i].ParameterName;
+			}
 		}
 	}
 }
