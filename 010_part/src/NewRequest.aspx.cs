@@ -130,7 +130,7 @@ public partial class NewRequest : System.Web.UI.Page
             foreach (ParametersDataSet.ParametersRow parametersRow in
                       from r in parametersDs.Parameters
                       where (r.Par_Flag != "O" && r.Par_Flag != "F")
-                      orderby r.Par_Date descending
+                      orderby (r.IsPar_DateNull() ? DateTime.MinValue : r.Par_Date) descending
                       select r)
             {
                 versionComboBox.Items.Add(parametersRow.Par_Descript + (parametersRow.IsPar_DateNull() ? "" : (" - " + parametersRow.Par_Date.ToShortDateString())),
@@ -388,6 +388,13 @@ public partial class NewRequest : System.Web.UI.Page
             valid = false;
             versionComboBox.IsValid = false;
             versionComboBox.ErrorText = "Please select a version";
+        }
+
+        if (priorityComboBox.SelectedItem == null)
+        {
+            valid = false;
+            priorityComboBox.IsValid = false;
+            priorityComboBox.ErrorText = "Please select a priority";
         }
 
 
