@@ -56,9 +56,14 @@ public partial class ViewRequest : Page // System.Web.UI.Page
                 // deduplicating it under a fixed key.
                 ClientScript.RegisterStartupScript(GetType(), Guid.NewGuid().ToString(), script, true);
 
-                // Runs on every request, postbacks included, because SaveData needs _rfDS and the
-                // session activity date from this same request.
+                // Runs on every request, postbacks included, because SaveData needs _rfDS from this
+                // same request. On postbacks the activity date this page loaded is kept.
+                object savedActDate = ViewState["request_act_date"];
                 GetData();
+                if (Page.IsPostBack && savedActDate != null)
+                {
+                    ViewState["request_act_date"] = savedActDate;
+                }
                 // Controls are filled only on the first GET. On postbacks they keep the user's
                 // edits so SaveData can compare them with the fetched row. Callbacks skip it
                 // because they render no full page.
@@ -131,10 +136,9 @@ public partial class ViewRequest : Page // System.Web.UI.Page
                 if (_rfDS.RequestFaultSearchByNo.Rows.Count == 1)
                 {
                     RequestFaultDataSet.RequestFaultSearchByNoRow row = _rfDS.RequestFaultSearchByNo[0];
-                    // Stores the activity date as long date plus long time text. SaveData parses
-                    // it back and compares it with the row reloaded on postback, so this must run
-                    // on every load, including the save postback.
-                    Session["request_act_date"] = row.rf_act_date.ToLongDateString() + " " + row.rf_act_date.ToLongTimeString();
+                    // Stores the activity date in the page's view state. SaveData compares it with
+                    // the row reloaded on postback.
+                    ViewState["request_act_date"] = row.rf_act_date;
                 }
                 else
                 {
@@ -294,9 +298,9 @@ public partial class ViewRequest : Page // System.Web.UI.Page
     /// </summary>
     private void SaveData()
     {
-        string activityDate = Session["request_act_date"] as string;
+        object activityDate = ViewState["request_act_date"];
 
-        // The fetched row and the session activity date must both be present, or nothing is
+        // The fetched row and the stored activity date must both be present, or nothing is
         // written.
         if (activityDate != null && _clientID != null && _rfDS != null && _rfDS.RequestFaultSearchByNo.Rows.Count == 1)
         {
@@ -308,12 +312,10 @@ public partial class ViewRequest : Page // System.Web.UI.Page
             {
                 try
                 {
-                    // Proceeds only when the stored activity date differs from the row's current
-                    // rf_act_date; an equal value stops the save with "Record changed by another
-                    // user." The session value was formatted from long date and long time strings,
-                    // so sub-second precision is lost and the parse depends on the current
-                    // culture.
-                    if (DateTime.Parse(activityDate).CompareTo(row.rf_act_date) == 0)
+                    // Proceeds only when the stored activity date equals the row's current
+                    // rf_act_date; a different value stops the save with "Record changed by another
+                    // user."
+                    if (((DateTime)activityDate).CompareTo(row.rf_act_date) != 0)
                     {
                         Master.AddError("Record changed by another user.");
                     }
