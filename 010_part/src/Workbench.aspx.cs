@@ -172,10 +172,8 @@ public class Workbench : System.Web.UI.Page, IPostBackEventHandler
             String searchWords = Session["SearchWords"] as String;
             String releaseVersion = Session["SearchReleaseVersion"] as String;
             String softwareVersion = Session["SearchVersion"] as String;
-            String searchStatus = Session["SearchStatus"] as String;
+            String searchStatus = Convert.ToString(Session["SearchStatus"]);
             String searchModule = Session["SearchModule"] as String;
-            if (searchStatus == null)
-                searchStatus = "";
             // These unboxing casts need the keys to be present. FetchRequests writes them in the
             // same pass as SearchType, so a non-empty SearchType means they have been stored.
             int searchRequestNo = (int)Session["SearchRequestNo"];
@@ -392,8 +390,9 @@ public class Workbench : System.Web.UI.Page, IPostBackEventHandler
 
     private void BindData()
     {
-        // This relies on _rfDS having been set by FetchRequests or taken from the session cache.
-        this.requestGrid.DataSource = _rfDS.RequestFaultSearchByClient;
+        // _rfDS is set by FetchRequests or taken from the session cache; without it the grid is
+        // bound to no data.
+        this.requestGrid.DataSource = _rfDS != null ? _rfDS.RequestFaultSearchByClient : null;
         this.requestGrid.KeyFieldName = "Req No";
         this.requestGrid.DataBind();
     }
@@ -416,13 +415,13 @@ public class Workbench : System.Web.UI.Page, IPostBackEventHandler
             ds = m.SearchByParType(filterStatus, "ASC", true);
             // The release list leaves out flag "O". The version list below also leaves out flag
             // "F", so upcoming releases can be searched by release but not by version.
-            foreach (ParametersDataSet.ParametersRow row in ds.Parameters.Where(r => r.Par_Flag != "O").OrderByDescending(r => r.Par_Date))
+            foreach (ParametersDataSet.ParametersRow row in ds.Parameters.Where(r => r.Par_Flag != "O").OrderByDescending(r => r.IsPar_DateNull() ? DateTime.MinValue : r.Par_Date))
             {
                 // The item text is the description, plus " - " and the short date when a date is
                 // set. The item value is the parameter code, which the saved search matches on.
                 searchRelease.Items.Add(row.Par_Descript + (row.IsPar_DateNull() ? "":" - " + row.Par_Date.ToShortDateString()), row.Par_Code);
             }
-            foreach (ParametersDataSet.ParametersRow row in ds.Parameters.Where(r => r.Par_Flag != "O" && r.Par_Flag != "F").OrderByDescending(r => r.Par_Date))
+            foreach (ParametersDataSet.ParametersRow row in ds.Parameters.Where(r => r.Par_Flag != "O" && r.Par_Flag != "F").OrderByDescending(r => r.IsPar_DateNull() ? DateTime.MinValue : r.Par_Date))
             {
                 searchVersion.Items.Add(row.Par_Descript + (row.IsPar_DateNull() ? "" : " - " + row.Par_Date.ToShortDateString()), row.Par_Code);
             }
