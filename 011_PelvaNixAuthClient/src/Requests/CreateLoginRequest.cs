@@ -81,6 +81,7 @@ namespace PelvaNix.AuthClient.Requests
                     password = _password,
                     name = _name,
                     email = _email,
+                    phone = _phone,
                     isAdmin = _isAdmin
                 }));
                 // Replaces the text/plain type that StringContent sets by default, so the body is
