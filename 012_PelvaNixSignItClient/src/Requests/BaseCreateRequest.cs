@@ -348,10 +348,10 @@ namespace PelvaNix.SignIt.Client.Requests
                 var response = client.GetAsync($"{_host.TrimEnd('/')}/signIT/api/Integration/fee?partiesNumber={signers}&workflow={Request.Document.Workflow}");
                 response.Wait();
 
-                var result = JsonConvert.DeserializeObject<FeeResponse>(response.Result.Content.ReadAsStringAsync().Result);
+                var result = JsonConvert.DeserializeObject<FeeResponse>(response.Result.Content.ReadAsStringAsync().Result) ?? new FeeResponse();
                 // The HTTP status is copied onto the result so callers can tell failures apart.
-                // Deserializing an empty body returns null, which would make this assignment
-                // throw.
+                // Deserializing an empty body returns null, so an empty result carries the status
+                // instead.
                 result.StatusCode = response.Result.StatusCode;
                 return result;
             }
