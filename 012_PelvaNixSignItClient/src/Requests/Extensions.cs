@@ -31,9 +31,9 @@ namespace PelvaNix.SignIt.Client.Requests
                 // AggregateException from this call rather than as an error on the response.
                 taskResult.Wait();
 
-                // The body is parsed whatever the status code; a failing call only yields a
-                // response when the service still returns a JSON body.
-                var response = JsonConvert.DeserializeObject<CreateDocumentResponse>(taskResult.Result.Content.ReadAsStringAsync().Result);
+                // The body is parsed whatever the status code; an empty body yields an otherwise
+                // empty response that still carries the status code.
+                var response = JsonConvert.DeserializeObject<CreateDocumentResponse>(taskResult.Result.Content.ReadAsStringAsync().Result) ?? new CreateDocumentResponse();
 
                 // Set after parsing because the status comes from the HTTP reply, not the JSON,
                 // and overwrites any value the body held.
@@ -58,7 +58,7 @@ namespace PelvaNix.SignIt.Client.Requests
                 var taskResult = httpClient.PostAsync($"{host.TrimEnd('/')}/secure/api/v1/sign2exchange/editenvelope/json", content);
                 taskResult.Wait();
 
-                var response = JsonConvert.DeserializeObject<CreateDocumentResponse>(taskResult.Result.Content.ReadAsStringAsync().Result);
+                var response = JsonConvert.DeserializeObject<CreateDocumentResponse>(taskResult.Result.Content.ReadAsStringAsync().Result) ?? new CreateDocumentResponse();
 
                 response.StatusCode = taskResult.Result.StatusCode;
 
