@@ -247,7 +247,14 @@ namespace SolriVex.Admin.Core
                             Directory.Move(path, backup);
 
                             //Try to cleanup the (previous) backup stuff...
-                            Directory.Delete(backup, true);
+                            try
+                            {
+                                Directory.Delete(backup, true);
+                            }
+                            catch (Exception)
+                            {
+                                // The backup folder is left in place when it cannot be removed.
+                            }
                         }
                     }
                     catch (Exception ex)
