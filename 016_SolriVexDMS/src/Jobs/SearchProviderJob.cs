@@ -759,7 +759,7 @@ namespace SolriVex.DMS.Jobs
             // Get order details from SAI Global
             try
             {
-                result = getOrder.GetOrderDetailsAsync(clientInfo).Result;
+                result = getOrder.GetOrderDetailsAsync(clientInfo).GetAwaiter().GetResult();
             }
             catch (SearchProviderException saiGlobalException)
             {
