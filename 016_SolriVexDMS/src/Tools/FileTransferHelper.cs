@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading;
 using System.Web;
 using System.Web.Hosting;
 using SolriVex.DocumentManagement.Models;
@@ -16,6 +17,9 @@ namespace SolriVex.DMS.Tools
     /// </summary>
     public class FileTransferHelper
     {
+        private const int MaxOpenAttempts = 50;
+        private const int OpenRetryDelayMs = 100;
+
         /// <summary>
         /// Creates the file transfer response.
         /// </summary>
@@ -70,20 +74,22 @@ namespace SolriVex.DMS.Tools
                     {
                         FileStream tempFileStream = null;
                         bool writeSucceeded = false;
-                        // Retries with no delay or limit until the temp file opens; a persistent
-                        // IOException keeps this loop spinning forever.
+                        // Retries with a short delay until the temp file opens; after a
+                        // limited number of attempts the IOException is rethrown.
+                        int openAttempts = 0;
                         do
                         {
                             try
                             {
-                                // OpenWrite does not truncate, so a longer file left at this path
-                                // keeps its trailing bytes beyond what is written now.
-                                tempFileStream = File.OpenWrite(tempFilePath);
+                                // Create truncates, so a longer file left at this path does not
+                                // keep trailing bytes beyond what is written now.
+                                tempFileStream = File.Create(tempFilePath);
                                 writeSucceeded = true;
                             }
                             catch (IOException)
                             {
-
+                                if (++openAttempts >= MaxOpenAttempts) throw;
+                                Thread.Sleep(OpenRetryDelayMs);
                             }
 
                         } while (!writeSucceeded);
@@ -132,18 +138,22 @@ namespace SolriVex.DMS.Tools
                 }
                 bool readSucceeded = false;
 
-                // Also retries without limit, since the temp chunk file may still be held open by
-                // another request.
+                // Also retries a limited number of times, since the temp chunk file may still be
+                // held open by another request.
+                int readAttempts = 0;
                 do
                 {
                     try
                     {
-                        response.Content = new StreamContent(sourceFile.OpenRead());
+                        response.Content = new StreamContent(tempFilePath != null
+                            ? new FileStream(tempFilePath, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete, 4096, FileOptions.DeleteOnClose)
+                            : sourceFile.OpenRead());
                         readSucceeded = true;
                     }
                     catch (IOException)
                     {
-
+                        if (++readAttempts >= MaxOpenAttempts) throw;
+                        Thread.Sleep(OpenRetryDelayMs);
                     }
                 } while (!readSucceeded);
                 response.Content.Headers.ContentLength = sourceFile.Length;
