@@ -82,9 +82,9 @@ namespace SolriVex.DocumentManagement.Client
             string fileName = Path.GetFileName(e.Name);
             if (fileName.StartsWith("~$"))
             {
-                // Add throws if the same owner path is created twice before its deletion removes
-                // the entry.
-                ownerFileCreatedTime.Add(e.FullPath, DateTime.Now);
+                // If the same owner path is created twice before its deletion removes the entry,
+                // the latest creation time replaces the earlier one.
+                ownerFileCreatedTime[e.FullPath] = DateTime.Now;
             }
 
             // The empty entry before the comma matches names with no dot; files under a Control
