@@ -418,6 +418,27 @@ namespace SolriVex.DocumentManagement.Client
 							}
 						}
 
+						if (addFolioAttachment)
+						{
+							uploadContent.Add(dmsClient.ConvertObjectToStreamContent(new AddAttachmentRequest
+							{
+								AttachmentClientWebAccessVisible = newFolio.AttachmentClientWebAccessVisible,
+								AttachmentFileName = newFolio.OverrideFileName,
+								AttachmentFileExtension = Path.GetExtension(fileName).TrimStart('.'),
+								AttachmenCheckSum = newFolio.AttachmentCheckSum,
+								LastWriteTimeUtc = lastWriteTimeUtc
+							}));
+							uploadContent.Add(strmContent);
+
+							using (HttpResponseMessage result = await httpClient.PostAsync($"api/folios/{newFolio.BasedOnFolioId}/attachment", uploadContent, cancellationToken))
+							{
+								perfLog.StopAndLog($"Add attachment to folio {newFolio.BasedOnFolioId.ToString()}");
+
+								dmsClient.UnwrapExceptions(result);
+								return (int)newFolio.BasedOnFolioId;
+							}
+						}
+
 						uploadContent.Add(dmsClient.ConvertObjectToStreamContent(newFolio));
 						_logger.Debug("Added folio data to multipart upload content");
 						uploadContent.Add(strmContent);
@@ -841,7 +862,8 @@ namespace SolriVex.DocumentManagement.Client
 						aex.InnerException.InnerException.InnerException.Message == "A task was canceled.")
 					{
 						// Reverts the storage record's check-out for userId, then removes the
-						// local file and the check-out folder. Folder delete errors are ignored.
+						// local file and the check-out folder, but not the folder of a file name
+						// the caller chose. Folder delete errors are ignored.
 						FoliosStorageManager foliosStorageMngr = new FoliosStorageManager();
 						var storageInfo = foliosStorageMngr.SearchByFolioNo(folioId).Folios_Storage.FirstOrDefault();
 						if (storageInfo != null)
@@ -854,7 +876,8 @@ namespace SolriVex.DocumentManagement.Client
 
 						try
 						{ 
-							Directory.Delete(checkOutDir, true);	
+							if (string.IsNullOrWhiteSpace(overrideCheckoutFileName))
+								Directory.Delete(checkOutDir, true);	
 						}
 						catch (Exception)
 						{
@@ -1613,6 +1636,7 @@ namespace SolriVex.DocumentManagement.Client
 
 				string message = webex.Message;
 
+				if (webex.Response != null)
 				using (var response = webex.Response)
 				using (var stream = response.GetResponseStream())
 				{
