@@ -74,6 +74,10 @@ namespace SolriVex.DocumentManagement.Client
                  };  
                  
             }
+            catch (System.Data.StrongTypingException)
+            {
+                return null;
+            }
             catch (NullReferenceException)
             {
                 return null;
@@ -119,6 +123,10 @@ namespace SolriVex.DocumentManagement.Client
                 return null;
             }
             catch (InvalidCastException)
+            {
+                return null;
+            }
+            catch (System.Data.StrongTypingException)
             {
                 return null;
             }
