@@ -160,7 +160,10 @@ namespace SolriVex.DocumentManagement.Client {
             }
 
             if (!SupportedWordFileType()) {     // can't set properties
-
+                if (CheckedOut) {
+                    folioDocument = dmsManager.SearchByFolio(folio.Id).FolioDocument[0];
+                    CheckInHelper.CheckInIfCheckedOut(folioDocument, false, userId);
+                }
                 return false;
             }
 
@@ -879,7 +882,7 @@ namespace SolriVex.DocumentManagement.Client {
             run.Append(text);
 
             if (runProperties != null) {
-                run.AppendChild(runProperties.CloneNode(true) as RunProperties);
+                run.PrependChild(runProperties.CloneNode(true) as RunProperties);
             }
 
             return run;
