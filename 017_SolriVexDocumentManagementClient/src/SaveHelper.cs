@@ -107,7 +107,7 @@ namespace SolriVex.DocumentManagement.Client
                             // added again; merge-field variables use client 0.
                             if (variables.FirstOrDefault(
                                 r => (String.Compare(r.name, name, true) == 0) && 
-                                    (r.client == attrib.pra_prc_id)) == null)
+                                    (r.client == (attrib.Ispra_prc_idNull() ? 0 : attrib.pra_prc_id))) == null)
                             {
                                 variables.Add(new ImportAttributesData.Variable(name, value,
                                     attrib.Ispra_prc_idNull() ? 0 : attrib.pra_prc_id));
