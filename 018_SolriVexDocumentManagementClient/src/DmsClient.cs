@@ -480,7 +480,7 @@ namespace SolriVex.DocumentManagement.Client.Http
                 overrideDownloadDir;
 
             // overrideFileName names the cached file whose contents ETag is sent. On a 304 the
-            // value returned is that name as passed.
+            // value returned is that name joined to the download directory.
             return DownloadFile($"api/precedents/{precedentId}", downloadDir, cancellationToken, overrideFileName);
         }
 
@@ -939,7 +939,7 @@ namespace SolriVex.DocumentManagement.Client.Http
                 using (HttpResponseMessage response = await this._innerClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken))
                 {
                     perfLog.StopAndLog($"Downloaded headers for {request.RequestUri}");
-                    return DownloadFileInner(request, response, destinationDir, cancellationToken, overrideFileName);
+                    return DownloadFileInner(request, response, destinationDir, cancellationToken, string.IsNullOrEmpty(overrideFileName) ? overrideFileName : Path.Combine(destinationDir, overrideFileName));
                 }
             }
         }
