@@ -97,7 +97,7 @@ namespace SolriVex.DocumentManagement.Client.Http.Errors
         public string InnerMessage
         {
             // This is the raw service value without the Message fallback. It is null unless the
-            // ServiceError constructor set it.
+            // ServiceError constructor or deserialization set it.
             get { return _innerMessage; }
         }
         /// <summary>
@@ -157,6 +157,9 @@ namespace SolriVex.DocumentManagement.Client.Http.Errors
         protected ModelStateException(SerializationInfo info, StreamingContext context) :
             base(info, context)
         {
+            _modelState = (Dictionary<string, List<string>>)info.GetValue("ModelState", typeof(Dictionary<string, List<string>>));
+            _innerMessage = info.GetString("InnerMessage");
+            _innerExceptionMessage = info.GetString("InnerExceptionMessage");
         }
     }
 }
