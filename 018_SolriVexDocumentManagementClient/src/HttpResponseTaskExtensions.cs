@@ -28,7 +28,7 @@ namespace SolriVex.DocumentManagement.Client.Http
                     if(ContinueWithDisposeEnabled)
                     {
                         // make sure to dispose the download HTTP response.
-                        if (t.IsCompleted && !t.IsFaulted)
+                        if (t.IsCompleted && !t.IsFaulted && !t.IsCanceled)
                             t.Result.Dispose();
                     }
                 }
