@@ -87,8 +87,8 @@ namespace SolriVex.Indexing
             {
                 if (_jobInstance != null)
                 {
-                    // The old instance is disposed right after Stop returns, even if its loop is
-                    // still running after the 5-second wait.
+                    // The old instance is disposed only once its loop has exited within the
+                    // 5-second wait.
                     if (!_jobInstance.Stop(STOP_TIMEOUT))
                     {
                         if (log.IsDebugEnabled)
@@ -332,7 +332,7 @@ namespace SolriVex.Indexing
         /// Requests that the job should stop processing, and optionally waits for it to exit completely for a given timeout.
         /// </summary>
         /// <param name="timeout">Allow a timeout </param>
-        /// <returns>True once the stop has been requested and the wait has ended.</returns>
+        /// <returns>True if the job exited within the timeout or had not been started; otherwise false.</returns>
         public bool Stop(int timeout = STOP_TIMEOUT)
         {
             if (log.IsDebugEnabled) { log.Debug("Stop"); }
@@ -342,8 +342,7 @@ namespace SolriVex.Indexing
             //Request cancellation.
             _cancel.Cancel();
             //Wait until the job has actually exited, or until the timeout expires
-            _stopped.WaitOne(timeout);
-            return true;
+            return _stopped.WaitOne(timeout) || Status == IndexingJobStatus.Created;
         }
         
         /// <summary>
@@ -547,6 +546,7 @@ namespace SolriVex.Indexing
                 // moves forward in SendIndexJobsToElasticSearch after a bulk request with no item
                 // errors. A failed batch is therefore fetched again on the next pass.
                 jobDataQueue = GetJobDataQueue(JOB_DATA_FETCH_SIZE, _nextRowVer.Value);
+                if (_cancel.Token.IsCancellationRequested) { break; }
                 _documentsToBeIndexed = _jobRepo.GetJobDataCountRemaining(_nextRowVer.Value);
                 _documentsInIndex = _esClient.Count<FolioDocument>().Count;
                 if (log.IsDebugEnabled) { log.Debug(string.Format("Fetched {0} documents for indexing, {1} still to be indexed", jobDataQueue.Count, _documentsToBeIndexed)); }
@@ -617,11 +617,20 @@ namespace SolriVex.Indexing
                         else
                         {
                             // When the total reaches MAX_BUFFER_SIZE_LIMIT, the jobs already
-                            // buffered are dropped with a status log entry and are not sent. The
-                            // current docJob is neither added nor reported here.
-                            if (log.IsDebugEnabled) { log.Debug("IndexingJob IndexingLoop. Buffer size exceeded, folio(s) not indexed."); }
-                            UpdateRowStatuses(indexingBuffer, "Buffer size exceeded, folio not indexed");
+                            // buffered are sent. The current docJob starts a new buffer if it fits
+                            // under the maximum alone, otherwise it is reported as not indexed.
+                            SendIndexJobsToElasticSearch(indexingBuffer);
+                            UpdateRowStatuses(indexingBuffer, "Folio indexed");
                             indexingBuffer.Clear();
+                            if (docJob.RequestSizeEstimate < MAX_BUFFER_SIZE_LIMIT)
+                            {
+                                indexingBuffer.Add(docJob);
+                            }
+                            else
+                            {
+                                if (log.IsDebugEnabled) { log.Debug("IndexingJob IndexingLoop. Buffer size exceeded, folio(s) not indexed."); }
+                                UpdateRowStatuses(new List<IndexingJobData> { docJob }, "Buffer size exceeded, folio not indexed");
+                            }
                         }
 
                     }
@@ -666,7 +675,7 @@ namespace SolriVex.Indexing
 
             Queue<IndexingJobData> jobDataQueue;
 
-            //Keep retrying until the folio data can be fetched.
+            //Keep retrying until the folio data can be fetched or the job is cancelled.
             while (true)
             {
                 try
@@ -706,7 +715,10 @@ namespace SolriVex.Indexing
                     }
                 }
 
-                Thread.Sleep(MILLISEC_TO_SKIP_BEFORE_RETRY);
+                if (_cancel.Token.WaitHandle.WaitOne(MILLISEC_TO_SKIP_BEFORE_RETRY))
+                {
+                    return new Queue<IndexingJobData>();
+                }
             }
             return jobDataQueue;
         }
@@ -937,7 +949,11 @@ namespace SolriVex.Indexing
 
                     if (i == retries)
                     {
-                        if (log.IsErrorEnabled)
+                        var statusResponse = ex.Response as HttpWebResponse;
+                        bool fatal = ex.Status == WebExceptionStatus.ProtocolError && statusResponse != null
+                            && (statusResponse.StatusCode == HttpStatusCode.BadGateway || statusResponse.StatusCode == HttpStatusCode.ServiceUnavailable);
+
+                        if (log.IsErrorEnabled || fatal)
                         {
                             string additional;
 
@@ -975,11 +991,9 @@ namespace SolriVex.Indexing
 
                             log.Error(string.Format("Error extracting text from folio {0} for indexing. {1} WebException.", docJob.DocumentToIndex.Id, additional), ex);
 
-                            // Only 502 and 503 stop indexing. The check matches text built from
-                            // "{code} {name}", and if the error body supplied a Message, that text
-                            // is used instead. This check sits inside IsErrorEnabled, so with
-                            // error logging off it never returns false.
-                            if (additional.Contains("502 BadGateway") || additional.Contains("503 ServiceUnavailable"))
+                            // Only 502 and 503 stop indexing. The check uses the response status
+                            // code, and this block is entered for them even with error logging off.
+                            if (fatal)
                             {
                                 //Communication errors at this level are fatal, we cannot proceed with indexing (if we did, the folio
                                 //content won't get indexed and if the folio text has already been in the index, the existing content
