@@ -211,9 +211,9 @@ namespace SolriVex.Indexing
 
             search.Size(maxRecords);
             search.TrackTotalHits(true);
-            // filter_path trims the response body to hit ids only. The rest of the code reads
-            // records back from SQL by these ids.
-            search.FilterPath("hits.hits._id");
+            // filter_path trims the response body to the scroll id, timing, total, and hit ids
+            // and scores. The rest of the code reads records back from SQL by these ids.
+            search.FilterPath("_scroll_id", "took", "hits.total", "hits.hits._id", "hits.hits._score");
 
             var client = IndexingRepositoryFactory.GetEsClient();
             FoliosDataSet folioSearchResult = new FoliosDataSet();
@@ -243,14 +243,12 @@ namespace SolriVex.Indexing
                 throw new ServiceException("Exception occurred with ElasticClient call in the Indexing Manager.");
             }
 
-            // Only invalid responses that carry a server error reason take this branch. Any other
-            // response falls through to result processing.
-            if (!response.IsValid &&
-                response.ServerError != null &&
-                !String.IsNullOrEmpty(response.ServerError.Error.Reason))
+            // Every invalid response takes this branch. Valid responses fall through to result
+            // processing.
+            if (!response.IsValid)
             {
                 ElasticSearchError esError = null;
-                var errorString = response.ServerError.Error.Reason;
+                var errorString = response.ServerError?.Error?.Reason;
 
                 //SET ERROR CODE DESCRIPTION FOR USER:
                 try
