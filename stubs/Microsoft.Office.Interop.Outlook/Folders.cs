@@ -29,7 +29,7 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>
         /// The folder's items that the filter admits. The stand-in understands what the callers send: "@SQL=" and
         /// comparisons of "urn:schemas:httpmail:date" (the mail's date, here its received time, in UTC) with a date
-        /// written dd/MM/yyyy hh:mm tt, joined by AND.
+        /// written as the user's short date and time (the culture's "g" pattern, as Outlook reads it), joined by AND.
         /// </summary>
         public Table GetTable(object Filter = null, object TableContents = null)
         {
@@ -45,7 +45,7 @@ namespace Microsoft.Office.Interop.Outlook
                 foreach (Match condition in conditions)
                 {
                     var op = condition.Groups[1].Value;
-                    var date = DateTime.ParseExact(condition.Groups[2].Value, "dd/MM/yyyy hh:mm tt", CultureInfo.InvariantCulture);
+                    var date = DateTime.ParseExact(condition.Groups[2].Value, "g", CultureInfo.CurrentCulture);
                     items = items.Where(i => i is MailItem m && Compare(m.ReceivedTime.ToUniversalTime(), op, date)).ToList();
                 }
             }

@@ -190,11 +190,11 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Classes
                     $"Resyncing for folder {folder.Item1}; Approximate no of records {rowCount}; Approximate no of batches {noOfBatch}.",
                     _logger, nameof(ReSyncEmailsWithFolios));
 
-                var counter = 0;
                 var batch = 1;
-                while (!tbl.EndOfTable)
+                while (!tbl.EndOfTable || emails.Count > 0)
                 {
-                    counter++;
+                    // Once every row is read, any messages still gathered are sent as the last batch.
+                    if (tbl.EndOfTable) goto SendBatch;
                     var row = tbl.GetNextRow();
                     var entryId = System.Convert.ToString(row["EntryId"]);
 
@@ -240,12 +240,13 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Classes
 
                     emails.Add(hash, (Outlook.MailItem)mi);
 
-                    // A batch is sent when it reaches 100 messages or when the last table row is
-                    // read during the expected final batch. Duplicates and non-mail rows skipped
-                    // by continue never reach this check.
-                    if (emails.Count != _itemsPerBatch && !(batch == noOfBatch && counter == rowCount))
+                    // A batch is sent when it reaches 100 messages or when the table has no more
+                    // rows. A batch left unsent because the last row was skipped is sent on the
+                    // next pass of the loop.
+                    if (emails.Count != _itemsPerBatch && !tbl.EndOfTable)
                         continue;
 
+                SendBatch:
                     LMLogger.WriteDebugLog($"Batch {batch} has {emails.Count} records.", _logger,
                         nameof(ReSyncEmailsWithFolios));
                     // The result is indexed below by every hash sent, so the server must return an
@@ -293,10 +294,10 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Classes
         static string GetFilter(System.DateTime fromDate, System.DateTime toDate)
         {
             // Both ends are widened to whole local days and then converted to UTC. The format
-            // gives day/month/year on a 12-hour clock without seconds, so 23:59:59 becomes 11:59
-            // PM after the shift.
-            var start = fromDate.Date.ToUniversalTime().ToString("dd/MM/yyyy hh:mm tt");
-            var end = toDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59).ToUniversalTime().ToString("dd/MM/yyyy hh:mm tt");
+            // is the user's short date and short time pattern without seconds, so 23:59:59 is
+            // cut to 23:59 after the shift.
+            var start = fromDate.Date.ToUniversalTime().ToString("g");
+            var end = toDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59).ToUniversalTime().ToString("g");
 
             string filter = $"@SQL=(\"urn:schemas:httpmail:date\" >= '{start}' AND \"urn:schemas:httpmail:date\" <= '{end}' )";
             return filter;
