@@ -1106,6 +1106,9 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn
             {
                 // Throws when nothing is selected; the catch below reports it.
                 string serverName = this.serverComboBox.SelectedItem.ToString();
+                // The associated server is listed with a "* " prefix; map it back to the plain name.
+                if (_taskItem.IsSolriVexItem && serverName == "* " + _taskItem.AppServiceName)
+                    serverName = _taskItem.AppServiceName;
 
                 if (serverName.Length > 0)
                 {
