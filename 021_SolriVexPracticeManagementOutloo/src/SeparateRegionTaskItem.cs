@@ -490,6 +490,10 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn
                 // server resets the defaults and sets the acting user, owner and delegate to that
                 // server's user ID.
                 string newServerName = serverComboBox.SelectedItem.ToString();
+                if (newServerName.StartsWith("* "))
+                {
+                    newServerName = newServerName.Substring(2);
+                }
                 if (newServerName.Length > 0)
                 {
 
