@@ -444,8 +444,9 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Wrappers
             // whether it completed, failed or was cancelled.
             await System.Threading.Tasks.Task.WhenAll(reSyncerTask);
 
-            // Only restart auto-sync if login was not cancelled
-            if (!loginCancelled)
+            // Only restart auto-sync if login was not cancelled and the re-sync was not cancelled;
+            // a cancelled re-sync has auto-sync restarted by CancelReSyncerTask
+            if (!loginCancelled && !reSyncerCancellationTaskSource.IsCancellationRequested)
             {
                 try
                 {
@@ -487,9 +488,9 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Wrappers
 
             LMLogger.WriteDebugLog("ReSync task is stopped", _logger, "CancelReSyncerTask");
 
-            // Auto-sync restarts here as well as at the end of ExecuteReSyncerTask, so a cancelled
-            // re-sync can start it twice; each start replaces the task and token source held on
-            // ThisAddIn.
+            // Auto-sync restarts here for a cancelled re-sync; ExecuteReSyncerTask restarts it only
+            // when its re-sync was not cancelled. Each start replaces the task and token source
+            // held on ThisAddIn.
             StartEmailAutoSyncTask();
             reSyncCancellationTaskSource.Dispose();
         }
