@@ -992,7 +992,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                         // remarks "Search fee" on cost 42 give "Search fee (Transaction modified
                         // from Cost ID 42 on 05/03/2024)". The date is always in day/month/year
                         // order, whatever the culture.
-                        dsDuplicated.Cost_History[0].mc_remarks = (dsDuplicated.Cost_History[0].mc_remarks == null ? string.Empty : dsDuplicated.Cost_History[0].mc_remarks + " ")
+                        dsDuplicated.Cost_History[0].mc_remarks = (dsDuplicated.Cost_History[0].Ismc_remarksNull() ? string.Empty : dsDuplicated.Cost_History[0].mc_remarks + " ")
                             + $"(Transaction modified from Cost ID {dsModified.Cost_History[0].mc_ID} on {DateTime.Now.ToString("dd/MM/yyyy")})";
 
                         //Update the cost journal
