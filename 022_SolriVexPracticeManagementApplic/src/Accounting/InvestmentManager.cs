@@ -104,7 +104,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
 						}
 				}
 	
-				UpdateJournal(ds, tran );
+				InvestmentRegisterDataSet changes = (InvestmentRegisterDataSet)ds.GetChanges(DataRowState.Added | DataRowState.Modified);
+				if(changes != null)
+				{
+					UpdateJournal(changes, tran );
+				}
 
 				tran.Commit();
 			}
