@@ -533,7 +533,7 @@ public class NZ_WT_ReportGenerator
             }
 
             string cltIrdNbr = (sourceRow.IsClt_IRD_NbrNull() ? 0 : sourceRow.Clt_IRD_Nbr).ToString("000000000");
-            string payeeName = sourceRow.Payee_Name;
+            string payeeName = sourceRow.IsPayee_NameNull() ? null : sourceRow.Payee_Name;
             string[] payeeNameSplit =  payeeName?.Split(new [] { ',' }, 2) ?? new string[2];
             if (nzResidents)
             {
@@ -586,7 +586,7 @@ public class NZ_WT_ReportGenerator
                 // 74-character field.
                 result.RWT_Certificate_Details_Original.AddRWT_Certificate_Details_OriginalRow(
                     cltIrdNbr, 
-                    _utils.PadOrTruncateText(sourceRow.Payee_Name.Replace(',', ' '), 74),
+                    _utils.PadOrTruncateText(payeeName?.Replace(',', ' '), 74),
                     _utils.PadOrTruncateText(sourceRow.Payee_Address_1, 30),
                     _utils.PadOrTruncateText(sourceRow.Payee_Address_2, 30),
                     sourceRow.Return_Period,
