@@ -111,7 +111,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting.NZ_Withholdi
                         textBuilder.Append(separator);
                     }
 
-                    textBuilder.Append(certificateRow.Payee_Name);
+                    textBuilder.Append(certificateRow.Payee_Name.Replace(',', ' '));
                     textBuilder.Append(separator);
                     textBuilder.Append(_utils.PadOrTruncateText(certificateRow.Clt_IRD_Nbr, 9));
                     textBuilder.Append(separator);
@@ -128,7 +128,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting.NZ_Withholdi
                     }
                     textBuilder.Append(separator);
 
-                    textBuilder.Append(certificateRow.Payee_Address_1 + " " + certificateRow.Payee_Address_2 + " " + certificateRow.Payee_Address_3 + " " + certificateRow.Payee_Address_4);
+                    textBuilder.Append((certificateRow.Payee_Address_1 + " " + certificateRow.Payee_Address_2 + " " + certificateRow.Payee_Address_3 + " " + certificateRow.Payee_Address_4).Replace(',', ' '));
                     textBuilder.Append(separator);
                     textBuilder.Append(certificateRow.Payee_Email);
                     textBuilder.Append(separator);
