@@ -527,8 +527,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                     if (thisRowjournalLine.Length + thisAllJournalLines.Length + 1 > 1024)
                     {
                         // Two characters are held back instead of one, so the joined line stays at
-                        // least one character under 1024.
-                        var reduceJournalLine = thisRowjournalLine.Substring(0, 1024 - thisAllJournalLines.Length - 2);
+                        // least one character under 1024. When the matter text alone leaves no
+                        // room, the narrative is dropped.
+                        var reduceJournalLine = thisRowjournalLine.Substring(0, Math.Max(0, 1024 - thisAllJournalLines.Length - 2));
                         // If the cut lands just after a space, no second space is added before the
                         // matter text.
                         if (reduceJournalLine.EndsWith(" "))
