@@ -387,8 +387,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Cabinets
 		}
 
 		/// <summary>
-		/// Matches on cabi_file_no alone, so items of any file indicator that have this number are
-		/// included. The LEFT JOIN adds no columns and filters out no rows.
+		/// Matches only folio items (file indicator "F") whose cabi_file_no is this number.
+		/// The LEFT JOIN adds no columns and filters out no rows.
 		/// </summary>
 		public IEnumerable<int> GetCabinetsContainingFolio(int folioNo)
 		{
@@ -399,7 +399,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Cabinets
 				return connection.Query<int>(@"SELECT cabi_cab_id
                                             FROM cabinet_items
                                             LEFT JOIN Matter_folios ON cabi_file_ind = 'F' AND folio_no = cabi_file_no
-                                            WHERE cabi_file_no = @folioNo
+                                            WHERE cabi_file_ind = 'F' AND cabi_file_no = @folioNo
                                             ORDER BY cabi_cab_id", new {folioNo}, commandTimeout: SqlManager.CommandTimeoutStandard);
 			}
 		}
