@@ -36,7 +36,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.DMS
 		}
 
 		/// <summary>
-		/// Disposes any cached client for the mnemonic before building a new one from current
+		/// Returns the cached client for the mnemonic, or builds a new one from current
 		/// settings.
 		/// </summary>
 		public static DmsClient GetClient(string serverMnemonic)
@@ -45,7 +45,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.DMS
 
 			if (_clientInstances.TryGetValue(serverMnemonic, out dmsClient))
 			{
-				dmsClient.Dispose();
+				return dmsClient;
 			}
 
 			var foliosStorgaeManager = new FoliosStorageManager();
