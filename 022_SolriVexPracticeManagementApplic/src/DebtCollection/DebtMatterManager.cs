@@ -222,7 +222,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.DebtCollection
                     cmd.Connection = conn;
 
                     // The output parameter is read back once this call returns.
-                    SqlManager.ExecuteReader(cmd);
+                    SqlManager.ExecuteNonQuery(cmd);
 
                     IDataParameter outParam = (IDataParameter)cmd.Parameters["@p_matter"];
                     // The value is parsed from its string form, so any numeric type the provider
