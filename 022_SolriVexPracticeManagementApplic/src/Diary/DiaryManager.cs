@@ -242,6 +242,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Diary
                 t = conn.BeginTransaction();
                 UpdateDiary(dsDiary, t, user);
                 t.Commit();
+                // Clears the pending state only once the transaction has committed, so the same
+                // DataSet can be saved again without sending its rows twice.
+                dsDiary.AcceptChanges();
                 return dsDiary;
             }
             catch (SystemException e)
@@ -330,10 +333,6 @@ namespace SolriVex.PracticeManagement.ApplicationService.Diary
                         int pKey = (int)outParam.Value;
                         row.di_ID = pKey;
                     }
-
-                    // Clears the pending state so the same DataSet can be saved again without
-                    // sending this row twice.
-                    row.AcceptChanges();
                 }
             }
 
