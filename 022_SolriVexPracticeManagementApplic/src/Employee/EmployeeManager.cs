@@ -1307,7 +1307,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Employee
                                 GeneralManager.GetDeleteDataSet(
                                 dw.emb_id,
                                 dw.emb_act_date,
-                                actUser));
+                                actUser),
+                                tran);
                         }
                         break;
                 }
@@ -2782,9 +2783,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Employee
                 // AmendCheque instead.
                 if (!Action.Equals("CHEQUE"))
                 {
-                    // Rows that are neither Added nor Modified keep the action from the previous
-                    // row, or the empty string on the first row, and are still sent to the update
-                    // procedure.
+                    // Rows that are neither Added nor Modified are skipped and not sent to the
+                    // update procedure.
                     switch (dr.RowState)
                     {
                         case DataRowState.Added:
@@ -2793,6 +2793,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Employee
                         case DataRowState.Modified:
                             action = "Modify";
                             break;
+                        default:
+                            continue;
                     }
 
                     Sql.Statements.StoredProcStatement sp =
@@ -3690,8 +3692,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Employee
                 cmd.Transaction = tran;
 
                 // The reader is opened only to run the procedure; the output parameters are read
-                // before it is closed.
+                // after it is closed.
                 IDataReader dr = Sql.SqlManager.ExecuteReader(cmd);
+                dr.Close();
 
                 IDataParameter dp = ((IDataParameter)cmd.Parameters["@w_gross"]);
                 // A null output is reported as 0, or as an empty string for the message, so
@@ -3709,8 +3712,6 @@ namespace SolriVex.PracticeManagement.ApplicationService.Employee
 
                 dp = ((IDataParameter)cmd.Parameters["@w_message"]);
                 ht.Add("w_message", (dp.Value.Equals(DBNull.Value) ? "" : dp.Value));
-
-                dr.Close();
 
                 tran.Commit();
             }
@@ -4573,6 +4574,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Employee
                 cmd.Connection = dbConnection;
 
                 IDataReader dr = Sql.SqlManager.ExecuteReader(cmd);
+                dr.Close();
 
                 IDataParameter dp = ((IDataParameter)cmd.Parameters["@w_pay_no"]);
                 // A null pay number on return becomes 0.
