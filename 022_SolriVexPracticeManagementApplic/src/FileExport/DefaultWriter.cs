@@ -33,18 +33,17 @@ namespace SolriVex.PracticeManagement.ApplicationService.FileExport
                 foreach (DataRow row in dt.Rows)
                 {
                     String dataLine = "";
+                    bool firstColumn = true;
 
                     foreach (Object col in row.ItemArray)
                     {
-                        int len = dataLine.Length;
-
-                        // The delimiter test uses the current length, not the column index. When
-                        // the leading fields are empty strings, the next field gets no delimiter,
-                        // so the columns shift.
-                        if (len.Equals(0))
+                        // Every column but the first is preceded by the delimiter, so empty leading
+                        // fields keep the columns aligned.
+                        if (firstColumn)
                             dataLine += (col != null ? col.ToString() : null);
                         else
                             dataLine += delimiter + (col != null ? col.ToString() : null);
+                        firstColumn = false;
                     }
 
                     sw.WriteLine(dataLine);
