@@ -534,10 +534,12 @@ namespace SolriVex.PracticeManagement.ApplicationService.FileReferrals
                 {
                     referral.ref_letter_of_instruction = rowWithChanges.ref_letter_of_instruction;
                 }
-                // Priority has no "leave unchanged" marker and is always copied, so a mixed
-                // priority (reset to 0 in BulkPopulateCommonFields) is written as 0 to every
-                // referral unless the caller sets one.
-                referral.ref_priority = rowWithChanges.ref_priority;
+                // 0 is the "mixed" marker set by BulkPopulateCommonFields, so only a non-zero
+                // priority is copied onto every referral.
+                if (rowWithChanges.ref_priority != 0)
+                {
+                    referral.ref_priority = rowWithChanges.ref_priority;
+                }
                 if (rowWithChanges.ref_reason != "")
                 {
                     referral.ref_reason = rowWithChanges.ref_reason;
