@@ -1132,7 +1132,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Folios
                 statement.Parameters.Add(new Parameter("p_fs_act_user", user));
                 statement.Parameters.Add(new Parameter("p_fs_act_date", date));
                 statement.Parameters.Add(new Parameter("p_fs_file_size", fileSize, DbType.Int64));
-                statement.Parameters.Add(new Parameter("p_fs_mail_attachment_count", mailAttachmentCount));
+                statement.Parameters.Add(new Parameter("p_fs_mail_attachment_count", mailAttachmentCount.HasValue ? (object)mailAttachmentCount.Value : DBNull.Value));
 
                 IDbCommand command = statement.Command;
                 command.Connection = conn;
