@@ -71,9 +71,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.General
 			}
 			finally
 			{
-				// If CreateConnection throws, conn is still null here, and this Close raises a
-				// NullReferenceException that hides the original exception.
-				conn.Close();
+				// If CreateConnection throws, conn is still null here, so Close is skipped.
+				if (conn != null)
+				{
+					conn.Close();
+				}
 			}
 
 			return helpMappings;
@@ -150,9 +152,12 @@ namespace SolriVex.PracticeManagement.ApplicationService.General
 			}
 			finally
 			{
-				// As in GetContextHelpMappings, a failed CreateConnection leaves conn null when
-				// this line runs.
-				conn.Close();
+				// As in GetContextHelpMappings, a failed CreateConnection leaves conn null, and
+				// Close is then skipped.
+				if (conn != null)
+				{
+					conn.Close();
+				}
 			}
 
 			return labels;
@@ -1058,9 +1063,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.General
         	}
         	finally
         	{
-				// conn is null if CreateConnection threw, so this line then throws instead of the
-				// original error.
-				conn.Close();
+				// conn is null if CreateConnection threw, so Close is then skipped.
+				if (conn != null)
+				{
+					conn.Close();
+				}
 			}
 
         	return ds;
