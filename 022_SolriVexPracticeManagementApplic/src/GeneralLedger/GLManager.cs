@@ -959,9 +959,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.GeneralLedger
 				statement.Parameters.Add(new Parameter("p_archive_ind", ArchiveInd ));
 				statement.Parameters.Add(new Parameter("p_acct_no", AcctNo ));
 				
-				// DateTime.ToString() never returns an empty string, so the DBNull branch never
-				// runs and p_tran_date always carries DateFrom, including DateTime.MinValue.
-				if (DateFrom.ToString().Equals(""))
+				// The default date (DateTime.MinValue) means no date filter, so p_tran_date is
+				// sent as DBNull in that case and carries DateFrom otherwise.
+				if (DateFrom.Equals(DateTime.MinValue))
 					statement.Parameters.Add(new Parameter("p_tran_date", DBNull.Value ));
 				else
 					statement.Parameters.Add(new Parameter("p_tran_date", DateFrom ));
