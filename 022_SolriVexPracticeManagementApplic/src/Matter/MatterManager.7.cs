@@ -64,9 +64,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Matter
                 sp.Parameters.Add(new Parameter("w_acct_name", "", ParameterDirection.Output, 256));
                 IDbCommand cmd = sp.Command;
                 cmd.Connection = conn;
-                // The reader is executed only for its side effect of filling the output parameter;
+                // The command is executed only for its side effect of filling the output parameter;
                 // no rows are read from it.
-                SqlManager.ExecuteReader(cmd);
+                SqlManager.ExecuteNonQuery(cmd);
                 // Output values are looked up by the "@"-prefixed name, while the parameter was
                 // added without the prefix.
                 IDataParameter input = (IDataParameter)cmd.Parameters["@w_acct_name"];
