@@ -103,11 +103,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.MatterParty
                 
                 foreach (RelatedEntitiesDataSet.RelatedEntitiesRow row in relatedEntitiesDataSet.RelatedEntities)
                 {
-                    if (this.FindRelationship(row.cmre_reason, relationships))
+                    if (this.FindRelationship(row.cmre_reason, relationships) && !relatedEntities.Contains(row.cmre_child))
                     {
-                                                // Duplicate children are not removed, so a child
+                                                // Duplicate children are skipped, so a child
                                                 // reached through two matching relationships is
-                                                // added twice.
+                                                // added once.
                                                 relatedEntities.Add(row.cmre_child);
                     }
                 }
