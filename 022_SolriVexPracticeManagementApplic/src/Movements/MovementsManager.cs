@@ -299,7 +299,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
                 {
                     // Always uses part 0, so each number in the list is treated as a whole file,
                     // not a part.
-                    int movementId = CreateMovementRecord(fileInd, fileNo, 0, StatementMovementType.Issue, moveTo, remarks, dateMoved, issueToResource, issueToClient, issueToClientShortName, issueType, deliveryLocation, out nextFileRequest, userID);
+                    int movementId = CreateMovementRecord(fileInd, fileNo, 0, StatementMovementType.Issue, moveTo, remarks, dateMoved, issueToResource, issueToClient, issueToClientShortName, issueType, deliveryLocation, out nextFileRequest, userID, tr);
                     movementIDs.Add(movementId);
 
                 }
@@ -320,7 +320,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
 
                     // The receipt is built from the ids of the movements just created, in list
                     // order.
-                    receiptData = GetMovementReceiptFormsData(movementIdList);
+                    receiptData = GetMovementReceiptFormsData(movementIdList, tr);
 
                 }
                 tr.Commit();
@@ -537,7 +537,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
                     // A return is recorded with blank destination and recipient fields.
                     // CreateMovementRecord replaces the destination with the checked-in text
                     // anyway.
-                    int movementId = CreateMovementRecord(fileInd, fileNo, 0, StatementMovementType.Return, "", "", dateMoved, "", "", "", "", "", out nextFileRequest, userID);
+                    int movementId = CreateMovementRecord(fileInd, fileNo, 0, StatementMovementType.Return, "", "", dateMoved, "", "", "", "", "", out nextFileRequest, userID, tr);
                     movementIDs.Add(movementId);
                     // Only positive ids count as follow-on requests, so files with none add
                     // nothing.
@@ -558,7 +558,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
                         movementIdList += id.ToString();
                     }
 
-                    receiptData = GetMovementReceiptFormsData(movementIdList);
+                    receiptData = GetMovementReceiptFormsData(movementIdList, tr);
 
                 }
 
@@ -601,6 +601,17 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
                                          string moveTo, string remarks, DateTime dateMoved, string issueToResource, string issueToClient,
                                          string issueToClientShortName, string issueType, string deliveryLocation, out int nextFileRequest, string userId)
         {
+            return CreateMovementRecord(fileInd, fileNo, partNo, movementType, moveTo, remarks, dateMoved, issueToResource, issueToClient, issueToClientShortName, issueType, deliveryLocation, out nextFileRequest, userId, null);
+        }
+
+        /// <summary>
+        /// As above, but when outerTr is given the movement is written inside that transaction,
+        /// which is neither committed nor closed here.
+        /// </summary>
+        private int CreateMovementRecord(string fileInd, int fileNo, int partNo, string movementType,
+                                         string moveTo, string remarks, DateTime dateMoved, string issueToResource, string issueToClient,
+                                         string issueToClientShortName, string issueType, string deliveryLocation, out int nextFileRequest, string userId, IDbTransaction outerTr)
+        {
 
             IDbConnection cn = null;
             IDbTransaction tr = null;
@@ -626,8 +637,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
                         break;
                 }
 
-                cn = SqlManager.CreateConnection(true);
-                tr = cn.BeginTransaction();
+                cn = outerTr != null ? outerTr.Connection : SqlManager.CreateConnection(true);
+                tr = outerTr ?? cn.BeginTransaction();
 
                 StoredProcStatement sp = new StoredProcStatement("usp_rm_mv_CreateMovement");
 
@@ -660,9 +671,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
                 cmd.Transaction = tr;
 
                 SqlManager.ExecuteNonQuery(cmd);
-                tr.Commit();
+                if (outerTr == null)
+                    tr.Commit();
 
-                // Both output values are read only after the commit. The casts need the procedure
+                // Both output values are read only after the commit, if any. The casts need the procedure
                 // to have set an integer in each, because a DBNull value makes the cast throw.
                 movementID = (int)((IDataParameter)cmd.Parameters["@p_mv_id"]).Value;
                 nextFileRequest = (int)((IDataParameter)cmd.Parameters["@p_next_file_request"]).Value;
@@ -679,7 +691,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
             }
             finally
             {
-                cn.Close();
+                if (outerTr == null)
+                    cn.Close();
             }
 
             return movementID;
@@ -697,6 +710,15 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
         /// </summary>
         public FormsDataSet GetMovementReceiptFormsData(string movementIDs)
         {
+            return GetMovementReceiptFormsData(movementIDs, null);
+        }
+
+        /// <summary>
+        /// As above, but when outerTr is given the data is read inside that transaction, whose
+        /// connection is left open.
+        /// </summary>
+        private FormsDataSet GetMovementReceiptFormsData(string movementIDs, IDbTransaction outerTr)
+        {
 
             FormsDataSet forms = new FormsDataSet();
             IDbConnection cn = null;
@@ -704,7 +726,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
             try
             {
 
-                cn = SqlManager.CreateConnection(true);
+                cn = outerTr != null ? outerTr.Connection : SqlManager.CreateConnection(true);
 
                 // The whole id list goes to the procedure as one string.
                 StoredProcStatement sp = new StoredProcStatement("srvrm_mvwp");
@@ -712,6 +734,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
 
                 IDbCommand cmd = sp.Command;
                 cmd.Connection = cn;
+                cmd.Transaction = outerTr;
 
                 DbDataAdapter da = SqlManager.CreateDataAdapter(cmd);
                 da.Fill(forms.FormData);
@@ -725,7 +748,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Movements
             }
             finally
             {
-                if (cn != null)
+                if (cn != null && outerTr == null)
                 {
                     if (cn.State.Equals(ConnectionState.Open))
                     {
