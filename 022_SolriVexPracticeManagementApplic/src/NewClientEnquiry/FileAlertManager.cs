@@ -24,7 +24,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.NewClientEnquiry
 		/// <returns></returns>
 		private static StoredProcStatement GetUpdateProc(NewClientDataSet.FileAlertsRow dataRow, string user)
 		{
-			// Any row that is not Added is sent as "Update", including Unchanged and Deleted rows.
+			// Any row that is not Added is sent as "Update", including Unchanged rows; Save sends
+			// Deleted rows to the delete procedure instead.
 			// Each call builds a new statement, so rows never share parameters.
 			StoredProcStatement procStmt = new StoredProcStatement("gsp_nce_al_Update");
 
@@ -168,11 +169,23 @@ namespace SolriVex.PracticeManagement.ApplicationService.NewClientEnquiry
 				conn = SolriVex.Sql.SqlManager.CreateConnection(true);
 				trans = conn.BeginTransaction();
 
-				// Every row in the table is sent, whatever its RowState, and all of them are
-				// committed or rolled back together.
+				// Every row in the table is sent, deleted rows through the delete procedure, and all
+				// of them are committed or rolled back together.
 				foreach (NewClientDataSet.FileAlertsRow dataRow in dataTable)
 				{
-					StoredProcStatement procStmt = GetUpdateProc(dataRow, user);
+					StoredProcStatement procStmt;
+					if (dataRow.RowState == DataRowState.Deleted)
+					{
+						procStmt = new StoredProcStatement("gsp_nce_al_Delete");
+						procStmt.Parameters.Add(new Parameter("p_action", ""));
+						procStmt.Parameters.Add(new Parameter("p_al_act_date", dataRow["al_act_date", DataRowVersion.Original]));
+						procStmt.Parameters.Add(new Parameter("p_al_act_user", user));
+						procStmt.Parameters.Add(new Parameter("p_al_id", dataRow["al_id", DataRowVersion.Original]));
+					}
+					else
+					{
+						procStmt = GetUpdateProc(dataRow, user);
+					}
 
 					IDbCommand objCmd = procStmt.Command;
                     objCmd.Connection = conn;
