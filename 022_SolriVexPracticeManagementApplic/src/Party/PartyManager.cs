@@ -246,6 +246,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.Party
             {
                 string action = "";
 
+                // Deleted rows are skipped here. Deletions go through DeleteParty instead.
+                if (dr.RowState == DataRowState.Deleted)
+                    continue;
+
                 // A null party indicator is treated as "M" before the row is saved.
                 if (dr.cmp_party_ind == null)
                     dr.cmp_party_ind = "M";
@@ -262,10 +266,6 @@ namespace SolriVex.PracticeManagement.ApplicationService.Party
                     case DataRowState.Modified:
                         action = "Modify";
                         break;
-
-                    // Deleted rows are skipped here. Deletions go through DeleteParty instead.
-                    case DataRowState.Deleted:
-                        continue;
                 }
 
                 Sql.Statements.StoredProcStatement sp =
