@@ -54,9 +54,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
             public override void WriteXml(XmlWriter writer)
             {
                 writer.WriteStartElement("tns", "Identifiers", "http://www.sbr.gov.au/ato/payevntemp");
-                // Throws if EmploymentBasisCode is null. Code "N" in any case reports the business
+                // A null EmploymentBasisCode reports the tax file number. Code "N" in any case reports the business
                 // number in place of the tax file number, never both.
-                if (EmploymentBasisCode.Equals("N", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(EmploymentBasisCode, "N", StringComparison.OrdinalIgnoreCase))
                 {
                     writer.WriteElementString("tns", "AustralianBusinessNumberId", "http://www.sbr.gov.au/ato/payevntemp", AustralianBusinessNumberId);
                 }
