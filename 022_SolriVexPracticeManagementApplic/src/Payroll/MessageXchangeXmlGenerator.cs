@@ -352,13 +352,15 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                 // The serializer is built from the runtime type, not from STPDocument, so the
                 // members of the 2018 or 2020 document subclass are what get written.
                 var serializer = new XmlSerializer(stpDocument.GetType());
+                var namespaces = new XmlSerializerNamespaces();
+                namespaces.Add(string.Empty, string.Empty);
                 // A plain StringWriter reports UTF-16, and XmlWriter copies that into the XML
                 // declaration; overriding Encoding makes the declaration say UTF-8 while the text
                 // stays in memory.
                 using (var sww = new StringWriterWithEncoding(Encoding.UTF8))
                 using (var writer = XmlWriter.Create(sww))
                 {
-                    serializer.Serialize(writer, stpDocument);
+                    serializer.Serialize(writer, stpDocument, namespaces);
                     // The text is read while the writer is still open; a short document may still
                     // be partly buffered in XmlWriter at this point.
                     string xml = sww.ToString();
