@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -35,8 +36,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                 writer.WriteStartElement("tns", "PaidLeave", "http://www.sbr.gov.au/ato/payevntemp");
                 writer.WriteElementString("tns", "TypeC", "http://www.sbr.gov.au/ato/payevntemp", TypeC);
                 // Rounds to two places, midpoint to even, so 10.125 becomes 10.12. ToString uses
-                // the current culture's decimal separator.
-                writer.WriteElementString("tns", "PaymentA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(PaymentA, 2).ToString());
+                // the invariant culture's decimal separator.
+                writer.WriteElementString("tns", "PaymentA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(PaymentA, 2).ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
             }
         }
