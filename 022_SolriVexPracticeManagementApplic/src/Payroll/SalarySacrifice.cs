@@ -35,8 +35,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                 writer.WriteStartElement("tns", "SalarySacrifice", "http://www.sbr.gov.au/ato/payevntemp");
                 writer.WriteElementString("tns", "TypeC", "http://www.sbr.gov.au/ato/payevntemp", TypeC);
                 // Rounds to two places using banker's rounding, so 3.005 becomes 3.00. The output
-                // is culture-formatted by ToString.
-                writer.WriteElementString("tns", "PaymentA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(PaymentA, 2).ToString());
+                // is formatted invariantly by XmlConvert.
+                writer.WriteElementString("tns", "PaymentA", "http://www.sbr.gov.au/ato/payevntemp", XmlConvert.ToString(Decimal.Round(PaymentA, 2)));
                 writer.WriteEndElement();
             }
         }
