@@ -35,12 +35,14 @@ namespace SolriVex.PracticeManagement.ApplicationService.Query
             StoredProcStatement sp = new StoredProcStatement("usp_sys_qp_GetQueryRecordsByIDs");
             sp.Parameters.Add(new Parameter("p_qp_ids", ids));
 
-            IDbConnection conn = SqlManager.CreateConnection();
-            IDbCommand cmd = sp.Command;
-            cmd.Connection = conn;
+            using (IDbConnection conn = SqlManager.CreateConnection())
+            {
+                IDbCommand cmd = sp.Command;
+                cmd.Connection = conn;
 
-            DbDataAdapter da = SqlManager.CreateDataAdapter(cmd);
-            da.Fill(ds.UserQuery);
+                DbDataAdapter da = SqlManager.CreateDataAdapter(cmd);
+                da.Fill(ds.UserQuery);
+            }
 
             return ds;
         }
@@ -62,12 +64,14 @@ namespace SolriVex.PracticeManagement.ApplicationService.Query
             StoredProcStatement sp = new StoredProcStatement("usp_sys_qp_GetQueryRecordsByProcNos");
             sp.Parameters.Add(new Parameter("p_qp_proc_nos", qNos));
 
-            IDbConnection conn = SqlManager.CreateConnection();
-            IDbCommand cmd = sp.Command;
-            cmd.Connection = conn;
+            using (IDbConnection conn = SqlManager.CreateConnection())
+            {
+                IDbCommand cmd = sp.Command;
+                cmd.Connection = conn;
 
-            DbDataAdapter da = SqlManager.CreateDataAdapter(cmd);
-            da.Fill(ds.UserQuery);
+                DbDataAdapter da = SqlManager.CreateDataAdapter(cmd);
+                da.Fill(ds.UserQuery);
+            }
 
             return ds;
         }
@@ -89,12 +93,14 @@ namespace SolriVex.PracticeManagement.ApplicationService.Query
             StoredProcStatement sp = new StoredProcStatement("usp_sys_pp_GetQueryParametersByCodes");
             sp.Parameters.Add(new Parameter("p_pp_prg_codes", qNos));
 
-            IDbConnection conn = SqlManager.CreateConnection();
-            IDbCommand cmd = sp.Command;
-            cmd.Connection = conn;
+            using (IDbConnection conn = SqlManager.CreateConnection())
+            {
+                IDbCommand cmd = sp.Command;
+                cmd.Connection = conn;
 
-            DbDataAdapter da = SqlManager.CreateDataAdapter(cmd);
-            da.Fill(ds.QueryParameters);
+                DbDataAdapter da = SqlManager.CreateDataAdapter(cmd);
+                da.Fill(ds.QueryParameters);
+            }
 
             return ds;
         }
