@@ -1526,9 +1526,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.RecordsManagement
 					case DataRowState.Modified:
 						doInsert = "Modify";
 						break;
-					// Deleted rows are skipped because their field values can no longer be read.
-					// Removal goes through DeleteDeedParty instead.
+					// Rows that are neither added nor modified are skipped; deleted rows' values can no
+					// longer be read, and removal goes through DeleteDeedParty instead.
 					case DataRowState.Deleted:
+					default:
 						continue;
 				}
 
