@@ -78,8 +78,8 @@ namespace SolriVex.PracticeManagement.ApplicationService
             }
             catch (System.Exception exc)
             {
-                sr.Close();
-                stream.Close();
+                if (sr != null) sr.Close();
+                if (stream != null) stream.Close();
                 return;
             }
             string strConfigFile = "TcpClient.config";
