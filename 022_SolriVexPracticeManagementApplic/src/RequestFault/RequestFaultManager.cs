@@ -152,7 +152,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.RequestFault
             }
             finally
             {
-                connection.Close();
+                if (connection != null)
+                    connection.Close();
             }
         }
 
