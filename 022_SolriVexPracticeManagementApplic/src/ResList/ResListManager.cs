@@ -180,10 +180,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.ResList
 						// The row is restored so its id and activity date can be read; it is then
 						// Unchanged and stays in the table.
 						orow.RejectChanges();
-						// The delete goes through the public overload, which opens its own
-						// connection and transaction, so it is committed apart from trans and not
-						// undone if a later row fails.
-						DeleteResList(GeneralManager.GetDeleteDataSet(orow.rel_id, orow.rel_act_date, actUser));
+						// The delete runs within trans, so it is undone if a later row fails.
+						DeleteResList(GeneralManager.GetDeleteDataSet(orow.rel_id, orow.rel_act_date, actUser), trans);
+						continue;
+					default:
 						continue;
 				}
 	
