@@ -2723,6 +2723,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Resources
                     cmd.Connection = conn;
 
                     this._connectionManager.ExecuteNonQuery(cmd);
+                    conn.Close();
                 }
             }
             catch (SystemException se)
@@ -2768,6 +2769,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Resources
                     {
                         case DataRowState.Added:    Action = "Add";    break;
                         case DataRowState.Modified: Action = "Modify"; break;
+                        default: continue;
                     }
 
                     // Each row is written by gsp_re_fav_Update using the action worked out above,
