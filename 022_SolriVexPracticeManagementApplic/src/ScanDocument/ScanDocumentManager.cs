@@ -150,9 +150,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.ScanDocument
 						// sc_id and sc_act_date; after this the row is Unchanged again and stays
 						// in the table.
 						scr.RejectChanges();
-						// The delete opens its own connection and does not take trans, so it is
-						// not rolled back if a later row in this loop fails.
-						DeleteScanDocument(scr.sc_id, scr.sc_act_date, actUser);
+						// The delete runs on the caller's transaction, so it is rolled back if a
+						// later row in this loop fails.
+						DeleteScanDocument(scr.sc_id, scr.sc_act_date, actUser, trans);
 						continue;
 				}
 	
@@ -201,8 +201,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.ScanDocument
 				stmt.Parameters.Add(new SolriVex.Sql.Tokens.Parameter("p_sc_instructions", scr.sc_instructions));
 
 				IDbCommand cmd = stmt.Command;				
-				// The connection is taken from the transaction so every non-delete row runs in the
-				// caller's single transaction.
+				// The connection is taken from the transaction so every row runs in the caller's
+				// single transaction.
 				cmd.Transaction = trans;
 				cmd.Connection = trans.Connection;
 				SqlManager.ExecuteNonQuery(cmd);
@@ -228,12 +228,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.ScanDocument
 		/// <param name="actUser">
 		/// Activity user login ID
 		/// </param>
-		private void DeleteScanDocument(int id, DateTime actDate, string actUser)
+		/// <param name="trans">
+		/// Database transaction
+		/// </param>
+		private void DeleteScanDocument(int id, DateTime actDate, string actUser, IDbTransaction trans)
 		{
-			// This is a separate connection from any transaction the caller holds, so the delete
-			// commits on its own.
-			IDbConnection conn = SqlManager.CreateConnection(true);
-
 			// delete the entry from the database
 			try
 			{
@@ -246,17 +245,14 @@ namespace SolriVex.PracticeManagement.ApplicationService.ScanDocument
 				stmt.Parameters.Add(new SolriVex.Sql.Tokens.Parameter("p_sc_id", id));			
 
 				IDbCommand cmd = stmt.Command;
-				cmd.Connection = conn;
+				cmd.Transaction = trans;
+				cmd.Connection = trans.Connection;
 				SqlManager.ExecuteNonQuery(cmd);
 			}
 			catch(System.SystemException ex)
 			{
 				string msg = "Unable to delete scan document record";
 				throw new ServiceException(msg, ex);
-			}
-			finally
-			{
-				if (conn.State.Equals(ConnectionState.Open)) conn.Close();
 			}
 		}
 
