@@ -394,9 +394,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Search
                 cmd.Connection = tran.Connection;
 
                 IDataReader reader = SqlManager.ExecuteReader(cmd);
+                reader.Close();
                 IDataParameter parameter = (IDataParameter)cmd.Parameters["@p_zsm_id"];
                 object zsm_id = (parameter.Value == DBNull.Value) ? rec.zsm_ID : parameter.Value;
-                reader.Close();
 
                 //Now deal with the related SearchParameters row
                 foreach (SearchesDataSet.ZSearch_ParametersRow rec2 in dsSearchMetaData.ZSearch_Parameters.Select("zsp_zsm_ID=" + rec.zsm_ID))
@@ -1024,12 +1024,15 @@ namespace SolriVex.PracticeManagement.ApplicationService.Search
             }
             catch (WebException WebEx)
             {
-                String respHolder;
-                using (Stream respStream = WebEx.Response.GetResponseStream())
+                String respHolder = string.Empty;
+                if (WebEx.Response != null)
                 {
-                    using (StreamReader rdrStream = new StreamReader(respStream))
+                    using (Stream respStream = WebEx.Response.GetResponseStream())
                     {
-                        respHolder = rdrStream.ReadToEnd();
+                        using (StreamReader rdrStream = new StreamReader(respStream))
+                        {
+                            respHolder = rdrStream.ReadToEnd();
+                        }
                     }
                 }
 
@@ -1054,7 +1057,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Search
                 }
                 else
                 {
-                    throw new SystemException();
+                    responses.Add("error", WebEx.Message);
+                    responses.Add("serviceStatus", "Error");
                 }
 
                 return responses;
