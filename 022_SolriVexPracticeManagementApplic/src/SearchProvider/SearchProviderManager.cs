@@ -268,10 +268,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.SearchProvider
         {
             int cost_id = 0;
             IDbCommand cmd = null;
+            IDbConnection conn = null;
 
             try
             {
-                IDbConnection conn = SqlManager.CreateConnection(true);
+                conn = SqlManager.CreateConnection(true);
 
                 String action = "Add";
                 ParametersManager prm = new ParametersManager();
@@ -336,6 +337,13 @@ namespace SolriVex.PracticeManagement.ApplicationService.SearchProvider
                 // unwrapped.
                 throw new ServiceException("Unable to record disbursement", se);
             }
+            finally
+            {
+                if (conn != null)
+                {
+                    conn.Close();
+                }
+            }
 
             return cost_id;
 
@@ -378,15 +386,12 @@ namespace SolriVex.PracticeManagement.ApplicationService.SearchProvider
                 cmd.Transaction = tran;
                 // Perform the get
                 IDataReader dr = SqlManager.ExecuteReader(cmd);
+                dr.Close();
 
                 IDataParameter outputParam = (IDataParameter)cmd.Parameters["@w_journal_no"];
                 // ToString turns a DBNull output into an empty string rather than throwing, so
                 // callers must handle an empty journal number.
                 journalNo = outputParam.Value.ToString();
-
-
-
-                dr.Close();
 
                 // Commit changes
                 tran.Commit();
