@@ -82,7 +82,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Security
             {
                 AudienceRestriction =
                 {
-                    AudienceMode = AudienceUriMode.Never
+                    AudienceMode = AudienceUriMode.Always,
+                    AllowedAudienceUris = { new Uri(SolriVexEndpoint) }
                 },
                 CertificateValidationMode = X509CertificateValidationMode.None,
                 RevocationMode = X509RevocationMode.NoCheck,
