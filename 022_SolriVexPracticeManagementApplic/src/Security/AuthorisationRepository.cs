@@ -98,6 +98,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.Security
                 if (System.Math.Abs((userValue.Value - requiredValue).TotalMilliseconds) > allowedVariance.TotalMilliseconds)
                     throw new AuthorizationException(errorMessage);
             }
+            else
+            {
+                setterFunc(requiredValue);
+            }
         }
 
         public void NotSet(string userValue, string errorMessage)
