@@ -556,7 +556,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Security
 				sp.Parameters.Add(journalParameter);
 				var cmd = sp.Command;
 				cmd.Connection = conn;
-				SqlManager.ExecuteReader(cmd);
+				SqlManager.ExecuteReader(cmd).Close();
 				var secClassesOutput = cmd.Parameters["@w_sec_class"] as IDataParameter;
 				secClasses = secClassesOutput.Value.ToString();
 				secClassesOutput = cmd.Parameters["@w_jrnl_no"] as IDataParameter;
