@@ -760,7 +760,7 @@ WHERE
 
             // Each call sets the flag to false, so the next call adds " AND " first. From 10 and
             // To 20 on an amount give "( ma_amount >= '10' AND ma_amount <= '20' )". With neither
-            // bound given, the parentheses are empty.
+            // bound given, a neutral condition is written so only the name is matched.
             Action<string> setAndPrefix = (statement) =>
             {
                 if (!AndPrefixSet)
@@ -930,6 +930,10 @@ WHERE
                 default:
                     throw new ApplicationException("Invalid attribute " + type);
             }
+            if (AndPrefixSet)
+            {
+                clauseBuilder.Append(xEleNot != null ? " 1 = 0 " : " 1 = 1 ");
+            }
             // This closes the value group and the outer group opened at the start.
             clauseBuilder.Append("))");
             // Matter and new client enquiry searches opened one more parenthesis for EXISTS(,
@@ -961,7 +965,7 @@ WHERE
  @", (SELECT TOP 1 
     {0} " //column name for value
 + @"FROM matter_att_values "
-                    , colAttValueString);
+                    , colValueName);
 
                 if (searchBy != null && searchBy == "WorkType" && resultsType == ResultsType.Matter)
                 {
@@ -2673,9 +2677,9 @@ WHERE
 
                 IDbCommand cmd = stmt.Command; ;
                 cmd.Connection = myConnection;
-                // The output values are read straight after the call, with no rows consumed. Both
+                // The output values are read once the reader is closed, with no rows consumed. Both
                 // stay empty when the procedure returns null.
-                SqlManager.ExecuteReader(cmd);
+                SqlManager.ExecuteReader(cmd).Close();
                 IDataParameter param = (IDataParameter)cmd.Parameters["@w_directive"];
                 if (param.Value != DBNull.Value)
                 {
