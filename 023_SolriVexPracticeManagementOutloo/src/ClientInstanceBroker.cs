@@ -42,8 +42,16 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Common
             AppServiceName = appServiceName;
             SolriVexClientDirectory = solriVexClientDir;
             ServerUrl = serverUrl;
-            AddInEntryPoint = GetAddInEntryPoint();
-            Authenticate(userId, authTokenId);
+            try
+            {
+                AddInEntryPoint = GetAddInEntryPoint();
+                Authenticate(userId, authTokenId);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         /// <summary>
