@@ -82,10 +82,9 @@ namespace SolriVex.SearchProviders
             {
                 if (!processedItems.Contains(parentPair.Key))
                 {
-                    // Replace removes every "parent." occurrence in the key, not just the leading
-                    // one.
-                    string[] nodeArray = parent != null
-                        ? parentPair.Key.Replace(string.Format("{0}.", parent), string.Empty).Split('.')
+                    // Only the leading "parent." is removed from the key; later occurrences stay.
+                    string[] nodeArray = parent != null && parentPair.Key.StartsWith(string.Format("{0}.", parent))
+                        ? parentPair.Key.Substring(parent.Length + 1).Split('.')
                         : parentPair.Key.Split('.');
 
                     foreach (string node in nodeArray)
@@ -106,12 +105,12 @@ namespace SolriVex.SearchProviders
                             // "a.items[0]" and "a.items[1]" for keys under "a.items", so each
                             // index becomes one object in the array.
                             IEnumerable<string> processArrayItems = input.Where(i => i.Key.StartsWith(parentElem.ToString()
-                                .Remove(parentElem.ToString().LastIndexOf('['), parentElem.ToString().LastIndexOf(']') - parentElem.ToString().LastIndexOf('[') + 1)))
-                                .Select(i => i.Key.Substring(0, parentElem.Length)).Distinct();
+                                .Remove(parentElem.ToString().LastIndexOf('['), parentElem.ToString().LastIndexOf(']') - parentElem.ToString().LastIndexOf('[') + 1) + "["))
+                                .Select(i => i.Key.Substring(0, i.Key.IndexOf(']', parentElem.ToString().LastIndexOf('[')) + 1)).Distinct();
                             foreach (string itm in processArrayItems)
                             {
                                 writer.WriteStartObject();
-                                parentDict = input.Where(i => i.Key.Contains(itm)).ToDictionary(i => i.Key, i => i.Value);
+                                parentDict = input.Where(i => i.Key.StartsWith(itm)).ToDictionary(i => i.Key, i => i.Value);
                                 ReturnJSONFromInput(parentDict, itm, ref writer, recursionDepth + 1, ref processedItems);
                                 writer.WriteEndObject();
                             }
@@ -128,7 +127,7 @@ namespace SolriVex.SearchProviders
                             // segment such as "a.b.a" is taken as a leaf at the first "a".
                             if (nodeArray.ToList().IndexOf(node) != nodeArray.Count() - 1)
                             {
-                                parentDict = input.Where(i => i.Key.Contains(parentElem.ToString())).ToDictionary(i => i.Key, i => i.Value);
+                                parentDict = input.Where(i => i.Key.StartsWith(parentElem.ToString() + ".")).ToDictionary(i => i.Key, i => i.Value);
 
                                 writer.WritePropertyName(node);
                                 writer.WriteStartObject();

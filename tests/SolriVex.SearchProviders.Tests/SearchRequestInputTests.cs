@@ -31,7 +31,7 @@ namespace SolriVex.SearchProviders.Tests
             Assert.Equal("M1", (string)json["request"]["reference"]);
             Assert.Equal(new[] { "10", "11" }, json["request"]["titles"].Select(t => (string)t["volume"]));
             Assert.Equal("20", (string)json["request"]["titles"][0]["folio"]);
-            Assert.Equal("JS", (string)json["request"]["requestor"]);
+            Assert.Equal("JS", (string)json["requestor"]);
         }
 
         [Fact]
