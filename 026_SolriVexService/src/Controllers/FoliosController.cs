@@ -51,14 +51,18 @@ namespace SolriVex.Service.Controllers
             var userName = User.Identity.Name;
             if (null == _folioRepo.Get(folioNo, userName, Constants.UrlAuthorizeTime))
             {
-                return Request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} not found", folioNo)).ToString();
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} not found", folioNo)));
             }
             return _folioRepo.GetFolioSignedURL(Request.RequestUri.AbsoluteUri, folioNo, userName);
+            }
+            catch (HttpResponseException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.InnerException);
-                return Request.CreateErrorResponse(HttpStatusCode.NotFound, string.Format("Folio {0} not found", folioNo)).ToString();
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message));
             }
         }
 
