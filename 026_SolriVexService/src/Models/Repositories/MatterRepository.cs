@@ -198,7 +198,7 @@ namespace SolriVex.Service.Models.Repositories
                               MatterDescription = m.cma_desc,
                               ReferredBy = m.cma_refer_by,
                               ClientId = m.cma_client,
-                              DateOpened = m.cma_date_op,
+                              DateOpened = m.Iscma_date_opNull() ? (DateTime?)null : m.cma_date_op,
                               DateClosed = m.Iscma_date_clNull()
                                 ? (DateTime?)null
                                 : m.cma_date_cl,
