@@ -229,11 +229,11 @@ namespace SolriVex.Service.DataAccess
                         }
 
                         // The query is deferred and re-run for each parameter it is asked about. A
-                        // key matching no ServiceFieldName is dropped, and a metadata row with a
-                        // null ServiceFieldName throws on ToLower.
+                        // key matching no ServiceFieldName is dropped, and metadata rows with a
+                        // null ServiceFieldName are skipped.
                         var aliasedParams =
                             from p in inputParams
-                            join m in tableMetaData on p.Key.ToLower() equals m.ServiceFieldName.ToLower()
+                            join m in tableMetaData.Where(t => t.ServiceFieldName != null) on p.Key.ToLower() equals m.ServiceFieldName.ToLower()
                             select new {
                                 ColumnName = m.ColumnName,
                                 Value = p.Value,
@@ -334,7 +334,7 @@ namespace SolriVex.Service.DataAccess
 
                         var aliasedParams =
                             from p in inputParams
-                            join m in tableMetaData on p.Key.ToLower() equals m.ServiceFieldName.ToLower()
+                            join m in tableMetaData.Where(t => t.ServiceFieldName != null) on p.Key.ToLower() equals m.ServiceFieldName.ToLower()
                             select new
                             {
                                 ColumnName = m.ColumnName,
@@ -446,7 +446,7 @@ namespace SolriVex.Service.DataAccess
                             try
                             {
                                 // First throws when no key matches; that error is turned into an
-                                // under-post error. A null value is passed as null, not DBNull.
+                                // under-post error. A null value is passed as DBNull.
                                 paramValue = inputParams.First(p => p.Key.Equals(par, StringComparison.OrdinalIgnoreCase)).Value;
                             }
                             catch (Exception)
@@ -454,7 +454,7 @@ namespace SolriVex.Service.DataAccess
                                 throw new ApplicationException(
                                     string.Format("Under-post exception, input missing value for key '{0}'.", par));
                             }
-                            command.Parameters.AddWithValue(par, paramValue);
+                            command.Parameters.AddWithValue(par, paramValue ?? DBNull.Value);
                         }
 
                         results = ReadFromCommand(command, tableMetaData);
