@@ -216,7 +216,7 @@ namespace ZenvaTra.ApplicationService
 					return "text/html";
 
 				default :
-					return "application/octet - stream";
+					return "application/octet-stream";
 			}
 		}
 
