@@ -88,7 +88,7 @@ namespace ZenvaTra.ApplicationService
                         var fullPath = attachmentsDir + "_" + fileName;
                         a.Save(fullPath, true);
                         var vtp = "../" + Common.PhysicalToVirtualPath(fullPath, false);
-                        var reg = new Regex(@"cid:" + a.FileName + @"@[a-zA-Z0-9]{8}[.][a-zA-Z0-9]{8}");
+                        var reg = new Regex(@"cid:" + Regex.Escape(a.FileName ?? string.Empty) + @"@[a-zA-Z0-9]{8}[.][a-zA-Z0-9]{8}");
                         if (reg.IsMatch(bodyText))
                             bodyText = reg.Replace(bodyText, vtp);
                         else
