@@ -17,7 +17,7 @@ namespace ZenvaTra.ApplicationService
             {
                 userFacing = ex.Message;
 
-                if (ex.InnerException != null)
+                if (Config.IsDebugMode && ex.InnerException != null)
                 {
                     userFacing += "<br/>" + ex.ToString();
                 }
