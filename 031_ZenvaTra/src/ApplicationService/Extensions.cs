@@ -20,7 +20,7 @@ namespace ZenvaTra.ApplicationService
             try
             {
                 int pos = str.IndexOf(insertAfterText);
-                if (pos > 0)
+                if (pos >= 0)
                 {
                     pos += insertAfterText.Length;
                     ret = str.Insert(pos, insertText);
@@ -66,7 +66,7 @@ namespace ZenvaTra.ApplicationService
             try
             {
                 int pos = str.IndexOf(insertBeforeText);
-                if (pos > 0)
+                if (pos >= 0)
                 {
                     ret = str.Insert(pos, insertText);
                 }
