@@ -26,7 +26,7 @@ namespace ZenvaTra.ApplicationService
 			bool.TryParse(searchWithinDocumentsString, out searchWithinDocuments);
 
 			int maxRecords = StateHelper.SessionMaxRecords;
-			int.TryParse(maxRecordsString, out maxRecords);
+			if (!int.TryParse(maxRecordsString, out maxRecords)) maxRecords = StateHelper.SessionMaxRecords;
 
 			DateTime dateFrom = Common.minDate;
 			DateTime dateTo = Common.maxDate;
