@@ -63,7 +63,7 @@ namespace ZenvaTra.ApplicationService
                                         + "</div>";
 
         private static string addressMask =  "<div class=\"ui-block-h ui-bar-i\"  >"
-                                        + "    <a class=\"ui-bar ui-bar-j LinkHeader \" href=\"javascript:window.open('http://maps.google.com/?daddr={0}');return false;\">{1}</a>"
+                                        + "    <a class=\"ui-bar ui-bar-j LinkHeader \" href=\"javascript:void(window.open('http://maps.google.com/?daddr={0}'));\">{1}</a>"
                                         + "</div>";
 
         private static string EntityListRow = "<div class=\"ui-block-h ui-bar-i\"   >"
@@ -84,7 +84,7 @@ namespace ZenvaTra.ApplicationService
         private static string folioListRow = "<div style=\"min-height:40px\" class=\"ui-li ui-li-static ui-corner-all ui-btn-up-c  {0} \" " +
                                               " folioNo=\"{1}\" hasAttachments=\"{2}\" fs_id=\"{3}\" " +
                                               " mfo_type=\"{4}\" fileNo=\"{5}\" fileInd=\"{6}\" >" +
-                                             "<div  >{7}&nbsp;{8:dd/MM/yy}{9}{10}&nbsp;{10}</div>" +
+                                             "<div  >{7}&nbsp;{8:dd/MM/yy}{9}{10}&nbsp;{11}</div>" +
                                              "<div style=\"font-weight:normal\" >{12}</div>" +
                                              "</div>";
 
