@@ -64,7 +64,10 @@ namespace ZenvaTra.ApplicationService
 
             int maxRecords = StateHelper.SessionMaxRecords;
 
-            int.TryParse(maxRecordsString, out maxRecords);
+            if (!int.TryParse(maxRecordsString, out maxRecords))
+            {
+                maxRecords = StateHelper.SessionMaxRecords;
+            }
 
             //determine which search to call based on the search text we have received
             int matterNumber = -1;
