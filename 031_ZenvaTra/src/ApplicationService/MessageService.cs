@@ -74,7 +74,7 @@ namespace ZenvaTra.ApplicationService
                 cc = cc.Replace(';', ',');
                 bcc = bcc.Replace(';', ',');
                 to = to.TrimEnd(','); cc = cc.TrimEnd(','); bcc = bcc.TrimEnd(',');
-                m.To.Add(to);
+                if (to.Length > 0) m.To.Add(to);
                 if (cc.Length > 0) m.CC.Add(cc);
                 if (bcc.Length > 0) m.Bcc.Add(bcc);
                 m.Subject = subject;
