@@ -16,7 +16,9 @@ namespace ZenvaTra.ApplicationService
 		internal static int ToInt(string val, int defaultVal = -1) {
 			int retVal = defaultVal;
 			if (!string.IsNullOrEmpty(val)) {
-				int.TryParse(val, out retVal);
+				if (!int.TryParse(val, out retVal)) {
+					retVal = defaultVal;
+				}
 			}
 			return retVal;
 		}
