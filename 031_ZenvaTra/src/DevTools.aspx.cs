@@ -137,7 +137,8 @@ namespace ZenvaTra
 
             DisplaySettings();
 
-            this.txtPath.Text = "Temp\\TestFile.txt";
+            if (!IsPostBack)
+                this.txtPath.Text = "Temp\\TestFile.txt";
         }
 
         protected void btnTestFileWrite_Click(object sender, EventArgs e)
