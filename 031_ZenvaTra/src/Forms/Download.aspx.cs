@@ -81,7 +81,7 @@ namespace ZenvaTra.Forms
                 var tempFile = Path.Combine(Common.TempPath, Common.RemoveExtension(fileInfo.Name));
                 foreach (Attachment att in msg.Attachments)
                 {
-                    var saveFile = tempFile + "_" + att.FileName;
+                    var saveFile = tempFile + "_" + Path.GetFileName(att.FileName);
                     att.Save(saveFile, true);
                     var attInfo = new FileInfo(saveFile);
                     var attSaveFile = Common.TempVirtualPath + attInfo.Name;
