@@ -58,6 +58,7 @@ namespace PDFLibrary
             CombineResults combineResults = new CombineResults(outputFileName, inputFiles, "", "");
             var tempPdfFile = Path.Combine(tempDirectory, Path.GetRandomFileName() + ".pdf");
             var tempPdfFile1 = Path.Combine(tempDirectory, Path.GetRandomFileName() + ".pdf");
+            var wrapperFiles = new List<string>();
             try
             {
                 using (var pdfWriter = new PdfWriter(tempPdfFile))
@@ -81,7 +82,7 @@ namespace PDFLibrary
                             // an attachment; that wrapper is built even when
                             // insertNonPdfAsAttachment is false and is then only disposed, not
                             // copied.
-                            pdfInputDocument = isValidPDF ? new PdfDocument(new PdfReader(file.FileName).SetUnethicalReading(true)) : EmbedFileInPdf(file);
+                            pdfInputDocument = isValidPDF ? new PdfDocument(new PdfReader(file.FileName).SetUnethicalReading(true)) : EmbedFileInPdf(file, wrapperFiles);
 
                             using (pdfInputDocument)
                             {
@@ -214,6 +215,8 @@ namespace PDFLibrary
                         File.Delete(tempPdfFile);
                     if(File.Exists(tempPdfFile1))
                         File.Delete(tempPdfFile1);
+                    foreach (var wrapperFile in wrapperFiles.Where(File.Exists))
+                        File.Delete(wrapperFile);
                 }
                 catch (Exception ex)
                 {
@@ -325,9 +328,9 @@ namespace PDFLibrary
             {
                 using (var pdfDocument = new PdfDocument(new PdfReader(mergeInput.templateFileName).SetUnethicalReading(true), new PdfWriter(mergeInput.outputFileName)))
                 {
-                    // Assumes the template has an AcroForm; GetAcroForm with false returns null
-                    // when there is none.
-                    var formFields = PdfAcroForm.GetAcroForm(pdfDocument, false).GetFormFields();
+                    // GetAcroForm with false returns null when the template has no AcroForm; such a
+                    // template is treated as having no fields.
+                    var formFields = PdfAcroForm.GetAcroForm(pdfDocument, false)?.GetFormFields() ?? new Dictionary<string, PdfFormField>();
                     PdfFormField pdfFormField;
                     MergeResult mergeResult;
                     foreach (var staticMergeField in mergeInput.staticMergeFields)
@@ -562,8 +565,8 @@ namespace PDFLibrary
                                 // Expects a URI whose characters 3 to 7 read "PAGE=" followed by a
                                 // page number, e.g. "abcPAGE=12" jumps to page 12; the number must
                                 // be a valid page of the merged file or GetPage fails.
-                                string str = action.GetAsString(PdfName.URI).ToString();
-                                if (str.Substring(3, 5).ToUpper() == "PAGE=")
+                                string str = action.GetAsString(PdfName.URI)?.ToString();
+                                if (str != null && str.Substring(3, 5).ToUpper() == "PAGE=")
                                 {
                                     int newPageNumber = int.Parse(str.Substring(8));
                                     arr.Add(pdfDocument.GetPage(newPageNumber).GetPdfObject());
@@ -579,11 +582,12 @@ namespace PDFLibrary
             }
         }
 
-        private PdfDocument EmbedFileInPdf(CombinePdfInput pdfInput)
+        private PdfDocument EmbedFileInPdf(CombinePdfInput pdfInput, List<string> wrapperFiles)
         {
             // The wrapper PDF is written beside the source file with a GUID name so concurrent
-            // inputs never collide.
+            // inputs never collide; Combine deletes it with its other temp files when it finishes.
             string outputFile = Path.Combine(Path.GetDirectoryName(pdfInput.FileName), $"{Guid.NewGuid()}.pdf");
+            wrapperFiles.Add(outputFile);
             using (var pdfWriter = new PdfWriter(outputFile))
             {
                 using (var pdfDOcument = new PdfDocument(pdfWriter))
@@ -867,7 +871,7 @@ namespace PDFLibrary
             var properties = new Dictionary<string, string>();
             properties["PDF.PageCount"] = String.Format("{0:D}", pdfDocument.GetNumberOfPages());
             properties["PDF.Version"] = String.Format("{0}", pdfDocument.GetPdfVersion());
-            foreach (KeyValuePair<PdfName, PdfObject> pair in pdfDocument.GetTrailer().GetAsDictionary(PdfName.Info).EntrySet())
+            foreach (KeyValuePair<PdfName, PdfObject> pair in pdfDocument.GetTrailer().GetAsDictionary(PdfName.Info)?.EntrySet() ?? Enumerable.Empty<KeyValuePair<PdfName, PdfObject>>())
             {
                 // PDF name keys print with a leading slash, removed so keys read "Title", "Author"
                 // and so on.
