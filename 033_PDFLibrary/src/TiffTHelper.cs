@@ -33,22 +33,26 @@ namespace PDFLibrary
 
         private static IList<string> ExtractImagesFromTiff(string pathToTiff, string directoryWhereNewImagesWillBeSaved)
         {
-            BitMiracle.LibTiff.Classic.Tiff inputImage = BitMiracle.LibTiff.Classic.Tiff.Open(pathToTiff, "r");
-            IList<string> list = new List<string>();
-            var numberOfTiffPages = inputImage.NumberOfDirectories();
-
-            // Index is a short because SetDirectory takes one, so more than 32767 pages would
-            // overflow the counter.
-            for (short i = 0; i < numberOfTiffPages; i++)
+            using (BitMiracle.LibTiff.Classic.Tiff inputImage = BitMiracle.LibTiff.Classic.Tiff.Open(pathToTiff, "r"))
             {
-                inputImage.SetDirectory(i);
-                // Returns null when the RGBA read fails, and the Save below then throws.
-                Bitmap bitmapToExport = TiffTHelper.GetBitmapFormTiff(inputImage);
-                var pathToExport = System.IO.Path.Combine(directoryWhereNewImagesWillBeSaved ?? string.Empty, i.ToString() + ".jpg");
-                list.Add(pathToExport);
-                bitmapToExport.Save(pathToExport, ImageFormat.Jpeg);
+                IList<string> list = new List<string>();
+                var numberOfTiffPages = inputImage.NumberOfDirectories();
+
+                // Index is a short because SetDirectory takes one, so more than 32767 pages would
+                // overflow the counter.
+                for (short i = 0; i < numberOfTiffPages; i++)
+                {
+                    inputImage.SetDirectory(i);
+                    // Returns null when the RGBA read fails, and the Save below then throws.
+                    using (Bitmap bitmapToExport = TiffTHelper.GetBitmapFormTiff(inputImage))
+                    {
+                        var pathToExport = System.IO.Path.Combine(directoryWhereNewImagesWillBeSaved ?? string.Empty, i.ToString() + ".jpg");
+                        list.Add(pathToExport);
+                        bitmapToExport.Save(pathToExport, ImageFormat.Jpeg);
+                    }
+                }
+                return list;
             }
-            return list;
         }
 
         private static Bitmap GetBitmapFormTiff(BitMiracle.LibTiff.Classic.Tiff tif)
@@ -104,9 +108,9 @@ namespace PDFLibrary
 
             foreach (var imageName in list)
             {
-                // Uri needs an absolute path; a relative TIFF name gives a relative path here and
-                // the constructor throws.
-                var imageUri = new System.Uri(imageName);
+                // Uri needs an absolute path, so a relative TIFF name is resolved against the
+                // current directory first.
+                var imageUri = new System.Uri(System.IO.Path.GetFullPath(imageName));
                 list2.Add(ImageDataFactory.CreateJpeg(imageUri));
             }
 
