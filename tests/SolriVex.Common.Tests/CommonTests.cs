@@ -27,6 +27,7 @@ public class CommonTests
     {
         var july = new FinancialPeriod(new DateTime(2024, 7, 1), 1);
         Assert.Equal(new FinancialPeriod(new DateTime(2023, 7, 1), 9), july.GetFinancialPeriodForCurrentYbd(new DateTime(2024, 3, 15)));
+        Assert.Equal(new FinancialPeriod(new DateTime(2025, 7, 1), 3), july.GetFinancialPeriodForCurrentYbd(new DateTime(2025, 9, 15)));
 
         var prior = july.GetPriorPeriod();
         Assert.Equal(new FinancialPeriod(new DateTime(2023, 7, 1), 12), prior);
