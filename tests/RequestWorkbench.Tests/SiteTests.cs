@@ -198,6 +198,18 @@ namespace RequestWorkbench.Tests
         }
 
         [Fact]
+        public void ARequestChangedByAnotherUserSinceItWasOpenedIsNotSaved()
+        {
+            var (cookies, _) = Login("I22A");
+            var page = _site.Get("ViewRequest.aspx?reqno=22001", cookies);
+            _site.Db.Execute("UPDATE Request_Fault SET rf_act_date = '2024-07-08 09:00:00.456' WHERE rf_request_no = 22001");
+
+            page = _site.Get("ViewRequest.aspx?reqno=22001", cookies, PostBack(page, (Field + "phoneNoTextBox", "07 5555 1111"), (Field + "saveChangesButton", "Save changes")));
+            Assert.Contains("Record changed by another user.", page);
+            Assert.DoesNotContain("value=\"07 5555 1111\"", page);
+        }
+
+        [Fact]
         public void ChosenRequestsArePrintedAndAnUnknownOneEndsOnTheErrorPage()
         {
             var (cookies, _) = Login("I22A");
