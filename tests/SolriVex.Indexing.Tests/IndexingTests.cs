@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -122,6 +124,41 @@ namespace SolriVex.Indexing.Tests
             _manager.ResumeIndexing();
             Assert.True(WaitFor(() => _manager.GetIndexingJobStats().DocumentsInIndex == 3));
             Assert.Equal(new[] { 25003, 25001 }, Search("lease"));
+        }
+
+        // A folio whose DMS answers 503 is not indexed without its text (error logging is off here): the indexing
+        // loop ends so that it is tried again later.
+        [Fact]
+        public void FolioIsNotIndexedWhileItsDmsIsUnavailable()
+        {
+            IndexTwoFolios();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            using (var dms = new HttpListener())
+            {
+                dms.Prefixes.Add(url);
+                dms.Start();
+                Task.Run(() =>
+                {
+                    while (dms.IsListening)
+                    {
+                        try { var context = dms.GetContext(); context.Response.StatusCode = 503; context.Response.Close(); }
+                        catch (Exception) { }
+                    }
+                });
+                AppDomain.CurrentDomain.SetData(".appVPath", "/");
+                _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, Par_parent) VALUES ('DS', 'IDX25', '', 'Y', @url)", ("@url", url));
+                _db.Execute("DELETE FROM Folios_Storage WHERE fs_folio_no = 25010");
+                _db.Execute("INSERT INTO Folios_Storage (fs_folio_no, fs_server, fs_file_name, fs_storage) VALUES (25010, 'IDX25', 'notice.pdf', 'notice.pdf')");
+                AddFolio(25010, "Lease renewal notice", new DateTime(2024, 5, 1));
+
+                var stopped = (ManualResetEvent)typeof(IndexingJob).GetField("_stopped", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(IndexingJob.Instance);
+                Assert.True(WaitFor(() => stopped.WaitOne(0)));
+                Assert.Equal(2, _manager.GetIndexingJobStats().DocumentsIndexed);
+                Assert.Empty(Search("renewal"));
+            }
         }
 
         [Fact]
