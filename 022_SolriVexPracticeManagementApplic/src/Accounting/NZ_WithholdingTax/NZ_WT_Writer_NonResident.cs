@@ -136,7 +136,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting.NZ_Withholdi
                         textBuilder.Append(separator);
                     }
 
-                    textBuilder.Append(certificateRow.Payee_Name);
+                    textBuilder.Append(certificateRow.Payee_Name.Replace(',', ' '));
                     textBuilder.Append(separator);
                     // The IRD number is padded or cut to 9 characters even in the comma-separated
                     // layout.
@@ -155,8 +155,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting.NZ_Withholdi
                     }
                     textBuilder.Append(separator);
 
-                    // The four address lines are joined with single spaces into one field.
-                    textBuilder.Append(certificateRow.Payee_Address_1 + " " + certificateRow.Payee_Address_2 + " " + certificateRow.Payee_Address_3 + " " + certificateRow.Payee_Address_4);
+                    // The four address lines are joined with single spaces into one field, and commas
+                    // become spaces so the field does not split.
+                    textBuilder.Append((certificateRow.Payee_Address_1 + " " + certificateRow.Payee_Address_2 + " " + certificateRow.Payee_Address_3 + " " + certificateRow.Payee_Address_4).Replace(',', ' '));
                     textBuilder.Append(separator);
                     textBuilder.Append(certificateRow.Payee_Email);
                     textBuilder.Append(separator);
