@@ -285,7 +285,7 @@ public class NZ_WT_ReportGenerator
             }
 
             string cltIrdNbr = (sourceRow.IsClt_IRD_NbrNull() ? 0 : int.Parse(sourceRow.Clt_IRD_Nbr)).ToString("000000000");
-            string payeeName = sourceRow.Payee_Name;
+            string payeeName = sourceRow.IsPayee_NameNull() ? null : sourceRow.Payee_Name;
             // The name is split at the first comma only. If the name is null, the fallback is a
             // two-element array of nulls, so index 0 exists and IsNullOrEmpty sees null.
             string[] payeeNameSplit = payeeName?.Split(new[] { ',' }, 2) ?? new string[2];
@@ -364,7 +364,7 @@ public class NZ_WT_ReportGenerator
             NZ_WT_DataSet.NRWT_Certificate_Details_NewRow newRow = result.NRWT_Certificate_Details_New.AddNRWT_Certificate_Details_NewRow(
                 _utils.PadOrTruncateText(sourceRow.Parent_Child_Indicator, 4),
                 sourceRow.Acct_Nbr,
-                _utils.PadOrTruncateText(sourceRow.Payee_Name, 255),
+                _utils.PadOrTruncateText(payeeName, 255),
                 cltIrdNbr,
                 sourceRow.IsDOBNull() ? "" : sourceRow.DOB,
                 sourceRow.Payee_Address_1,
@@ -422,7 +422,7 @@ public class NZ_WT_ReportGenerator
             }
 
             string cltIrdNbr = (sourceRow.IsClt_IRD_NbrNull() ? 0 : int.Parse(sourceRow.Clt_IRD_Nbr)).ToString("000000000");
-            string payeeName = sourceRow.Payee_Name;
+            string payeeName = sourceRow.IsPayee_NameNull() ? null : sourceRow.Payee_Name;
             string[] payeeNameSplit = payeeName?.Split(new[] { ',' }, 2) ?? new string[2];
             // Resident certificates check the whole name, while the NRWT version checks only the
             // part before the comma.
@@ -494,7 +494,7 @@ public class NZ_WT_ReportGenerator
             NZ_WT_DataSet.RWT_Certificate_Details_NewRow newRow = result.RWT_Certificate_Details_New.AddRWT_Certificate_Details_NewRow(
                 _utils.PadOrTruncateText(sourceRow.Parent_Child_Indicator, 4),
                 sourceRow.Acct_Nbr,
-                _utils.PadOrTruncateText(sourceRow.Payee_Name, 255),
+                _utils.PadOrTruncateText(payeeName, 255),
                 cltIrdNbr,
                 sourceRow.IsDOBNull() ? "" : sourceRow.DOB,
                 sourceRow.Payee_Address_1,
