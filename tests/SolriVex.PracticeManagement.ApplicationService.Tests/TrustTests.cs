@@ -98,6 +98,19 @@ public class TrustTests
         Assert.Equal("I", manager.SearchTrustHistoryByMatterNo(27304, new DateTime(2024, 1, 1)).History.Single(h => h.mt_ID == line.mt_ID).mt_flag);
     }
 
+    [Fact]
+    public void A_trust_journal_whose_narrative_template_fills_the_narrative_is_saved()
+    {
+        TrustMatter(27308, 500);
+        TrustMatter(27309, 0);
+        _server.Execute("insert or replace into Parameters (Par_Type, Par_Code, par_details7) values ('00', 'TRUST_NAR', @t)", ("@t", "from [MatterNo] " + new string('x', 1030)));
+        var manager = new TrustManager();
+        var journalNo = manager.SaveTrustJournal(Journal((27308, 150m), (27309, -150m)), false);
+        var line = manager.SearchTrustHistoryByMatterNo(27309, new DateTime(2024, 1, 1)).History.Single(h => h.mt_jrnl_no == journalNo);
+        Assert.Equal(1024, line.mt_nar.Length);
+        Assert.StartsWith(" from 27308 xxx", line.mt_nar);
+    }
+
     private static MatterTrustFundsDataSet Journal(params (int Matter, decimal Amount)[] lines)
     {
         var ds = new MatterTrustFundsDataSet();
