@@ -227,6 +227,7 @@ public class GeneralLedgerTests
 
         var history = gl.GetGLTransactions("N", "I28-6000", I28.Ybd, I28.Ybd, 1, 12, 0);
         Assert.Equal(new[] { 70m, 30m }, history.ChartHistory.Select(t => t.glf_amount));
+        Assert.Equal(2, gl.GetGLTransactions("N", "I28-6000", default, I28.Ybd, 1, 12, 0).ChartHistory.Count); // no date filter
         history.ChartHistory[0].glf_nar = "Corrected";
         gl.UpdateGLTransaction(history, "I28");
         Assert.Equal("Corrected", gl.GetGLTransaction(history.ChartHistory[0].glf_ID).ChartHistory[0].glf_nar);
