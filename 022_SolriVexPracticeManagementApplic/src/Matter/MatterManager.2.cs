@@ -293,7 +293,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Matter
 
                 IDbCommand sqlComm = spStatement.Command;
                 sqlComm.Connection = connection;
-                SqlManager.ExecuteReader(sqlComm);
+                SqlManager.ExecuteNonQuery(sqlComm);
 
                 IDataParameter dataParam = (IDataParameter)sqlComm.Parameters["@w_table"];
                 matterTable = dataParam.Value.ToString();
