@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace SolriVex.PracticeManagement.ApplicationService.Payroll
@@ -66,11 +67,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     // any culture.
                     writer.WriteElementString("tns", "PaymentRecordPaymentEffectiveD", "http://www.sbr.gov.au/ato/payevntemp", PaymentRecordPaymentEffectiveD.ToString("yyyy-MM-dd"));
                     // decimal.Round(x, 2) uses banker's rounding and does not pad, so 12.345 gives
-                    // "12.34", 12.355 gives "12.36", and 5 gives "5". ToString() follows the
-                    // current culture's decimal separator.
-                    writer.WriteElementString("tns", "SuperannuationTaxFreeComponentA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(SuperannuationTaxFreeComponentA, 2).ToString());
-                    writer.WriteElementString("tns", "SuperannuationEmploymentTerminationTaxableComponentTotalA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(SuperannuationEmploymentTerminationTaxableComponentTotalA, 2).ToString());
-                    writer.WriteElementString("tns", "TaxWithheldA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(TaxWithheldA, 2).ToString());
+                    // "12.34", 12.355 gives "12.36", and 5 gives "5". The invariant culture
+                    // gives a dot as decimal separator.
+                    writer.WriteElementString("tns", "SuperannuationTaxFreeComponentA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(SuperannuationTaxFreeComponentA, 2).ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("tns", "SuperannuationEmploymentTerminationTaxableComponentTotalA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(SuperannuationEmploymentTerminationTaxableComponentTotalA, 2).ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("tns", "TaxWithheldA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(TaxWithheldA, 2).ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement(); // EmploymentTerminationPayment
                 }
             }
@@ -87,9 +88,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     // order of the elements is kept the same.
                     writer.WriteElementString("tns", "IncomeTaxPayAsYouGoWithholdingTypeC", "http://www.sbr.gov.au/ato/payevntemp", TypeC);	
                     writer.WriteElementString("tns", "IncomeD", "http://www.sbr.gov.au/ato/payevntemp", PaymentRecordPaymentEffectiveD.ToString("yyyy-MM-dd"));
-                    writer.WriteElementString("tns", "IncomeTaxFreeA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(SuperannuationTaxFreeComponentA, 2).ToString());
-                    writer.WriteElementString("tns", "IncomeTaxableA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(SuperannuationEmploymentTerminationTaxableComponentTotalA, 2).ToString());
-                    writer.WriteElementString("tns", "IncomePayAsYouGoWithholdingA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(TaxWithheldA, 2).ToString());
+                    writer.WriteElementString("tns", "IncomeTaxFreeA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(SuperannuationTaxFreeComponentA, 2).ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("tns", "IncomeTaxableA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(SuperannuationEmploymentTerminationTaxableComponentTotalA, 2).ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("tns", "IncomePayAsYouGoWithholdingA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(TaxWithheldA, 2).ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement(); // EmploymentTerminationPayment
                 }
             }
@@ -140,7 +141,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     {
                         writer.WriteElementString("tns", "OtherAllowanceTypeDe", "http://www.sbr.gov.au/ato/payevntemp", OtherAllowanceTypeDe);
                     }
-                    writer.WriteElementString("tns", "IndividualNonBusinessEmploymentAllowancesA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(IndividualNonBusinessEmploymentAllowancesA, 2).ToString());
+                    writer.WriteElementString("tns", "IndividualNonBusinessEmploymentAllowancesA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(IndividualNonBusinessEmploymentAllowancesA, 2).ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement(); // Allowance
                 }
             }
@@ -160,7 +161,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     }
                     // The 2020 schema names the amount EmploymentAllowancesA. The 2018 schema
                     // names the same value IndividualNonBusinessEmploymentAllowancesA.
-                    writer.WriteElementString("tns", "EmploymentAllowancesA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(IndividualNonBusinessEmploymentAllowancesA, 2).ToString());
+                    writer.WriteElementString("tns", "EmploymentAllowancesA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(IndividualNonBusinessEmploymentAllowancesA, 2).ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement(); // Allowance
                 }
             }
@@ -214,7 +215,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                 {
                     writer.WriteStartElement("tns", "SuperannuationContribution", "http://www.sbr.gov.au/ato/payevntemp");
                     writer.WriteElementString("tns", "EntitlementTypeC", "http://www.sbr.gov.au/ato/payevntemp", EntitlementTypeC);
-                    writer.WriteElementString("tns", "EmployerContributionsYearToDateA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(EmployerContributionsYearToDateA, 2).ToString());
+                    writer.WriteElementString("tns", "EmployerContributionsYearToDateA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(EmployerContributionsYearToDateA, 2).ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement(); // SuperannuationContribution
                 }
             }
@@ -287,7 +288,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                 {
                     writer.WriteElementString("tns", "FinancialY", "http://www.sbr.gov.au/ato/payevntemp", FinancialY.ToString());
                 }
-                writer.WriteElementString("tns", "PaymentsA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(PaymentsA, 2).ToString());
+                writer.WriteElementString("tns", "PaymentsA", "http://www.sbr.gov.au/ato/payevntemp", decimal.Round(PaymentsA, 2).ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement(); // LumpSum
             }
         }
