@@ -1,5 +1,6 @@
 using SolriVex.Common.ExtensionMethods;
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -134,7 +135,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                 // Zero or negative offsets are omitted; a positive one is rounded to two places,
                 // e.g. 150.555 becomes 150.56.
                 if (TaxOffsetClaimTotalA > 0)
-                    writer.WriteElementString(Tns, "TaxOffsetClaimTotalA", EmpNameSpace, Decimal.Round(TaxOffsetClaimTotalA, 2).ToString());
+                    writer.WriteElementString(Tns, "TaxOffsetClaimTotalA", EmpNameSpace, Decimal.Round(TaxOffsetClaimTotalA, 2).ToString(CultureInfo.InvariantCulture));
                 
                 writer.WriteEndElement();
             }
