@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -110,18 +111,18 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
             writer.WriteStartElement("tns", "Remuneration", "http://www.sbr.gov.au/ato/payevntemp");
             // Written even when null, giving an empty element.
             writer.WriteElementString("tns", "IncomeStreamTypeC", "http://www.sbr.gov.au/ato/payevntemp", IncomeStreamTypeC);
-            writer.WriteElementString("tns", "IncomeTaxPayAsYouGoWithholdingTaxWithheldA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(IncomeTaxPayAsYouGoWithholdingTaxWithheldA, 2).ToString());
-            writer.WriteElementString("tns", "GrossA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(GrossA, 2).ToString());
+            writer.WriteElementString("tns", "IncomeTaxPayAsYouGoWithholdingTaxWithheldA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(IncomeTaxPayAsYouGoWithholdingTaxWithheldA, 2).ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("tns", "GrossA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(GrossA, 2).ToString(CultureInfo.InvariantCulture));
 
             WriteCollection(PaidLeaveCollection.ConvertAll(x => (IXmlSerializable)x), writer);
 
             WriteCollection(AllowanceCollection.ConvertAll(x => (IXmlSerializable)x), writer);
 
             if (OvertimePaymentA.HasValue)
-                writer.WriteElementString("tns", "OvertimePaymentA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(OvertimePaymentA.Value, 2).ToString());
+                writer.WriteElementString("tns", "OvertimePaymentA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(OvertimePaymentA.Value, 2).ToString(CultureInfo.InvariantCulture));
 
             if (GrossBonusesAndCommissionsA.HasValue)
-                writer.WriteElementString("tns", "GrossBonusesAndCommissionsA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(GrossBonusesAndCommissionsA.Value, 2).ToString());
+                writer.WriteElementString("tns", "GrossBonusesAndCommissionsA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(GrossBonusesAndCommissionsA.Value, 2).ToString(CultureInfo.InvariantCulture));
 
             WriteCollection(SalarySacrificeCollection.ConvertAll(x => (IXmlSerializable)x), writer);
 
