@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -368,8 +369,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
         protected virtual void WriteTotals(System.Xml.XmlWriter writer)
         {
             const string ns = "http://www.sbr.gov.au/ato/payevnt";
-            writer.WriteElementString("tns", "PayAsYouGoWithholdingTaxWithheldA", ns, PayAsYouGoWithholdingTaxWithheldA.ToString());
-            writer.WriteElementString("tns", "TotalGrossPaymentsWithholdingA", ns, TotalGrossPaymentsWithholdingA.ToString());
+            writer.WriteElementString("tns", "PayAsYouGoWithholdingTaxWithheldA", ns, PayAsYouGoWithholdingTaxWithheldA.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("tns", "TotalGrossPaymentsWithholdingA", ns, TotalGrossPaymentsWithholdingA.ToString(CultureInfo.InvariantCulture));
         }
 
         public virtual void WriteXml(System.Xml.XmlWriter writer)
@@ -410,9 +411,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                 const string ns = "http://www.sbr.gov.au/ato/payevnt";
                 base.WriteTotals(writer);
                 if (TotalChildSupportGarnisheeA != 0)
-                    writer.WriteElementString("tns", "ChildSupportGarnisheeA", ns, TotalChildSupportGarnisheeA.ToString());
+                    writer.WriteElementString("tns", "ChildSupportGarnisheeA", ns, TotalChildSupportGarnisheeA.ToString(CultureInfo.InvariantCulture));
                 if (TotalChildSupportWithholdingA != 0)
-                    writer.WriteElementString("tns", "ChildSupportWithholdingA", ns, TotalChildSupportWithholdingA.ToString());
+                    writer.WriteElementString("tns", "ChildSupportWithholdingA", ns, TotalChildSupportWithholdingA.ToString(CultureInfo.InvariantCulture));
             }
         }
     }
