@@ -188,20 +188,19 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     // false.
                     payee.RemunerationIncomeTaxPayAsYouGoWithholding.PayrollPeriod.PayrollEventFinalI = d.PayrollEventFinalI == "Y";
                     // F2 always writes two decimal places, for example 1234.5 becomes "1234.50".
-                    // It follows the current culture, so the decimal separator is not fixed to a
-                    // dot.
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.IndividualNonBusiness.GrossA = d.GrossA.ToString("F2");
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.IndividualNonBusiness.TaxWithheldA = d.TaxWithheldA.ToString("F2");
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.SuperannuationContribution.EmployerContributionsSuperannuationGuaranteeA = d.EmployerContributionsSuperannuationGuaranteeA.ToString("F2");
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.SuperannuationContribution.OrdinaryTimeEarningsA = d.OrdinaryTimeEarningsA.ToString("F2");
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.SuperannuationContribution.EmployerReportableA = d.EmployerReportableA.ToString("F2");
+                    // The invariant culture keeps the decimal separator a dot.
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.IndividualNonBusiness.GrossA = d.GrossA.ToString("F2", CultureInfo.InvariantCulture);
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.IndividualNonBusiness.TaxWithheldA = d.TaxWithheldA.ToString("F2", CultureInfo.InvariantCulture);
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.SuperannuationContribution.EmployerContributionsSuperannuationGuaranteeA = d.EmployerContributionsSuperannuationGuaranteeA.ToString("F2", CultureInfo.InvariantCulture);
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.SuperannuationContribution.OrdinaryTimeEarningsA = d.OrdinaryTimeEarningsA.ToString("F2", CultureInfo.InvariantCulture);
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.SuperannuationContribution.EmployerReportableA = d.EmployerReportableA.ToString("F2", CultureInfo.InvariantCulture);
                     payee.RemunerationIncomeTaxPayAsYouGoWithholding.LumpSumPaymentA.UnusedAnnualOrLongServiceLeavePaymentLumpSumAT = d.UnusedAnnualOrLongServiceLeavePaymentLumpSumAT;
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.LumpSumPaymentA.UnusedAnnualOrLongServiceLeavePaymentLumpSumAA = d.UnusedAnnualOrLongServiceLeavePaymentLumpSumAA.ToString("F2");
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.LumpSumPaymentA.UnusedAnnualOrLongServiceLeavePaymentLumpSumBA = d.UnusedAnnualOrLongServiceLeavePaymentLumpSumBA.ToString("F2");
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.LumpSumPaymentA.UnusedAnnualOrLongServiceLeavePaymentLumpSumDA = d.UnusedAnnualOrLongServiceLeavePaymentLumpSumDA.ToString("F2");
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.LumpSumPaymentA.UnusedAnnualOrLongServiceLeavePaymentLumpSumEA = d.UnusedAnnualOrLongServiceLeavePaymentLumpSumEA.ToString("F2");
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.FBTTaxable.FringeBenefitsReportableA = d.FBTTaxableA.ToString("F2");
-                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.FBTExempt.FringeBenefitsReportableA = d.FBTExemptA.ToString("F2");
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.LumpSumPaymentA.UnusedAnnualOrLongServiceLeavePaymentLumpSumAA = d.UnusedAnnualOrLongServiceLeavePaymentLumpSumAA.ToString("F2", CultureInfo.InvariantCulture);
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.LumpSumPaymentA.UnusedAnnualOrLongServiceLeavePaymentLumpSumBA = d.UnusedAnnualOrLongServiceLeavePaymentLumpSumBA.ToString("F2", CultureInfo.InvariantCulture);
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.LumpSumPaymentA.UnusedAnnualOrLongServiceLeavePaymentLumpSumDA = d.UnusedAnnualOrLongServiceLeavePaymentLumpSumDA.ToString("F2", CultureInfo.InvariantCulture);
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.LumpSumPaymentA.UnusedAnnualOrLongServiceLeavePaymentLumpSumEA = d.UnusedAnnualOrLongServiceLeavePaymentLumpSumEA.ToString("F2", CultureInfo.InvariantCulture);
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.FBTTaxable.FringeBenefitsReportableA = d.FBTTaxableA.ToString("F2", CultureInfo.InvariantCulture);
+                    payee.RemunerationIncomeTaxPayAsYouGoWithholding.FBTExempt.FringeBenefitsReportableA = d.FBTExemptA.ToString("F2", CultureInfo.InvariantCulture);
 
                     // The check reads the untyped cell, because a DBNull cell gives an empty
                     // string through ToString. Reading d.StartD directly on a null cell would
@@ -233,7 +232,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     {
                         var devItem1 = _tx.CreateDeductionItem();
                         devItem1.TypeC = "Workplace Giving";
-                        devItem1.A = d.WorkplaceGivingA.ToString("F2");
+                        devItem1.A = d.WorkplaceGivingA.ToString("F2", CultureInfo.InvariantCulture);
                         payee.RemunerationIncomeTaxPayAsYouGoWithholding.DeductionItem.Add(devItem1);
                     }
 
@@ -241,7 +240,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     {
                         var devItem2 = _tx.CreateDeductionItem();
                         devItem2.TypeC = "Fees";
-                        devItem2.A = d.WorkplaceFeesA.ToString("F2");
+                        devItem2.A = d.WorkplaceFeesA.ToString("F2", CultureInfo.InvariantCulture);
                         payee.RemunerationIncomeTaxPayAsYouGoWithholding.DeductionItem.Add(devItem2);
                     }
 
@@ -677,7 +676,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                         fb.TypeC = fringeBenefit.FringeBenefitsReportableExemptionC;
                         // Fringe benefit amounts are written as two-decimal strings, the same way
                         // as the deductions.
-                        fb.A = fringeBenefit.A.ToString("F2");
+                        fb.A = fringeBenefit.A.ToString("F2", CultureInfo.InvariantCulture);
                         payee.PayrollPeriod.RemunerationIncomeTaxPayAsYouGoWithholding.IncomeFringeBenefitsReportableCollection.Add(fb);
                     }
 
@@ -687,7 +686,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                         // This layout uses the single-letter deduction codes W, F, G and D in
                         // place of the 2018 text labels.
                         devItem1.TypeC = "W";
-                        devItem1.A = d.WorkplaceGivingA.ToString("F2");
+                        devItem1.A = d.WorkplaceGivingA.ToString("F2", CultureInfo.InvariantCulture);
                         payee.PayrollPeriod.RemunerationIncomeTaxPayAsYouGoWithholding.DeductionItem.Add(devItem1);
                     }
 
@@ -695,7 +694,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     {
                         var devItem2 = _tx.CreateDeductionItem();
                         devItem2.TypeC = "F";
-                        devItem2.A = d.WorkplaceFeesA.ToString("F2");
+                        devItem2.A = d.WorkplaceFeesA.ToString("F2", CultureInfo.InvariantCulture);
                         payee.PayrollPeriod.RemunerationIncomeTaxPayAsYouGoWithholding.DeductionItem.Add(devItem2);
                     }
 
@@ -705,7 +704,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     {
                         var devItem3 = _tx.CreateDeductionItem();
                         devItem3.TypeC = "G";
-                        devItem3.A = d.ChildSupportGarnisheeA.ToString("F2");
+                        devItem3.A = d.ChildSupportGarnisheeA.ToString("F2", CultureInfo.InvariantCulture);
                         payee.PayrollPeriod.RemunerationIncomeTaxPayAsYouGoWithholding.DeductionItem.Add(devItem3);
                     }
 
@@ -713,7 +712,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     {
                         var devItem4 = _tx.CreateDeductionItem();
                         devItem4.TypeC = "D";
-                        devItem4.A = d.ChildSupportWithholdingA.ToString("F2");
+                        devItem4.A = d.ChildSupportWithholdingA.ToString("F2", CultureInfo.InvariantCulture);
                         payee.PayrollPeriod.RemunerationIncomeTaxPayAsYouGoWithholding.DeductionItem.Add(devItem4);
                     }
 
