@@ -264,6 +264,10 @@ public class MatterWorkTests
         Assert.Contains("changed or deleted", Refusal(() => manager.Delete(mine[0].al_id, mine[0].al_act_date.AddDays(1), "I30")));
         manager.Delete(mine[0].al_id, mine[0].al_act_date, "I30");
         Assert.Single(manager.Search(100).Where(a => a.al_details.StartsWith("I30")));
+        var left = manager.Search(100);
+        left.Single(a => a.al_details.StartsWith("I30")).Delete();
+        manager.Save(left, "I30");
+        Assert.Empty(manager.Search(100).Where(a => a.al_details.StartsWith("I30")));
     }
 
     [Fact]
