@@ -108,6 +108,26 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Assert.Equal("SAW", remuneration.Element(Emp + "IncomeStreamTypeC").Value);
             Assert.Equal("1000.25", remuneration.Element(Emp + "GrossA").Value);
         }
+
+        [Fact]
+        public void AmountsKeepADecimalPointUnderACommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var ds = PayRun(true, 0);
+                ds.PaidLeave2020.AddPaidLeave2020Row("E1", 120.50m, "O");
+                var generator = STPFactory.CreateMessageXchangeXmlGenerator(STPFactory.STPServiceState.State2020);
+                var remuneration = Parse(generator.GeneratePayEventXml(ds)).Descendants(Emp + "Remuneration").Single();
+                Assert.Equal("1000.25", remuneration.Element(Emp + "GrossA").Value);
+                Assert.Equal("120.50", remuneration.Descendants(Emp + "PaymentA").Single().Value);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 
     /// <summary>
