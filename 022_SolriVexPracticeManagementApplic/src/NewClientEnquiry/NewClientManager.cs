@@ -493,7 +493,19 @@ namespace SolriVex.PracticeManagement.ApplicationService.NewClientEnquiry
 
                 foreach (var row in dataTable)
                 {
-                    var proc = GetUpdateProc(row, user);
+                    StoredProcStatement proc;
+                    if (row.RowState == DataRowState.Deleted)
+                    {
+                        proc = new StoredProcStatement("gsp_nce_nce_Delete");
+                        proc.Parameters.Add(new Parameter("p_action", string.Empty));
+                        proc.Parameters.Add(new Parameter("p_nce_act_date", row["nce_act_date", DataRowVersion.Original]));
+                        proc.Parameters.Add(new Parameter("p_nce_act_user", user));
+                        proc.Parameters.Add(new Parameter("p_nce_id", row["nce_id", DataRowVersion.Original]));
+                    }
+                    else
+                    {
+                        proc = GetUpdateProc(row, user);
+                    }
                     var cd = proc.Command;
                     cd.Connection = cn;
                     cd.Transaction = myTrans;
