@@ -218,10 +218,10 @@ namespace SolriVex.SearchProviders
             {
                 if (!processedItems.Contains(item.Key))
                 {
-                    // Below the root, the parent path prefix is stripped so only the remaining
-                    // segments are walked, e.g. "Order.Item.Name" under parent "Order" gives
-                    // "Item", "Name".
-                    var elements = parent != null && parentName != uri ? item.Key.Replace(string.Format("{0}.", parentName), string.Empty).Split('.') : item.Key.Split('.');
+                    // Below the root, the leading parent path prefix is stripped so only the
+                    // remaining segments are walked, e.g. "Order.Item.Name" under parent "Order"
+                    // gives "Item", "Name".
+                    var elements = parent != null && parentName != uri && item.Key.StartsWith(string.Format("{0}.", parentName)) ? item.Key.Substring(parentName.Length + 1).Split('.') : item.Key.Split('.');
 
                     foreach (string child in elements)
                     {
@@ -235,12 +235,12 @@ namespace SolriVex.SearchProviders
                         {
                             // Get all those members of that array or list
                             IEnumerable<string> processArrayItems = input
-                                .Where((i) => i.Key.StartsWith(parentElem.ToString().Remove(parentElem.ToString().LastIndexOf('['), (parentElem.ToString().LastIndexOf(']') - parentElem.ToString().LastIndexOf('[')) + 1)))
-                                .Select((i) => i.Key.Substring(0, parentElem.Length)).Distinct();
+                                .Where((i) => i.Key.StartsWith(parentElem.ToString().Remove(parentElem.ToString().LastIndexOf('['), (parentElem.ToString().LastIndexOf(']') - parentElem.ToString().LastIndexOf('[')) + 1) + "["))
+                                .Select((i) => i.Key.Substring(0, i.Key.IndexOf(']', parentElem.ToString().LastIndexOf('[')) + 1)).Distinct();
 
                             foreach (string itm in processArrayItems)
                             {
-                                processItem = input.Where((i) => i.Key.Contains(itm)).ToDictionary((i) => i.Key, (i) => i.Value);
+                                processItem = input.Where((i) => i.Key.StartsWith(itm)).ToDictionary((i) => i.Key, (i) => i.Value);
                                 // The element name drops the bracketed index, so "Line[0]" and
                                 // "Line[1]" both become "Line" elements.
                                 XElement ary = new XElement(parent.Name.Namespace + child.Remove(child.IndexOf('['), (child.IndexOf(']') - child.IndexOf('[')) + 1));
@@ -264,7 +264,7 @@ namespace SolriVex.SearchProviders
                             // it are handled recursively, and the loop stops.
                             if (elements.ToList().IndexOf(child) != (elements.Count() - 1))
                             {
-                                processItem = input.Where(i => i.Key.Contains(parentElem.ToString())).ToDictionary(i => i.Key, i => i.Value);
+                                processItem = input.Where(i => i.Key.StartsWith(parentElem.ToString() + ".")).ToDictionary(i => i.Key, i => i.Value);
                                 parent.Add(ConvertInputToSoapRequestElement(new XElement(parent.Name.Namespace + child), parentElem.ToString(), processItem, recursionDepth + 1, ref processedItems, uri, options));
                                 break;
                             }
