@@ -127,6 +127,8 @@ namespace PDFLibrary.Tests
             var goTo = merged.Pages[0].Annotations[0].Elements.GetDictionary("/A");
             Assert.Equal("/GoTo", goTo.Elements.GetName("/S"));
             Assert.Equal(merged.Pages[2].Reference, goTo.Elements.GetArray("/D").Elements[0]);
+            // The note's wrapper PDF is not left beside it.
+            Assert.Equal(new[] { "brief.pdf", "index.pdf", "letter.pdf", "note.txt" }, Directory.GetFiles(_dir).Select(Path.GetFileName).OrderBy(f => f));
         }
 
         [Fact]
@@ -158,6 +160,19 @@ namespace PDFLibrary.Tests
             Assert.Equal(new[] { "ClientName" }, results.results.Select(r => r.fieldName));
             Assert.True(results.results[0].merged);
             Assert.Equal("Jones", PDFHelper7.GetFormProperties(output).staticMergeFields["ClientName"]);
+        }
+
+        [Fact]
+        public void Merge_WritesATemplateWithoutAForm_WithNoFieldResults()
+        {
+            var output = Path.Combine(_dir, "plain-out.pdf");
+            var input = new MergeInput(TextPdf("plain.pdf", "Dear Sir"), output);
+            input.staticMergeFields["ClientName"] = "Jones";
+
+            var results = BehindTheLicenceCheck().Merge(input);
+
+            Assert.Empty(results.results);
+            using (var pig = Pig.Open(output)) Assert.Contains("Dear Sir", pig.GetPage(1).Text);
         }
 
         [Fact]
