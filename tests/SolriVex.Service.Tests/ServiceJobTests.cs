@@ -116,6 +116,15 @@ public class ServiceJobTests : IClassFixture<HostedServiceFixture>
         _host.Read(_host.Send(Svc, HttpMethod.Delete, second), HttpStatusCode.NotFound);
     }
 
+    [Fact]
+    public void MatterWithoutAnOpenDateIsAddedAndRead()
+    {
+        var matter = Matter(_host.Post(Svc, "api/entities", Entity("Grey")).Split('/').Last());
+        matter["DateOpened"] = null;
+        var read = (JObject)_host.Get(Svc, _host.Post(Svc, "api/matters", matter));
+        Assert.Equal(new[] { "Sale of land", null }, new[] { (string)read["MatterDescription"], (string)read["DateOpened"] });
+    }
+
     /// <summary>
     /// Folios of matter 23101 open to client web access: 231011 with a stored file, 231012 without; 231013 not open, its file stored
     /// without a name. The files are recorded as the DMS service stores them: the name given without its extension, which is fs_storage.
