@@ -72,5 +72,34 @@ namespace SolriVex.DMS.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void FileTransferResponseSendsOnlyTheChunkOverALongerOldChunkFile()
+        {
+            var path = Path.GetTempFileName();
+            // Outside a site the chunk file's folder maps to null, so it lies in the working folder.
+            var chunkFile = "Fno_21__17";
+            try
+            {
+                using (var file = File.OpenWrite(path))
+                {
+                    file.SetLength(2147483648L);
+                    file.Seek(0, SeekOrigin.End);
+                    file.Write(new byte[] { (byte)'e', (byte)'n', (byte)'d' }, 0, 3);
+                }
+                File.WriteAllText(chunkFile, "an older and longer chunk");
+
+                var response = FileTransferHelper.CreateFileTransferResponse(path, 21, 17);
+
+                Assert.Equal("True", response.Headers.GetValues("FileChunkLast").Single());
+                Assert.Equal("end", response.Content.ReadAsStringAsync().Result);
+                response.Dispose();
+            }
+            finally
+            {
+                File.Delete(path);
+                File.Delete(chunkFile);
+            }
+        }
     }
 }
