@@ -135,8 +135,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.ScanDocument
 			foreach(ScanDocDataSet.ScanDocsRow scr in ds.ScanDocs)
 			{
 				string action = "";
-				// Rows in any other state (Unchanged, Detached) keep action as an empty string and
-				// are still sent to the update procedure below.
+				// Rows in any other state (Unchanged, Detached) are skipped.
 				switch (scr.RowState)
 				{
 					case DataRowState.Added:
@@ -153,6 +152,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.ScanDocument
 						// The delete runs on the caller's transaction, so it is rolled back if a
 						// later row in this loop fails.
 						DeleteScanDocument(scr.sc_id, scr.sc_act_date, actUser, trans);
+						continue;
+					default:
 						continue;
 				}
 	
