@@ -800,9 +800,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Resources
                 IDbCommand cmd = sp.Command;
                 cmd.Connection = conn;
 
-                // The procedure is run through ExecuteReader. The only value taken from it is the
-                // output parameter read next.
-                SqlManager.ExecuteReader(cmd);
+                // The procedure is run through ExecuteReader, closed at once so that the output
+                // parameter read next is filled in.
+                SqlManager.ExecuteReader(cmd).Close();
 
                 // The lookup name includes the "@" prefix, which is the form the parameter has on
                 // the command.
