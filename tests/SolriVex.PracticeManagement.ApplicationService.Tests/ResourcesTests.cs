@@ -327,5 +327,34 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             lists.DeleteResListByEntity("I33E1", "I33CL", "I33CL");
             Assert.Equal(new[] { "I33E2" }, lists.GetResourceContacts("I33CL", 10).Clients.Select(c => c.cm_client_no));
         }
+
+        [Fact]
+        public void AContactListSaveLeavesItsUnchangedRowsAsTheyWere()
+        {
+            _db.Execute("INSERT OR IGNORE INTO Client (cm_client_no, cm_name) VALUES ('I33E3', 'Gamma'), ('I33E4', 'Theta')");
+            var lists = new ResListManager();
+            foreach (var entity in new[] { "I33E3", "I33E4" })
+            {
+                var added = lists.GetResList("I33CR");
+                added.ResList[0].rel_res_no = "I33CR";
+                added.ResList[0].rel_client_no = entity;
+                lists.UpdateResList(added, "I33CR");
+            }
+            var ds = new ResListDataSet();
+            using (var conn = SqlManager.CreateConnection(true))
+            using (var reader = new System.Data.SqlClient.SqlCommand("SELECT rel_id, rel_act_date, rel_client_no FROM ResList WHERE rel_res_no = 'I33CR' ORDER BY rel_id", conn).ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    ds.ResList.AddResListRow(reader.GetDateTime(1), "I33CR", reader.GetString(2), "", reader.GetInt32(0), "I33CR");
+                }
+            }
+            ds.AcceptChanges();
+            ds.ResList[1].rel_contact_type = "X";
+            lists.UpdateResList(ds, "I33CR");
+
+            lists.DeleteResList(GeneralManager.GetDeleteDataSet(ds.ResList[0].rel_id, ds.ResList[0].rel_act_date, "I33CR"));
+            Assert.Equal(new[] { "I33E4" }, lists.GetResourceContacts("I33CR", 10).Clients.Select(c => c.cm_client_no));
+        }
     }
 }
