@@ -12,7 +12,7 @@ public class BankRecTests
 {
     public BankRecTests(SqlServerFixture db)
     {
-        I28.Globals(db);
+        TestRows.Globals(db);
         db.Execute("insert or ignore into Bank (bk_bank, bk_name) values ('8I', 'I28 General')");
         db.Execute("insert or ignore into Chart (gl_acct_no, gl_descript, gl_co, gl_bank) values ('I28-1000', 'I28 bank', '8', '8I'), ('I28-4100', 'I28 fees', '8', '')");
         db.Execute("insert or replace into Parameters (Par_Type, Par_Code, Par_Descript, Par_Acct1, par_details7) values ('GS', '8', 'GST', 'I28-2100', 'I28-2110')");
@@ -24,7 +24,7 @@ public class BankRecTests
         var items = new GLBankRecDataSet.GL_Bank_Statement_ItemDataTable();
         foreach (var (date, amount, description) in new[] { ("2026-12-01", "110.00", "I28 deposit"), ("2026-12-02", "-40.00", "I28 fee & charge") })
         {
-            var row = I28.Blank(items.NewGL_Bank_Statement_ItemRow());
+            var row = TestRows.Blank(items.NewGL_Bank_Statement_ItemRow());
             row.bsit_id = items.Count + 1; row.bsit_head_id = 0; row.bsit_transaction_date = date; row.bsit_amount = amount; row.bsit_description = description;
             row.Setbsit_rec_dateNull(); row.w_import_item = "Y";
             items.AddGL_Bank_Statement_ItemRow(row);
@@ -42,7 +42,7 @@ public class BankRecTests
         Assert.All(bankRec.CheckBankStatementItemsForDuplicates("8I", again).GL_Bank_Statement_Item, i => Assert.Equal("N", i.w_import_item));
 
         // A receipt of 110 with 10 GST posted through the GL, and a bank fee brought forward.
-        var receipt = bankRec.AddItem("8I", "I28R", "", new DateTime(2026, 12, 1), "I28 receipt", 110m, 10m, "I28-4100", "C", I28.Ybd, 1, "I28", null, "TI").Value;
+        var receipt = bankRec.AddItem("8I", "I28R", "", new DateTime(2026, 12, 1), "I28 receipt", 110m, 10m, "I28-4100", "C", TestRows.Ybd, 1, "I28", null, "TI").Value;
         bankRec.BringForward("8I", "I28BF", "", "I28 fee", "BF", new DateTime(2026, 12, 2), -40m);
         var unreconciled = bankRec.GetUnreconciledItems("8I", 0);
         Assert.Equal(2, unreconciled.GL_Bank_Statement_Item.Count(i => i.bsit_head_id == head));

@@ -164,7 +164,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             int a = Add("M", "44400", "G4S", 1), b = Add("M", "44400", "G4S", 2), c = Add("M", "44400", "G4S", 3);
             _manager.UpdateSequence($"{c},{a},{b}", "G4S");
             _manager.UpdateSequence($"{b},{c}", "G4S");
-            Func<string> order = () => string.Join(",", I28.Query(_db, "select tdo_item_no from To_Do_Order where tdo_user = 'G4S' order by tdo_seq").Select(r => r[0]));
+            Func<string> order = () => string.Join(",", TestRows.Query(_db, "select tdo_item_no from To_Do_Order where tdo_user = 'G4S' order by tdo_seq").Select(r => r[0]));
 
             Assert.Equal($"{b},{c}", order());
             Assert.Throws<ServiceException>(() => _manager.UpdateSequence($"{a},999999", "G4S"));

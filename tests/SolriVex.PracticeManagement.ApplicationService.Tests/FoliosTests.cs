@@ -159,7 +159,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
 
             var note = Assert.Single(_manager.SearchByFileNo("M", 44100).Folios);
             Assert.Equal(new[] { "X", "Met the client" }, new[] { note.mfo_reg_type, note.wt_text });
-            var lines = I28.Query(_db, "select mc_tr_type, mc_amount, mc_ref_no from Cost_History where mc_matter = 44100 order by mc_tr_type desc");
+            var lines = TestRows.Query(_db, "select mc_tr_type, mc_amount, mc_ref_no from Cost_History where mc_matter = 44100 order by mc_tr_type desc");
             Assert.Equal(new[] { $"T 170 {note.Folio_No}", $"D 12.5 {note.Folio_No}" }, lines.Select(r => $"{r[0]} {Convert.ToDecimal(r[1]):0.##} {r[2]}"));
             Assert.Throws<ServiceException>(() => _manager.UpdateMobileTimeEntryTables("G4U", "G4L", 44101, "G4J", 0, DateTime.Today, DateTime.Today, 900, 930, "Late", "",
                 false, false, true, "G4ATT", "Attend", 1, 0, "", "", 0, 0));
@@ -171,7 +171,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             _db.Execute("INSERT INTO Matter_Folios (Folio_No, mfo_matter) VALUES (44120, 44120), (44121, 44120), (44122, 44120)");
             _manager.CreateRetentionBringups("G4D", "G4R7", "Review for destruction", "G4U", "44120,44121");
 
-            var bringUps = I28.Query(_db, "select tdl_ref_no, tdl_officer, tdl_details from To_Do_List where tdl_ref_ind = 'F' and tdl_ref_no like '4412%' order by tdl_item_no");
+            var bringUps = TestRows.Query(_db, "select tdl_ref_no, tdl_officer, tdl_details from To_Do_List where tdl_ref_ind = 'F' and tdl_ref_no like '4412%' order by tdl_item_no");
             Assert.Equal(new[] { "44120 G4D Review for destruction", "44121 G4D Review for destruction" }, bringUps.Select(r => $"{r[0]} {r[1]} {r[2]}"));
             Assert.Equal("G4R7", _manager.GetFoliosRecord(44121).Folios[0].mfo_retention_type);
             Assert.Throws<ServiceException>(() => _manager.CreateRetentionBringups("G4D", "G4R7", "", "G4U", "44122,44999"));

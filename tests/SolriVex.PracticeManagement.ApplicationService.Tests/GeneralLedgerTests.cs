@@ -10,8 +10,8 @@ using SolriVex.PracticeManagement.ApplicationService.Helpers.CsvParser;
 using SolriVex.PracticeManagement.DataSets;
 using Xunit;
 
-/// <summary>Test rows of issue 28: every text column empty, so that the typed getters the managers read do not throw.</summary>
-internal static class I28
+/// <summary>Test rows of the general ledger and bank reconciliation: every text column empty, so that the typed getters the managers read do not throw.</summary>
+internal static class TestRows
 {
     public const string OldActDate = "2000-01-01 00:00:00.000";
 
@@ -58,7 +58,7 @@ public class GeneralLedgerTests
     public GeneralLedgerTests(SqlServerFixture db)
     {
         _db = db;
-        I28.Globals(db);
+        TestRows.Globals(db);
         // Company 8's tax accounts: income (Par_Acct1) and expense (par_details7).
         db.Execute("insert or replace into Parameters (Par_Type, Par_Code, Par_Descript, Par_Acct1, par_details7) values ('GS', '8', 'GST', 'I28-2100', 'I28-2110')");
     }
@@ -67,7 +67,7 @@ public class GeneralLedgerTests
     {
         foreach (var no in numbers)
         {
-            _db.Execute("insert or ignore into Chart (gl_acct_no, gl_descript, gl_co, gl_act_date) values (@n, @n, '8', @a)", ("@n", no), ("@a", I28.OldActDate));
+            _db.Execute("insert or ignore into Chart (gl_acct_no, gl_descript, gl_co, gl_act_date) values (@n, @n, '8', @a)", ("@n", no), ("@a", TestRows.OldActDate));
         }
     }
 
@@ -93,7 +93,7 @@ public class GeneralLedgerTests
         var ds = new GeneralLedgerDataset();
         foreach (var (no, name) in new[] { ("I28-C100", "I28 Office rent"), ("I28-C200", "I28 Office cleaning") })
         {
-            var row = I28.Blank(ds.Chart.NewChartRow());
+            var row = TestRows.Blank(ds.Chart.NewChartRow());
             row.gl_ID = 0; row.gl_acct_no = no; row.gl_descript = name; row.gl_co = "8"; row.gl_section = "P";
             ds.Chart.AddChartRow(row);
         }
@@ -109,7 +109,7 @@ public class GeneralLedgerTests
         Assert.Equal("I28 Rent", gl.GetChartByID(read.Chart[0].gl_ID).Chart[0].gl_descript);
 
         // Saved again with the action date it was read with: another user changed it meanwhile.
-        read.Chart[0].gl_act_date = I28.OldActDate;
+        read.Chart[0].gl_act_date = TestRows.OldActDate;
         var stale = Assert.Throws<ServiceException>(() => gl.UpdateChart(read, false));
         Assert.Contains("changed or deleted by another user", stale.InnerException.Message);
         Assert.Throws<ServiceException>(() => gl.UpdateChart(ds, false)); // the same numbers added twice
@@ -128,7 +128,7 @@ public class GeneralLedgerTests
         var ds = new GLReportCodes();
         foreach (var code in new[] { "I28R1", "I28R2" })
         {
-            var row = I28.Blank(ds.ReportCodes.NewReportCodesRow());
+            var row = TestRows.Blank(ds.ReportCodes.NewReportCodesRow());
             row.glr_id = 0; row.glr_code = code; row.glr_descr = "Income " + code; row.glr_flip_sign = "Y";
             ds.ReportCodes.AddReportCodesRow(row);
         }
@@ -140,7 +140,7 @@ public class GeneralLedgerTests
 
         var second = gl.GetGLReportCode("I28R2").ReportCodes[0];
         var delete = new DeleteDataSet();
-        delete.Delete.AddDeleteRow(second.glr_id, DateTime.Parse(I28.OldActDate), "I28");
+        delete.Delete.AddDeleteRow(second.glr_id, DateTime.Parse(TestRows.OldActDate), "I28");
         Assert.Throws<ServiceException>(() => gl.DeleteGLReportCode(delete));
         delete.Delete[0].act_date = DateTime.Parse(second.glr_act_date);
         gl.DeleteGLReportCode(delete);
@@ -163,25 +163,25 @@ public class GeneralLedgerTests
         Assert.Equal(1300m, gl.GetGLAccountBudgets("I28-B100").Budgets.Rows[0]["glc_cy_budt"]);
 
         var revisions = new GeneralLedgerDataset();
-        var revision = I28.Blank(revisions.BudgetRevisions.NewBudgetRevisionsRow());
-        revision.glbr_id = "0"; revision.glbr_acct_no = "I28-B100"; revision.glbr_ybd = I28.Ybd; revision.glbr_pno = "2"; revision.glbr_budget = "250";
+        var revision = TestRows.Blank(revisions.BudgetRevisions.NewBudgetRevisionsRow());
+        revision.glbr_id = "0"; revision.glbr_acct_no = "I28-B100"; revision.glbr_ybd = TestRows.Ybd; revision.glbr_pno = "2"; revision.glbr_budget = "250";
         revisions.BudgetRevisions.AddBudgetRevisionsRow(revision);
         gl.AddBudgetRevision(revisions);
-        Assert.Single(gl.GetBudgetRevisions("I28-B100", I28.Ybd).BudgetRevisions);
-        var movements = gl.GetGLAccountMovements("C", "I28-B100", I28.Ybd, 3).Movements;
+        Assert.Single(gl.GetBudgetRevisions("I28-B100", TestRows.Ybd).BudgetRevisions);
+        var movements = gl.GetGLAccountMovements("C", "I28-B100", TestRows.Ybd, 3).Movements;
         Assert.Equal(new[] { 100m, 250m, 100m }, movements.Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["budget"])));
 
         var notes = new GeneralLedgerDataset();
         foreach (var period in new[] { "1", "2" })
         {
-            var note = I28.Blank(notes.BudgetNotes.NewBudgetNotesRow());
-            note.pn_id = "0"; note.pn_type = "B"; note.pn_code = "I28-B100"; note.pn_pno = period; note.pn_ybd = I28.Ybd.ToString("yyyy-MM-dd"); note.pn_notes = "Note " + period;
+            var note = TestRows.Blank(notes.BudgetNotes.NewBudgetNotesRow());
+            note.pn_id = "0"; note.pn_type = "B"; note.pn_code = "I28-B100"; note.pn_pno = period; note.pn_ybd = TestRows.Ybd.ToString("yyyy-MM-dd"); note.pn_notes = "Note " + period;
             notes.BudgetNotes.AddBudgetNotesRow(note);
         }
         gl.UpdateBudgetNotes(notes);
-        var read = gl.GetBudgetNotes("B", "I28-B100", I28.Ybd, 2);
+        var read = gl.GetBudgetNotes("B", "I28-B100", TestRows.Ybd, 2);
         Assert.Equal("Note 2", read.BudgetNotes.Single().pn_notes);
-        read.BudgetNotes[0].pn_act_date = I28.OldActDate;
+        read.BudgetNotes[0].pn_act_date = TestRows.OldActDate;
         Assert.Throws<ServiceException>(() => gl.UpdateBudgetNotes(read));
 
         budget.glc_acct_no = "I28-B999";
@@ -197,14 +197,14 @@ public class GeneralLedgerTests
         {
             var row = input.JournalInput.NewJournalInputRow();
             row.Account = account; row.Amount = amount; row.GSTAmount = gst; row.GSTStatusCode = gst == 0 ? "FE" : "TI";
-            row.GSTStatusIsTaxable = gst != 0; row.GSTStatusIsExpense = expense; row.Date = I28.Ybd.AddDays(3); row.Period = 1;
-            row.YearBeginningDate = I28.Ybd; row.Reference = "I28J"; row.Description = "I28 journal"; row.TransactionType = "GJ";
+            row.GSTStatusIsTaxable = gst != 0; row.GSTStatusIsExpense = expense; row.Date = TestRows.Ybd.AddDays(3); row.Period = 1;
+            row.YearBeginningDate = TestRows.Ybd; row.Reference = "I28J"; row.Description = "I28 journal"; row.TransactionType = "GJ";
             input.JournalInput.AddJournalInputRow(row);
         }
         var journal = new JournalManager().SaveGlRecords(input, "I28");
 
         var gl = new GLManager();
-        var lines = gl.GetJournalTrans("N", journal, I28.Ybd, 0).ChartHistory;
+        var lines = gl.GetJournalTrans("N", journal, TestRows.Ybd, 0).ChartHistory;
         Assert.Equal(new[] { "I28-4000", "I28-2100", "I28-5000", "I28-2110", "I28-5000" }, lines.Select(l => l.glf_acct_no));
         Assert.Equal(new[] { -1000m, -100m, 1000m, 100m, 40m }, lines.Select(l => l.glf_amount));
         Assert.Equal(lines[0].glf_ID, lines[1].glf_parentId); // the tax line points at its line
@@ -212,7 +212,7 @@ public class GeneralLedgerTests
 
         input.JournalInput[2].Account = "I28-0000";
         Assert.Throws<ServiceException>(() => new JournalManager().SaveGlRecords(input, "I28"));
-        Assert.Equal(5, gl.GetJournalTrans("N", journal, I28.Ybd, 0).ChartHistory.Count);
+        Assert.Equal(5, gl.GetJournalTrans("N", journal, TestRows.Ybd, 0).ChartHistory.Count);
     }
 
     [Fact]
@@ -222,18 +222,18 @@ public class GeneralLedgerTests
         _db.Execute("insert into gl_history (glf_acct_no, glf_amount, glf_date, glf_pno, glf_ybd, glf_year_ind, glf_jrnl_no, glf_nar, glf_act_date, glf_act_user, "
             + "glf_bank_no, glf_br_trans_no, glf_gst_status, glf_parentId, glf_ref, glf_source_no, glf_type) values "
             + "('I28-6000', 70, @d, 1, @y, 'C', 'I28T', 'First', @a, 'I28', '', 0, '', 0, '', 0, 'GJ'), ('I28-6000', 30, @d, 2, @y, 'C', 'I28T', 'Second', @a, 'I28', '', 1, '', 0, '', 0, 'GJ')",
-            ("@d", I28.Ybd.AddDays(1)), ("@y", I28.Ybd), ("@a", DateTime.Parse(I28.OldActDate)));
+            ("@d", TestRows.Ybd.AddDays(1)), ("@y", TestRows.Ybd), ("@a", DateTime.Parse(TestRows.OldActDate)));
         var gl = new GLManager();
 
-        var history = gl.GetGLTransactions("N", "I28-6000", I28.Ybd, I28.Ybd, 1, 12, 0);
+        var history = gl.GetGLTransactions("N", "I28-6000", TestRows.Ybd, TestRows.Ybd, 1, 12, 0);
         Assert.Equal(new[] { 70m, 30m }, history.ChartHistory.Select(t => t.glf_amount));
-        Assert.Equal(2, gl.GetGLTransactions("N", "I28-6000", default, I28.Ybd, 1, 12, 0).ChartHistory.Count); // no date filter
+        Assert.Equal(2, gl.GetGLTransactions("N", "I28-6000", default, TestRows.Ybd, 1, 12, 0).ChartHistory.Count); // no date filter
         history.ChartHistory[0].glf_nar = "Corrected";
         gl.UpdateGLTransaction(history, "I28");
         Assert.Equal("Corrected", gl.GetGLTransaction(history.ChartHistory[0].glf_ID).ChartHistory[0].glf_nar);
         Assert.Throws<ServiceException>(() => gl.UpdateGLTransaction(history, "I28")); // its action date has changed
 
-        Assert.Equal(new[] { 70m, 100m }, gl.GetGLAccountMovements("C", "I28-6000", I28.Ybd, 2).Movements.Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["balance"])));
+        Assert.Equal(new[] { 70m, 100m }, gl.GetGLAccountMovements("C", "I28-6000", TestRows.Ybd, 2).Movements.Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["balance"])));
         gl.TransferGLAcctBal("I28-6000", "I28-6100", "I28");
         var chart = gl.GetChartAll("N", "I28-6", "", "8", "", "", "", 2).ChartSearch.Rows.Cast<DataRow>();
         Assert.Equal(new[] { 0m, 100m }, chart.Select(r => Convert.ToDecimal(r["gl_balance"])));
@@ -267,13 +267,13 @@ public class GeneralLedgerTests
         _db.Execute("insert into OpenItem (moi_matter, moi_ref_no, moi_date, moi_balance) values (28010, 'I28-1', '2026-09-01', 3650), (28010, 'I28-2', '2026-10-01', 730)");
         var journals = new JournalManager();
 
-        journals.ApplyInterest(28010, "I28-%", new DateTime(2026, 11, 30), "I28", I28.Ybd, 1, 0m);
-        var ex = Assert.Throws<ServiceException>(() => journals.ApplyInterest(28010, "I28-%", new DateTime(2026, 11, 30), "I28", I28.Ybd, 1, 0m));
+        journals.ApplyInterest(28010, "I28-%", new DateTime(2026, 11, 30), "I28", TestRows.Ybd, 1, 0m);
+        var ex = Assert.Throws<ServiceException>(() => journals.ApplyInterest(28010, "I28-%", new DateTime(2026, 11, 30), "I28", TestRows.Ybd, 1, 0m));
         Assert.Equal("No interest was calculated", ex.Message);
-        journals.ApplyAccruedInterest(28010, new List<string> { "I28-2" }, new DateTime(2026, 12, 30), "I28", I28.Ybd, 1);
+        journals.ApplyAccruedInterest(28010, new List<string> { "I28-2" }, new DateTime(2026, 12, 30), "I28", TestRows.Ybd, 1);
 
         // 10% a year: 3650 for 90 days, 730 for 60 days, then 742 for 30 more days.
-        var charged = I28.Query(_db, "select mc_amount from Cost_History where mc_matter = 28010 and mc_tr_type = 'INT' order by mc_ID");
+        var charged = TestRows.Query(_db, "select mc_amount from Cost_History where mc_matter = 28010 and mc_tr_type = 'INT' order by mc_ID");
         Assert.Equal(new[] { 90m, 12m, 6.10m }, charged.Select(r => Convert.ToDecimal(r["mc_amount"])));
     }
 
@@ -283,19 +283,19 @@ public class GeneralLedgerTests
         var ds = new AssetsDataSet();
         foreach (var asset in new[] { "I28-AS1", "I28-AS2" })
         {
-            var row = I28.Blank(ds.Depreciation.NewDepreciationRow());
-            row.asd_ID = 0; row.asd_act_date = DateTime.Now; row.asd_asset_no = asset; row.asd_audit_no = 0; row.asd_date = I28.Ybd.AddDays(20);
-            row.asd_date_fr = I28.Ybd; row.asd_dep = 120m; row.asd_pno = 1; row.asd_reversal_asd_id = 0; row.asd_ybd = I28.Ybd;
+            var row = TestRows.Blank(ds.Depreciation.NewDepreciationRow());
+            row.asd_ID = 0; row.asd_act_date = DateTime.Now; row.asd_asset_no = asset; row.asd_audit_no = 0; row.asd_date = TestRows.Ybd.AddDays(20);
+            row.asd_date_fr = TestRows.Ybd; row.asd_dep = 120m; row.asd_pno = 1; row.asd_reversal_asd_id = 0; row.asd_ybd = TestRows.Ybd;
             ds.Depreciation.AddDepreciationRow(row);
         }
         var journals = new JournalManager();
         var journal = journals.SaveAssetDepreciationJournal(ds);
 
-        var original = Convert.ToInt32(I28.Query(_db, "select asd_ID from Asset_dep where asd_jrnl_no = @j and asd_asset_no = 'I28-AS1'", ("@j", journal)).Single()[0]);
+        var original = Convert.ToInt32(TestRows.Query(_db, "select asd_ID from Asset_dep where asd_jrnl_no = @j and asd_asset_no = 'I28-AS1'", ("@j", journal)).Single()[0]);
         var reversal = journals.ReverseAssetDepreciation(original, "I28");
 
         // Posted in a month before this one, it is reversed into the prior period (period 5 of parameter 00/YBD's 6).
-        var reversed = I28.Query(_db, "select asd_dep, asd_pno, asd_reversal_asd_id from Asset_dep where asd_jrnl_no = @j", ("@j", reversal)).Single();
+        var reversed = TestRows.Query(_db, "select asd_dep, asd_pno, asd_reversal_asd_id from Asset_dep where asd_jrnl_no = @j", ("@j", reversal)).Single();
         Assert.NotEqual(journal, reversal);
         Assert.Equal(new object[] { -120m, 5, original }, reversed.ItemArray);
         Assert.Contains("already been reversed", Assert.Throws<ServiceException>(() => journals.ReverseAssetDepreciation(original, "I28")).InnerException.Message);
@@ -308,9 +308,9 @@ public class GeneralLedgerTests
         var journals = new JournalManager();
 
         Assert.Equal(2m, journals.AddCreditCardSurcharge("G4U", 44300, "G4-S1", "VISA", 22m, 1000m));
-        var bill = I28.Query(_db, "select moi_balance, moi_gst_amount from OpenItem where moi_ref_no = 'G4-S1'").Single();
+        var bill = TestRows.Query(_db, "select moi_balance, moi_gst_amount from OpenItem where moi_ref_no = 'G4-S1'").Single();
         Assert.Equal(new[] { 1022m, 2m }, bill.ItemArray.Select(Convert.ToDecimal));
-        Assert.Equal("SC 22", I28.Query(_db, "select mb_tr_type || ' ' || mb_amount from Bill_History where mb_apply_inv = 'G4-S1'").Single()[0]);
+        Assert.Equal("SC 22", TestRows.Query(_db, "select mb_tr_type || ' ' || mb_amount from Bill_History where mb_apply_inv = 'G4-S1'").Single()[0]);
         Assert.Throws<ServiceException>(() => journals.AddCreditCardSurcharge("G4U", 44300, "G4-NONE", "VISA", 22m, 1000m));
     }
 

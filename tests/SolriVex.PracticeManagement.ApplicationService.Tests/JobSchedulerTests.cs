@@ -10,7 +10,7 @@ using Xunit;
 [Collection("database")]
 public class JobSchedulerTests
 {
-    public class I34CountingJob : BaseJob
+    public class CountingJob : BaseJob
     {
         public static int Runs;
         protected override void InnerRun() => Log("run " + Interlocked.Increment(ref Runs), ErrorLogType.Info, null);
@@ -39,7 +39,7 @@ public class JobSchedulerTests
     public void TheSchedulerRunsItsSourcesJobsAndKeepsTheirNewestLogs()
     {
         var manager = new JobSchedulerManager();
-        var id = AddJob(manager, typeof(I34CountingJob).AssemblyQualifiedName, 1, 2);
+        var id = AddJob(manager, typeof(CountingJob).AssemblyQualifiedName, 1, 2);
         var inactive = AddJob(manager, "I34.NoSuchJob", null, 1);
         var job = manager.GetJob(inactive);
         job[0]["j_active"] = "N";

@@ -14,10 +14,10 @@ public class ManagementWorkbenchTests
 
     public ManagementWorkbenchTests(SqlServerFixture db)
     {
-        I28.Globals(db);
+        TestRows.Globals(db);
         db.Execute("insert or ignore into Resources (re_res_no, re_descript) values ('I28A', 'Anne Author'), ('I28B', 'Bob Brief'), ('I28WU', 'I28 unit')");
         db.Execute("insert or ignore into Matter (cma_matter, cma_desc, cma_partner, cma_work_typ, cma_date_op, cma_wip_limit) values "
-            + "(28040, 'Lease', 'I28A', 'I28WU', @today, 500), (28041, 'Debt', 'I28B', 'I28WU', @ybd, 0)", ("@today", Today), ("@ybd", I28.Ybd));
+            + "(28040, 'Lease', 'I28A', 'I28WU', @today, 500), (28041, 'Debt', 'I28B', 'I28WU', @ybd, 0)", ("@today", Today), ("@ybd", TestRows.Ybd));
         db.Execute("delete from Cost_History where mc_work_unit = 'I28WU'");
         db.Execute("delete from OpenItem where moi_matter in (28040, 28041)");
         // Time this month (period 6), billed time last month (period 5), older time and a disbursement, all unbilled but the one.
@@ -25,10 +25,10 @@ public class ManagementWorkbenchTests
             (28040, "I28A", "T", 2, 600, "", Today), (28040, "I28A", "T", 1, 300, "B", Today.AddMonths(-1)),
             (28041, "I28B", "T", 3, 450, "", Today.AddDays(-65)), (28040, "I28A", "D", 0, 25, "", Today) })
         {
-            var period = (date.Year - I28.Ybd.Year) * 12 + date.Month - I28.Ybd.Month + 1;
+            var period = (date.Year - TestRows.Ybd.Year) * 12 + date.Month - TestRows.Ybd.Month + 1;
             db.Execute("insert into Cost_History (mc_matter, mc_work_unit, mc_person_no, mc_tr_type, mc_units, mc_amount, mc_bill_flag, mc_pno, mc_ybd, mc_date) "
                 + "values (@m, 'I28WU', @p, @t, @u, @a, @b, @n, @y, @d)", ("@m", matter), ("@p", person), ("@t", type), ("@u", units), ("@a", amount),
-                ("@b", billed), ("@n", period), ("@y", I28.Ybd), ("@d", date));
+                ("@b", billed), ("@n", period), ("@y", TestRows.Ybd), ("@d", date));
         }
         db.Execute("insert into OpenItem (moi_matter, moi_ref_no, moi_date, moi_balance) values (28040, 'I28-1', @d1, 1000), (28041, 'I28-2', @d2, 400)",
             ("@d1", Today.AddDays(-40)), ("@d2", Today.AddDays(-100)));

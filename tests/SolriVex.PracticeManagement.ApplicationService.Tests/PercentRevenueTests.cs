@@ -11,7 +11,7 @@ public class PercentRevenueTests
 {
     public PercentRevenueTests(SqlServerFixture db)
     {
-        I28.Globals(db);
+        TestRows.Globals(db);
         db.Execute("insert or ignore into Client (cm_client_no, cm_name) values ('I28CL', 'I28 Holdings')");
         db.Execute("insert or ignore into Matter (cma_matter, cma_client, cma_desc) values (28030, 'I28CL', 'Leasing'), (28031, 'I28CL', 'Recovery')");
     }
@@ -19,7 +19,7 @@ public class PercentRevenueTests
     private static PercentRevenueDataSet.Client_Matters_PCDataTable Matter(int matter, string client = "I28CL")
     {
         var table = new PercentRevenueDataSet.Client_Matters_PCDataTable();
-        var row = I28.Blank(table.NewClient_Matters_PCRow());
+        var row = TestRows.Blank(table.NewClient_Matters_PCRow());
         row.clp_id = "0"; row.clp_client_no = client; row.clp_matter_no = matter.ToString(); row.clp_pc = "12.5"; row.clp_start_date = "2026-07-01";
         row.Setclp_end_dateNull();
         table.AddClient_Matters_PCRow(row);
@@ -41,7 +41,7 @@ public class PercentRevenueTests
         one[0].clp_pc = "15";
         revenue.UpdatePercentageMatter(one);
         Assert.Equal("15.0000", revenue.GetPercentageMatterByID(Convert.ToInt32(one[0].clp_id))[0].clp_pc);
-        one[0].clp_act_date = I28.OldActDate;
+        one[0].clp_act_date = TestRows.OldActDate;
         Assert.Throws<ServiceException>(() => revenue.UpdatePercentageMatter(one));
         Assert.Contains("does not exist", Assert.Throws<ServiceException>(() => revenue.UpdatePercentageMatter(Matter(28999))).InnerException.Message);
     }
@@ -54,7 +54,7 @@ public class PercentRevenueTests
         foreach (var period in new[] { 5, 6 })
         {
             var table = new PercentRevenueDataSet.Client_RevenueDataTable();
-            var row = I28.Blank(table.NewClient_RevenueRow());
+            var row = TestRows.Blank(table.NewClient_RevenueRow());
             row.cr_id = "0"; row.cr_client_no = "I28CL2"; row.cr_pno = period.ToString(); row.cr_ybd = "2026-07-01"; row.cr_revenue = (period * 100).ToString();
             row.cr_adj_rev = "50"; row.Setcr_bill_dateNull(); row.Setcr_bill_printedNull();
             table.AddClient_RevenueRow(row);

@@ -16,7 +16,7 @@ public class PurchasingTests
 
     private static void Line(PurchaseOrdersDataSet ds, string details, string quantity, string cost)
     {
-        var line = I28.Blank(ds.Purchase_Order_Lines.NewPurchase_Order_LinesRow());
+        var line = TestRows.Blank(ds.Purchase_Order_Lines.NewPurchase_Order_LinesRow());
         line.pol_id = "0"; line.pol_po_id = 0; line.pol_class = "I28STAT"; line.pol_details = details; line.pol_qty_ordered = quantity;
         line.pol_unit_cost = cost; line.pol_total_cost = (decimal.Parse(quantity) * decimal.Parse(cost)).ToString(); line.pol_matter = "28020";
         ds.Purchase_Order_Lines.AddPurchase_Order_LinesRow(line);
@@ -27,7 +27,7 @@ public class PurchasingTests
     {
         var purchasing = new PurchasingManager();
         var ds = new PurchaseOrdersDataSet();
-        var order = I28.Blank(ds.Purchase_Orders.NewPurchase_OrdersRow());
+        var order = TestRows.Blank(ds.Purchase_Orders.NewPurchase_OrdersRow());
         order.po_date = "2026-12-01"; order.po_provider = "I28SUP"; order.po_status = "O"; order.po_ordered_userid = "I28";
         order.Setpo_matterNull(); order.Setpo_gl_acct_noNull(); order.Setpo_date_requiredNull(); order.Setpo_invoice_dateNull(); order.Setpo_escalated_dateNull();
         ds.Purchase_Orders.AddPurchase_OrdersRow(order);
@@ -38,7 +38,7 @@ public class PurchasingTests
         var lines = purchasing.GetPurchaseOrderLines(id).Purchase_Order_Lines;
         Assert.Equal(new[] { "Paper", "Toner" }, lines.Select(l => l.pol_details));
         var receipts = new PurchaseOrdersDataSet();
-        var receipt = I28.Blank(receipts.Purchase_Order_Receipts.NewPurchase_Order_ReceiptsRow());
+        var receipt = TestRows.Blank(receipts.Purchase_Order_Receipts.NewPurchase_Order_ReceiptsRow());
         receipt.por_po_id = id; receipt.por_pol_id = lines[0].pol_id; receipt.por_date = "2026-12-05"; receipt.por_qty_received = "10"; receipt.por_act_user = "I28";
         receipts.Purchase_Order_Receipts.AddPurchase_Order_ReceiptsRow(receipt);
         purchasing.SavePurchaseOrder(receipts, "I28");
@@ -56,7 +56,7 @@ public class PurchasingTests
         read.Purchase_Orders[0].po_status = "C";
         purchasing.SavePurchaseOrder(read, "I28");
         Assert.Empty(purchasing.SearchByEntity("I28SUP", new DateTime(2026, 1, 1), "N", 10).Purchase_OrderSearch);
-        read.Purchase_Orders[0].po_act_date = I28.OldActDate;
+        read.Purchase_Orders[0].po_act_date = TestRows.OldActDate;
         Assert.Throws<ServiceException>(() => purchasing.SavePurchaseOrder(read, "I28"));
 
         var delete = new DeleteDataSet();

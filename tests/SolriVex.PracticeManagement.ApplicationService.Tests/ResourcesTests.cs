@@ -262,7 +262,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             _db.Execute("INSERT INTO To_Do_List (tdl_officer, tdl_details) VALUES ('G1T1', 'G1 bring-up')");
             _db.Execute("INSERT INTO Diary (di_officer, di_matter) VALUES ('G1T1', 41010)");
             _manager.TransferUser("G1T1", "G1T2", "G1T1", true, false, false, true);
-            string Owners() => string.Join(",", I28.Query(_db, "SELECT (SELECT cma_ppl FROM Matter WHERE cma_matter = 41010), "
+            string Owners() => string.Join(",", TestRows.Query(_db, "SELECT (SELECT cma_ppl FROM Matter WHERE cma_matter = 41010), "
                 + "(SELECT tdl_officer FROM To_Do_List WHERE tdl_details = 'G1 bring-up'), (SELECT di_officer FROM Diary WHERE di_matter = 41010)")[0].ItemArray);
             Assert.Equal("G1T2,G1T2,G1T1", Owners());
             Assert.Throws<ServiceException>(() => _manager.TransferUser("G1T1", "G1NONE", "G1T1", true, true, true, true));

@@ -767,7 +767,7 @@ CREATE TABLE IF NOT EXISTS pp_stp_etp (
   TypeC varchar
 );
 
--- Entities and records (issue 32): entity attributes, relationships and photos (deeds are issue 34's Deeds, their
+-- Entities and records: entity attributes, relationships and photos (deeds are in the table Deeds, their
 -- parties the VMatterParty1 rows with cmp_party_ind D, cmp_matter the dr_RSN), subject files and their parts, the tech
 -- library, file requests, missing files, file referrals and file movements, each with every column of its typed
 -- DataSet table. An item of records management is named by a file indicator and number: C entity (cm_file_no), D
@@ -942,7 +942,7 @@ CREATE TABLE IF NOT EXISTS Movements (
   mv_type varchar
 );
 
--- Folios, bring-ups, diary, scanned documents and cabinets (issue 31). Matter_Folios.mfo_text_word7 holds a
+-- Folios, bring-ups, diary, scanned documents and cabinets. Matter_Folios.mfo_text_word7 holds a
 -- folio's text (FoliosDataSet wt_text); Folios_Storage.fs_act_user is who last changed a stored file, and
 -- fes_holder, fes_location ('[MACHINE]path'), fes_date and fes_type say who has it checked out, where and since
 -- when (DmsDataSet.FolioDocument). To_Do_List_Audit keeps each deleted bring-up with why it went
@@ -1128,7 +1128,7 @@ FROM (SELECT tdl_item_no, tdl_act_date, tdl_act_user, tdl_client_web_access, tdl
 LEFT JOIN Matter m ON b.tdl_ref_ind = 'M' AND m.cma_matter = b.tdl_ref_no
 LEFT JOIN Client mc ON mc.cm_client_no = m.cma_client
 LEFT JOIN Client c ON b.tdl_ref_ind = 'C' AND c.cm_client_no = b.tdl_ref_no;
--- Matter work (issue 30): work attributes and their values, checklists, events and tasks, Hotdocs variables,
+-- Matter work: work attributes and their values, checklists, events and tasks, Hotdocs variables,
 -- template views, case plans, matter issues, matter parties and attendances, the matter archive, new-client
 -- enquiries and file alerts, debt history, charge rates, system variables. Each table holds the columns of
 -- the typed DataSet table that mirrors it; x_act_date is the action date a save compares and renews.
@@ -1503,7 +1503,7 @@ CREATE VIEW IF NOT EXISTS VMatter_Archive_Index AS
   SELECT a.cmv_matter, a.cmv_desc, a.cmv_client, c.cm_name, a.cmv_arch_no, a.cmv_location, a.cmv_office, a.cmv_date_cl,
     a.cmv_destroy_date, a.cmv_destroy_date_actual, a.cmv_missing, 'Y'
   FROM ArchiveMatters a LEFT JOIN Client c ON c.cm_client_no = a.cmv_client;
--- Resources, security, system and general (issue 33): resource skills, budget days, targets, unavailability,
+-- Resources, security, system and general: resource skills, budget days, targets, unavailability,
 -- favourites, contacts and prior passwords; security records and program runs; distribution lists and processing
 -- options; menus, modules, programs with their parameters and layouts, user-defined queries; service templates;
 -- test modules, cases and results; the process and system logs, context help and the audit trail.
@@ -1953,7 +1953,7 @@ CREATE TABLE IF NOT EXISTS AuditTrail (
   at_new_value varchar
 );
 
--- Accounting and assets (issue 27), from here to the end: the asset register, standing journals, creditor vouchers,
+-- Accounting and assets, from here to the end: the asset register, standing journals, creditor vouchers,
 -- the matter trust ledger and its controlled funds, requisitions, the system log, receipts, bank deposit listings,
 -- investments, bills, instalments and the debtors ledger. x_act_date is the action date a save compares and renews.
 
@@ -2394,7 +2394,7 @@ CREATE TABLE IF NOT EXISTS Bill_History (
   mb_ybd datetime
 );
 
--- General ledger, purchasing, percentage revenue (issue 28): the chart (GeneralLedgerDataset.Chart), its budgets
+-- General ledger, purchasing, percentage revenue: the chart (GeneralLedgerDataset.Chart), its budgets
 -- (ChartControl, glc_cyb_N the budget of period N), budget notes and revisions, the report codes
 -- (GLReportCodes.ReportCodes), the GL transactions (gl_history, ChartHistory's columns; glf_audit_no the audit
 -- that posted them), the audits (AuditHistory), purchase orders with their lines and receipts, and the
@@ -2579,7 +2579,7 @@ CREATE TABLE IF NOT EXISTS Client_Revenue (
   cr_ybd varchar,
   cr_year_ind varchar
 );
--- Bank reconciliation (issue 28): imported bank statements (GLBankRecDataSet.GL_Bank_Statement_Head and _Item), the
+-- Bank reconciliation: imported bank statements (GLBankRecDataSet.GL_Bank_Statement_Head and _Item), the
 -- cash book's bank items (gl_bank_rec, as GLManager.GetSysAuditTable names it; glb_glf_id the GL transaction it came
 -- from) and the reconciliation adjustments. Items reconciled together share a reconciliation number (glb_rec_no,
 -- bsit_rec_no).
@@ -2635,7 +2635,7 @@ CREATE TABLE IF NOT EXISTS Bank_Rec_Adjustments (
 );
 
 -- Precedents, forms, brands, outside searches, client access and info, requests and faults, job scheduler
--- (issue 34): one table per typed DataSet table that the managers' procedures read and save; x_act_date is
+-- and others: one table per typed DataSet table that the managers' procedures read and save; x_act_date is
 -- the action date a save compares (optimistic concurrency) and renews. Where the DataSet table names no
 -- columns (brands, forms, client info, saved search settings), the columns are the procedures' parameters.
 -- Resources.re_client_no is the entity a client web user acts for (the request workbench's requests).
@@ -3052,12 +3052,12 @@ LEFT JOIN Parameters sy ON sy.Par_Type = 'R3' AND sy.Par_Code = rf_system
 LEFT JOIN Parameters ve ON ve.Par_Type = 'RF' AND ve.Par_Code = rf_version
 LEFT JOIN Parameters ra ON ra.Par_Type = 'RF' AND ra.Par_Code = rf_release_as;
 
--- Matters (issue 29, MatterManager): per-matter control counters, draft bills, references, services and their
+-- Matters (MatterManager): per-matter control counters, draft bills, references, services and their
 -- components, the transit register, recurring charges with their allocations, benchmarks, estimated
 -- disbursements, status history and the folios filed with a bill. Each holds the columns of the typed DataSet table
 -- it is named after; x_act_date is the action date a save compares and renews. Bills (OpenItem), the debtors
 -- ledger (Bill_History), investments and the trust ledger (Trust_History: receipts negative, payments positive)
--- are issue 27's tables, matter parties (VMatterParty1) and attendances issue 30's.
+-- are the accounting tables above, matter parties (VMatterParty1) and attendances the matter work tables.
 CREATE TABLE IF NOT EXISTS MatterControl (
   cmac_matter int PRIMARY KEY,
   cmac_no_inx int NOT NULL DEFAULT 0,
@@ -3295,7 +3295,7 @@ FROM Matter m
 LEFT JOIN MatterControl mc ON mc.cmac_matter = m.cma_matter
 LEFT JOIN Client c ON c.cm_client_no = m.cma_client;
 
--- Payroll (issue 35): employees (EmployeeDataSet.Employee, em_emp_no the key) with their bank accounts, history,
+-- Payroll: employees (EmployeeDataSet.Employee, em_emp_no the key) with their bank accounts, history,
 -- standard deductions, leave register (Leave_Reg) and superannuation register (Super_Reg); timesheets: a pay's
 -- header in Earn_Hist (ehp_bank and ehp_pay_no name it), its pay items and allowances in Earn_Tran_Det (etd_pay_code
 -- 'H' pay, 'A' allowance), deductions in Earn_Tran_Ded and termination payments in Earn_Termination; Tax_Scale
@@ -3555,7 +3555,7 @@ CREATE TABLE IF NOT EXISTS pp_stp_superannuation (
   EntitlementTypeC varchar
 );
 
--- Indexing (issue 25): the folio changes the search index has to follow. SQL Server gives each folio row a
+-- Indexing: the folio changes the search index has to follow. SQL Server gives each folio row a
 -- rowversion; here the triggers on Matter_Folios give each inserted, changed or deleted folio the next number in
 -- Matter_Folios_RowVer (mfr_deleted 1 for a deleted one; mfr_skip 1 once srvmfrt_rowver_skip has marked a deleted
 -- one, after the index was deleted). Matter_Folios_RowVer_Tracking holds the row version to index from next, as the
@@ -3582,7 +3582,7 @@ CREATE TRIGGER IF NOT EXISTS Matter_Folios_RowVer_Delete AFTER DELETE ON Matter_
   VALUES (OLD.Folio_No, (SELECT ifnull(max(mfr_row_ver), 0) + 1 FROM Matter_Folios_RowVer), 1);
 END;
 
--- The Outlook add-in's client (issue 38): each filing of a mail as a folio, by the mail's hash, for the sync of the
+-- The Outlook add-in's client: each filing of a mail as a folio, by the mail's hash, for the sync of the
 -- mail in Outlook (FoliosManager.UpdateFolioForOutlookSync; action 'I' a filing, any other its removal).
 CREATE TABLE IF NOT EXISTS Folios_Outlook_Sync (
   fos_id integer PRIMARY KEY AUTOINCREMENT,

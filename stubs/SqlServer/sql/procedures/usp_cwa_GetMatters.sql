@@ -1,4 +1,4 @@
--- Stand-in for the database procedure: the matters a client web user sees (CWA_Resource_Matters, issue 34's view
+-- Stand-in for the database procedure: the matters a client web user sees (CWA_Resource_Matters, the view
 -- of the matters mapped to the user and those their entity's client access grants), with their client, lawyer,
 -- stage (status) and last activity.
 -- @p_re_res_no varchar

@@ -1,4 +1,4 @@
--- Stand-in for the database procedure: the creditor voucher a disbursement came from (Voucher, issue 27's), with its
+-- Stand-in for the database procedure: the creditor voucher a disbursement came from (Voucher), with its
 -- payee's name: p_type 'C' the voucher paid by cheque number p_voucher, else voucher number p_voucher; of bank
 -- p_bank_no (empty: any).
 -- @p_type varchar
