@@ -192,18 +192,18 @@ namespace ClientWebAccess
             if (e.VisibleIndex > -1)
             {
                 {
-                    Control foo = WorkDoneGridView.FindRowCellTemplateControl(e.VisibleIndex, WorkDoneGridView.Columns[3] as GridViewDataColumn, "FolioDownloadButton");
+                    Control folioDownloadButton = WorkDoneGridView.FindRowCellTemplateControl(e.VisibleIndex, WorkDoneGridView.Columns[3] as GridViewDataColumn, "FolioDownloadButton");
 
                     DataRow dr = WorkDoneGridView.GetDataRow(e.VisibleIndex);
                     if (dr != null)
                     {
                         int fileCount = Convert.ToInt32(dr["work_document_count"]);
 
-                        foo.Visible = fileCount > 0;
+                        folioDownloadButton.Visible = fileCount > 0;
                     }
                     else
                     {
-                        foo.Visible = false;
+                        folioDownloadButton.Visible = false;
                     }
                 }
             }

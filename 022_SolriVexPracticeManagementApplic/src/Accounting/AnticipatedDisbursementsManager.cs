@@ -138,14 +138,14 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
         {
             var manager = new AccountsPayableManager();
             var voucher = manager.SearchVouchersByVoucherNo(bankNo, voucherId, 1);
-            var paymetEvouher = voucher.Voucher.FromDataTable<PaymentVoucher>(true).SingleOrDefault();
+            var paymentVoucher = voucher.Voucher.FromDataTable<PaymentVoucher>(true).SingleOrDefault();
             // When the voucher search brings back no allocations, they are loaded separately by
             // bank and voucher number.
-            paymetEvouher.Allocations = voucher.Allocations.Any()
+            paymentVoucher.Allocations = voucher.Allocations.Any()
                 ? voucher.Allocations.FromDataTable<VoucherAllocation>(true)
                 : manager.GetVoucherAllocations(bankNo, voucherId).Allocations.FromDataTable<VoucherAllocation>(true);
 
-            return _eventService.Raise(new ItemCreated<PaymentVoucher>(paymetEvouher));
+            return _eventService.Raise(new ItemCreated<PaymentVoucher>(paymentVoucher));
         }
 
 

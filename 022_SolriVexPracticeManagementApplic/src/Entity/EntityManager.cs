@@ -1145,16 +1145,16 @@ namespace SolriVex.PracticeManagement.ApplicationService.Entity
                 // The short name is worked out here because its first two characters start the
                 // client number.
                 dtEntity[0].cm_sname = this.GetShortName(dtEntity[0], tran);
-                string doer = "XX";
+                string shortNamePrefix = "XX";
                 // A short name under two characters gives the prefix "XX".
                 if (dtEntity[0].cm_sname.Length >= 2)
                 {
-                    doer = dtEntity[0].cm_sname.Substring(0, 2).ToUpper();
+                    shortNamePrefix = dtEntity[0].cm_sname.Substring(0, 2).ToUpper();
                 }
 
                 // The client number is two upper-case letters, six digits, then the office code;
                 // for short name "Smith" and CL 1234 it starts "SM001234".
-                dtEntity[0].cm_client_no = doer + fileNo + shortOffice;
+                dtEntity[0].cm_client_no = shortNamePrefix + fileNo + shortOffice;
 
                 this.UpdateEntity("Add", dtEntity, actUser, tran);
                 tran.Commit();
