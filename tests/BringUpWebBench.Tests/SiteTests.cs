@@ -15,7 +15,7 @@ namespace BringUpWebBench.Tests
     /// </summary>
     public sealed class SiteFixture : SolriVex.Tests.SignedInSiteFixture
     {
-        public SiteFixture() : base("008_BringUpWebBench", "BRINGUP", "Login.aspx", "SolriVexAuth")
+        public SiteFixture() : base("BringUpWebBench", "BRINGUP", "Login.aspx", "SolriVexAuth")
         {
             Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_system_access) VALUES ('BW', 'Bea West', 'P');" +
                        "INSERT INTO Security (sec_type, sec_user_id, sec_program) VALUES ('S', 'BW', 'A');" +

@@ -16,7 +16,7 @@ namespace ClientWebAccess.Tests
     /// </summary>
     public sealed class SiteFixture : SolriVex.Tests.SignedInSiteFixture
     {
-        public SiteFixture() : base("001_ClientWebAccess", "CWA", "Login.aspx", "cwaDMScookie")
+        public SiteFixture() : base("ClientWebAccess", "CWA", "Login.aspx", "cwaDMScookie")
         {
             Db.Execute("INSERT INTO Resources (re_res_no, re_descript, re_client_no, re_system_access) VALUES ('CW1', 'Jo Ward', 'E11', 'C');" +
                        "INSERT INTO Client (cm_client_no, cm_name) VALUES ('E11', 'Ward, Jo');" +

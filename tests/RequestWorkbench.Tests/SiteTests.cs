@@ -22,7 +22,7 @@ namespace RequestWorkbench.Tests
     {
         public SolriVex.DMS.Tests.DmsServiceFixture Dms { get; }
 
-        public SiteFixture() : base("010_part", "RWB", "default.aspx")
+        public SiteFixture() : base("RequestWorkbench", "RWB", "default.aspx")
         {
             Dms = new SolriVex.DMS.Tests.DmsServiceFixture(Db);
             // The firm's culture, which serve.sh serves the site under: the members-site key carries a time written and read in it.

@@ -170,7 +170,7 @@ public class Plugin : System.MarshalByRefObject, SolriVex.Admin.Common.IAdminExt
             var bin = Path.GetDirectoryName(new Uri(typeof(AdminCoreTests).Assembly.CodeBase).LocalPath);
             var start = new ProcessStartInfo("mono", "renrorio.exe " + args + " -nopause")
             {
-                WorkingDirectory = Path.GetFullPath(Path.Combine(bin, "../../../..", "032_SolriVexAdminSetupCmd", "bin", "Debug")),
+                WorkingDirectory = Path.GetFullPath(Path.Combine(bin, "../../../..", "SolriVex.Admin.Setup.Cmd", "bin", "Debug")),
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };

@@ -13,7 +13,7 @@ using Xunit;
 namespace SolriVex.DMS.Tests
 {
     /// <summary>
-    /// Serves a copy of the document service's site root (016_SolriVexDMS/src, its documents in the copy's App_Data)
+    /// Serves a copy of the document service's site root (SolriVex.DMS/src, its documents in the copy's App_Data)
     /// with its serve.sh (fastcgi-mono-server4 behind nginx on free loopback ports) over the SQL Server stand-in, and
     /// stops both afterwards. The tests stand for the application service: its ticket (SecurityManager.
     /// InitializeRemotingSecurity, with the service's machine key) goes with every DmsClient call, as user APPSERVER,
@@ -40,7 +40,7 @@ namespace SolriVex.DMS.Tests
             _ownsDb = db == null;
             Db = db ?? new SqlServerFixture();
             var bin = Path.GetDirectoryName(new Uri(typeof(DmsServiceFixture).Assembly.CodeBase).LocalPath);
-            var part = Path.GetFullPath(Path.Combine(bin, "../../../..", "016_SolriVexDMS"));
+            var part = Path.GetFullPath(Path.Combine(bin, "../../../..", "SolriVex.DMS"));
             _serve = Path.Combine(part, "serve.sh");
             foreach (var file in Directory.GetFiles(Path.Combine(part, "src"), "*", SearchOption.AllDirectories))
             {

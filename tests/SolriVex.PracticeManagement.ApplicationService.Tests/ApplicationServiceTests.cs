@@ -80,7 +80,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             {
                 var bin = Path.GetDirectoryName(new Uri(typeof(RemotingSecurityTests).Assembly.CodeBase).LocalPath);
                 var site = AppDomain.CreateDomain("site", null, new AppDomainSetup { ApplicationBase = bin });
-                site.SetData(".appPath", Path.GetFullPath(Path.Combine(bin, "../../../..", "031_ZenvaTra/src")));
+                site.SetData(".appPath", Path.GetFullPath(Path.Combine(bin, "../../../..", "ZenvaTra/src")));
                 site.SetData(".appVPath", "/");
                 site.SetData(".:!MonoAspNetHostedApp!:.", "yes");
                 site.SetData("url", host.Url);

@@ -46,7 +46,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.Tests
             // The application service, its client and the DMS service check each other's login tokens with one machine
             // key, the DMS service's; Mono reads a domain's web settings, where no program started it, from
             // System.Web.dll.config in its base folder (both domains' here).
-            var service = XDocument.Load(Path.Combine(Bin, "../../../../016_SolriVexDMS/src/web.config"));
+            var service = XDocument.Load(Path.Combine(Bin, "../../../../SolriVex.DMS/src/web.config"));
             File.WriteAllText(Path.Combine(Bin, "System.Web.dll.config"), new XElement("configuration", new XElement("system.web",
                 service.Descendants("machineKey").Single())).ToString());
             Environment.SetEnvironmentVariable("APPDATA", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "i38-outlook")).FullName + "/");

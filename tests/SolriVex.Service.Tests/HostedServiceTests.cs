@@ -15,7 +15,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Serves a copy of 026_SolriVexService/src (its Global.asax, web.config and bin/) with fastcgi-mono-server4 behind
+/// Serves a copy of SolriVex.Service/src (its Global.asax, web.config and bin/) with fastcgi-mono-server4 behind
 /// nginx on free loopback ports, over a SQL Server stand-in of its own (two generic data access rows configured) and
 /// a docs folder of its own; stops them afterwards. Signed-in users get the forms ticket the login would give them.
 /// </summary>
@@ -34,9 +34,9 @@ public sealed class HostedServiceFixture : IDisposable
     public HostedServiceFixture()
     {
         var dir = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(HostedServiceFixture).Assembly.CodeBase).LocalPath));
-        while (!Directory.Exists(Path.Combine(dir.FullName, "026_SolriVexService")))
+        while (!Directory.Exists(Path.Combine(dir.FullName, "SolriVex.Service")))
             dir = dir.Parent;
-        string src = Path.Combine(dir.FullName, "026_SolriVexService", "src");
+        string src = Path.Combine(dir.FullName, "SolriVex.Service", "src");
         foreach (var file in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
         {
             var copy = Site + file.Substring(src.Length);

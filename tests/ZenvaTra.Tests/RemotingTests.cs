@@ -15,7 +15,7 @@ namespace ZenvaTra.Tests
 
         public RemotingSiteFixture() : this(AppServiceHost.FreePort()) { }
 
-        private RemotingSiteFixture(int port) : base("031_ZenvaTra", "ZENVATRA", "Login.aspx", null, site =>
+        private RemotingSiteFixture(int port) : base("ZenvaTra", "ZENVATRA", "Login.aspx", null, site =>
         {
             var config = Path.Combine(site, "web.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("key=\"UseRemoting\" value=\"false\" />",

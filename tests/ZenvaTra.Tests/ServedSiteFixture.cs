@@ -23,7 +23,7 @@ namespace SolriVex.Tests
         /// <summary>The served copy of the site root.</summary>
         public string SiteRoot => Path.Combine(_work, "site");
 
-        /// <param name="part">the part's folder, e.g. 031_ZenvaTra</param>
+        /// <param name="part">the part's folder, e.g. ZenvaTra</param>
         /// <param name="envPrefix">the prefix of its serve.sh's SITE and RUN variables</param>
         /// <param name="loginPage">the page fetched until the site answers</param>
         /// <param name="prepareSite">changes to the copied site root before it is served</param>

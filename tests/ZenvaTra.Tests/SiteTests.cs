@@ -26,7 +26,7 @@ namespace ZenvaTra.Tests
 
         public SiteFixture() : this(new SmtpSink()) { }
 
-        private SiteFixture(SmtpSink mail) : base("031_ZenvaTra", "ZENVATRA", "Login.aspx", "iBenchDMSCookie", site =>
+        private SiteFixture(SmtpSink mail) : base("ZenvaTra", "ZENVATRA", "Login.aspx", "iBenchDMSCookie", site =>
         {
             var config = Path.Combine(site, "web.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("key=\"IsDebugMode\" value=\"false\" />", "key=\"IsDebugMode\" value=\"true\" />" +

@@ -1,9 +1,0 @@
-#!/usr/bin/env bash
-# Serves the Bring-up Workbench site (src/) the way 031_ZenvaTra/serve.sh serves its own (that script, given this
-# site root): fastcgi-mono-server4 behind nginx on https://127.0.0.1:PORT with a self-signed certificate, over the
-# SQL Server stand-in.
-#   008_BringUpWebBench/serve.sh start PORT      (after dotnet build 008_BringUpWebBench/BringUpWebBench.csproj)
-#   008_BringUpWebBench/serve.sh stop
-#   BRINGUP_SITE and BRINGUP_RUN, when set, name another site root and state folder.
-here="$(cd "$(dirname "$0")" && pwd)"
-ZENVATRA_SITE="${BRINGUP_SITE:-$here/src}" ZENVATRA_RUN="${BRINGUP_RUN:-$here/.run}" exec "$here/../031_ZenvaTra/serve.sh" "$@"

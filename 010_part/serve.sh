@@ -1,9 +1,0 @@
-#!/usr/bin/env bash
-# Serves the Request Workbench site (src/) the way 031_ZenvaTra/serve.sh serves its own (that script, given this
-# site root): fastcgi-mono-server4 behind nginx on https://127.0.0.1:PORT with a self-signed certificate, over the
-# SQL Server stand-in.
-#   010_part/serve.sh start PORT   (after dotnet build 010_part/RequestWorkbench.csproj)
-#   010_part/serve.sh stop
-#   RWB_SITE and RWB_RUN, when set, name another site root and state folder.
-here="$(cd "$(dirname "$0")" && pwd)"
-ZENVATRA_SITE="${RWB_SITE:-$here/src}" ZENVATRA_RUN="${RWB_RUN:-$here/.run}" exec "$here/../031_ZenvaTra/serve.sh" "$@"
