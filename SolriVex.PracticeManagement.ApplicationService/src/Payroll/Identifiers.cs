@@ -54,8 +54,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
             public override void WriteXml(XmlWriter writer)
             {
                 writer.WriteStartElement("tns", "Identifiers", "http://www.sbr.gov.au/ato/payevntemp");
-                // A null EmploymentBasisCode reports the tax file number. Code "N" in any case reports the business
-                // number in place of the tax file number, never both.
+                // A null EmploymentBasisCode reports the tax file number. Code "N" in any case
+                // reports the business number in place of the tax file number, never both.
                 if (string.Equals(EmploymentBasisCode, "N", StringComparison.OrdinalIgnoreCase))
                 {
                     writer.WriteElementString("tns", "AustralianBusinessNumberId", "http://www.sbr.gov.au/ato/payevntemp", AustralianBusinessNumberId);

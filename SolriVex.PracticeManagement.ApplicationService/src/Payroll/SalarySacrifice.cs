@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -35,8 +36,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                 writer.WriteStartElement("tns", "SalarySacrifice", "http://www.sbr.gov.au/ato/payevntemp");
                 writer.WriteElementString("tns", "TypeC", "http://www.sbr.gov.au/ato/payevntemp", TypeC);
                 // Rounds to two places using banker's rounding, so 3.005 becomes 3.00. The output
-                // is formatted invariantly by XmlConvert.
-                writer.WriteElementString("tns", "PaymentA", "http://www.sbr.gov.au/ato/payevntemp", XmlConvert.ToString(Decimal.Round(PaymentA, 2)));
+                // is formatted with the invariant culture's decimal separator.
+                writer.WriteElementString("tns", "PaymentA", "http://www.sbr.gov.au/ato/payevntemp", Decimal.Round(PaymentA, 2).ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
             }
         }
