@@ -429,10 +429,10 @@ namespace SolriVex.Jobs
                 if (_nextJobToRun != null)
                 {
                     _nextJobToRun.LastRun = now;
-                }
 
-                // Queue the required job for dispatch
-                QueueJob(_nextJobToRun);
+                    // Queue the required job for dispatch
+                    QueueJob(_nextJobToRun);
+                }
 
                 // GetNextJob to reset timer
                 _nextJobToRun = GetNextJob();

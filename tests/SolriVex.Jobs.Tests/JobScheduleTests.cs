@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
 using Xunit;
 
 namespace SolriVex.Jobs.Tests
@@ -38,6 +40,31 @@ namespace SolriVex.Jobs.Tests
             Assert.True(js.RunOnStart(Now));
             js.LastRun = Now;
             Assert.Null(js.GetNextRunTime(Now));
+        }
+
+        private class Service : IJobDataService, IErrorReporting
+        {
+            public List<JobSchedule> Schedules = new List<JobSchedule>();
+            public readonly List<string> Errors = new List<string>();
+            public List<JobSchedule> GetJobSchedules(string source, string userId = null) => Schedules;
+            public int AddJobLog(JobLog log) => 0;
+            public void UpdateJobLog(JobLog log) { }
+            public void DeleteExcessLogs(int jobId, string userId) { }
+            public void Report(string message, Exception ex) => Errors.Add(message);
+        }
+
+        [Fact]
+        public void Scheduler_TimerDueAfterAReloadWithNoJobs_QueuesNothingAndTheDispatcherGoesOn()
+        {
+            var service = new Service();
+            service.Schedules.Add(new JobSchedule(4, "X", DateTime.Now.AddMilliseconds(200), 10, false, interval: 60));
+            JobScheduler.Instance.Initialise(service, "TEST", "anna", service);
+            service.Schedules = new List<JobSchedule>();
+            JobScheduler.Instance.Initialise(service, "TEST", "anna", service, reinitialise: true);
+
+            Thread.Sleep(1000);
+
+            Assert.Empty(service.Errors);
         }
     }
 }
