@@ -4,8 +4,8 @@ using Microsoft.Office.Interop.Outlook;
 namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Outlook2007
 {
     /// <summary>
-    /// Holds the selection the context menu acts on; every button does nothing once the menu has
-    /// closed and the selection is cleared.
+    /// Holds the selection the context menu acts on. The menu closes before its button's click
+    /// arrives, so the selection is kept until a button has acted on it and then cleared.
     /// </summary>
     public class ContextMenuHandler
     {
@@ -13,8 +13,8 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Outlook2007
 
         public void Application_ContextMenuClose(OlContextMenu contextMenu)
         {
-            // Clearing here stops a late click from acting on an earlier selection.
-            _contextSelection = null;
+            // Nothing is cleared here: the click comes after the close, and clears the selection
+            // once it has acted.
         }
 
         void ConnectFileButton_Click(Microsoft.Office.Core.CommandBarButton ctrl, ref bool cancelDefault)
@@ -22,6 +22,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Outlook2007
             if (_contextSelection != null)
             {
                 TaskItemContextMenu.ConnectToFile(_contextSelection);
+                _contextSelection = null;
             }
         }
 
@@ -30,6 +31,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Outlook2007
             if (_contextSelection != null)
             {
                 TaskItemContextMenu.ActionBup(_contextSelection);
+                _contextSelection = null;
             }
         }
 
@@ -38,6 +40,7 @@ namespace SolriVex.PracticeManagement.OutlookAddIn.AddIn.Outlook2007
             if (_contextSelection != null)
             {
                 TaskItemContextMenu.DeleteBup(_contextSelection);
+                _contextSelection = null;
             }
         }
     }
