@@ -54,6 +54,15 @@ namespace PelvaNix.SignIt.Client.Tests
         }
 
         [Fact]
+        public void CreateDocument_AllowAnonymousToViewStatus_SendsNoLoginRequired()
+        {
+            var created = _documents.CreateDocument().AddFileAsHtml("<p>/sign/</p>").CustomizedTagFlow()
+                .AddSigner("Buyer", "Ann Smith", "ann@example.com", signTagAnchors: SignHere()).AllowAnonymousToViewStatus().Execute();
+
+            Assert.False((bool)_server.Documents[created.OrderId].Request["Document"]["IsRequiredLoginToViewStatus"]);
+        }
+
+        [Fact]
         public void CreateDocument_WithoutFile_IsStoppedByOwnValidation()
         {
             var request = _documents.CreateDocument().CustomizedTagFlow().AddSigner("Buyer", "Ann Smith", "ann@example.com", signTagAnchors: SignHere());

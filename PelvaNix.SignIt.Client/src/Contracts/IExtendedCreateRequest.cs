@@ -8,10 +8,10 @@ namespace PelvaNix.SignIt.Client.Contracts
     public interface IExtendedCreateRequest : IExecute, IFee
     {
         /// <summary>
-        /// The parameter name and its default of true both point the same way, so check which
-        /// meaning the service applies.
+        /// The argument is stored as the login-required flag, so its default of false lets anyone
+        /// view the status.
         /// </summary>
-        IExtendedCreateRequest AllowAnonymousToViewStatus(bool isRequiredLoginToViewStatus = true);
+        IExtendedCreateRequest AllowAnonymousToViewStatus(bool isRequiredLoginToViewStatus = false);
 
         IExtendedCreateRequest AddEmailContent(EmailContentType contentType, string content);
 

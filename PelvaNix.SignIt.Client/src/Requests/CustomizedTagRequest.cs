@@ -135,10 +135,10 @@ namespace PelvaNix.SignIt.Client.Requests
         }
 
         /// <summary>
-        /// The argument is stored as-is, so passing true keeps login required despite the method
-        /// name.
+        /// The argument is stored as-is: by default login is no longer required, and passing true
+        /// keeps it required despite the method name.
         /// </summary>
-        public CustomizedTagRequest AllowAnonymousToViewStatus(bool isRequiredLoginToViewStatus = true)
+        public CustomizedTagRequest AllowAnonymousToViewStatus(bool isRequiredLoginToViewStatus = false)
         {
             _baseRequest.Request.Document.IsRequiredLoginToViewStatus = isRequiredLoginToViewStatus;
 
