@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using SolriVex.DocumentManagement.Client;
+using SolriVex.DocumentManagement.Client.Http.Errors;
 using SolriVex.PracticeManagement.DataSets;
 using Xunit;
 
@@ -76,5 +77,13 @@ public class CheckOutStateTests
         var back = DocInfoHelper.Convert(info);
         Assert.Equal(new object[] { 7, "F", 55, "docx", "DMS1", "2024/55", "Y", "letter.docx" },
             new object[] { back.fs_id, back.mfo_file_ind, back.fs_folio_no, back.fs_storage, back.fs_server, back.fs_locator, back.fs_client_web_access, back.fs_file_name });
+    }
+
+    [Fact]
+    public void ModelStateException_ShowsAGivenMessage_ElseTheFixedText()
+    {
+        Assert.Equal("Folio 55 was not found.", new ModelStateException("Folio 55 was not found.", new Exception("inner")).Message);
+        Assert.Equal("Unknown ModelState error", new ModelStateException(new ServiceError()).Message);
+        Assert.Equal("Unknown ModelState error", new ModelStateException().Message);
     }
 }

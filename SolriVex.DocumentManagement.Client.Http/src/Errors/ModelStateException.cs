@@ -81,13 +81,13 @@ namespace SolriVex.DocumentManagement.Client.Http.Errors
                     }
                     else
                     {
-                        /* default with no message */
-                        errs = new StringBuilder("Unknown ModelState error");
+                        /* default to the base message: the given one, or the fixed default text */
+                        errs = new StringBuilder(base.Message);
                     }
                 }
 
-                // The base message is never returned here. Every constructor ends in model state,
-                // a service message, or the fixed default text.
+                // The base message comes last: the message given to the constructor, or the fixed
+                // default text that the others pass.
                 return errs.ToString();
             }
         }
@@ -115,7 +115,8 @@ namespace SolriVex.DocumentManagement.Client.Http.Errors
         /// The <code>ServiceError</code> object containing the error details from the PMS REST Service Api.
         /// </param>
 
-        public ModelStateException(ServiceError err)
+        public ModelStateException(ServiceError err) :
+            this()
         {
             // This throws if err is null. The dictionary reference is kept as is, so later changes
             // to err.ModelState show up in Message.
@@ -128,7 +129,7 @@ namespace SolriVex.DocumentManagement.Client.Http.Errors
         /// Default Constructor
         /// </summary>
         public ModelStateException() :
-            base()
+            base("Unknown ModelState error")
         {
         }
 
