@@ -73,6 +73,16 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
         }
 
         [Fact]
+        public void ProcessingOptionsOfTwoRowsAreSavedWhole()
+        {
+            var accounting = _manager.GetAccountingProcessingOptions("I33");
+            accounting.Tables[0].Rows.Add(accounting.Tables[0].Rows[0].ItemArray);
+            accounting.Tables[0].Rows[1]["w_tt_method"] = "I33T";
+            _manager.UpdateAccountingProcessingOptions("I33", accounting);
+            Assert.Equal("I33T", _manager.GetAccountingProcessingOptions("I33").Tables[0].Rows[0]["w_tt_method"]);
+        }
+
+        [Fact]
         public void OfficeParametersAreKeptPerOffice()
         {
             foreach (var office in new[] { "I33M", "I33S" })

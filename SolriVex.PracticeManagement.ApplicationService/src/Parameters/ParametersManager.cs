@@ -969,8 +969,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Parameters
                     cmd.Transaction = tran;
                     cmd.Connection = tran.Connection;
                     SqlManager.ExecuteNonQuery(cmd);
-                    tran.Commit();
                 }
+                tran.Commit();
             }
             catch (SystemException ex)
             {
@@ -1576,8 +1576,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Parameters
                     cmd.Transaction = tran;
                     cmd.Connection = tran.Connection;
                     SqlManager.ExecuteNonQuery(cmd);
-                    tran.Commit();
                 }
+                tran.Commit();
             }
             catch (SystemException ex)
             {
@@ -1673,8 +1673,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Parameters
                     cmd.Transaction = tran;
                     cmd.Connection = tran.Connection;
                     SqlManager.ExecuteNonQuery(cmd);
-                    tran.Commit();
                 }
+                tran.Commit();
             }
             catch (SystemException ex)
             {
@@ -1783,8 +1783,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Parameters
                     cmd.Transaction = tran;
                     cmd.Connection = tran.Connection;
                     SqlManager.ExecuteNonQuery(cmd);
-                    tran.Commit();
                 }
+                tran.Commit();
             }
             catch (SystemException ex)
             {
@@ -1954,8 +1954,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Parameters
                     cmd.Transaction = tran;
                     cmd.Connection = tran.Connection;
                     SqlManager.ExecuteNonQuery(cmd);
-                    tran.Commit();
                 }
+                tran.Commit();
             }
             catch (SystemException ex)
             {
@@ -2033,8 +2033,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Parameters
                     cmd.Transaction = tran;
                     cmd.Connection = tran.Connection;
                     SqlManager.ExecuteNonQuery(cmd);
-                    tran.Commit();
                 }
+                tran.Commit();
             }
             catch (SystemException ex)
             {
@@ -2143,8 +2143,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Parameters
                     cmd.Transaction = tran;
                     cmd.Connection = tran.Connection;
                     SqlManager.ExecuteNonQuery(cmd);
-                    tran.Commit();
                 }
+                tran.Commit();
             }
             catch (SystemException ex)
             {
