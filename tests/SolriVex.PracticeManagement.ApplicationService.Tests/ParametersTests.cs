@@ -80,6 +80,12 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             accounting.Tables[0].Rows[1]["w_tt_method"] = "I33T";
             _manager.UpdateAccountingProcessingOptions("I33", accounting);
             Assert.Equal("I33T", _manager.GetAccountingProcessingOptions("I33").Tables[0].Rows[0]["w_tt_method"]);
+
+            var payroll = _manager.GetPayrollParameters("I33");
+            payroll.Tables[0].Rows.Add(payroll.Tables[0].Rows[0].ItemArray);
+            payroll.Tables[0].Rows[1]["w_contact_name"] = "I33C";
+            _manager.UpdatePayrollParameters(payroll, "I33");
+            Assert.Equal("I33C", _manager.GetPayrollParameters("I33").Tables[0].Rows[0]["w_contact_name"]);
         }
 
         [Fact]

@@ -1458,8 +1458,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Parameters
                     cmd.Transaction = tran;
                     cmd.Connection = tran.Connection;
                     SqlManager.ExecuteNonQuery(cmd);
-                    tran.Commit();
                 }
+                tran.Commit();
             }
             catch (SystemException ex)
             {
