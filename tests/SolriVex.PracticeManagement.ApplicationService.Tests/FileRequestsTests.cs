@@ -74,6 +74,24 @@ public class FileRequestsTests
     }
 
     [Fact]
+    public void Filled_in_new_request_and_missing_file_templates_are_saved_as_new()
+    {
+        Matter(32451);
+        var manager = new FileRequestsManager();
+        var request = manager.GetNewFileRequestDataTable("I32", "BNE");
+        request[0].fr_file_ind = "M";
+        request[0].fr_file_no = 32451;
+        manager.UpdateMultipleFileRequests(request);
+        Assert.Single(manager.GetOutstandingRequests("M", 32451, 0).Rows);
+
+        var missing = manager.GetNewMissingFilesDataTable("I32");
+        missing[0].mf_file_ind = "M";
+        missing[0].mf_file_no = 32451;
+        manager.UpdateMissingFiles(missing);
+        Assert.Single(manager.SearchMissingFiles("M", 32451, "M", 10).Rows);
+    }
+
+    [Fact]
     public void Missing_files_are_reported_found_and_changed_one_at_a_time()
     {
         Matter(32411);

@@ -60,9 +60,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.FileRequests
 			r.fr_act_user = userID;
 
 			DT.AddFile_RequestsRow(r);
-			// AcceptChanges marks the row Unchanged, so it is only sent as an insert if the client
-			// adds it again or edits it; an untouched template is skipped by the update methods.
+			// AcceptChanges marks the row Unchanged; SetAdded marks it Added again, so the template
+			// the client fills in is sent as an insert and not as a change to a saved request.
 			DT.AcceptChanges();
+			r.SetAdded();
 			return DT;
 		}
 
@@ -85,9 +86,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.FileRequests
 			r.mf_act_user = userID;
 
 			DT.AddMissing_FilesRow(r);
-			// Same as the request template: the row is Unchanged after this and is ignored by
-			// UpdateMissingFiles unless modified.
+			// Same as the request template: the row is Added after this, so UpdateMissingFiles
+			// inserts it once the client fills it in.
 			DT.AcceptChanges();
+			r.SetAdded();
 			return DT;
 		}
 
