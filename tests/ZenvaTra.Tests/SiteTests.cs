@@ -286,6 +286,31 @@ namespace ZenvaTra.Tests
             Assert.Contains("The requested file could not be found.", _site.Get("Forms/Download.aspx?f=../web.config&ext=config", _kt));
         }
 
+        [Fact]
+        public void AMessageIsShownWithItsHeaderAndAttachmentNamesAsTextAndNoScripts()
+        {
+            byte[] saved;
+            using (var email = new MsgKit.Email(new MsgKit.Sender("vendor@agent.example", "Vic Vendor"), "Terms <final> & deposit"))
+            using (var stream = new MemoryStream())
+            {
+                email.Recipients.AddTo("kt@firm.example", "Kim Tran");
+                email.BodyHtml = "<html><body><p>Deposit terms.</p><script>document.title = 'Terms';</script></body></html>";
+                email.Attachments.Add(new MemoryStream(Encoding.ASCII.GetBytes("Deposit 10%")), "O'Brien terms.txt");
+                email.Save(stream);
+                saved = stream.ToArray();
+            }
+            var terms = _site.StoreFolio(new Folio { FileInd = "M", FileNo = 24001, RegisterType = "I", DocumentType = "INWARDS", ToFrom = "Agent", Precis = "Terms" }, "terms.msg", saved);
+
+            foreach (var shown in new[] { _site.Get("Forms/Download.aspx?fn=" + terms + "&fs=" + StorageId(terms) + "&ext=msg", _kt),
+                                          Call("RetrieveMessage", new { folioNo = terms.ToString(), fs_id = StorageId(terms) }) })
+            {
+                Assert.Contains("Subject:</b>&nbsp;Terms &lt;final&gt; &amp; deposit<br/>", shown);
+                Assert.Contains("<p>Deposit terms.</p>", shown);
+                Assert.Contains("_O\\u0027Brien terms.txt');", shown);
+                Assert.DoesNotContain("document.title", shown);
+            }
+        }
+
         /// <summary>An Outlook message with a text attachment, as Outlook saves it.</summary>
         private static byte[] Offer()
         {

@@ -73,7 +73,7 @@ namespace ZenvaTra.ApplicationService
                 {
                     header += HtmlTemplates.PopulateMask(headerLine, true, new object[] {
                         messageHeaderCollection[i],
-                        messageHeaderCollection[i + 1] });
+                        HttpUtility.HtmlEncode(messageHeaderCollection[i + 1]) });
                 }
                 header = "<div style=\"font-size:small;\">" + header + "</div>";
                 var attachmentsHtml = string.Empty;
@@ -96,7 +96,7 @@ namespace ZenvaTra.ApplicationService
                             var displayName = a.DisplayName;
                             if (string.IsNullOrEmpty(displayName)) displayName = fileName;
                             attachmentsHtml += HtmlTemplates.PopulateFileListRow("attachmentSelect",
-                                fullPath, vtp, displayName);
+                                fullPath, HttpUtility.JavaScriptStringEncode(vtp), HttpUtility.HtmlEncode(displayName));
                         }
                     }
                 }
@@ -109,7 +109,7 @@ namespace ZenvaTra.ApplicationService
                 };
                 for (var i = 0; i <= replacements.GetUpperBound(0); i++)
                     bodyText = bodyText.Replace(replacements[i, 0], replacements[i, 1]);
-                var result = header + attachmentsHtml + bodyText;
+                var result = header + attachmentsHtml + HtmlTemplates.SanitizeMessageBody(bodyText);
                 msg = null;
                 return result;
             }

@@ -3,6 +3,7 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Web;
+using Ganss.Xss;
 
 namespace ZenvaTra.ApplicationService
 {
@@ -168,6 +169,19 @@ namespace ZenvaTra.ApplicationService
             string ext = Common.GetExension(filePath);
             string imageUrl = Common.GetImageUrlForFileType(ext);
             return string.Format(fileListRow, actionClass, url, ext, imageUrl, text);
+        }
+
+        /// <summary>
+        /// A message's HTML body as it is shown: without its scripts, event handlers and script links, keeping its styles,
+        /// classes and mail links.
+        /// </summary>
+        internal static string SanitizeMessageBody(string bodyHtml)
+        {
+            var sanitizer = new HtmlSanitizer();
+            sanitizer.AllowedTags.Add("style");
+            sanitizer.AllowedAttributes.Add("class");
+            sanitizer.AllowedSchemes.Add("mailto");
+            return sanitizer.Sanitize(bodyHtml);
         }
 
         internal static string PopulateMask(string mask, bool requireAll,  params object[] vals)

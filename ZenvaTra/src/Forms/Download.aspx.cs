@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Web;
 using System.Web.UI;
 using Independentsoft.Msg;
 
@@ -68,7 +69,7 @@ namespace ZenvaTra.Forms
 
             for (int i = 0; i < pairs.Count-1; i += 2)
             {
-                msgDetails += HtmlTemplates.PopulateMask(htmlRowTemplate, true, new object[] { pairs[i], pairs[i + 1] });
+                msgDetails += HtmlTemplates.PopulateMask(htmlRowTemplate, true, new object[] { pairs[i], HttpUtility.HtmlEncode(pairs[i + 1]) });
             }
             msgDetails = "<div style=\"font-size:small;\">" + msgDetails + "</div>";
 
@@ -98,7 +99,7 @@ namespace ZenvaTra.Forms
                         {
                             displayName = att.FileName;
                         }
-                        attachments += HtmlTemplates.PopulateFileListRow("attachmentSelect", saveFile, attSaveFile, displayName);
+                        attachments += HtmlTemplates.PopulateFileListRow("attachmentSelect", saveFile, HttpUtility.JavaScriptStringEncode(attSaveFile), HttpUtility.HtmlEncode(displayName));
                     }
                 }
             }
@@ -118,7 +119,7 @@ namespace ZenvaTra.Forms
 
             messageHeader.Text = msgDetails;
             messageAttachments.Text = attachments;
-            messageBody.Text = bodyText;
+            messageBody.Text = HtmlTemplates.SanitizeMessageBody(bodyText);
         }
 
         private void TransmitFile(string filePath)
