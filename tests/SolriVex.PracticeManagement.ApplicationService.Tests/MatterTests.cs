@@ -321,6 +321,11 @@ public class MatterTests
         var unknown = new EstimatedDisbursementsDataSet();
         unknown.Matter_Est_Disbursements.AddMatter_Est_DisbursementsRow(DateTime.Now, "I29L", "1", "X", "M", 29999, 0, "", "1");
         Assert.Contains("does not exist", Refusal(() => _manager.UpdateEstimatedDisbursement(unknown)));
+
+        var kept = _manager.GetEstimatedDisbursements("M", 29801);
+        kept.Matter_Est_Disbursements[0].Delete();
+        _manager.UpdateEstimatedDisbursement(kept);
+        Assert.Equal(new[] { "REG" }, _manager.GetEstimatedDisbursements("M", 29801).Matter_Est_Disbursements.Select(d => d.mde_code));
     }
 
     [Fact]

@@ -350,8 +350,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Matter
         }
 
         /// <summary>
-        /// Every row in the table is sent, with unchanged rows sent as "Modify", inside one
-        /// transaction that commits only after all rows succeed.
+        /// Every row in the table is sent, deleted rows to the delete procedure and unchanged rows
+        /// as "Modify", inside one transaction that commits only after all rows succeed.
         /// </summary>
         public void UpdateEstimatedDisbursement(SolriVex.PracticeManagement.DataSets.EstimatedDisbursementsDataSet ds)
         {
@@ -365,9 +365,24 @@ namespace SolriVex.PracticeManagement.ApplicationService.Matter
 
                 foreach (SolriVex.PracticeManagement.DataSets.EstimatedDisbursementsDataSet.Matter_Est_DisbursementsRow matterDisRow in ds.Matter_Est_Disbursements)
                 {
+                    if (matterDisRow.RowState.Equals(DataRowState.Deleted))
+                    {
+                        // A deleted row exposes only its Original version, so its key and audit
+                        // fields are read from that version for the delete procedure.
+                        StoredProcStatement d = new StoredProcStatement("gsp_ma_mde_Delete");
+                        d.Parameters.Add(new Parameter("p_action", "Delete"));
+                        d.Parameters.Add(new Parameter("p_mde_act_date", matterDisRow["mde_act_date", DataRowVersion.Original]));
+                        d.Parameters.Add(new Parameter("p_mde_act_user", matterDisRow["mde_act_user", DataRowVersion.Original]));
+                        d.Parameters.Add(new Parameter("p_mde_id", matterDisRow["mde_id", DataRowVersion.Original]));
+
+                        IDbCommand dcmd = d.Command;
+                        dcmd.Connection = cn;
+                        dcmd.Transaction = tran;
+                        SqlManager.ExecuteNonQuery(dcmd);
+                        continue;
+                    }
                     StoredProcStatement s = new StoredProcStatement("gsp_ma_mde_Update");
-                    // Any state other than Added maps to "Modify"; this includes deleted rows,
-                    // whose field reads would throw.
+                    // Any state other than Added maps to "Modify".
                     if (matterDisRow.RowState.Equals(DataRowState.Added)) s.Parameters.Add(new Parameter("p_action", "Add"));
                     else s.Parameters.Add(new Parameter("p_action", "Modify"));
                     s.Parameters.Add(new Parameter("p_mde_id", matterDisRow.mde_id));
