@@ -329,6 +329,20 @@ public class MatterTests
     }
 
     [Fact]
+    public void A_status_history_entry_deleted_in_the_table_is_removed_on_save()
+    {
+        var ds = new MatterStatusHistoryDataSet();
+        ds.Matter_Status_History.AddMatter_Status_HistoryRow(DateTime.Now, "I29L", new DateTime(2024, 2, 1), "M", "29851", "0", new DateTime(2024, 1, 1), "OPEN");
+        ds.Matter_Status_History.AddMatter_Status_HistoryRow(DateTime.Now, "I29L", new DateTime(2024, 3, 1), "M", "29851", "0", new DateTime(2024, 2, 1), "HOLD");
+        _manager.UpdateStatusHistory(ds);
+
+        var saved = _manager.GetStatusHistory("M", 29851);
+        saved.Matter_Status_History[0].Delete();
+        _manager.UpdateStatusHistory(saved);
+        Assert.Equal(new[] { "HOLD" }, _manager.GetStatusHistory("M", 29851).Matter_Status_History.Select(h => h.msh_status));
+    }
+
+    [Fact]
     public void Trust_and_transaction_statements_run_the_balance_and_mark_the_matters_done()
     {
         Matters(29901);

@@ -557,10 +557,26 @@ namespace SolriVex.PracticeManagement.ApplicationService.Matter
                 cn = SqlManager.CreateConnection(true);
                 tran = cn.BeginTransaction();
 
-                // Rows map the same way as in UpdateEstimatedDisbursement: only Added sends "Add",
-                // and every other state sends "Modify".
+                // Rows map the same way as in UpdateEstimatedDisbursement: deleted rows go to the
+                // delete procedure, only Added sends "Add", and every other state sends "Modify".
                 foreach (MatterStatusHistoryDataSet.Matter_Status_HistoryRow matterDisRow in ds.Matter_Status_History)
                 {
+                    if (matterDisRow.RowState.Equals(DataRowState.Deleted))
+                    {
+                        // A deleted row exposes only its Original version, so its key and audit
+                        // fields are read from that version for the delete procedure.
+                        StoredProcStatement d = new StoredProcStatement("gsp_ma_msh_Delete");
+                        d.Parameters.Add(new Parameter("p_action", "Delete"));
+                        d.Parameters.Add(new Parameter("p_msh_act_date", matterDisRow["msh_act_date", DataRowVersion.Original]));
+                        d.Parameters.Add(new Parameter("p_msh_act_user", matterDisRow["msh_act_user", DataRowVersion.Original]));
+                        d.Parameters.Add(new Parameter("p_msh_id", matterDisRow["msh_id", DataRowVersion.Original]));
+
+                        IDbCommand dcmd = d.Command;
+                        dcmd.Connection = cn;
+                        dcmd.Transaction = tran;
+                        SqlManager.ExecuteNonQuery(dcmd);
+                        continue;
+                    }
                     StoredProcStatement s = new StoredProcStatement("gsp_ma_msh_Update");
                     if (matterDisRow.RowState.Equals(DataRowState.Added)) s.Parameters.Add(new Parameter("p_action", "Add"));
                     else s.Parameters.Add(new Parameter("p_action", "Modify"));
