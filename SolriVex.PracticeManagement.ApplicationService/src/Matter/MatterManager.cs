@@ -256,10 +256,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Matter
                 cmd.Connection = conn;
                 object value = SqlManager.ExecuteScalar(cmd);
                 string s = null;
-                // A DBNull result becomes null, and GetMatterDescriptionList relies on that to
-                // skip the matter. If the procedure returns no rows, ExecuteScalar usually gives
-                // null, not DBNull, and value.ToString() then throws.
-                if (value != System.DBNull.Value)
+                // A DBNull result, or null when the procedure returns no rows, stays null, and
+                // GetMatterDescriptionList relies on that to skip the matter.
+                if (value != null && value != System.DBNull.Value)
                 {
                     s = value.ToString();
                 }
