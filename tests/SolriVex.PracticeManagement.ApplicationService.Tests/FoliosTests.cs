@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using SolriVex.DocumentManagement.Client.Http;
 using SolriVex.PracticeManagement.ApplicationService.BringUps;
 using SolriVex.PracticeManagement.ApplicationService.Cabinets;
+using SolriVex.PracticeManagement.ApplicationService.DMS;
 using SolriVex.PracticeManagement.ApplicationService.Exception;
 using SolriVex.PracticeManagement.ApplicationService.Folios;
 using SolriVex.PracticeManagement.ApplicationService.ScanDocument;
@@ -67,6 +69,15 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             Assert.Equal(new[] { 310300, 310301 }, Nos(_manager.SearchByFolioNos(new List<int> { 310300, 310301 }, "A", "I31F1", true)));
             Assert.Equal(new[] { 310302, 310300 }, _manager.SearchByVarious(null, "M", 31300, null, 0, "I31F2").AsEnumerable().Select(r => r.Field<int>("Folio_No")));
             Assert.Empty(_manager.SearchByFolioNo(310301, "", "I31F1").Folios);
+        }
+
+        [Fact]
+        public void An_in_document_search_with_a_callers_token_leaves_the_shared_dms_client_with_its_own()
+        {
+            _db.Execute("INSERT OR REPLACE INTO Parameters (Par_Type, Par_Code, Par_Descript, Par_Flag, Par_parent) VALUES ('DS', 'I31DMS3', 'Third', 'Y', 'http://127.0.0.1:9/')");
+            var shared = DmsClientInstancesManager.GetClient("I31DMS3");
+            FolioSearchHelper.Search(true, "settlement", "I,O", null, null, "M", 31300, "", "A", "I31F1", 0, "caller-token");
+            Assert.False(shared.InnerClient.DefaultRequestHeaders.TryGetValues(DmsClient.AUTH_TOKEN_KEY, out var tokens) && tokens.Contains("caller-token"));
         }
 
         [Fact]

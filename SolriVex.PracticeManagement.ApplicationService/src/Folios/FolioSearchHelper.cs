@@ -59,9 +59,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.Folios
                 // Get all DMS clients
                 var dmsList = DmsClientInstancesManager.GetClientsForInDocumentSearching();
 
-                // Overriding the token changes the shared client instances, not copies.
+                // Overriding the token uses copies, so the shared client instances keep their own token.
                 if (!string.IsNullOrEmpty(overrideDmsAuthenticationToken))
                 {
+                    dmsList = dmsList.Select(dms => new DmsClient(dms.InnerClient.BaseAddress.ToString(), dms.ServerMnemonic)).ToList();
                     foreach (var dms in dmsList)
                     {
                         dms.SetAuthenticationToken(overrideDmsAuthenticationToken);
@@ -143,6 +144,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Folios
                             errors.Add(ex.Message);
                         }
                     }
+                    if (!string.IsNullOrEmpty(overrideDmsAuthenticationToken))
+                        dmsList.ForEach(dms => dms.Dispose());
                 }
                 // Duplicates found by several sources are removed, then newest first, with the
                 // higher folio number first on equal dates.
