@@ -394,7 +394,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
 
 		/// <summary>
 		/// Reads what a receipt refund needs from srvcp_refund_rec's output parameters, not from
-		/// its result rows. The reader is opened only to run the procedure.
+		/// its result rows. The reader is opened only to run the procedure, and closed before the
+		/// outputs are read, as they are filled in only then.
 		/// </summary>
 		public ReceiptRefund GetRefundDetails(int Matter, string Bank, int ReceiptNo)
 		{
@@ -430,6 +431,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
 				cmd.Transaction = txn;
 
 				reader = SqlManager.ExecuteReader(cmd);
+				reader.Close();
 				// The procedure returns the last cheque number used, and the refund takes the next
 				// one. A last cheque of 1041 gives 1042; a null output becomes 0, so the refund
 				// gets 1.
@@ -445,7 +447,6 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
 					ConvertOutputParameterValueToDecimal(GetOutputParameter(cmd, "@w_i"))
 					);
 
-				reader.Close();
 				txn.Commit();
 				return refund;
 			}
