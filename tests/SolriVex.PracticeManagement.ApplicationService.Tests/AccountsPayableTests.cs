@@ -61,6 +61,17 @@ public class AccountsPayableTests
     }
 
     [Fact]
+    public void An_allocation_edited_on_an_unchanged_voucher_is_saved_under_that_voucher()
+    {
+        var manager = new AccountsPayableManager();
+        var voucher = manager.UpdateAccountsPayable(NewVoucher("I27G", 80, 27001));
+        var saved = manager.GetVoucher(voucher);
+        saved.Allocations[0].payd_details = "Title search, edited";
+        Assert.Equal(voucher, manager.UpdateAccountsPayable(saved));
+        Assert.Equal("Title search, edited", manager.GetVoucher(voucher).Allocations.Single().payd_details);
+    }
+
+    [Fact]
     public void Cheques_pay_vouchers_move_the_trust_ledger_and_a_payment_that_overdraws_a_matter_is_logged()
     {
         var manager = new AccountsPayableManager();

@@ -810,8 +810,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                 foreach (AccountsPayableDataSet.VoucherRow drV in dsAP.Voucher.Rows)
                 {
                     // Rows that are neither Added nor Modified are still sent to the update
-                    // procedure, with an empty action. In that case the voucher variable keeps
-                    // whatever value the previous row left in it, which is 0 for the first row.
+                    // procedure, with an empty action. An unchanged row keeps its stored voucher
+                    // number, which its added or edited allocations are saved under.
                     string action = "";
 
                     switch (drV.RowState)
@@ -826,6 +826,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
 
                         case DataRowState.Modified:
                             action = "Modify";
+                            voucher = drV.csp_voucher;
+                            break;
+
+                        case DataRowState.Unchanged:
                             voucher = drV.csp_voucher;
                             break;
 
