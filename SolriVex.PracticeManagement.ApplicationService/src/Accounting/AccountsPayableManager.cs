@@ -1158,9 +1158,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                 cmd.Connection = conn;
 
                 // The output parameters are read by their "@"-prefixed names after execution. The
-                // reader is not consumed here, so the output values depend on the procedure having
-                // completed at this point.
-                SqlManager.ExecuteReader(cmd);
+                // reader is closed at once, so that the output values are filled in.
+                SqlManager.ExecuteReader(cmd).Close();
 
                 IDataParameter param = (IDataParameter)cmd.Parameters["@w_warning"];
                 // A database null or a missing value comes back as null, or as the text of DBNull,
