@@ -56,6 +56,24 @@ public class AccountsReceivableTests
     }
 
     [Fact]
+    public void Allocations_saved_on_an_unchanged_receipt_take_its_number()
+    {
+        var manager = new AccountsReceivableManager();
+        var transNo = manager.UpdateReceipt(NewReceipt("I27G", 300, 27001, ""), "I27");
+        AccountsReceivableDataSet Saved()
+        {
+            var ds = manager.GetReceipt(manager.SearchCashReceiptsByTranNo("I27G", transNo, 1).Receipt[0].csr_id);
+            ds.Merge(manager.SearchCashAllocationsByTranaction("I27G", transNo).Allocations);
+            return ds;
+        }
+
+        var saved = Saved();
+        saved.Allocations[1].cstd_details = "Bill, edited";
+        Assert.Equal(transNo, manager.UpdateReceipt(saved, "I27"));
+        Assert.Equal("Bill, edited", manager.SearchCashAllocationsByTranaction("I27G", transNo).Allocations[1].cstd_details);
+    }
+
+    [Fact]
     public void A_reversed_receipt_takes_the_money_back_and_an_overdrawn_matter_is_logged()
     {
         _server.Execute("insert or ignore into Matter (cma_matter, cma_desc, cma_client) values (27102, 'Estate', 'I27CL1')");

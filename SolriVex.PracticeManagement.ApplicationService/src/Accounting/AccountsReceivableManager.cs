@@ -296,6 +296,11 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                             // history writes below reuse it as their reference.
                             receiptNumber = ds.Receipt[0].csr_rec_no;
                             break;
+                        case DataRowState.Unchanged:
+                            // An unchanged receipt keeps its empty action, but the allocations
+                            // added or edited on it still take its stored number.
+                            receiptNumber = ds.Receipt[0].csr_rec_no;
+                            break;
 
                     }
 
@@ -430,8 +435,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                     }
                 }
             }
-            // Returns the number drawn for a new receipt, the stored number for an edit, or 0 when
-            // there was no receipt row.
+            // Returns the number drawn for a new receipt, the stored number for an existing one, or
+            // 0 when there was no receipt row.
             return receiptNumber;
         }
 
