@@ -56,8 +56,10 @@ public class AccountsReceivableTests
     }
 
     [Fact]
-    public void Allocations_saved_on_an_unchanged_receipt_take_its_number()
+    public void Allocations_saved_on_an_unchanged_receipt_take_its_number_and_a_deleted_one_is_left_out()
     {
+        _server.Execute("insert or ignore into Matter (cma_matter, cma_desc, cma_client) values (27103, 'Estate', 'I27CL1')");
+        _server.Execute("insert or ignore into Investments (cmi_matter, cmi_min, cmic_amount) values (27103, 0, 0)");
         var manager = new AccountsReceivableManager();
         var transNo = manager.UpdateReceipt(NewReceipt("I27G", 300, 27001, ""), "I27");
         AccountsReceivableDataSet Saved()
@@ -71,6 +73,14 @@ public class AccountsReceivableTests
         saved.Allocations[1].cstd_details = "Bill, edited";
         Assert.Equal(transNo, manager.UpdateReceipt(saved, "I27"));
         Assert.Equal("Bill, edited", manager.SearchCashAllocationsByTranaction("I27G", transNo).Allocations[1].cstd_details);
+
+        // A commission on an investment is added and the first allocation deleted.
+        saved = Saved();
+        saved.Allocations[0].Delete();
+        saved.Allocations.AddAllocationsRow(0, DateTime.Now, 30, "", 0, "I27G", DateTime.Today, "Commission", "", 27103, 0, "", 3, "TC", "", DateTime.Today);
+        manager.UpdateReceipt(saved, "I27");
+        Assert.Equal(2, Convert.ToInt32(AccountingData.Scalar(_server,
+            $"select count(*) from Investment_History where cmih_matter = 27103 and cmih_ref_no = '{transNo}'")));
     }
 
     [Fact]

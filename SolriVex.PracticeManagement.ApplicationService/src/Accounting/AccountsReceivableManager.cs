@@ -378,10 +378,10 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                 foreach (var row in ds.Allocations.Rows)
                 {
                     // Allocation rows are walked again here even when the receipt table is empty,
-                    // and only rows whose transaction type is one of the four investment codes are
-                    // considered. Contains<object> compares the boxed column value, so a DBNull or
-                    // a type held in another case never matches.
-                    if (investmentTransactionTypes.Contains<object>(((DataRow)row)["cstd_tr_type"]))
+                    // and only rows not deleted whose transaction type is one of the four
+                    // investment codes are considered. Contains<object> compares the boxed column
+                    // value, so a DBNull or a type held in another case never matches.
+                    if (((DataRow)row).RowState != DataRowState.Deleted && investmentTransactionTypes.Contains<object>(((DataRow)row)["cstd_tr_type"]))
                     {
                         // Direct casts mean a null matter column or a Par_Num2 that is not an int
                         // throws InvalidCastException. That is a SystemException, so the
@@ -981,6 +981,8 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
             try
             {
                 var receivedFrom = _ards.Receipt[0].csr_recd_fr;
+                // Deleted allocation rows are not saved, so they are left out of the history.
+                var firstRow = _ards.Allocations.First(r => r.RowState != DataRowState.Deleted);
 
                 decimal interestAmount = 0; 
 
@@ -990,7 +992,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                 foreach (AccountsReceivableDataSet.AllocationsRow row in _ards.Allocations.Rows)
                 {
 
-                    if (row.cstd_matter != matter)
+                    if (row.RowState == DataRowState.Deleted || row.cstd_matter != matter)
                     {
                         continue;
                     }
@@ -1067,20 +1069,20 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                     statement.Parameters.Add(new Parameter("p_cmih_act_usr", userId));
                     statement.Parameters.Add(new Parameter("p_cmih_amount", (-1) * interestAmount));
                     // The audit number, date, min, pno and ybd of the balancing row come from the
-                    // first allocation row, even when that row is for a different matter than the
-                    // one being written.
-                    statement.Parameters.Add(new Parameter("p_cmih_audit_no", _ards.Allocations[0].cstd_audit_no));
+                    // first allocation row not deleted, even when that row is for a different
+                    // matter than the one being written.
+                    statement.Parameters.Add(new Parameter("p_cmih_audit_no", firstRow.cstd_audit_no));
                     statement.Parameters.Add(new Parameter("p_cmih_bal", 0));
-                    statement.Parameters.Add(new Parameter("p_cmih_date", _ards.Allocations[0].cstd_date));
+                    statement.Parameters.Add(new Parameter("p_cmih_date", firstRow.cstd_date));
                     statement.Parameters.Add(new Parameter("p_cmih_details", "Net Interest - Investment Withdrawal"));
                     statement.Parameters.Add(new Parameter("p_cmih_id", 0));
                     statement.Parameters.Add(new Parameter("p_cmih_jrnl_no", "CS SYSTEM"));
                     statement.Parameters.Add(new Parameter("p_cmih_matter", matter));
-                    statement.Parameters.Add(new Parameter("p_cmih_min", _ards.Allocations[0].cstd_min));
-                    statement.Parameters.Add(new Parameter("p_cmih_pno", _ards.Allocations[0].cstd_pno));
+                    statement.Parameters.Add(new Parameter("p_cmih_min", firstRow.cstd_min));
+                    statement.Parameters.Add(new Parameter("p_cmih_pno", firstRow.cstd_pno));
                     statement.Parameters.Add(new Parameter("p_cmih_ref_no", receiptNumber));
                     statement.Parameters.Add(new Parameter("p_cmih_tr_type", "W"));
-                    statement.Parameters.Add(new Parameter("p_cmih_ybd", _ards.Allocations[0].cstd_ybd));
+                    statement.Parameters.Add(new Parameter("p_cmih_ybd", firstRow.cstd_ybd));
                     statement.Parameters.Add(new Parameter("p_cmih_authorised_by", ""));
                     statement.Parameters.Add(new Parameter("p_cmih_db_acct", ""));
                     statement.Parameters.Add(new Parameter("p_cmih_db_name", ""));
