@@ -74,13 +74,16 @@ public class AccountsReceivableTests
         Assert.Equal(transNo, manager.UpdateReceipt(saved, "I27"));
         Assert.Equal("Bill, edited", manager.SearchCashAllocationsByTranaction("I27G", transNo).Allocations[1].cstd_details);
 
-        // A commission on an investment is added and the first allocation deleted.
+        // A commission on an investment is added and the first allocation deleted. The balancing row takes the
+        // commission's period, not that of the other matter's allocation before it.
         saved = Saved();
         saved.Allocations[0].Delete();
-        saved.Allocations.AddAllocationsRow(0, DateTime.Now, 30, "", 0, "I27G", DateTime.Today, "Commission", "", 27103, 0, "", 3, "TC", "", DateTime.Today);
+        saved.Allocations.AddAllocationsRow(0, DateTime.Now, 30, "", 0, "I27G", DateTime.Today, "Commission", "", 27103, 0, "", 4, "TC", "", DateTime.Today);
         manager.UpdateReceipt(saved, "I27");
         Assert.Equal(2, Convert.ToInt32(AccountingData.Scalar(_server,
             $"select count(*) from Investment_History where cmih_matter = 27103 and cmih_ref_no = '{transNo}'")));
+        Assert.Equal(4, Convert.ToInt32(AccountingData.Scalar(_server,
+            $"select cmih_pno from Investment_History where cmih_matter = 27103 and cmih_ref_no = '{transNo}' and cmih_tr_type = 'W'")));
     }
 
     [Fact]

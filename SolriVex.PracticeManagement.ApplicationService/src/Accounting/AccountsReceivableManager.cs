@@ -981,8 +981,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
             try
             {
                 var receivedFrom = _ards.Receipt[0].csr_recd_fr;
-                // Deleted allocation rows are not saved, so they are left out of the history.
-                var firstRow = _ards.Allocations.First(r => r.RowState != DataRowState.Deleted);
+                // Deleted allocation rows are not saved, so they are left out of the history. The
+                // balancing row takes its fields from the first allocation on this matter.
+                var firstRow = _ards.Allocations.First(r => r.RowState != DataRowState.Deleted && r.cstd_matter == matter);
 
                 decimal interestAmount = 0; 
 
@@ -1069,8 +1070,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Accounting
                     statement.Parameters.Add(new Parameter("p_cmih_act_usr", userId));
                     statement.Parameters.Add(new Parameter("p_cmih_amount", (-1) * interestAmount));
                     // The audit number, date, min, pno and ybd of the balancing row come from the
-                    // first allocation row not deleted, even when that row is for a different
-                    // matter than the one being written.
+                    // first allocation row on this matter that is not deleted.
                     statement.Parameters.Add(new Parameter("p_cmih_audit_no", firstRow.cstd_audit_no));
                     statement.Parameters.Add(new Parameter("p_cmih_bal", 0));
                     statement.Parameters.Add(new Parameter("p_cmih_date", firstRow.cstd_date));
