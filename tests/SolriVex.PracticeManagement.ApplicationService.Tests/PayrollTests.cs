@@ -96,7 +96,13 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
         public void UpdateEvent2020CarriesNoPayerTotalsAndNestsRemunerationInThePayPeriod()
         {
             var generator = STPFactory.CreateMessageXchangeXmlGenerator(STPFactory.STPServiceState.State2020);
-            var xml = Parse(generator.GeneratePayEventXml(PayRun(true, 1)));
+            var ds = PayRun(true, 1);
+            // A second row of the same employee gives a second remuneration entry, of its own amounts.
+            var second = ds.PayEventEmp2020.NewPayEventEmp2020Row();
+            second.ItemArray = ds.PayEventEmp2020[0].ItemArray;
+            second.GrossA = 200.10m;
+            ds.PayEventEmp2020.Rows.Add(second);
+            var xml = Parse(generator.GeneratePayEventXml(ds));
 
             var rp = xml.Element(Payer + "PAYEVNT").Element(Payer + "Rp");
             Assert.Equal(new[] { "PostcodeT", "CountryC" }, rp.Element(Payer + "AddressDetailsPostal").Elements().Select(e => e.Name.LocalName));
@@ -107,6 +113,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Tests
             var remuneration = period.Element(Emp + "RemunerationCollection").Element(Emp + "Remuneration");
             Assert.Equal("SAW", remuneration.Element(Emp + "IncomeStreamTypeC").Value);
             Assert.Equal("1000.25", remuneration.Element(Emp + "GrossA").Value);
+            Assert.Equal(new[] { "1000.25", "200.10" }, remuneration.Parent.Elements(Emp + "Remuneration").Select(r => r.Element(Emp + "GrossA").Value));
         }
 
         [Fact]

@@ -522,10 +522,9 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                     // not equal N, so that employee still gets remuneration.
                     if (!row["EmploymentBasisCode"].ToString().Equals("N", StringComparison.OrdinalIgnoreCase))
                     {
-                        // Every row with the same payroll number adds one remuneration entry. All
-                        // amounts come from the current row d, so two rows for one employee
-                        // produce two identical entries, and each child collection is added again
-                        // in each of them.
+                        // Every row with the same payroll number adds one remuneration entry with
+                        // that row's own amounts. The child collections are keyed by employee
+                        // number only, so each entry holds all of them.
                         var remunerations = ds.PayEventEmp2020.AsEnumerable().Where(r => r.EmploymentPayrollNumberId == payee.Identifiers.EmploymentPayrollNumberId);
                         foreach (var remunerationRow in remunerations)
                         {
@@ -533,14 +532,14 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                             // Every remuneration entry is written with income stream type SAW,
                             // whatever the row holds.
                             remuneration.IncomeStreamTypeC = "SAW";
-                            remuneration.IncomeTaxPayAsYouGoWithholdingTaxWithheldA = d.TaxWithheldA;
-                            remuneration.GrossA = d.GrossA;
+                            remuneration.IncomeTaxPayAsYouGoWithholdingTaxWithheldA = remunerationRow.TaxWithheldA;
+                            remuneration.GrossA = remunerationRow.GrossA;
                             // The typed row property throws StrongTypingException when the column
                             // holds DBNull. Catching it turns a missing bonus into a null amount
                             // instead of a zero or a failed run.
                             try
                             {
-                                remuneration.GrossBonusesAndCommissionsA = d.GrossBonusesAndCommissionsA;
+                                remuneration.GrossBonusesAndCommissionsA = remunerationRow.GrossBonusesAndCommissionsA;
                             }
                             catch (System.Data.StrongTypingException)
                             {
@@ -550,7 +549,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Payroll
                             // stays null.
                             try
                             {
-                                remuneration.OvertimePaymentA = d.OvertimePaymentA;
+                                remuneration.OvertimePaymentA = remunerationRow.OvertimePaymentA;
                             }
                             catch (System.Data.StrongTypingException)
                             {
