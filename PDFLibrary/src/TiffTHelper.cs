@@ -21,8 +21,8 @@ namespace PDFLibrary
         public static List<ImageData> GetImageData(string tiffFileName)
         {
             var directoryWhereNewImagesWillBeSaved = System.IO.Path.GetDirectoryName(tiffFileName);
-            // One JPEG per TIFF directory, named by page index, so "0.jpg", "1.jpg" and so on;
-            // existing files with those names are overwritten.
+            // One JPEG per TIFF directory, named by a new GUID and the page index, so neither a
+            // file already in the folder nor another conversion's page is overwritten.
             IList<string> list = TiffTHelper.ExtractImagesFromTiff(tiffFileName, directoryWhereNewImagesWillBeSaved);
             var imageData = GetImageData(list);
 
@@ -46,7 +46,7 @@ namespace PDFLibrary
                     // Returns null when the RGBA read fails, and the Save below then throws.
                     using (Bitmap bitmapToExport = TiffTHelper.GetBitmapFormTiff(inputImage))
                     {
-                        var pathToExport = System.IO.Path.Combine(directoryWhereNewImagesWillBeSaved ?? string.Empty, i.ToString() + ".jpg");
+                        var pathToExport = System.IO.Path.Combine(directoryWhereNewImagesWillBeSaved ?? string.Empty, System.Guid.NewGuid().ToString("N") + "_" + i.ToString() + ".jpg");
                         list.Add(pathToExport);
                         bitmapToExport.Save(pathToExport, ImageFormat.Jpeg);
                     }

@@ -197,6 +197,15 @@ namespace PDFLibrary.Tests
                 Assert.Single(pig.GetPage(1).GetImages());
             }
             Assert.Null(none);
+
+            // A TIFF's pages pass through JPEGs beside it, which leave a file of the user's in that folder alone.
+            var tiff = Path.Combine(_dir, "fax.tif");
+            using (var bitmap = new System.Drawing.Bitmap(300, 400)) bitmap.Save(tiff, System.Drawing.Imaging.ImageFormat.Tiff);
+            File.WriteAllText(Path.Combine(_dir, "0.jpg"), "the user's own file");
+            Assert.True(helper.TryConvertImage(tiff, out var tiffPdf));
+            using (var pig = Pig.Open(tiffPdf)) Assert.Single(pig.GetPage(1).GetImages());
+            Assert.Equal("the user's own file", File.ReadAllText(Path.Combine(_dir, "0.jpg")));
+            Assert.Equal(new[] { "0.jpg" }, Directory.GetFiles(_dir, "*.jpg").Select(Path.GetFileName));
         }
 
         [Fact]
