@@ -48,7 +48,7 @@ namespace SolriVex.PracticeManagement.ApplicationService.Security
         public GenericXmlSecurityToken GetSecurityToken(string serverName)
         {
             var binding = new WS2007HttpBinding(SecurityMode.Transport);
-            binding.Security.Message.ClientCredentialType = MessageCredentialType.Windows;
+            binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
 
             var factory = new WSTrustChannelFactory(binding, new EndpointAddress("https://" + serverName + "/adfs/services/trust/13/windowstransport"))
             {
